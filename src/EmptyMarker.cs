@@ -1,0 +1,9 @@
+/// <summary>
+/// Has no members or state, so every instance is interchangeable.
+/// </summary>
+internal class EmptyMarker
+{
+	public EmptyMarker()
+	{
+	}
+}

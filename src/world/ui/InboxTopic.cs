@@ -1,0 +1,14 @@
+namespace world.ui
+{
+	/// <summary>
+	/// Invasion is 0, the value of an unset topic.
+	/// </summary>
+	public enum InboxTopic
+	{
+		Invasion,
+		Message,
+		Attack,
+		Reward,
+		Alliance
+	}
+}

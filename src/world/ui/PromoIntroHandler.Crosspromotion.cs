@@ -1,0 +1,28 @@
+using Engine;
+using Engine.Utils;
+using Net;
+using Platform;
+using UI;
+using UnityEngine;
+using utils;
+using settings;
+using j2__DependencyInjection__;
+
+namespace world.ui
+{
+	/// <summary>
+	/// Adds nothing to the base promo intro; it exists so cross-promotion promos get their own
+	/// handler type.
+	/// </summary>
+	public class CrossPromotionPromoIntroHandler : PromoIntroHandler
+	{
+		#region Methods
+		public CrossPromotionPromoIntroHandler() {}
+
+		public override void initPrefab(Platform.Promotion promotion, Transform promoTransform)
+		{
+			base.initPrefab(promotion, promoTransform);
+		}
+		#endregion
+	}
+}
