@@ -1,4 +1,3 @@
-using thebase;
 using UnityEngine;
 
 using Color = UnityEngine.Color;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using utils;
-using Matrix;
 
 namespace Engine {
 	/// <summary>

@@ -128,7 +128,7 @@ namespace pathing{
 			
 			// Points start one step past StartPoint, and StartPoint itself is never added.
 			// Example: length 3, step 1 gives 1, 2 and 3 for a tail, and 1 and 2 otherwise.
-			while( mag >= addToStep )
+			while( mag >= stepSize + addToStep )
 			{
 				output.Add( m_startPoint.Value + ( next * stepped ) );
 				mag -= stepSize;

@@ -40,12 +40,11 @@ namespace pathing
 
         public List<UnityEngine.Vector2> GetOptimizedPath(ref List<UnityEngine.Vector2> detailedPath, int maxIterations)
         {
-            // Fewer than two input points give a null head, and the loop below then runs no
-            // segments.
+            // Fewer than two input points give a null head: there is nothing to optimize.
             PathNode head = GetCornerPath(ref detailedPath);
             do
             {
-                if (!OptimizePathNodes(head))
+                if (head == null || !OptimizePathNodes(head))
                 {
                     break;
                 }

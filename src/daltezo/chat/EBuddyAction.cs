@@ -7,6 +7,7 @@ namespace daltezo.chat
 	{
 		Add,
 		Update,
-		Remove
+		Remove,
+		Invalid
 	}
 }

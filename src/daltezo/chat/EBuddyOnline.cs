@@ -8,6 +8,7 @@ namespace daltezo.chat
 		Null,
 		Online,
 		Offline,
-		Unknown
+		Unknown,
+		Invalid
 	}
 }

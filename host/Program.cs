@@ -1,0 +1,222 @@
+// The engine's host part, for the Unity stand-in: its scene table stands in for the scene files (the
+// root behaviours of each scene, by type name), it loads the first scene, runs frames and takes typed
+// commands, one a line, from standard input.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+
+public static class HostProgram
+{
+	public const string FirstScene = "LoadingScene";
+
+	// Scene name -> objects -> the behaviours on them that nothing in the code creates or adds.
+	static readonly Dictionary<string, Dictionary<string, string[]>> Scenes = new Dictionary<string, Dictionary<string, string[]>>
+	{
+		{ FirstScene, new Dictionary<string, string[]> { { "Instance", new[] { "LoadingInstance", "loading.IntroController" } } } },
+		{ "TitleScene", new Dictionary<string, string[]> { { "Instance", new[] { "TitleInstance" } } } },
+		{ "WorldScene", new Dictionary<string, string[]> { { "Instance", new[] { "WorldInstance" } } } },
+		{ "MetaScene2", new Dictionary<string, string[]> { { "Instance", new[] { "MetaMapInstance" } }, { "MetaMapManager", new[] { "MetaMapManager" } } } },
+		{ "CombatScene", new Dictionary<string, string[]> { { "Instance", new[] { "CombatInstance" } } } },
+	};
+
+	public static int Main()
+	{
+		Start(Console.Out);
+		string line;
+		while ((line = Console.ReadLine()) != null)
+		{
+			if (!Execute(line, Console.Out))
+			{
+				break;
+			}
+		}
+		EngineHost.Reset();
+		return 0;
+	}
+
+	// Registers the scene table and loads the first scene.
+	public static void Start(TextWriter output)
+	{
+		foreach (KeyValuePair<string, Dictionary<string, string[]>> scene in Scenes)
+		{
+			Dictionary<string, string[]> objects = scene.Value;
+			EngineHost.RegisterScene(scene.Key, () => Build(objects, output));
+		}
+		EngineHost.LoadScene(FirstScene);
+	}
+
+	static void Build(Dictionary<string, string[]> objects, TextWriter output)
+	{
+		foreach (KeyValuePair<string, string[]> entry in objects)
+		{
+			GameObject go = new GameObject(entry.Key);
+			foreach (string typeName in entry.Value)
+			{
+				Type type = typeof(UILabel).Assembly.GetType(typeName);
+				if (type == null)
+				{
+					output.WriteLine(typeName + " is not in the build");
+					continue;
+				}
+				go.AddComponent(type);
+			}
+		}
+	}
+
+	// Runs one command; false when the run ends.
+	public static bool Execute(string line, TextWriter output)
+	{
+		line = line.Trim();
+		if (line.Length == 0 || line.StartsWith("#"))
+		{
+			return true;
+		}
+		int space = line.IndexOf(' ');
+		string command = space < 0 ? line : line.Substring(0, space);
+		string arg = space < 0 ? "" : line.Substring(space + 1).Trim();
+		switch (command)
+		{
+			case "frames":
+				EngineHost.RunFrames(int.Parse(arg));
+				break;
+			case "wait":
+				EngineHost.RunFrames((int)Math.Ceiling(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture) / EngineHost.FrameStep));
+				break;
+			case "click":
+			case "press":
+				GameObject target = FindByPath(arg);
+				if (target == null)
+				{
+					output.WriteLine("no active object at " + arg);
+				}
+				else if (command == "click")
+				{
+					UICamera.Click(target);
+				}
+				else
+				{
+					UICamera.Press(target);
+				}
+				break;
+			case "type":
+				TypeText(arg, output);
+				break;
+			case "labels":
+				foreach (GameObject go in Under(arg))
+				{
+					UILabel label = go.GetComponents<UILabel>().FirstOrDefault();
+					if (label != null)
+					{
+						output.WriteLine(PathOf(go.transform) + ": " + label.text);
+					}
+				}
+				break;
+			case "tree":
+				foreach (GameObject go in Under(arg))
+				{
+					int depth = PathOf(go.transform).Count(c => c == '/');
+					string components = string.Join(", ", go.GetComponents<Component>().Where(c => !(c is Transform)).Select(c => c.GetType().Name));
+					output.WriteLine(new string(' ', depth * 2) + go.name + (components.Length > 0 ? " [" + components + "]" : ""));
+				}
+				break;
+			case "scene":
+				output.WriteLine("scene " + Application.loadedLevelName);
+				foreach (GameObject go in Roots())
+				{
+					string components = string.Join(", ", go.GetComponents<MonoBehaviour>().Select(c => c.GetType().Name));
+					output.WriteLine("  " + go.name + (components.Length > 0 ? " [" + components + "]" : ""));
+				}
+				break;
+			case "quit":
+				return false;
+			default:
+				output.WriteLine("unknown command: " + command + " (frames N, wait S, click PATH, press PATH, type PATH TEXT, labels [PATH], tree [PATH], scene, quit)");
+				break;
+		}
+		return true;
+	}
+
+	// "type PATH TEXT": the path is the longest leading part of the words that names an active object.
+	static void TypeText(string arg, TextWriter output)
+	{
+		string[] words = arg.Split(' ');
+		for (int n = words.Length - 1; n >= 1; n--)
+		{
+			GameObject target = FindByPath(string.Join(" ", words.Take(n)));
+			if (target != null)
+			{
+				UICamera.Type(target, string.Join(" ", words.Skip(n)));
+				return;
+			}
+		}
+		output.WriteLine("no active object in: " + arg);
+	}
+
+	static IEnumerable<GameObject> Roots()
+	{
+		return UnityEngine.Object.FindObjectsOfType(typeof(GameObject)).Cast<GameObject>().Where(go => go.transform.parent == null);
+	}
+
+	// The active objects in hierarchy order, under the object at path (all when the path is empty).
+	static List<GameObject> Under(string path)
+	{
+		List<GameObject> list = new List<GameObject>();
+		if (path.Length == 0)
+		{
+			foreach (GameObject root in Roots())
+			{
+				Walk(root.transform, list);
+			}
+		}
+		else
+		{
+			GameObject start = FindByPath(path);
+			if (start != null)
+			{
+				Walk(start.transform, list);
+			}
+		}
+		return list;
+	}
+
+	static void Walk(Transform t, List<GameObject> list)
+	{
+		if (!t.gameObject.activeInHierarchy)
+		{
+			return;
+		}
+		list.Add(t.gameObject);
+		foreach (Transform child in t)
+		{
+			Walk(child, list);
+		}
+	}
+
+	// The first active object whose hierarchy path ends with the given path.
+	public static GameObject FindByPath(string path)
+	{
+		path = path.Trim('/');
+		foreach (GameObject go in Under(""))
+		{
+			string full = PathOf(go.transform);
+			if (full == path || full.EndsWith("/" + path, StringComparison.Ordinal))
+			{
+				return go;
+			}
+		}
+		return null;
+	}
+
+	static string PathOf(Transform t)
+	{
+		StringBuilder sb = new StringBuilder(t.name);
+		for (Transform p = t.parent; p != null; p = p.parent)
+		{
+			sb.Insert(0, p.name + "/");
+		}
+		return sb.ToString();
+	}
+}
