@@ -195,7 +195,7 @@ namespace Game.Tests
 			manager.removeLayer(top);
 			Assert.True(bottom.Enabled);
 			Assert.True(top.Done);
-			Assert.Equal(1, manager.debugString().Split('\n', StringSplitOptions.RemoveEmptyEntries).Length);
+			Assert.Single(manager.debugString().Split('\n', StringSplitOptions.RemoveEmptyEntries));
 		}
 
 		[Fact]
@@ -218,7 +218,7 @@ namespace Game.Tests
 			Assert.Equal(new[] { "init first", "update first", "queued", "deinit first", "init added" }, log);
 			Assert.True(added.Enabled);
 			Assert.False(first.Enabled);
-			Assert.Equal(1, manager.debugString().Split('\n', StringSplitOptions.RemoveEmptyEntries).Length);
+			Assert.Single(manager.debugString().Split('\n', StringSplitOptions.RemoveEmptyEntries));
 		}
 
 		[Fact]

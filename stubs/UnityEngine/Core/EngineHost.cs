@@ -529,6 +529,14 @@ namespace UnityEngine
 				{
 					((Behaviour)cc).m_enabled = b.m_enabled;
 				}
+				else if (c is Collider collider)
+				{
+					((Collider)cc).enabled = collider.enabled;
+				}
+				else if (c is Renderer renderer)
+				{
+					((Renderer)cc).enabled = renderer.enabled;
+				}
 				copy.m_components.Add(cc);
 				if (cc is MonoBehaviour mb)
 				{
@@ -545,13 +553,13 @@ namespace UnityEngine
 
 		// Copies the serialized fields (public or [SerializeField]), pointing references inside the copied
 		// tree at their copies, as Unity's Instantiate does.
-		static void CopyFields(Object from, Object to, Dictionary<Object, Object> map)
+		static void CopyFields(object from, object to, Dictionary<Object, Object> map)
 		{
 			for (Type t = from.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
 			{
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
+					if (f.IsDefined(typeof(NonSerializedAttribute), false) || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
 					{
 						continue;
 					}
@@ -585,6 +593,14 @@ namespace UnityEngine
 				{
 					copy.Add(Remap(item, map));
 				}
+				return copy;
+			}
+			Type type = value != null ? value.GetType() : null;
+			if (type != null && type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && type.Assembly != typeof(object).Assembly)
+			{
+				// A serializable plain object is copied with its fields, as Unity's serialization does.
+				object copy = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+				CopyFields(value, copy, map);
 				return copy;
 			}
 			return value;
