@@ -24,6 +24,15 @@ public static class HostProgram
 
 	public static int Main()
 	{
+		// Without the setting GAME_URL_MAP, the server stand-in runs in this process on a free port and
+		// the code's server addresses are pointed at it.
+		GameServer.Server server = null;
+		if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_URL_MAP")))
+		{
+			server = GameServer.Server.Start(Resources.Folder, Path.Combine(Application.persistentDataPath, "server"), 0);
+			Environment.SetEnvironmentVariable("GAME_URL_MAP", UrlMap(server.Url));
+			Console.WriteLine("server stand-in at " + server.Url);
+		}
 		Start(Console.Out);
 		string line;
 		while ((line = Console.ReadLine()) != null)
@@ -34,7 +43,17 @@ public static class HostProgram
 			}
 		}
 		EngineHost.Reset();
+		if (server != null)
+		{
+			server.Dispose();
+		}
 		return 0;
+	}
+
+	// The GAME_URL_MAP setting that points the code's server addresses at the server stand-in.
+	public static string UrlMap(string serverUrl)
+	{
+		return "https://config.example/=" + serverUrl + ";https://assets-cdn.example/=" + serverUrl + ";https://rpc-game.example/=" + serverUrl;
 	}
 
 	// Registers the scene table and loads the first scene.

@@ -1,6 +1,3 @@
-using Engine.utils;
-using Engine.proc;
-
 namespace Engine
 {
 	public class GlobalTime

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using title.ProgressBar;
+using static title.ProgressBar;
 
 namespace utils
 {

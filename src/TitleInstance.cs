@@ -1,0 +1,64 @@
+using UnityEngine;
+using title;
+
+/// <summary>
+/// The title screen's root behaviour: tells the init batch when the title screen has started and
+/// shows what is loading.
+/// </summary>
+public class TitleInstance : MonoBehaviour
+{
+	public delegate void OnEvent();
+
+	/// <summary>
+	/// Called once, when the title screen starts.
+	/// </summary>
+	public static OnEvent OnStart;
+
+	static TitleInstance m_instance;
+	UILabel m_label;
+
+	void Awake()
+	{
+		m_instance = this;
+	}
+
+	void Start()
+	{
+		GameObject label = new GameObject("Label Loading");
+		label.transform.parent = transform;
+		m_label = label.AddComponent<UILabel>();
+		OnAssetLoadProgress(0);
+
+		OnEvent start = OnStart;
+		OnStart = null;
+		if (start != null)
+		{
+			start();
+		}
+	}
+
+	void OnDestroy()
+	{
+		if (m_instance == this)
+		{
+			m_instance = null;
+		}
+	}
+
+	public static bool isActive()
+	{
+		return m_instance != null;
+	}
+
+	/// <summary>
+	/// Shows the loading segment with the part of it loaded (0 to 1), while the title screen is up.
+	/// </summary>
+	public static void OnAssetLoadProgress(float progress)
+	{
+		if (m_instance != null && m_instance.m_label != null)
+		{
+			string segment = ProgressBar.SegmentLoading ?? string.Join(", ", ProgressBar.Batch.Running);
+			m_instance.m_label.text = segment + " " + Mathf.RoundToInt(progress * 100) + "%";
+		}
+	}
+}

@@ -1,0 +1,133 @@
+// Stand-in for the game's server: an HTTP server on 127.0.0.1 that serves, by GET, the data files of
+// Resources/ where the client downloads them. Anything else is answered 404.
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+
+namespace GameServer
+{
+	public sealed class Server : IDisposable
+	{
+		readonly HttpListener m_listener = new HttpListener();
+		readonly string m_resources;
+		readonly string m_players;
+
+		public string Url { get; }
+
+		Server(string resourcesFolder, string playersFolder, int port)
+		{
+			m_resources = resourcesFolder;
+			m_players = playersFolder;
+			Directory.CreateDirectory(playersFolder);
+			Url = "http://127.0.0.1:" + port + "/";
+			m_listener.Prefixes.Add(Url);
+		}
+
+		// Starts listening on 127.0.0.1 at the port (0: a free one). The players folder keeps each
+		// player's state for the RPC part.
+		public static Server Start(string resourcesFolder, string playersFolder, int port)
+		{
+			if (port == 0)
+			{
+				TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+				probe.Start();
+				port = ((IPEndPoint)probe.LocalEndpoint).Port;
+				probe.Stop();
+			}
+			Server server = new Server(resourcesFolder, playersFolder, port);
+			server.m_listener.Start();
+			Task.Run(server.Listen);
+			return server;
+		}
+
+		async Task Listen()
+		{
+			while (m_listener.IsListening)
+			{
+				HttpListenerContext context;
+				try
+				{
+					context = await m_listener.GetContextAsync();
+				}
+				catch (Exception)
+				{
+					return;
+				}
+				try
+				{
+					Answer(context);
+				}
+				catch (Exception e)
+				{
+					Console.Error.WriteLine("GameServer: " + context.Request.Url + ": " + e.Message);
+					context.Response.Abort();
+				}
+			}
+		}
+
+		void Answer(HttpListenerContext context)
+		{
+			string path = context.Request.Url.AbsolutePath;
+			byte[] body = null;
+			string type = "application/json";
+			if (context.Request.HttpMethod == "GET")
+			{
+				Match m;
+				if (path == "/macro/manifest.json")
+				{
+					body = Read("Configuration/manifest.json");
+				}
+				else if ((m = Regex.Match(path, @"^/macro/strings\.[^/]*\.([a-z]+)\.json$")).Success)
+				{
+					body = Read("Strings/" + m.Groups[1].Value + ".json");
+				}
+				else if (Regex.IsMatch(path, @"^/macro/config\.[^/]*\.json\.gz$"))
+				{
+					body = Gzip(Read("Configuration/config.json"));
+					type = "application/gzip";
+				}
+			}
+			if (body == null)
+			{
+				context.Response.StatusCode = 404;
+				body = new byte[0];
+			}
+			context.Response.ContentType = type;
+			context.Response.ContentLength64 = body.Length;
+			context.Response.OutputStream.Write(body, 0, body.Length);
+			context.Response.Close();
+		}
+
+		// A file of the Resources folder; null when it is not there.
+		byte[] Read(string name)
+		{
+			string file = Path.Combine(m_resources, name);
+			return File.Exists(file) ? File.ReadAllBytes(file) : null;
+		}
+
+		static byte[] Gzip(byte[] data)
+		{
+			if (data == null)
+			{
+				return null;
+			}
+			using (MemoryStream output = new MemoryStream())
+			{
+				using (GZipStream zip = new GZipStream(output, CompressionLevel.Optimal))
+				{
+					zip.Write(data, 0, data.Length);
+				}
+				return output.ToArray();
+			}
+		}
+
+		public void Dispose()
+		{
+			m_listener.Close();
+		}
+	}
+}
