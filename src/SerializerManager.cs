@@ -5,6 +5,7 @@ using Platform;
 using System.Collections.Generic;
 using ICSharpCode.SharpZipLib.GZip;
 using System.IO.Compression;
+using Engine;
 
 public class SerializerManager<T> where T : ISerializer, new() {
 

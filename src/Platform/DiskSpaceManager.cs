@@ -1,5 +1,4 @@
 using Engine;
-using Matrix.Renderer;
 using utils;
 
 using UnityEngine;

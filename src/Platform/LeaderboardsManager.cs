@@ -33,7 +33,7 @@ namespace Platform
 			case LEADERBOARD_PLAYER_RATING:
 				// The platform id depends on which bundle is running; unknown names are passed
 				// through unchanged.
-				return BundleManager.gallavan ? "YOUR_LEADERBOARD_ID_A" : "YOUR_LEADERBOARD_ID_B";
+				return BundleManager.superweapon ? "YOUR_LEADERBOARD_ID_A" : "YOUR_LEADERBOARD_ID_B";
 			}
 			return leaderboard_id;
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using metaMap;
+using Engine;
 
 namespace settings {
     /// <summary>

@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using buffers;
 using UI;
 using UnityEngine;
 using utils;
 using world;
 using world.alliance;
+using Engine;
 using ObjectComponent = world.ObjectComponent;
 using Random = System.Random;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using server;
+using Engine;
 
 namespace settings
 {

@@ -3,7 +3,8 @@ using net;
 using MiniJSON;
 using UnityEngine;
 using UI;
-using title.ProgressBar;
+using Engine;
+using static title.ProgressBar;
 
 namespace utils
 {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using utils;
 
 namespace world.alliance
 {

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Time, Debug, Application, Screen, PlayerPrefs, Resources, SystemInfo.
+// Stand-in for the Unity engine: Time, Debug, Application, Screen, PlayerPrefs, Resources, SystemInfo, Caching.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -238,6 +238,15 @@ namespace UnityEngine
 		public static DeviceType deviceType
 		{
 			get { return DeviceType.Handheld; }
+		}
+	}
+
+	// The asset bundle cache: the stand-in downloads no bundles into it, so it is always empty.
+	public static class Caching
+	{
+		public static bool CleanCache()
+		{
+			return true;
 		}
 	}
 
