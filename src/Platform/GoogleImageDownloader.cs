@@ -4,6 +4,7 @@ using System.Text;
 using System.Collections;
 using System.Security.Cryptography;
 using UnityEngine;
+using Engine;
 
 namespace Platform
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using battlelogic;
 using UnityEngine;
+using Engine;
 using utils;
 
 namespace assets
@@ -110,7 +111,7 @@ namespace assets
 			}
 			else
 			{
-				T arg = (T)((object)m_assetBundles[key].Load(name));
+				T arg = (T)((object)m_assetBundles[key].Load(name, typeof(T)));
 				// A transient bundle stays cached while other queued requests still need it, so
 				// one download serves them all.
 				if (transient(key) && allRequestsComplete(key))

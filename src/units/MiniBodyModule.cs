@@ -1,7 +1,4 @@
-using config;
-using UIComponents;
 using UnityEngine;
-using units.states.commands;
 
 namespace units {
     public class MiniBodyModule : BodyModule {

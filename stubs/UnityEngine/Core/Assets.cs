@@ -3,6 +3,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Buffers.Binary;
+using System.IO;
+using System.IO.Compression;
 
 namespace UnityEngine
 {
@@ -14,10 +17,19 @@ namespace UnityEngine
 		}
 	}
 
+	public enum FilterMode
+	{
+		Point,
+		Bilinear,
+		Trilinear
+	}
+
 	public class Texture : Object
 	{
 		public virtual int width { get; set; }
 		public virtual int height { get; set; }
+		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+		public int anisoLevel { get; set; } = 1;
 	}
 
 	public class Texture2D : Texture
@@ -54,6 +66,117 @@ namespace UnityEngine
 		public void Apply()
 		{
 		}
+
+		// A PNG of the pixels (8-bit RGBA, rows top first, no filtering).
+		public byte[] EncodeToPNG()
+		{
+			byte[] raw = new byte[height * (1 + width * 4)];
+			int i = 0;
+			for (int y = height - 1; y >= 0; y--)
+			{
+				raw[i++] = 0;
+				for (int x = 0; x < width; x++)
+				{
+					Color c = m_pixels[y * width + x];
+					raw[i++] = ToByte(c.r);
+					raw[i++] = ToByte(c.g);
+					raw[i++] = ToByte(c.b);
+					raw[i++] = ToByte(c.a);
+				}
+			}
+			MemoryStream z = new MemoryStream();
+			using (ZLibStream zs = new ZLibStream(z, CompressionLevel.Fastest, true))
+			{
+				zs.Write(raw, 0, raw.Length);
+			}
+			MemoryStream png = new MemoryStream();
+			png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, 0, 8);
+			byte[] header = new byte[13];
+			BinaryPrimitives.WriteInt32BigEndian(header, width);
+			BinaryPrimitives.WriteInt32BigEndian(header.AsSpan(4), height);
+			header[8] = 8;
+			header[9] = 6;
+			WriteChunk(png, "IHDR", header);
+			WriteChunk(png, "IDAT", z.ToArray());
+			WriteChunk(png, "IEND", new byte[0]);
+			return png.ToArray();
+		}
+
+		// Takes the size of a PNG; its pixels are read when it is 8-bit RGBA without filtering (as
+		// EncodeToPNG writes it), otherwise the texture is blank. False when the data is no PNG.
+		public bool LoadImage(byte[] data)
+		{
+			if (data == null || data.Length < 33 || data[1] != 80 || data[2] != 78 || data[3] != 71)
+			{
+				return false;
+			}
+			int w = BinaryPrimitives.ReadInt32BigEndian(data.AsSpan(16));
+			int h = BinaryPrimitives.ReadInt32BigEndian(data.AsSpan(20));
+			width = w;
+			height = h;
+			m_pixels = new Color[w * h];
+			MemoryStream idat = new MemoryStream();
+			for (int p = 8; p + 8 <= data.Length;)
+			{
+				int len = BinaryPrimitives.ReadInt32BigEndian(data.AsSpan(p));
+				if (System.Text.Encoding.ASCII.GetString(data, p + 4, 4) == "IDAT")
+				{
+					idat.Write(data, p + 8, len);
+				}
+				p += 12 + len;
+			}
+			if (data[24] != 8 || data[25] != 6)
+			{
+				return true;
+			}
+			MemoryStream raw = new MemoryStream();
+			idat.Position = 0;
+			using (ZLibStream zs = new ZLibStream(idat, CompressionMode.Decompress))
+			{
+				zs.CopyTo(raw);
+			}
+			byte[] b = raw.ToArray();
+			for (int y = 0; y < h; y++)
+			{
+				int row = y * (1 + w * 4);
+				if (row + w * 4 >= b.Length || b[row] != 0)
+				{
+					break;
+				}
+				for (int x = 0; x < w; x++)
+				{
+					int o = row + 1 + x * 4;
+					m_pixels[(h - 1 - y) * w + x] = new Color(b[o] / 255f, b[o + 1] / 255f, b[o + 2] / 255f, b[o + 3] / 255f);
+				}
+			}
+			return true;
+		}
+
+		static byte ToByte(float v)
+		{
+			return (byte)Mathf.RoundToInt(Mathf.Clamp01(v) * 255f);
+		}
+
+		static void WriteChunk(Stream s, string type, byte[] body)
+		{
+			byte[] head = new byte[8];
+			BinaryPrimitives.WriteInt32BigEndian(head, body.Length);
+			System.Text.Encoding.ASCII.GetBytes(type, 0, 4, head, 4);
+			s.Write(head, 0, 8);
+			s.Write(body, 0, body.Length);
+			uint crc = 0xFFFFFFFFu;
+			for (int i = 4; i < 8 + body.Length; i++)
+			{
+				crc ^= i < 8 ? head[i] : body[i - 8];
+				for (int k = 0; k < 8; k++)
+				{
+					crc = (crc & 1) != 0 ? 0xEDB88320u ^ (crc >> 1) : crc >> 1;
+				}
+			}
+			byte[] tail = new byte[4];
+			BinaryPrimitives.WriteUInt32BigEndian(tail, crc ^ 0xFFFFFFFFu);
+			s.Write(tail, 0, 4);
+		}
 	}
 
 	public class Material : Object
@@ -62,15 +185,25 @@ namespace UnityEngine
 
 		public Shader shader;
 
+		public Color color = Color.white;
+		public int renderQueue;
+
 		public Material(Material source)
 		{
 			shader = source.shader;
+			color = source.color;
+			renderQueue = source.renderQueue;
 			m_properties = new Dictionary<string, object>(source.m_properties);
 		}
 
 		public Material(Shader shader)
 		{
 			this.shader = shader;
+		}
+
+		// For blank placeholders (Resources, asset bundles).
+		Material()
+		{
 		}
 
 		public void SetFloat(string propertyName, float value)
@@ -90,12 +223,112 @@ namespace UnityEngine
 		}
 	}
 
+	public enum MeshTopology
+	{
+		Triangles,
+		Quads,
+		Lines,
+		LineStrip,
+		Points
+	}
+
 	public class Mesh : Object
 	{
+		public Vector3[] vertices = new Vector3[0];
+		public Vector2[] uv = new Vector2[0];
+		public Vector2[] uv1 = new Vector2[0];
+		public Color[] colors = new Color[0];
+		int[] m_indices = new int[0];
+		MeshTopology m_topology;
+
+		public void Clear()
+		{
+			vertices = new Vector3[0];
+			uv = new Vector2[0];
+			uv1 = new Vector2[0];
+			colors = new Color[0];
+			m_indices = new int[0];
+		}
+
+		public void MarkDynamic()
+		{
+		}
+
+		// The stand-in keeps one submesh.
+		public void SetIndices(int[] indices, MeshTopology topology, int submesh)
+		{
+			m_indices = (int[])indices.Clone();
+			m_topology = topology;
+		}
+
+		public void SetTriangles(int[] triangles, int submesh)
+		{
+			SetIndices(triangles, MeshTopology.Triangles, submesh);
+		}
+
+		public int[] GetIndices(int submesh)
+		{
+			return (int[])m_indices.Clone();
+		}
+
+		public int[] triangles
+		{
+			get { return m_topology == MeshTopology.Triangles ? GetIndices(0) : new int[0]; }
+		}
+
+		// Nothing is uploaded; the data stays readable either way.
+		public void UploadMeshData(bool markNoLogerReadable)
+		{
+		}
 	}
 
 	public class AudioClip : Object
 	{
+	}
+
+	// A downloaded asset bundle. The bundles are not in the repository: each is a blank placeholder that
+	// holds every name asked of it, as a blank object of the type asked (a prefab object when none is given).
+	public class AssetBundle : Object
+	{
+		readonly Dictionary<string, Object> m_objects = new Dictionary<string, Object>();
+		bool m_unloaded;
+
+		public bool Contains(string name)
+		{
+			return !m_unloaded;
+		}
+
+		public Object Load(string name)
+		{
+			return Load(name, typeof(Object));
+		}
+
+		public Object Load(string name, Type type)
+		{
+			if (m_unloaded)
+			{
+				return null;
+			}
+			string key = type.FullName + ":" + name;
+			Object asset;
+			if (!m_objects.TryGetValue(key, out asset))
+			{
+				asset = Resources.Placeholder(name, type);
+				if (asset != null)
+				{
+					asset.name = System.IO.Path.GetFileName(name);
+				}
+				m_objects[key] = asset;
+			}
+			return asset;
+		}
+
+		// The objects already loaded stay alive either way; the bundle answers nothing afterwards.
+		public void Unload(bool unloadAllLoadedObjects)
+		{
+			m_objects.Clear();
+			m_unloaded = true;
+		}
 	}
 
 	public class Renderer : Component

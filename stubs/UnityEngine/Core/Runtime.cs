@@ -388,6 +388,12 @@ namespace UnityEngine
 					return null;
 				}
 			}
+			return Placeholder(path, type);
+		}
+
+		// A blank placeholder of the type asked for: a prefab object when no narrower type is given.
+		internal static Object Placeholder(string path, Type type)
+		{
 			if (type == typeof(Object) || type == typeof(GameObject))
 			{
 				GameObject prefab = new GameObject(Path.GetFileName(path), true);

@@ -167,6 +167,12 @@ namespace UnityEngine
 			get { return new Texture2D(2, 2); }
 		}
 
+		// The downloaded bytes as a bundle: a blank placeholder (see AssetBundle).
+		public AssetBundle assetBundle
+		{
+			get { return m_done && m_error == null ? new AssetBundle { name = m_url } : null; }
+		}
+
 		public void Dispose()
 		{
 		}

@@ -1,0 +1,9 @@
+namespace daltezo.chat
+{
+	/// <summary>
+	/// A chat room that the room delegates report on.
+	/// </summary>
+	public class ChatRoom
+	{
+	}
+}

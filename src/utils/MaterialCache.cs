@@ -1,0 +1,37 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace utils
+{
+	/// <summary>
+	/// Shared materials by URL, loaded through ResourceLoader on first use.
+	/// </summary>
+	public class MaterialCache
+	{
+		private static Dictionary<string, Material> m_materials = new Dictionary<string, Material>();
+
+		/// <summary>
+		/// A material from a bundle that has not arrived yet is null on this call and cached when it does.
+		/// </summary>
+		public static Material getMaterial(string url)
+		{
+			Material material;
+			if (!m_materials.TryGetValue(url, out material))
+			{
+				ResourceLoader.Load<Material>(url, materialLoaded, url);
+				m_materials.TryGetValue(url, out material);
+			}
+			return material;
+		}
+
+		private static void materialLoaded(Material material, object userData)
+		{
+			if (material == null)
+			{
+				Engine.Logger.Crash("Material " + userData + " not found");
+				return;
+			}
+			m_materials[(string)userData] = material;
+		}
+	}
+}
