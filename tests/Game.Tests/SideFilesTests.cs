@@ -1,0 +1,150 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using daltezo.chat;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class TutorialStepTests : EngineTest
+	{
+		[Fact]
+		public void CombatStepsFinishOnTheirOwnEventAfterInitOnly()
+		{
+			combat.CombatDispatcher.instance = new combat.CombatDispatcher();
+			tutorial.Action start = new tutorial.WaitForCombatStart(new Dictionary<string, object>());
+			tutorial.Action end = new tutorial.WaitForCombatEnd(new Dictionary<string, object>());
+			start.init();
+			end.init();
+			Assert.False(start.update(0.1f));
+
+			combat.CombatDispatcher.instance.OnCombatStart();
+			Assert.True(start.update(0.1f));
+			Assert.False(end.update(0.1f));
+
+			combat.CombatDispatcher.instance.OnCombatComplete();
+			Assert.True(end.update(0.1f));
+
+			start.deinit();
+			end.deinit();
+			Assert.Null(combat.CombatDispatcher.instance.OnCombatStart);
+			Assert.Null(combat.CombatDispatcher.instance.OnCombatComplete);
+		}
+
+		[Fact]
+		public void WaitFinishesOnceItsSecondsHaveElapsed()
+		{
+			tutorial.Action wait = new tutorial.Wait(new Dictionary<string, object> { { "Seconds", 0.5 } });
+			wait.init();
+			Assert.False(wait.update(0.3f));
+			Assert.True(wait.update(0.3f));
+		}
+	}
+
+	public class ChatBlockListTests : EngineTest
+	{
+		static BuddyEntry Buddy(string jid, bool blocked)
+		{
+			BuddyEntry buddy = new BuddyEntry { Jid = jid, Name = jid };
+			if (blocked)
+			{
+				buddy.Groups.Add("blocked");
+			}
+			return buddy;
+		}
+
+		[Fact]
+		public void BlocksAreLiftedOneDayAfterTheyWereFirstSeen()
+		{
+			ChatController.Instance = new ChatController();
+			long now = utils.TimeUtils.getServerTime();
+			PlayerPrefs.SetString("blockedbuddies", "[{\"jid\":\"old\",\"ts\":" + (now - 86401) + "},{\"jid\":\"stale\",\"ts\":" + now + "}]");
+			BuddyList roster = ChatController.Instance.GetBuddyManager().GetBuddyList();
+			roster.UpdateBuddies(new List<BuddyEntry> { Buddy("old", true), Buddy("new", true), Buddy("stale", false) });
+
+			ChatSystem.BlockedBuddiesManager manager = new ChatSystem.BlockedBuddiesManager();
+			manager.CheckBlockedBuddies();
+
+			// Blocked over a day ago: unmuted and forgotten. Blocked now: stamped and kept. Unblocked
+			// elsewhere: its entry is dropped.
+			Dictionary<string, BuddyEntry> byJid = new Dictionary<string, BuddyEntry>();
+			foreach (BuddyEntry buddy in roster)
+			{
+				byJid[buddy.Jid] = buddy;
+			}
+			Assert.False(byJid["old"].Blocked);
+			Assert.True(byJid["new"].Blocked);
+			ChatSystem.BlockedBuddiesManager reloaded = new ChatSystem.BlockedBuddiesManager();
+			Assert.False(reloaded.HasEntry("old"));
+			Assert.True(reloaded.HasEntry("new"));
+			Assert.False(reloaded.HasEntry("stale"));
+		}
+	}
+
+	public class AssetBundleTests : EngineTest
+	{
+		[Fact]
+		public void BundleObjectsArriveAfterOneDownloadAndTransientBundlesAreFetchedAgain()
+		{
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+			probe.Stop();
+			List<string> requests = new List<string>();
+			HttpListener listener = new HttpListener();
+			listener.Prefixes.Add(url);
+			listener.Start();
+			Task.Run(() =>
+			{
+				while (listener.IsListening)
+				{
+					try
+					{
+						HttpListenerContext context = listener.GetContext();
+						lock (requests)
+						{
+							requests.Add(context.Request.Url.AbsolutePath);
+						}
+						context.Response.OutputStream.Write(new byte[] { 1, 2, 3 }, 0, 3);
+						context.Response.Close();
+					}
+					catch (Exception)
+					{
+						return;
+					}
+				}
+			});
+			string previousMap = Environment.GetEnvironmentVariable("GAME_URL_MAP");
+			Environment.SetEnvironmentVariable("GAME_URL_MAP", "https://assets-cdn.example/=" + url);
+			try
+			{
+				utils.ConfigManager.Assets = new Dictionary<string, object> { { "fx", 3 }, { "ftue", 7 } };
+				List<UnityEngine.Object> loaded = new List<UnityEngine.Object>();
+				ResourceLoader.OnAssetLoaded<Material> onMaterial = (asset, userData) => loaded.Add(asset);
+				ResourceLoader.OnAssetLoaded<GameObject> onPrefab = (asset, userData) => loaded.Add(asset);
+
+				ResourceLoader.Load<Material>("fx:materials/DashLineFX", onMaterial, null);
+				ResourceLoader.Load<GameObject>("fx:prefabs/Blink", onPrefab, null);
+				Assert.True(RunUntil(() => loaded.Count == 2, 400));
+				Assert.Equal("DashLineFX", loaded[0].name);
+				Assert.IsType<GameObject>(loaded[1]);
+				Assert.Equal(new[] { "/macro/assets/android/fx.3.unity3d" }, requests);
+
+				ResourceLoader.Load<GameObject>("ftue:Hologram", onPrefab, null);
+				Assert.True(RunUntil(() => loaded.Count == 3, 400));
+				ResourceLoader.Load<GameObject>("ftue:Hologram", onPrefab, null);
+				Assert.True(RunUntil(() => loaded.Count == 4, 400));
+				Assert.Equal(3, requests.Count);
+				Assert.Equal("/macro/assets/android/ftue.7.unity3d", requests[2]);
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("GAME_URL_MAP", previousMap);
+				listener.Close();
+			}
+		}
+	}
+}
