@@ -84,16 +84,15 @@ namespace Game.Tests
 		}
 	}
 
-	public class AssetBundleTests : EngineTest
+	public class DownloadTests : EngineTest
 	{
-		[Fact]
-		public void BundleObjectsArriveAfterOneDownloadAndTransientBundlesAreFetchedAgain()
+		// A server on 127.0.0.1 that answers every GET with the body and records the paths asked for.
+		static HttpListener Serve(List<string> requests, byte[] body, out string url)
 		{
 			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
-			string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+			url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
 			probe.Stop();
-			List<string> requests = new List<string>();
 			HttpListener listener = new HttpListener();
 			listener.Prefixes.Add(url);
 			listener.Start();
@@ -108,7 +107,7 @@ namespace Game.Tests
 						{
 							requests.Add(context.Request.Url.AbsolutePath);
 						}
-						context.Response.OutputStream.Write(new byte[] { 1, 2, 3 }, 0, 3);
+						context.Response.OutputStream.Write(body, 0, body.Length);
 						context.Response.Close();
 					}
 					catch (Exception)
@@ -117,6 +116,37 @@ namespace Game.Tests
 					}
 				}
 			});
+			return listener;
+		}
+
+		[Fact]
+		public void ProfileImagesAreDownloadedOnceThenReadFromTheCache()
+		{
+			List<string> requests = new List<string>();
+			HttpListener listener = Serve(requests, new Texture2D(3, 2).EncodeToPNG(), out string url);
+			try
+			{
+				string imageUrl = url + "avatar/" + Guid.NewGuid().ToString("N");
+				List<Texture2D> images = new List<Texture2D>();
+				Platform.GoogleImageDownloader.Load("uid", imageUrl, (uid, image) => images.Add(image));
+				Assert.True(RunUntil(() => images.Count == 1, 400));
+				Platform.GoogleImageDownloader.Load("uid", imageUrl, (uid, image) => images.Add(image));
+				Assert.True(RunUntil(() => images.Count == 2, 10));
+				Assert.Single(requests);
+				Assert.Equal(3, images[1].width);
+				Assert.Equal(2, images[1].height);
+			}
+			finally
+			{
+				listener.Close();
+			}
+		}
+
+		[Fact]
+		public void BundleObjectsArriveAfterOneDownloadAndTransientBundlesAreFetchedAgain()
+		{
+			List<string> requests = new List<string>();
+			HttpListener listener = Serve(requests, new byte[] { 1, 2, 3 }, out string url);
 			string previousMap = Environment.GetEnvironmentVariable("GAME_URL_MAP");
 			Environment.SetEnvironmentVariable("GAME_URL_MAP", "https://assets-cdn.example/=" + url);
 			try

@@ -161,10 +161,15 @@ namespace UnityEngine
 			get { return m_headers; }
 		}
 
-		// An image the stand-in does not decode: a blank texture.
+		// The downloaded image (see Texture2D.LoadImage); data that is no image gives a blank texture.
 		public Texture2D texture
 		{
-			get { return new Texture2D(2, 2); }
+			get
+			{
+				Texture2D image = new Texture2D(2, 2);
+				image.LoadImage(m_bytes);
+				return image;
+			}
 		}
 
 		// The downloaded bytes as a bundle: a blank placeholder (see AssetBundle).
