@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.IO.Compression;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using settings;
 using utils;
@@ -47,56 +45,28 @@ namespace Game.Tests
 		// given body gzipped (Resources/Configuration/config.json by default).
 		protected sealed class ConfigServer : IDisposable
 		{
-			readonly HttpListener m_listener = new HttpListener();
-			public readonly string Url;
-			public int Requests;
+			readonly LocalServer m_server;
 
 			public ConfigServer(string body = null)
 			{
-				byte[] text = Encoding.UTF8.GetBytes(body ?? File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Configuration", "config.json")));
-				MemoryStream zipped = new MemoryStream();
-				using (GZipStream gz = new GZipStream(zipped, CompressionMode.Compress, true))
+				byte[] zipped = LocalServer.Gzip(Encoding.UTF8.GetBytes(body ?? File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Configuration", "config.json"))));
+				m_server = new LocalServer(c =>
 				{
-					gz.Write(text, 0, text.Length);
-				}
-				TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-				probe.Start();
-				int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-				probe.Stop();
-				Url = "http://127.0.0.1:" + port + "/";
-				m_listener.Prefixes.Add(Url);
-				m_listener.Start();
-				System.Threading.Tasks.Task.Run(() =>
-				{
-					while (m_listener.IsListening)
-					{
-						HttpListenerContext context;
-						try
-						{
-							context = m_listener.GetContext();
-						}
-						catch (Exception)
-						{
-							return;
-						}
-						string path = context.Request.Url.AbsolutePath;
-						bool config = path.StartsWith("/macro/config.") && path.EndsWith(".json.gz");
-						if (config)
-						{
-							System.Threading.Interlocked.Increment(ref Requests);
-						}
-						context.Response.StatusCode = config ? 200 : 404;
-						byte[] reply = config ? zipped.ToArray() : new byte[0];
-						context.Response.OutputStream.Write(reply, 0, reply.Length);
-						context.Response.Close();
-					}
+					string path = c.Request.Url.AbsolutePath;
+					bool config = path.StartsWith("/macro/config.") && path.EndsWith(".json.gz");
+					LocalServer.Reply(c, config ? zipped : new byte[0], config ? 200 : 404);
 				});
-				Environment.SetEnvironmentVariable("GAME_URL_MAP", "https://config.example/=" + Url);
+				Environment.SetEnvironmentVariable("GAME_URL_MAP", "https://config.example/=" + m_server.Url);
+			}
+
+			public int Requests
+			{
+				get { return m_server.Paths.FindAll(p => p.StartsWith("/macro/config.")).Count; }
 			}
 
 			public void Dispose()
 			{
-				m_listener.Close();
+				m_server.Dispose();
 			}
 		}
 

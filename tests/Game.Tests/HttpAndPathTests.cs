@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.IO.Compression;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using UnityEngine;
 using Xunit;
@@ -12,61 +9,14 @@ namespace Game.Tests
 {
 	public class HttpClientTests : EngineTest
 	{
-		// A server on 127.0.0.1 that answers each request with the handler's reply.
-		sealed class LocalServer : IDisposable
-		{
-			readonly HttpListener m_listener = new HttpListener();
-			public readonly string Url;
-			public readonly List<string> Requests = new List<string>();
-
-			public LocalServer(Action<HttpListenerContext> handler)
-			{
-				TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-				probe.Start();
-				int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-				probe.Stop();
-				Url = "http://127.0.0.1:" + port + "/";
-				m_listener.Prefixes.Add(Url);
-				m_listener.Start();
-				System.Threading.Tasks.Task.Run(() =>
-				{
-					while (m_listener.IsListening)
-					{
-						HttpListenerContext context;
-						try
-						{
-							context = m_listener.GetContext();
-						}
-						catch (Exception)
-						{
-							return;
-						}
-						string body = new StreamReader(context.Request.InputStream).ReadToEnd();
-						lock (Requests)
-						{
-							Requests.Add(context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath + " " + context.Request.Headers["Accept-Encoding"] + " " + context.Request.Headers["X-Test"] + " " + body);
-						}
-						handler(context);
-					}
-				});
-			}
-
-			public void Dispose()
-			{
-				m_listener.Close();
-			}
-		}
-
 		static void Reply(HttpListenerContext context, byte[] body, int status = 200, string encoding = null)
 		{
-			context.Response.StatusCode = status;
 			context.Response.AddHeader("X-Reply", "yes");
 			if (encoding != null)
 			{
 				context.Response.AddHeader("Content-Encoding", encoding);
 			}
-			context.Response.OutputStream.Write(body, 0, body.Length);
-			context.Response.Close();
+			LocalServer.Reply(context, body, status);
 		}
 
 		string m_data;
@@ -98,7 +48,8 @@ namespace Game.Tests
 				Assert.True(Answered());
 				Assert.Equal("{\"r\":1}", m_data);
 				Assert.Equal("yes", m_headers["X-REPLY"]);
-				Assert.Equal("POST /rpc gzip signed hello", server.Requests[0]);
+				LocalServer.Request request = server.Requests[0];
+				Assert.Equal("POST /rpc gzip signed hello", request.Method + " " + request.Path + " " + request.Headers["Accept-Encoding"] + " " + request.Headers["X-Test"] + " " + request.Body);
 				Assert.True(client == null);
 			}
 		}
@@ -106,18 +57,13 @@ namespace Game.Tests
 		[Fact]
 		public void UnzipsAGzippedReply()
 		{
-			MemoryStream zipped = new MemoryStream();
-			using (GZipStream gz = new GZipStream(zipped, CompressionMode.Compress, true))
-			{
-				byte[] text = Encoding.UTF8.GetBytes("unzipped text");
-				gz.Write(text, 0, text.Length);
-			}
-			using (LocalServer server = new LocalServer(c => Reply(c, zipped.ToArray(), 200, "gzip")))
+			byte[] zipped = LocalServer.Gzip(Encoding.UTF8.GetBytes("unzipped text"));
+			using (LocalServer server = new LocalServer(c => Reply(c, zipped, 200, "gzip")))
 			{
 				Create(server.Url + "config");
 				Assert.True(Answered());
 				Assert.Equal("unzipped text", m_data);
-				Assert.StartsWith("GET /config", server.Requests[0]);
+				Assert.Equal(new[] { "/config" }, server.Paths);
 			}
 		}
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using System.Net.Sockets;
-using System.Threading.Tasks;
 using daltezo.chat;
 using UnityEngine;
 using Xunit;
@@ -86,69 +84,30 @@ namespace Game.Tests
 
 	public class DownloadTests : EngineTest
 	{
-		// A server on 127.0.0.1 that answers every GET with the body and records the paths asked for.
-		static HttpListener Serve(List<string> requests, byte[] body, out string url)
-		{
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-			probe.Stop();
-			HttpListener listener = new HttpListener();
-			listener.Prefixes.Add(url);
-			listener.Start();
-			Task.Run(() =>
-			{
-				while (listener.IsListening)
-				{
-					try
-					{
-						HttpListenerContext context = listener.GetContext();
-						lock (requests)
-						{
-							requests.Add(context.Request.Url.AbsolutePath);
-						}
-						context.Response.OutputStream.Write(body, 0, body.Length);
-						context.Response.Close();
-					}
-					catch (Exception)
-					{
-						return;
-					}
-				}
-			});
-			return listener;
-		}
-
 		[Fact]
 		public void ProfileImagesAreDownloadedOnceThenReadFromTheCache()
 		{
-			List<string> requests = new List<string>();
-			HttpListener listener = Serve(requests, new Texture2D(3, 2).EncodeToPNG(), out string url);
-			try
+			byte[] png = new Texture2D(3, 2).EncodeToPNG();
+			using (LocalServer server = new LocalServer(c => LocalServer.Reply(c, png)))
 			{
-				string imageUrl = url + "avatar/" + Guid.NewGuid().ToString("N");
+				string imageUrl = server.Url + "avatar/" + Guid.NewGuid().ToString("N");
 				List<Texture2D> images = new List<Texture2D>();
 				Platform.GoogleImageDownloader.Load("uid", imageUrl, (uid, image) => images.Add(image));
 				Assert.True(RunUntil(() => images.Count == 1, 400));
 				Platform.GoogleImageDownloader.Load("uid", imageUrl, (uid, image) => images.Add(image));
 				Assert.True(RunUntil(() => images.Count == 2, 10));
-				Assert.Single(requests);
+				Assert.Single(server.Requests);
 				Assert.Equal(3, images[1].width);
 				Assert.Equal(2, images[1].height);
-			}
-			finally
-			{
-				listener.Close();
 			}
 		}
 
 		[Fact]
 		public void BundleObjectsArriveAfterOneDownloadAndTransientBundlesAreFetchedAgain()
 		{
-			List<string> requests = new List<string>();
-			HttpListener listener = Serve(requests, new byte[] { 1, 2, 3 }, out string url);
+			LocalServer server = new LocalServer(c => LocalServer.Reply(c, new byte[] { 1, 2, 3 }));
 			string previousMap = Environment.GetEnvironmentVariable("GAME_URL_MAP");
-			Environment.SetEnvironmentVariable("GAME_URL_MAP", "https://assets-cdn.example/=" + url);
+			Environment.SetEnvironmentVariable("GAME_URL_MAP", "https://assets-cdn.example/=" + server.Url);
 			try
 			{
 				utils.ConfigManager.Assets = new Dictionary<string, object> { { "fx", 3 }, { "ftue", 7 } };
@@ -161,19 +120,19 @@ namespace Game.Tests
 				Assert.True(RunUntil(() => loaded.Count == 2, 400));
 				Assert.Equal("DashLineFX", loaded[0].name);
 				Assert.IsType<GameObject>(loaded[1]);
-				Assert.Equal(new[] { "/macro/assets/android/fx.3.unity3d" }, requests);
+				Assert.Equal(new[] { "/macro/assets/android/fx.3.unity3d" }, server.Paths);
 
 				ResourceLoader.Load<GameObject>("ftue:Hologram", onPrefab, null);
 				Assert.True(RunUntil(() => loaded.Count == 3, 400));
 				ResourceLoader.Load<GameObject>("ftue:Hologram", onPrefab, null);
 				Assert.True(RunUntil(() => loaded.Count == 4, 400));
-				Assert.Equal(3, requests.Count);
-				Assert.Equal("/macro/assets/android/ftue.7.unity3d", requests[2]);
+				Assert.Equal(3, server.Paths.Count);
+				Assert.Equal("/macro/assets/android/ftue.7.unity3d", server.Paths[2]);
 			}
 			finally
 			{
 				Environment.SetEnvironmentVariable("GAME_URL_MAP", previousMap);
-				listener.Close();
+				server.Dispose();
 			}
 		}
 	}
