@@ -29,4 +29,52 @@ public static class NGUITools
 	{
 		return trans != null ? trans.GetComponentInParent<T>() : null;
 	}
+
+	public static T AddMissingComponent<T>(GameObject go) where T : Component
+	{
+		T comp = go.GetComponent<T>();
+		return comp != null ? comp : go.AddComponent<T>();
+	}
+
+	// The object of the UIRoot above, or the top of the hierarchy when there is none.
+	public static GameObject GetRoot(GameObject go)
+	{
+		UIRoot root = FindInParents<UIRoot>(go.transform);
+		return root != null ? root.gameObject : go.transform.root.gameObject;
+	}
+
+	// A box collider around the object's widgets, so that it takes clicks.
+	public static BoxCollider AddWidgetCollider(GameObject go)
+	{
+		BoxCollider box = AddMissingComponent<BoxCollider>(go);
+		UpdateWidgetCollider(go);
+		return box;
+	}
+
+	// Fits the object's box collider to the box around its widgets.
+	public static void UpdateWidgetCollider(GameObject go)
+	{
+		BoxCollider box = go.GetComponent<BoxCollider>();
+		if (box != null)
+		{
+			Bounds b = NGUIMath.CalculateRelativeWidgetBounds(go.transform, go.transform);
+			box.center = b.center;
+			box.size = new Vector3(b.size.x, b.size.y, 0f);
+		}
+	}
+
+	// Plays the clip on a source on the main camera (nothing is heard).
+	public static AudioSource PlaySound(AudioClip clip, float volume)
+	{
+		Camera cam = Camera.main;
+		if (clip == null || cam == null)
+		{
+			return null;
+		}
+		AudioSource source = AddMissingComponent<AudioSource>(cam.gameObject);
+		source.clip = clip;
+		source.volume = volume;
+		source.Play();
+		return source;
+	}
 }

@@ -21,6 +21,11 @@ public class UIDrawCall
 		mDynamicMat.name = "[NGUI] " + (baseMaterial != null ? baseMaterial.name : "Unlit/Transparent Colored");
 	}
 
+	// Frees the draw calls no panel uses; the stand-in keeps none.
+	public static void ReleaseInactive()
+	{
+	}
+
 	public Material dynamicMaterial
 	{
 		get { return mDynamicMat; }

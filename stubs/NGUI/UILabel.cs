@@ -7,6 +7,7 @@ public class UILabel : UIWidget
 	[SerializeField] int mFontSize = 16;
 
 	public bool applyGradient;
+	public NGUIText.Alignment alignment = NGUIText.Alignment.Automatic;
 
 	// As in NGUI, null text is kept as an empty string.
 	public string text

@@ -1,8 +1,18 @@
 // Stand-in for the NGUI UI library: UIPanel, which holds widgets and may clip them to a rectangle.
 using UnityEngine;
 
-public class UIPanel : MonoBehaviour
+public class UIPanel : UIRect
 {
+	public enum RenderQueue
+	{
+		Automatic,
+		StartAt,
+		Explicit
+	}
+
+	public RenderQueue renderQueue = RenderQueue.Automatic;
+	public int startingRenderQueue = 3000;
+
 	[SerializeField] int mDepth;
 	[SerializeField] float mAlpha = 1f;
 	[SerializeField] UIDrawCall.Clipping mClipping = UIDrawCall.Clipping.None;
@@ -74,5 +84,10 @@ public class UIPanel : MonoBehaviour
 		Vector2 minArea = new Vector2(cr.x - offsetX, cr.y - offsetY);
 		Vector2 maxArea = new Vector2(cr.x + offsetX, cr.y + offsetY);
 		return NGUIMath.ConstrainRect(min, max, minArea, maxArea);
+	}
+
+	// Rebuilds the panel's draw calls; the stand-in draws nothing, so there is nothing to rebuild.
+	public void Update()
+	{
 	}
 }

@@ -12,13 +12,63 @@ public class UIScrollView : MonoBehaviour
 
 	public Movement movement = Movement.Horizontal;
 
+	public Vector3 currentMomentum = Vector3.zero;
+
 	protected UIPanel mPanel;
+	Vector3 mStartPosition;
 
 	// As in NGUI, a scroll view needs a panel on its object: one is added when there is none.
 	void Awake()
 	{
 		UIPanel[] panels = GetComponents<UIPanel>();
 		mPanel = panels.Length > 0 ? panels[0] : gameObject.AddComponent<UIPanel>();
+		mStartPosition = transform.localPosition;
+	}
+
+	// Stops a spring that is moving the panel.
+	public void DisableSpring()
+	{
+		SpringPanel sp = GetComponent<SpringPanel>();
+		if (sp != null)
+		{
+			sp.enabled = false;
+		}
+	}
+
+	// Back to the start of the content: the panel where it was first, its clip area unscrolled.
+	public void ResetPosition()
+	{
+		DisableSpring();
+		currentMomentum = Vector3.zero;
+		MoveRelative(mStartPosition - transform.localPosition);
+	}
+
+	// Moves the content back within the visible area when it has been dragged past it; true if it moved.
+	public bool RestrictWithinBounds(bool instant)
+	{
+		Bounds b = bounds;
+		Vector3 constraint = mPanel.CalculateConstrainOffset(b.min, b.max);
+		if (!canMoveHorizontally)
+		{
+			constraint.x = 0f;
+		}
+		if (!canMoveVertically)
+		{
+			constraint.y = 0f;
+		}
+		if (constraint.sqrMagnitude <= 0.1f)
+		{
+			return false;
+		}
+		if (instant)
+		{
+			MoveRelative(constraint);
+		}
+		else
+		{
+			SpringPanel.Begin(gameObject, transform.localPosition + constraint, 13f);
+		}
+		return true;
 	}
 
 	public UIPanel panel

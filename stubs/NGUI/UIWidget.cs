@@ -1,13 +1,53 @@
 // Stand-in for the NGUI UI library: the base of the widgets (size, depth, colour).
 using UnityEngine;
 
-public class UIWidget : MonoBehaviour
+public class UIWidget : UIRect
 {
+	public enum Pivot
+	{
+		TopLeft,
+		Top,
+		TopRight,
+		Left,
+		Center,
+		Right,
+		BottomLeft,
+		Bottom,
+		BottomRight
+	}
+
 	// NGUI's defaults for a new widget: 100 x 100, white, depth 0.
 	[SerializeField] protected int mWidth = 100;
 	[SerializeField] protected int mHeight = 100;
 	[SerializeField] protected int mDepth;
 	[SerializeField] protected Color mColor = Color.white;
+	[SerializeField] protected Pivot mPivot = Pivot.Center;
+
+	public Pivot pivot
+	{
+		get { return mPivot; }
+		set { mPivot = value; }
+	}
+
+	// Where the transform sits in the rectangle: (0, 0) bottom-left to (1, 1) top-right.
+	public Vector2 pivotOffset
+	{
+		get
+		{
+			int i = (int)mPivot;
+			return new Vector2((i % 3) * 0.5f, 1f - (i / 3) * 0.5f);
+		}
+	}
+
+	// The rectangle's centre in the widget's own space.
+	public Vector3 localCenter
+	{
+		get
+		{
+			Vector3[] c = localCorners;
+			return Vector3.Lerp(c[0], c[2], 0.5f);
+		}
+	}
 
 	// As in NGUI, a widget is at least 2 pixels wide and high.
 	public int width
@@ -46,14 +86,14 @@ public class UIWidget : MonoBehaviour
 	}
 
 	// The four corners in the widget's own space (bottom-left, top-left, top-right, bottom-right), the
-	// rectangle centred on the transform.
+	// rectangle placed on the transform by the pivot.
 	internal Vector3[] localCorners
 	{
 		get
 		{
-			float x = mWidth * 0.5f;
-			float y = mHeight * 0.5f;
-			return new Vector3[] { new Vector3(-x, -y, 0f), new Vector3(-x, y, 0f), new Vector3(x, y, 0f), new Vector3(x, -y, 0f) };
+			Vector2 po = pivotOffset;
+			float x0 = -po.x * mWidth, y0 = -po.y * mHeight, x1 = x0 + mWidth, y1 = y0 + mHeight;
+			return new Vector3[] { new Vector3(x0, y0, 0f), new Vector3(x0, y1, 0f), new Vector3(x1, y1, 0f), new Vector3(x1, y0, 0f) };
 		}
 	}
 

@@ -6,6 +6,12 @@ public class UIWrapContent : MonoBehaviour
 	// The distance between two items.
 	public int itemSize = 100;
 
+	// Whether items outside the panel are hidden, and the range of item indices (both 0: no limit);
+	// kept for the code that sets them.
+	public bool cullContent = true;
+	public int minIndex;
+	public int maxIndex;
+
 	// Whether the items run along x (the scroll view above moves horizontally) or down y.
 	protected bool mHorizontal;
 

@@ -30,6 +30,7 @@ namespace UnityEngine
 		public virtual int height { get; set; }
 		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
 		public int anisoLevel { get; set; } = 1;
+		public TextureWrapMode wrapMode { get; set; }
 	}
 
 	public class Texture2D : Texture
@@ -41,6 +42,15 @@ namespace UnityEngine
 			this.width = width;
 			this.height = height;
 			m_pixels = new Color[width * height];
+		}
+
+		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height)
+		{
+		}
+
+		// Copies from RenderTexture.active, into which the stand-in draws nothing: the pixels stay.
+		public void ReadPixels(Rect source, int destX, int destY)
+		{
 		}
 
 		public Color[] GetPixels()
@@ -217,6 +227,45 @@ namespace UnityEngine
 			return m_properties.TryGetValue(propertyName, out v) && v is float f ? f : 0f;
 		}
 
+		// The stand-in has no shaders: a material has the properties that were set on it.
+		public bool HasProperty(string propertyName)
+		{
+			return m_properties.ContainsKey(propertyName);
+		}
+
+		public void SetColor(string propertyName, Color value)
+		{
+			m_properties[propertyName] = value;
+		}
+
+		public Color GetColor(string propertyName)
+		{
+			object v;
+			return m_properties.TryGetValue(propertyName, out v) && v is Color c ? c : default(Color);
+		}
+
+		public void SetTexture(string propertyName, Texture value)
+		{
+			m_properties[propertyName] = value;
+		}
+
+		public Texture GetTexture(string propertyName)
+		{
+			object v;
+			return m_properties.TryGetValue(propertyName, out v) ? v as Texture : null;
+		}
+
+		public void SetVector(string propertyName, Vector4 value)
+		{
+			m_properties[propertyName] = value;
+		}
+
+		// Nothing is drawn: the pass is always there to set.
+		public bool SetPass(int pass)
+		{
+			return true;
+		}
+
 		internal override Object CloneAsset()
 		{
 			return new Material(this) { name = name };
@@ -237,6 +286,8 @@ namespace UnityEngine
 		public Vector3[] vertices = new Vector3[0];
 		public Vector2[] uv = new Vector2[0];
 		public Vector2[] uv1 = new Vector2[0];
+		public Vector2[] uv2 = new Vector2[0];
+		public Vector3[] normals = new Vector3[0];
 		public Color[] colors = new Color[0];
 		int[] m_indices = new int[0];
 		MeshTopology m_topology;
@@ -276,6 +327,41 @@ namespace UnityEngine
 			get { return m_topology == MeshTopology.Triangles ? GetIndices(0) : new int[0]; }
 		}
 
+		// Appends each instance's mesh, moved by its matrix, into this one (one submesh).
+		public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes)
+		{
+			List<Vector3> verts = new List<Vector3>();
+			List<Vector3> norms = new List<Vector3>();
+			List<Vector2> uvs = new List<Vector2>();
+			List<int> indices = new List<int>();
+			foreach (CombineInstance ci in combine)
+			{
+				if (ci.mesh == null)
+				{
+					continue;
+				}
+				int offset = verts.Count;
+				foreach (Vector3 v in ci.mesh.vertices)
+				{
+					verts.Add(ci.transform.MultiplyPoint3x4(v));
+				}
+				foreach (Vector3 n in ci.mesh.normals)
+				{
+					norms.Add(ci.transform.MultiplyVector(n).normalized);
+				}
+				uvs.AddRange(ci.mesh.uv);
+				foreach (int i in ci.mesh.GetIndices(ci.subMeshIndex))
+				{
+					indices.Add(i + offset);
+				}
+			}
+			Clear();
+			vertices = verts.ToArray();
+			normals = norms.ToArray();
+			uv = uvs.ToArray();
+			SetTriangles(indices.ToArray(), 0);
+		}
+
 		// Nothing is uploaded; the data stays readable either way.
 		public void UploadMeshData(bool markNoLogerReadable)
 		{
@@ -284,6 +370,7 @@ namespace UnityEngine
 
 	public class AudioClip : Object
 	{
+		public float length { get; set; }
 	}
 
 	// A downloaded asset bundle. The bundles are not in the repository: each is a blank placeholder that
@@ -356,6 +443,30 @@ namespace UnityEngine
 			get { return material; }
 			set { m_material = value; }
 		}
+
+		// The world box of the object's mesh, or a point at the object when it has none.
+		public Bounds bounds
+		{
+			get
+			{
+				MeshFilter filter = GetComponent<MeshFilter>();
+				Mesh mesh = filter != null ? (filter.sharedMesh ?? filter.mesh) : null;
+				if (mesh == null || mesh.vertices.Length == 0)
+				{
+					return new Bounds(transform.position, Vector3.zero);
+				}
+				Bounds b = new Bounds(transform.TransformPoint(mesh.vertices[0]), Vector3.zero);
+				foreach (Vector3 v in mesh.vertices)
+				{
+					b.Encapsulate(transform.TransformPoint(v));
+				}
+				return b;
+			}
+		}
+	}
+
+	public class TrailRenderer : Renderer
+	{
 	}
 
 	public class MeshRenderer : Renderer
@@ -381,12 +492,47 @@ namespace UnityEngine
 	{
 	}
 
+	// Plays nothing: a sound counts as playing from Play until its clip's length has passed (or Stop,
+	// or forever when it loops).
 	public class AudioSource : Behaviour
 	{
+		float m_startTime = -1f;
+
+		public AudioClip clip;
+		public bool loop;
+		public float volume = 1f;
+		public float pitch = 1f;
+		public float panLevel = 1f;
+
+		public bool isPlaying
+		{
+			get { return m_startTime >= 0f && (loop || (clip != null && Time.time - m_startTime < clip.length)); }
+		}
+
+		public void Play()
+		{
+			m_startTime = Time.time;
+		}
+
+		public void Stop()
+		{
+			m_startTime = -1f;
+		}
+	}
+
+	public static class AudioListener
+	{
+		public static float volume = 1f;
+	}
+
+	public class AudioLowPassFilter : Behaviour
+	{
+		public float cutoffFrequency = 5000f;
 	}
 
 	public class ParticleSystem : Component
 	{
+		public float startSize = 1f;
 	}
 
 	public class Camera : Behaviour
@@ -409,6 +555,55 @@ namespace UnityEngine
 				}
 				return null;
 			}
+		}
+
+		public float fieldOfView = 60f;
+		public float nearClipPlane = 0.3f;
+		public float farClipPlane = 1000f;
+		public float depth;
+		public int cullingMask = -1;
+		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
+		public RenderTexture targetTexture;
+		// The normalized viewport rect.
+		public Rect rect = new Rect(0f, 0f, 1f, 1f);
+
+		public float aspect
+		{
+			get
+			{
+				float w = targetTexture != null ? targetTexture.width : Screen.width * rect.width;
+				float h = targetTexture != null ? targetTexture.height : Screen.height * rect.height;
+				return h > 0f ? w / h : 1f;
+			}
+		}
+
+		// Nothing is drawn.
+		public void Render()
+		{
+		}
+
+		// A perspective projection from the camera's transform: x and y in 0..1 across the view, z the
+		// distance in front of the camera.
+		public Vector3 WorldToViewportPoint(Vector3 position)
+		{
+			Vector3 p = transform.InverseTransformPoint(position);
+			float t = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+			if (Mathf.Abs(p.z) < 1e-6f)
+			{
+				return new Vector3(0.5f, 0.5f, p.z);
+			}
+			return new Vector3(0.5f + p.x / (p.z * t * aspect) * 0.5f, 0.5f + p.y / (p.z * t) * 0.5f, p.z);
+		}
+
+		public Ray ScreenPointToRay(Vector3 position)
+		{
+			float w = Screen.width * rect.width;
+			float h = Screen.height * rect.height;
+			float vx = (position.x - Screen.width * rect.x) / w;
+			float vy = (position.y - Screen.height * rect.y) / h;
+			float t = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+			Vector3 dir = new Vector3((vx - 0.5f) * 2f * t * aspect, (vy - 0.5f) * 2f * t, 1f);
+			return new Ray(transform.position, transform.TransformDirection(dir));
 		}
 	}
 
@@ -463,6 +658,12 @@ namespace UnityEngine
 			}
 			state.time = 0f;
 			return true;
+		}
+
+		// The clip plays at once (the stand-in does not queue); the state that plays is returned.
+		public AnimationState CrossFadeQueued(string animation, float fadeLength, QueueMode queue)
+		{
+			return Play(animation) ? this[animation] : null;
 		}
 
 		public bool IsPlaying(string name)

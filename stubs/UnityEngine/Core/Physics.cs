@@ -1,0 +1,261 @@
+// Stand-in for the Unity engine: layers, box and capsule colliders with a ray test against boxes,
+// input on a device without touch or mouse, quality levels and the social platform's signed-out user.
+using System;
+using System.Collections.Generic;
+using UnityEngine.SocialPlatforms;
+
+namespace UnityEngine
+{
+	public static class LayerMask
+	{
+		// Unity's built-in layers; the project's own layers get the next free index on first ask.
+		static readonly List<string> s_names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
+
+		public static int NameToLayer(string layerName)
+		{
+			int i = s_names.IndexOf(layerName);
+			if (i < 0)
+			{
+				if (s_names.Count < 8)
+				{
+					s_names.AddRange(new string[8 - s_names.Count]);
+				}
+				if (s_names.Count >= 32)
+				{
+					return -1;
+				}
+				s_names.Add(layerName);
+				i = s_names.Count - 1;
+			}
+			return i;
+		}
+	}
+
+	public class BoxCollider : Collider
+	{
+		public Vector3 center;
+		public Vector3 size = Vector3.one;
+	}
+
+	public class CapsuleCollider : Collider
+	{
+		public Vector3 center;
+		public float radius = 0.5f;
+		public float height = 2f;
+	}
+
+	public struct RaycastHit
+	{
+		public Collider collider;
+		public Vector3 point;
+		public float distance;
+
+		public Transform transform
+		{
+			get { return collider != null ? collider.transform : null; }
+		}
+	}
+
+	public static class Physics
+	{
+		static readonly HashSet<(int, int)> s_ignoredPairs = new HashSet<(int, int)>();
+		static readonly HashSet<(int, int)> s_ignoredLayers = new HashSet<(int, int)>();
+
+		public static void IgnoreCollision(Collider a, Collider b, bool ignore = true)
+		{
+			Set(s_ignoredPairs, a.GetInstanceID(), b.GetInstanceID(), ignore);
+		}
+
+		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+		{
+			Set(s_ignoredLayers, layer1, layer2, ignore);
+		}
+
+		static void Set(HashSet<(int, int)> set, int a, int b, bool ignore)
+		{
+			(int, int) key = a < b ? (a, b) : (b, a);
+			if (ignore)
+			{
+				set.Add(key);
+			}
+			else
+			{
+				set.Remove(key);
+			}
+		}
+
+		// The nearest enabled box collider on an active object of the mask's layers that the ray meets
+		// (the box is axis-aligned, scaled by the object's scale).
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance, int layerMask)
+		{
+			hitInfo = new RaycastHit();
+			float best = distance;
+			bool found = false;
+			foreach (GameObject go in EngineHost.LiveObjects())
+			{
+				if (!go.activeInHierarchy || (layerMask & (1 << go.layer)) == 0)
+				{
+					continue;
+				}
+				foreach (BoxCollider box in go.GetComponents<BoxCollider>())
+				{
+					if (!box.enabled)
+					{
+						continue;
+					}
+					Vector3 s = go.transform.lossyScale;
+					Bounds b = new Bounds(go.transform.TransformPoint(box.center), new Vector3(box.size.x * Mathf.Abs(s.x), box.size.y * Mathf.Abs(s.y), box.size.z * Mathf.Abs(s.z)));
+					float d;
+					if (Intersect(ray, b, out d) && d <= best)
+					{
+						best = d;
+						found = true;
+						hitInfo = new RaycastHit { collider = box, point = ray.GetPoint(d), distance = d };
+					}
+				}
+			}
+			return found;
+		}
+
+		// Slab test of a ray against a box.
+		static bool Intersect(Ray ray, Bounds b, out float dist)
+		{
+			float tmin = 0f, tmax = float.PositiveInfinity;
+			for (int i = 0; i < 3; i++)
+			{
+				float o = ray.origin[i], d = ray.direction[i], lo = b.min[i], hi = b.max[i];
+				if (Mathf.Abs(d) < 1e-8f)
+				{
+					if (o < lo || o > hi)
+					{
+						dist = 0f;
+						return false;
+					}
+					continue;
+				}
+				float t1 = (lo - o) / d, t2 = (hi - o) / d;
+				tmin = Mathf.Max(tmin, Mathf.Min(t1, t2));
+				tmax = Mathf.Min(tmax, Mathf.Max(t1, t2));
+			}
+			dist = tmin;
+			return tmin <= tmax;
+		}
+	}
+
+	public enum TouchPhase
+	{
+		Began,
+		Moved,
+		Stationary,
+		Ended,
+		Canceled
+	}
+
+	public struct Touch
+	{
+		public int fingerId;
+		public Vector2 position;
+		public Vector2 deltaPosition;
+		public TouchPhase phase;
+	}
+
+	// A device with neither touch screen nor mouse: the host's clicks reach NGUI through UICamera.
+	public static class Input
+	{
+		public static bool touchSupported
+		{
+			get { return false; }
+		}
+
+		public static int touchCount
+		{
+			get { return 0; }
+		}
+
+		public static Touch[] touches
+		{
+			get { return new Touch[0]; }
+		}
+
+		public static Vector3 mousePosition
+		{
+			get { return Vector3.zero; }
+		}
+
+		public static bool GetMouseButton(int button)
+		{
+			return false;
+		}
+
+		public static float GetAxis(string axisName)
+		{
+			return 0f;
+		}
+	}
+
+	public static class QualitySettings
+	{
+		static int s_level = 3;
+
+		// The project's quality levels, as Unity's default set names them.
+		public static string[] names
+		{
+			get { return new string[] { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" }; }
+		}
+
+		public static int GetQualityLevel()
+		{
+			return s_level;
+		}
+
+		public static void SetQualityLevel(int index)
+		{
+			if (index >= 0 && index < names.Length)
+			{
+				s_level = index;
+			}
+		}
+	}
+
+	// The device's social platform (Game Center): its local user is signed out and has no friends.
+	public static class Social
+	{
+		static readonly LocalUser s_localUser = new LocalUser();
+
+		public static ILocalUser localUser
+		{
+			get { return s_localUser; }
+		}
+
+		sealed class LocalUser : ILocalUser
+		{
+			public string id { get { return string.Empty; } }
+			public string userName { get { return string.Empty; } }
+			public Texture2D image { get { return null; } }
+			public bool authenticated { get { return false; } }
+			public IUserProfile[] friends { get { return new IUserProfile[0]; } }
+
+			public void LoadFriends(Action<bool> callback)
+			{
+				callback(false);
+			}
+		}
+	}
+}
+
+namespace UnityEngine.SocialPlatforms
+{
+	public interface IUserProfile
+	{
+		string id { get; }
+		string userName { get; }
+		Texture2D image { get; }
+	}
+
+	public interface ILocalUser : IUserProfile
+	{
+		bool authenticated { get; }
+		IUserProfile[] friends { get; }
+		void LoadFriends(Action<bool> callback);
+	}
+}
