@@ -9,7 +9,7 @@ namespace utils
     /// <summary>
     /// Scene initializer
     /// </summary>
-    public class UnityUtils
+    public static class UnityUtils
     {
         /// <summary>
         /// Build mode mode string identifier
@@ -137,7 +137,7 @@ namespace utils
         /// </summary>
         /// <param name="obj"></param>
         /// <param name="layer"></param>
-        public static void SetLayer(GameObject obj, int layer)
+        public static void SetLayer(this GameObject obj, int layer)
         {
             obj.layer = layer;
             foreach (Transform t in obj.transform)
@@ -161,7 +161,7 @@ namespace utils
         /// </summary>
         /// <param name="obj"></param>
         /// <param name="mode"></param>
-        public static void setMode(GameObject obj, string name)
+        public static void setMode(this GameObject obj, string name)
         {
             // Only the child whose name equals the mode stays active; fx-tagged children keep
             // their state.
@@ -270,7 +270,7 @@ namespace utils
         /// <param name="obj"></param>
         /// <param name="name"></param>
         /// <returns></returns>
-        public static Transform getTransform(GameObject obj, string name)
+        public static Transform getTransform(this GameObject obj, string name)
         {
             return getTransform(obj, name, false);
         }
@@ -511,7 +511,7 @@ namespace utils
         /// <param name="obj"></param>
         /// <param name="ignoreTag"></param>
         /// <returns></returns>
-        public static Material getFirstMaterial(GameObject obj, params string[] ignoreTag)
+        public static Material getFirstMaterial(this GameObject obj, params string[] ignoreTag)
         {
             if (obj.renderer != null)
             {
@@ -542,7 +542,7 @@ namespace utils
         /// </summary>
         /// <param name="obj"></param>
         /// <param name="mtl"></param>
-        public static void setMaterial(GameObject obj, Material material, params string[] ignoreTags)
+        public static void setMaterial(this GameObject obj, Material material, params string[] ignoreTags)
         {
             if (obj.renderer != null)
             {
@@ -627,7 +627,7 @@ namespace utils
         /// <param name="obj"></param>
         /// <param name="vectorName"></param>
         /// <param name="vectorValue"></param>
-        public static void setMaterialVectorValue(GameObject obj, string vectorName, Vector4 vectorValue)
+        public static void setMaterialVectorValue(this GameObject obj, string vectorName, Vector4 vectorValue)
         {
             if (obj.renderer != null)
                 obj.renderer.material.SetVector(vectorName, vectorValue);
@@ -744,7 +744,7 @@ namespace utils
             setTexture(obj, texture, new string[] { "fx", "lut" });
         }
 
-        public static void setSkinTexture(GameObject obj, string name, Texture texture)
+        public static void setSkinTexture(this GameObject obj, string name, Texture texture)
         {
             // An fx or lut object stops the whole subtree, children included.
             if (obj.tag == "fx" || obj.tag == "lut")
@@ -763,7 +763,7 @@ namespace utils
         /// <param name="obj"></param>
         /// <param name="propertyName"></param>
         /// <param name="color"></param>
-        public static void SetMaterialColor(GameObject obj, string propertyName, Color color)
+        public static void SetMaterialColor(this GameObject obj, string propertyName, Color color)
         {
             // Leave out VFX
             if (obj.tag == "fx" || obj.tag == "lut")
@@ -816,7 +816,7 @@ namespace utils
         /// <param name="template"></param>
         /// <param name="scale"> </param>
         /// <returns></returns>
-        public static GameObject createDisplayObject(Transform parent, string template, float scale)
+        public static GameObject createDisplayObject(this Transform parent, string template, float scale)
         {
             UnityEngine.Object t = TemplateCache.getTemplate(template);
             if (t == null)
@@ -954,7 +954,7 @@ namespace utils
         /// <param name="obj"></param>
         /// <param name="anim"></param>
         /// <returns></returns>
-        public static bool playAnimation(GameObject obj, string anim, bool overrideAutoPlay = false)
+        public static bool playAnimation(this GameObject obj, string anim, bool overrideAutoPlay = false)
         {
             return playAnimation(obj, anim, 1.0f, true, overrideAutoPlay);
         }
@@ -1214,7 +1214,7 @@ namespace utils
         /// <summary>
         /// Set the material to be the "locked" variety
         /// </summary>
-        public static void setLockedShader(GameObject obj, bool hideGlows = true)
+        public static void setLockedShader(this GameObject obj, bool hideGlows = true)
         {
             // Retrieve the shared material
             if (m_lockedMaterial == null)
@@ -1921,7 +1921,7 @@ namespace utils
             return bounds;
         }
 
-        public static void setNumber(GameObject parent, int val)
+        public static void setNumber(this GameObject parent, int val)
         {
             // look for level number
             Transform number = getTransform(parent, "LevelNumber");

@@ -1,0 +1,46 @@
+using UnityEngine;
+
+namespace utils
+{
+	/// <summary>
+	/// The label, click and badge helpers of NGUIUtils in the form the callers use them:
+	/// `gameObject.setLabel(...)`. NGUIUtils is a behaviour, so they cannot be declared there.
+	/// </summary>
+	public static class GameObjectExtensions
+	{
+		public static void setLabel(this GameObject parent, string name, string txt)
+		{
+			NGUIUtils.setLabel(parent, name, txt);
+		}
+
+		public static void setLabel(this GameObject parent, string name, string txt, Color color)
+		{
+			NGUIUtils.setLabel(parent, name, txt, color);
+		}
+
+		public static void setClick(this GameObject parent, string name, EventDelegate.Callback func)
+		{
+			NGUIUtils.setClick(parent, name, func);
+		}
+
+		public static void setClick(this GameObject parent, string name, EventDelegate.Callback func, bool add)
+		{
+			NGUIUtils.setClick(parent, name, func, add);
+		}
+
+		public static void setClick(this GameObject parent, EventDelegate.Callback func, bool add)
+		{
+			NGUIUtils.setClick(parent, func, add);
+		}
+
+		public static void SetBadge(this GameObject parent, string badge, int count)
+		{
+			NGUIUtils.SetBadge(parent, badge, count);
+		}
+
+		public static void SetBadge(this GameObject parent, string badge, string text)
+		{
+			NGUIUtils.SetBadge(parent, badge, text);
+		}
+	}
+}
