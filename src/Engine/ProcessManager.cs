@@ -23,6 +23,34 @@ namespace Engine
 		public static ProcessManager instance;
 		public static event Callback onResume;
 
+		/// <summary>
+		/// What the device's back key does now; each screen sets its own and puts the one before back.
+		/// </summary>
+		public static Callback onBack;
+
+		/// <summary>
+		/// What the device's menu key does now.
+		/// </summary>
+		public static Callback onMenu;
+
+		/// <summary>
+		/// True while a scene is being set up.
+		/// </summary>
+		public static bool Loading;
+
+		/// <summary>
+		/// True once the application has begun to quit: teardown code skips its work then.
+		/// </summary>
+		public static bool ApplicationQuitting { get; private set; }
+
+		/// <summary>
+		/// True while the application is paused (in the background).
+		/// </summary>
+		public static bool Paused
+		{
+			get { return instance != null && instance.m_paused; }
+		}
+
 		static Callback m_onReady;
 		List<Entry> m_callbacks = new List<Entry>();
 		DateTime m_pausedAt;
@@ -55,6 +83,29 @@ namespace Engine
 		}
 
 		/// <summary>
+		/// Sets the back key's handler and returns the one it replaces.
+		/// </summary>
+		public static Callback setOnBack(Callback callback)
+		{
+			Callback previous = onBack;
+			onBack = callback;
+			return previous;
+		}
+
+		/// <summary>
+		/// The back key where no screen takes it: the application quits.
+		/// </summary>
+		public static void DefaultOnBack(object data)
+		{
+			Application.Quit();
+		}
+
+		public static bool IsBackButtonPressed()
+		{
+			return Input.GetKeyDown(KeyCode.Escape);
+		}
+
+		/// <summary>
 		/// Calls back with data once the given seconds of game time have passed.
 		/// </summary>
 		public void addCallback(float seconds, Callback callback, object data = null)
@@ -68,6 +119,15 @@ namespace Engine
 
 		void Update()
 		{
+			if (IsBackButtonPressed() && onBack != null)
+			{
+				onBack(null);
+			}
+			if (Input.GetKeyDown(KeyCode.Menu) && onMenu != null)
+			{
+				onMenu(null);
+			}
+
 			// Due callbacks run in the order of their time; those they add wait for a later frame.
 			List<Entry> due = m_callbacks.FindAll(e => e.time <= Time.time);
 			if (due.Count == 0)
@@ -96,6 +156,11 @@ namespace Engine
 					onResume((long)(DateTime.UtcNow - m_pausedAt).TotalMilliseconds);
 				}
 			}
+		}
+
+		void OnApplicationQuit()
+		{
+			ApplicationQuitting = true;
 		}
 
 		void OnDestroy()

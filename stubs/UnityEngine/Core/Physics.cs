@@ -159,9 +159,20 @@ namespace UnityEngine
 		public TouchPhase phase;
 	}
 
-	// A device with neither touch screen nor mouse: the host's clicks reach NGUI through UICamera.
+	public enum KeyCode
+	{
+		Escape = 27,
+		Menu = 319
+	}
+
+	// A device with neither touch screen, mouse nor keys: the host's clicks reach NGUI through UICamera.
 	public static class Input
 	{
+		public static bool GetKeyDown(KeyCode key)
+		{
+			return false;
+		}
+
 		public static bool touchSupported
 		{
 			get { return false; }

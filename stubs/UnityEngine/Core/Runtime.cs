@@ -185,9 +185,14 @@ namespace UnityEngine
 			Debug.Log("OpenURL " + url);
 		}
 
+		// As in Unity, every live behaviour is told OnApplicationQuit; the host goes on running frames.
 		public static void Quit()
 		{
 			Debug.Log("Application.Quit");
+			foreach (GameObject go in EngineHost.LiveObjects())
+			{
+				EngineHost.Deliver(go, "OnApplicationQuit", null);
+			}
 		}
 	}
 
