@@ -118,6 +118,31 @@ namespace utils
 		}
 
 		/// <summary>
+		/// The language the strings are loaded in.
+		/// </summary>
+		public static string systemLanguage
+		{
+			get { return LANGUAGE; }
+		}
+
+		/// <summary>
+		/// Substitutions for lookup, one named value; more are chained with add.
+		/// </summary>
+		public static Substitutions sub(string name, string value)
+		{
+			return new Substitutions().add(name, value);
+		}
+
+		public class Substitutions : Dictionary<string, string>
+		{
+			public Substitutions add(string name, string value)
+			{
+				this[name] = value;
+				return this;
+			}
+		}
+
+		/// <summary>
 		/// A whole number with the language's digit grouping: 12345 reads "12,345".
 		/// </summary>
 		public static string formatNumber(int value)
