@@ -1,7 +1,37 @@
+using System.Globalization;
+using UnityEngine;
+
 namespace utils
 {
 	public class TextUtils
 	{
+		/// <summary>
+		/// The colour of a cost or requirement the player cannot meet.
+		/// </summary>
+		public static readonly Color INVALID_COLOR = new Color(1f, 0.25f, 0.25f, 1f);
+
+		/// <summary>
+		/// The value with the given number of decimal places; with trim, trailing zeros (and a
+		/// trailing point) are dropped: 2.50 reads "2.5", 3.00 reads "3".
+		/// </summary>
+		public static string DecimalPlaces(float value, int places = 1, bool trim = false)
+		{
+			string text = value.ToString("F" + places, CultureInfo.InvariantCulture);
+			if (trim && text.Contains("."))
+			{
+				text = text.TrimEnd('0').TrimEnd('.');
+			}
+			return text;
+		}
+
+		/// <summary>
+		/// The localized name of a resource (-1 XP, 0 plasma, 1 credits, 2 influence, ...).
+		/// </summary>
+		public static string getResourceName(int resource)
+		{
+			return Localizer.lookup("ui", "resource_" + resource);
+		}
+
 		/// <summary>
 		/// An amount of a resource (-1 XP, 0 plasma, 1 credits, ...) as the labels show it, in whole units.
 		/// </summary>

@@ -4,6 +4,54 @@ namespace utils
 {
 	public class TimeUtils
 	{
+		static long m_worldTimeStart = -1;
+
+		/// <summary>
+		/// A duration in seconds in its two largest units: "2d 3h", "1h 5m", "4m 10s", "45s".
+		/// </summary>
+		public static string format(long seconds)
+		{
+			if (seconds < 0)
+			{
+				seconds = 0;
+			}
+			long d = seconds / 86400, h = seconds / 3600 % 24, m = seconds / 60 % 60, s = seconds % 60;
+			if (d > 0)
+			{
+				return d + "d " + h + "h";
+			}
+			if (h > 0)
+			{
+				return h + "h " + m + "m";
+			}
+			if (m > 0)
+			{
+				return m + "m " + s + "s";
+			}
+			return s + "s";
+		}
+
+		/// <summary>
+		/// Starts the world's clock again (a scene is set up or torn down).
+		/// </summary>
+		public static void Reset()
+		{
+			m_worldTimeStart = -1;
+		}
+
+		/// <summary>
+		/// The server time the world runs on: it is read once after each Reset and then advances
+		/// with the game's time, so a scene sees one steady clock.
+		/// </summary>
+		public static long getWorldTime()
+		{
+			if (m_worldTimeStart < 0)
+			{
+				m_worldTimeStart = getServerTime() - (long)UnityEngine.Time.time;
+			}
+			return m_worldTimeStart + (long)UnityEngine.Time.time;
+		}
+
 		/// <summary>
 		/// The server's time in seconds since 1970 (UTC).
 		/// </summary>
