@@ -21,6 +21,36 @@ namespace UI
 			show("fatal_clientDisabledHeader", "fatal_clientDisabled");
 		}
 
+		public static void InvalidSession()
+		{
+			show("fatal_invalidSessionHeader", "fatal_invalidSession");
+		}
+
+		public static void OldSession()
+		{
+			show("fatal_oldSessionHeader", "fatal_oldSession");
+		}
+
+		public static void UpgradeRequired()
+		{
+			show("fatal_upgradeRequiredHeader", "fatal_upgradeRequired");
+		}
+
+		public static void MaintenanceMode()
+		{
+			show("fatal_maintenanceHeader", "fatal_maintenance");
+		}
+
+		public static void UserBanned()
+		{
+			show("fatal_userBannedHeader", "fatal_userBanned");
+		}
+
+		public static void OutOfSequence()
+		{
+			show("fatal_outOfSequenceHeader", "fatal_outOfSequence");
+		}
+
 		static void show(string header, string body)
 		{
 			string headerText = Localizer.lookup("internal", header);
