@@ -33,5 +33,47 @@ namespace utils
 		{
 			count(key == null ? "cache_purge" : "cache_purge." + key, 1);
 		}
+		/// <summary>
+		/// A step of the tutorial reached, by its name.
+		/// </summary>
+		public static void tutorial(string step)
+		{
+			count("tutorial." + step, 1);
+		}
+
+		/// <summary>
+		/// A shop's screen shown or an item bought there: shop, action ("display", "purchase") and
+		/// the item's id (null when the action has none).
+		/// </summary>
+		public static void shop(string shop, string action, string item)
+		{
+			count("shop." + shop + "." + action + (item == null ? "" : "." + item), 1);
+		}
+
+		/// <summary>
+		/// An amount of a resource given to the player; context tells what gave it (null: no reason).
+		/// </summary>
+		public static void grant(int resource, int amount, string context)
+		{
+			count("grant." + resource + (context == null ? "" : "." + context), amount);
+		}
+
+		/// <summary>
+		/// An in-app purchase that the server took: the quantity of the product, at the price in the
+		/// currency; data is the store's receipt.
+		/// </summary>
+		public static void iap(int quantity, string productId, double price, string currencyCode, string data)
+		{
+			count("iap." + productId, quantity);
+			Debug.Log("[Stats] iap " + productId + " " + price.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + currencyCode);
+		}
+
+		/// <summary>
+		/// The player's command rank went up to rank.
+		/// </summary>
+		public static void advance_command_rank(int rank)
+		{
+			count("advance_command_rank." + rank, 1);
+		}
 	}
 }
