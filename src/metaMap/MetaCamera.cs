@@ -11,12 +11,48 @@ namespace metaMap
 	{
 		public const float SECTOR_DETAIL_THRESHOLD = 1.5f;
 		public const float ZONE_DETAIL_THRESHOLD = 3f;
+		// The nearest and furthest the camera comes to the planet's centre.
+		public const float MIN_ZOOM = 1.2f;
+		public const float MAX_ZOOM = 6f;
 
 		public static MetaCamera Instance;
 
 		public float CurrentZoom
 		{
 			get { return transform.position.magnitude; }
+		}
+
+		/// <summary>
+		/// The camera's longitude around the planet, in degrees (0 looking from +z, growing towards +x).
+		/// </summary>
+		public float CurrentThetaAngle
+		{
+			get
+			{
+				Vector3 p = transform.position;
+				return Mathf.Atan2(p.x, p.z) * Mathf.Rad2Deg;
+			}
+		}
+
+		/// <summary>
+		/// The camera's latitude above the planet's equator, in degrees.
+		/// </summary>
+		public float CurrentPhiAngle
+		{
+			get
+			{
+				Vector3 p = transform.position;
+				float d = p.magnitude;
+				return d > 0f ? Mathf.Asin(Mathf.Clamp(p.y / d, -1f, 1f)) * Mathf.Rad2Deg : 0f;
+			}
+		}
+
+		/// <summary>
+		/// The zoom from 0 (nearest) to 1 (furthest).
+		/// </summary>
+		public float CurrentNormalizedZoom
+		{
+			get { return Mathf.InverseLerp(MIN_ZOOM, MAX_ZOOM, CurrentZoom); }
 		}
 
 		private void Awake()

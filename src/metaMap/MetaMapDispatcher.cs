@@ -18,7 +18,33 @@ namespace metaMap
 		public onEvent OnZoneToWorld;
 		public onEvent OnWorldToZone;
 
+		public delegate void onDataEvent(object data);
+
 		public onSectorEvent OnSectorTouchDown;
 		public onSectorEvent OnSectorTouchUp;
+
+		// The camera panned or zoomed.
+		public onEvent OnPan;
+		public onEvent OnZoom;
+
+		public onEvent OnMapLoaded;
+		// The player's meta status came from the server.
+		public onEvent OnStatusUpdated;
+		// A sector's state changed; the data is the sector's id.
+		public onDataEvent OnSectorUpdated;
+		// The selected sector's options are to be shown again, or the selection ended.
+		public onEvent OnSectorOptions;
+		public onEvent OnSelectedEnded;
+
+		/// <summary>
+		/// Shows the selected sector's options again (a popup over them closed).
+		/// </summary>
+		public static void sectorOptions()
+		{
+			if (Instance.OnSectorOptions != null)
+			{
+				Instance.OnSectorOptions();
+			}
+		}
 	}
 }
