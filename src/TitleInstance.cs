@@ -45,6 +45,17 @@ public class TitleInstance : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// The game is loaded: the title screen goes.
+	/// </summary>
+	public static void complete()
+	{
+		if (m_instance != null)
+		{
+			Destroy(m_instance.gameObject);
+		}
+	}
+
 	public static bool isActive()
 	{
 		return m_instance != null;

@@ -9,6 +9,15 @@ namespace utils
 	public class MaterialCache
 	{
 		private static Dictionary<string, Material> m_materials = new Dictionary<string, Material>();
+		private static Dictionary<string, string> m_shaderReplacements = new Dictionary<string, string>();
+
+		/// <summary>
+		/// The material at materialUrl is to draw with the shader at shaderUrl once it loads.
+		/// </summary>
+		public static void RegisterShaderReplacement(string materialUrl, string shaderUrl)
+		{
+			m_shaderReplacements[materialUrl] = shaderUrl;
+		}
 
 		/// <summary>
 		/// A material from a bundle that has not arrived yet is null on this call and cached when it does.
@@ -32,6 +41,20 @@ namespace utils
 				return;
 			}
 			m_materials[(string)userData] = material;
+
+			string shaderUrl;
+			if (m_shaderReplacements.TryGetValue((string)userData, out shaderUrl))
+			{
+				ResourceLoader.Load<Shader>(shaderUrl, shaderLoaded, material);
+			}
+		}
+
+		private static void shaderLoaded(Shader shader, object material)
+		{
+			if (shader != null)
+			{
+				((Material)material).shader = shader;
+			}
 		}
 	}
 }
