@@ -30,5 +30,21 @@ namespace tutorial
 		public virtual void deinit()
 		{
 		}
+
+		/// <summary>
+		/// The sequence is killed while this step runs: it lets go of what it holds.
+		/// </summary>
+		public virtual void dispose()
+		{
+		}
+
+		/// <summary>
+		/// Whether this step hands what it holds on to the step that follows it; by default it
+		/// does not.
+		/// </summary>
+		public virtual bool use(Action other)
+		{
+			return false;
+		}
 	}
 }
