@@ -91,6 +91,14 @@ namespace utils
 		}
 
 		/// <summary>
+		/// The text of a key in "table:key" form, without substitutions.
+		/// </summary>
+		public static string lookup(string key)
+		{
+			return lookup(key, null);
+		}
+
+		/// <summary>
 		/// The same for a key in "table:key" form; a missing key gives the key as it was given.
 		/// </summary>
 		public static string lookup(string key, Dictionary<string, string> subs)
@@ -147,7 +155,15 @@ namespace utils
 		/// </summary>
 		public static string formatNumber(int value)
 		{
-			return value.ToString("N0", CultureInfo.GetCultureInfo(LANGUAGE));
+			return formatNumber(value, "N0");
+		}
+
+		/// <summary>
+		/// A number in the given .NET format ("N0", "N1", ...) with the language's separators.
+		/// </summary>
+		public static string formatNumber(int value, string format)
+		{
+			return value.ToString(format, CultureInfo.GetCultureInfo(LANGUAGE));
 		}
 	}
 }

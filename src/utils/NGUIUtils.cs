@@ -362,6 +362,11 @@ namespace utils
 			setClick(t.gameObject, func, add);
 		}
 		
+		public static void setClick(GameObject parent, EventDelegate.Callback func)
+		{
+			setClick(parent, func, true);
+		}
+
 		/// <summary>
 		/// A UIEventTrigger takes precedence; the UIButton is used only when no trigger is present.
 		/// </summary>
