@@ -3,7 +3,6 @@ using System;
 using settings;
 using utils;
 using Engine.audio;
-using global;
 
 public class InitQualitySettings : utils.BatchJob {
 	

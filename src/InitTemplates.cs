@@ -6,19 +6,13 @@ using UnityEngine;
 using settings;
 using units;
 
-using units.missions;
-using units.orb;
 using combat;
 
 using world;
-using world.scripted;
 
 using utils;
-using global;
 
 using Engine.audio;
-using Engine.animation;
-using Engine.events;
 
 public class InitTemplates: utils.BatchJob {
 

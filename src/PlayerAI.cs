@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Engine.Extensions;
 using Path=pathing.Path;
 using PathManager=pathing.PathManager;
 using Structure=world.Structure;

@@ -5,7 +5,6 @@ using UnityEngine;
 using world;
 using utils;
 using settings;
-using game;
 
 namespace UI
 {

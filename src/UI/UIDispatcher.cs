@@ -1,10 +1,7 @@
 using UnityEngine;
 using world;
 using combat;
-using game;
 using units;
-using UI.tween;
-using UI.battle;
 
 namespace UI
 {

@@ -3,23 +3,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using settings;
-using spawning;
 using Engine.Util;
 using units;
 using units.states;
 using Object = UnityEngine.Object;
-using objective;
-using Engine.Helpers;
 using Engine.ObjectManager;
 using Engine.AbilitySystem;
 using pathing;
-using math;
-using combat.events;
-using combat.mechcontrol;
 using utils;
-using connection;
 using world;
-using settings.slots;
 using Unit = Engine.AbilitySystem.Unit;
 
 namespace combat

@@ -1,7 +1,6 @@
 using U = UnityEngine;
 using M = Matrix;
 using System.Collections.Generic;
-using mote.recording;
 #if UNITY_EDITOR
 using UE = UnityEditor;
 #endif

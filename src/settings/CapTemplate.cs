@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using world;
-using battle;
 using units.states;
 
 // CapTemplates allow you to limit the number of objects purchased or built by resources, or levels.

@@ -5,7 +5,6 @@ using System.Linq;
 using UnityEngine;
 
 using utils;
-using Mothership;
 using Platform;
 
 namespace settings {

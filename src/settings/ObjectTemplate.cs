@@ -1,16 +1,9 @@
 using System;
 using System.Collections.Generic;
-using analytics;
 using utils;
 using world;
-using mission;
-using session;
 using UnityEngine;
-using gui;
-using gui.simple;
 using net;
-using Component;
-using unity;
 
 namespace settings
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UI;
-using buffers;
 using world.alliance;
 using world;
 

@@ -4,7 +4,6 @@ using Engine;
 using utils;
 using combat;
 using world;
-using xml;
 
 namespace units {
 	public class DronesAI : PlayerAI {

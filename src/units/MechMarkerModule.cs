@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Engine.Events;
 using Engine.Utility;
 
-using game;
 using net;
 using UI;
 using utils;
@@ -19,7 +18,6 @@ using Object = UnityEngine.Object;
 using Quaternion = UnityEngine.Quaternion;
 using Time = UnityEngine.Time;
 using UnityUtils = utils.UnityUtils;
-using utils.assets;
 using UnityEngine;
 
 namespace units

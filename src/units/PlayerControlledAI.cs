@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using utils;
 using Engine;
-using Engine.Extensions;
 using MaterialCache=utils.MaterialCache;
 using Path=pathing.Path;
 using TrimUtils=pathing.TrimUtils;

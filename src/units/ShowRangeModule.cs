@@ -6,7 +6,6 @@ using utils;
 using world;
 using settings;
 using combat;
-using game;
 
 using UnityEngine;
 

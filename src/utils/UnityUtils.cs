@@ -785,7 +785,7 @@ namespace utils
         /// <param name="template"></param>
         /// <param name="amount"></param>
         /// <returns></returns>
-        public static GameObject copy(GameObject template)
+        public static GameObject copy(this GameObject template)
         {
             return copy(template, template);
         }
@@ -1826,7 +1826,7 @@ namespace utils
             renderer.FadeIn();
         }
 
-        public static void clickButton(GameObject parent, string name)
+        public static void clickButton(this GameObject parent, string name)
         {
             Transform tutButton = utils.UnityUtils.getTransform(parent, name);
             clickButton(tutButton);

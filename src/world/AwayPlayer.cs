@@ -6,9 +6,6 @@ using U = UnityEngine;
 using ICSharpCode.SharpZipLib.Zip;
 using ICSharpCode.SharpZipLib.Core;
 
-using com.branelor.iathena;
-using coeffect.throwable;
-using coeffect.action;
 using utils;
 	
 

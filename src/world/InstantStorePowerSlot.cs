@@ -2,7 +2,6 @@ using UnityEngine;
 
 using settings;
 using utils;
-using xml;
 using world.ui;
 
 namespace world

@@ -4,7 +4,6 @@ using UnityEngine;
 using settings;
 using Engine;
 using utils;
-using xml;
 using world.ui;
 using UI;
 

@@ -1,12 +1,8 @@
 using System;
 
-using Engine.file;
-using Engine.proc;
-using Engine.utils;
 
 using utils;
 using rendering;
-using global;
 
 
 namespace Engine.audio

@@ -1,5 +1,3 @@
-using Engine.file;
-using Engine.utils;
 
 using utils;
 using settings;

@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using serialization;
-using loader;
 using world;
 
 namespace metaMap.zone

@@ -1,6 +1,5 @@
 using combat;
 using Engine;
-using engine.helpers;
 using UnityEngine;
 using utils;
 

@@ -1,4 +1,3 @@
-using system.utils;
 using net;
 using rpc;
 using settings;

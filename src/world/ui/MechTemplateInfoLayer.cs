@@ -4,9 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using settings;
-using loader;
 using units;
-using Engine.utils;
 using utils;
 
 namespace world.ui

@@ -1,8 +1,6 @@
-using engine;
 using utils;
 using settings;
 using UnityEngine;
-using system;
 using System.Collections.Generic;
 using Engine;
 using combat;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using utils;
 using Engine;
-using engine;
 using UI;
 using world.ui.mechbay;
 

@@ -1,9 +1,7 @@
 using UnityEngine;
 using utils;
-using config;
 using UI;
 using Engine;
-using engine;
 using System.Collections.Generic;
 using com.dguzzi.notification;
 using settings;

@@ -1,4 +1,3 @@
-using config;
 using settings;
 using UnityEngine;
 using Platform;

@@ -7,7 +7,6 @@ using Engine;
 using net;
 using rpc;
 using settings;
-using unit;
 using units;
 using units.states;
 

@@ -5,11 +5,9 @@ using utils;
 using com.dguzzi.notification;
 
 
-using engine;
 using Engine.Util;
 
 using UnityEngine;
-using engine;
 using Object = UnityEngine.Object;
 using Engine;
 
@@ -21,12 +19,8 @@ using world.ui.mechbay;
 
 using combat;
 
-using loader;
 using settings;
 using UI;
-using util;
-using config;
-using spawning;
 
 namespace world.ui.mechbay
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using world.data;
 
 namespace world.ui.mechbay {
 

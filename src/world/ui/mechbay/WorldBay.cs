@@ -1,10 +1,5 @@
 using UnityEngine;
 using Engine;
-using Engine.events;
-using combat.cards;
-using combat.events;
-using combat.automatch;
-using combat.enums;
 using settings;
 using rpc;
 using UI;
