@@ -77,4 +77,19 @@ public static class NGUITools
 		source.Play();
 		return source;
 	}
+
+	// The first enabled camera that draws the layer.
+	public static Camera FindCameraForLayer(int layer)
+	{
+		int mask = 1 << layer;
+		foreach (Object o in Object.FindObjectsOfType(typeof(Camera)))
+		{
+			Camera cam = (Camera)o;
+			if (cam.enabled && (cam.cullingMask & mask) != 0)
+			{
+				return cam;
+			}
+		}
+		return null;
+	}
 }

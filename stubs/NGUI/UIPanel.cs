@@ -38,6 +38,18 @@ public class UIPanel : UIRect
 		set { mClipping = value; }
 	}
 
+	// The clip rectangle as set: centre (x, y) and size (z, w).
+	public Vector4 baseClipRegion
+	{
+		get { return mClipRange; }
+		set { mClipRange = value; }
+	}
+
+	// Places the anchors anew; the stand-in keeps them and lays nothing out by them.
+	public void ResetAnchors()
+	{
+	}
+
 	// How far the clip rectangle has been scrolled from where it was set.
 	public Vector2 clipOffset
 	{

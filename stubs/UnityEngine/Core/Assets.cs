@@ -227,6 +227,17 @@ namespace UnityEngine
 			return m_properties.TryGetValue(propertyName, out v) && v is float f ? f : 0f;
 		}
 
+		public Texture mainTexture
+		{
+			get { return GetTexture("_MainTex"); }
+			set { SetTexture("_MainTex", value); }
+		}
+
+		public void SetInt(string propertyName, int value)
+		{
+			m_properties[propertyName] = (float)value;
+		}
+
 		// The stand-in has no shaders: a material has the properties that were set on it.
 		public bool HasProperty(string propertyName)
 		{
@@ -444,6 +455,13 @@ namespace UnityEngine
 			set { m_material = value; }
 		}
 
+		// The stand-in's renderers have one material.
+		public Material[] materials
+		{
+			get { return new Material[] { material }; }
+			set { m_material = value.Length > 0 ? value[0] : null; }
+		}
+
 		// The world box of the object's mesh, or a point at the object when it has none.
 		public Bounds bounds
 		{
@@ -482,10 +500,38 @@ namespace UnityEngine
 	public class Collider : Component
 	{
 		public bool enabled { get; set; } = true;
+
+		// The world box of the collider: a box or capsule's own size, scaled, around the object.
+		public Bounds bounds
+		{
+			get
+			{
+				Vector3 s = transform.lossyScale;
+				Vector3 size = Vector3.zero;
+				Vector3 center = Vector3.zero;
+				if (this is BoxCollider box)
+				{
+					size = box.size;
+					center = box.center;
+				}
+				else if (this is CapsuleCollider cap)
+				{
+					size = new Vector3(cap.radius * 2f, cap.height, cap.radius * 2f);
+					center = cap.center;
+				}
+				return new Bounds(transform.TransformPoint(center), new Vector3(Mathf.Abs(size.x * s.x), Mathf.Abs(size.y * s.y), Mathf.Abs(size.z * s.z)));
+			}
+		}
 	}
 
+	// No physics runs: a body keeps its settings, and has nothing to stop when put to sleep.
 	public class Rigidbody : Component
 	{
+		public bool useGravity = true;
+
+		public void Sleep()
+		{
+		}
 	}
 
 	public class Light : Behaviour
@@ -557,6 +603,7 @@ namespace UnityEngine
 			}
 		}
 
+		public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public float fieldOfView = 60f;
 		public float nearClipPlane = 0.3f;
 		public float farClipPlane = 1000f;
@@ -566,6 +613,23 @@ namespace UnityEngine
 		public RenderTexture targetTexture;
 		// The normalized viewport rect.
 		public Rect rect = new Rect(0f, 0f, 1f, 1f);
+
+		// A perspective projection (OpenGL's form) from the field of view, aspect and clip planes.
+		public Matrix4x4 projectionMatrix
+		{
+			get
+			{
+				float f = 1f / Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+				float n = nearClipPlane, fa = farClipPlane;
+				Matrix4x4 m = new Matrix4x4();
+				m[0, 0] = f / aspect;
+				m[1, 1] = f;
+				m[2, 2] = (fa + n) / (n - fa);
+				m[2, 3] = 2f * fa * n / (n - fa);
+				m[3, 2] = -1f;
+				return m;
+			}
+		}
 
 		public float aspect
 		{
@@ -614,6 +678,11 @@ namespace UnityEngine
 
 	public class AnimationState
 	{
+		public float length
+		{
+			get { return clip != null ? clip.length : 0f; }
+		}
+
 		public string name;
 		public AnimationClip clip;
 		public float time;
@@ -628,6 +697,12 @@ namespace UnityEngine
 		readonly List<AnimationState> m_states = new List<AnimationState>();
 
 		public AnimationClip clip;
+		public bool playAutomatically = true;
+
+		public bool isPlaying
+		{
+			get { return m_states.Exists(s => s.enabled); }
+		}
 
 		public AnimationState this[string name]
 		{
@@ -658,6 +733,23 @@ namespace UnityEngine
 			}
 			state.time = 0f;
 			return true;
+		}
+
+		// Nothing blends: the clip plays at once.
+		public void CrossFade(string animation)
+		{
+			Play(animation);
+		}
+
+		public void CrossFade(string animation, float fadeLength)
+		{
+			Play(animation);
+		}
+
+		// The clip plays after the one playing now; here, where clips take no time, at once.
+		public AnimationState PlayQueued(string animation)
+		{
+			return Play(animation) ? this[animation] : null;
 		}
 
 		// The clip plays at once (the stand-in does not queue); the state that plays is returned.
