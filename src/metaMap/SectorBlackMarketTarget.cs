@@ -1,0 +1,37 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Engine;
+using entryPoint;
+using settings;
+using utils;
+
+namespace metaMap
+{
+	/// <summary>
+	/// The black market visits this sector for the time its fields give; its goods are sold in the
+	/// store meanwhile. When the visit is over the market closes.
+	/// </summary>
+	public class SectorBlackMarketTarget : SectorTimed
+	{
+		private const string MODEL = "Meta2/Prefabs/SectorBlackMarketTarget3D";
+
+		public SectorBlackMarketTarget(int sectorId, string pendingClose)
+			: base(sectorId, pendingClose, null)
+		{
+		}
+
+		protected override string ModelUrl { get { return MODEL; } }
+
+		public override void click()
+		{
+			SectorOptions options = createOptions(null);
+			options.SubHeader = text("blackMarket_title");
+			options.OnBodyText = getBodyText;
+		}
+
+		private string getBodyText()
+		{
+			return Localizer.lookup("meta", "blackMarket_endsIn", Localizer.sub("value", TimeUtils.format(timeLeft())));
+		}
+	}
+}

@@ -1,0 +1,21 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Engine;
+using entryPoint;
+using settings;
+using utils;
+
+namespace metaMap
+{
+	/// <summary>
+	/// The battle that opens a challenge sector; a win claims it, a loss leaves the entry as it
+	/// was.
+	/// </summary>
+	public class SectorChallengeEntry : SectorChallenge
+	{
+		public SectorChallengeEntry(int sectorId, string toClaimed, string toEntry)
+			: base(sectorId, toClaimed, toEntry)
+		{
+		}
+	}
+}

@@ -1,0 +1,65 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Engine;
+using entryPoint;
+using settings;
+using utils;
+
+namespace metaMap
+{
+	/// <summary>
+	/// The cooldown after a lost battle, for the time its fields give; the enemy (the field after
+	/// the duration) waits behind it. The menu offers to end it at the attack's cost. When it ends
+	/// the server is told (rpc.Meta.cooldown) and the enemy can be attacked again.
+	/// </summary>
+	public class SectorEnemyCooldown : SectorTimed
+	{
+		private int m_enemyId;
+
+		public SectorEnemyCooldown(int sectorId, string enemy)
+			: base(sectorId, enemy, null)
+		{
+		}
+
+		protected override string ModelUrl { get { return SectorEnemy.ENEMY_MODEL; } }
+
+		protected override Color getOutlineColor()
+		{
+			return LOCKED_OUTLINE;
+		}
+
+		public override void deserialize(string[] data)
+		{
+			base.deserialize(data);
+			m_enemyId = readInt(data, 2, -1);
+		}
+
+		protected override long defaultDuration()
+		{
+			return sector().Cooldown;
+		}
+
+		protected override void onModelLoaded(GameObject model)
+		{
+			base.onModelLoaded(model);
+			setCooldownMaterial(model);
+		}
+
+		public override void click()
+		{
+			base.click();
+			SectorOptions options = SectorOptions.CreateSectorOptions(m_sectorId);
+			options.Header = MetaMap.getSectorName(m_sectorId);
+			options.OnBodyText = delegate() { return Localizer.lookup("meta", "sectorCooldown_body", Localizer.sub("value", TimeUtils.format(timeLeft()))); };
+			options.ButtonLabels[0] = text("sectorCooldown_bribe");
+			options.ButtonCosts[0] = MetaMap.getAttackCost(m_sectorId);
+			options.OnButton1 = bribe;
+		}
+
+		protected override bool complete(long currentTime, bool bribe)
+		{
+			send(rpc.Meta.cooldown(m_sectorId, next(Success, currentTime, 0, m_enemyId), currentTime, bribe, null));
+			return false;
+		}
+	}
+}

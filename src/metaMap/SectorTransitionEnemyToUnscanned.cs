@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Engine;
+using entryPoint;
+using settings;
+using utils;
+
+namespace metaMap
+{
+	/// <summary>
+	/// Fades the departed enemy out, then moves on to the unscanned sector.
+	/// </summary>
+	public class SectorTransitionEnemyToUnscanned : SectorState
+	{
+		public SectorTransitionEnemyToUnscanned(int sectorId, string unscanned)
+			: base(sectorId, unscanned, null)
+		{
+		}
+
+		protected override bool IsTransition { get { return true; } }
+
+		protected override bool RequestOnEnter { get { return true; } }
+
+		protected override void request()
+		{
+			moveOn(Success);
+		}
+	}
+}

@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Engine;
+using entryPoint;
+using settings;
+using utils;
+
+namespace metaMap
+{
+	/// <summary>
+	/// Plays the arena opening again, then moves on to the search for an opponent.
+	/// </summary>
+	public class SectorTransitionPendingArenaToArena : SectorState
+	{
+		public SectorTransitionPendingArenaToArena(int sectorId, string scan)
+			: base(sectorId, scan, null)
+		{
+		}
+
+		protected override bool IsTransition { get { return true; } }
+
+		protected override bool RequestOnEnter { get { return true; } }
+
+		protected override void request()
+		{
+			moveOn(Success);
+		}
+	}
+}
