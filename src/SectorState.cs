@@ -377,6 +377,15 @@ public class SectorState : State
 		return State.EResult.EContinue;
 	}
 
+	/// <summary>
+	/// The enemy's id in what a state handed over: the battle's data ("eid") or the fields.
+	/// </summary>
+	protected static int enemyOf(object data)
+	{
+		string[] fields = data as string[];
+		return fields != null ? readInt(fields, 2, -1) : (int)readReply(data, "eid", -1);
+	}
+
 	protected static int readInt(string[] fields, int index, int fallback)
 	{
 		int value;

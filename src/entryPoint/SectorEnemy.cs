@@ -106,6 +106,7 @@ namespace entryPoint
 					}
 					else if (key == m_reenter || key == m_findNew)
 					{
+						handOver(StoredFields);
 						choose(key);
 					}
 				}

@@ -112,7 +112,17 @@ namespace entryPoint
 		/// </summary>
 		public override void click()
 		{
-			createOptions(null).OnBodyText = getBodyText;
+			createTimedOptions();
+		}
+
+		/// <summary>
+		/// The sector's menu, its body the time left, counted down while it is open.
+		/// </summary>
+		protected SectorOptions createTimedOptions()
+		{
+			SectorOptions options = createOptions(null);
+			options.OnBodyText = getBodyText;
+			return options;
 		}
 
 		/// <summary>

@@ -24,14 +24,8 @@ namespace metaMap
 
 		public override void click()
 		{
-			SectorOptions options = createOptions(null);
+			SectorOptions options = createTimedOptions();
 			options.SubHeader = text("blackMarket_title");
-			options.OnBodyText = getBodyText;
-		}
-
-		private string getBodyText()
-		{
-			return Localizer.lookup("meta", "blackMarket_endsIn", Localizer.sub("value", TimeUtils.format(timeLeft())));
 		}
 	}
 }

@@ -47,10 +47,7 @@ namespace metaMap
 
 		public override void click()
 		{
-			base.click();
-			SectorOptions options = SectorOptions.CreateSectorOptions(m_sectorId);
-			options.Header = MetaMap.getSectorName(m_sectorId);
-			options.OnBodyText = delegate() { return Localizer.lookup("meta", "sectorCooldown_body", Localizer.sub("value", TimeUtils.format(timeLeft()))); };
+			SectorOptions options = createTimedOptions();
 			options.ButtonLabels[0] = text("sectorCooldown_bribe");
 			options.ButtonCosts[0] = MetaMap.getAttackCost(m_sectorId);
 			options.OnButton1 = bribe;

@@ -28,7 +28,7 @@ namespace metaMap
 
 		public override State.EResult enter(object data)
 		{
-			m_enemyId = (int)readReply(data, "eid", -1);
+			m_enemyId = enemyOf(data);
 			return base.enter(data);
 		}
 

@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Engine;
+using entryPoint;
+using settings;
+using utils;
+
+namespace metaMap
+{
+	/// <summary>
+	/// An operation's rewards (MetaMap.getOperationReward) wait to be collected; the menu collects
+	/// them (rpc.Meta.operation_collect) and the operation's cooldown follows.
+	/// </summary>
+	public class SectorOperationCollect : SectorState
+	{
+		public SectorOperationCollect(int sectorId, string cooldown)
+			: base(sectorId, cooldown, null)
+		{
+		}
+
+		protected override string ModelUrl { get { return sector().operationModelURL(); } }
+
+		protected override Color getOutlineColor()
+		{
+			return OWNED_OUTLINE;
+		}
+
+		public override void click()
+		{
+			SectorOptions options = createOptions(text("sectorOperation_collectBody"));
+			int[] reward = MetaMap.getOperationReward(m_sectorId);
+			for (int i = 0; reward != null && i < reward.Length; ++i)
+			{
+				if (reward[i] != 0)
+				{
+					options.StatValues.Add(TextUtils.getResourceString(i, reward[i]));
+					options.StatIcons.Add(SectorOptions.getIconFromResourceIndex(i));
+				}
+			}
+			options.ButtonLabels[0] = text("sectorOperation_collect");
+			options.OnButton1 = request;
+		}
+
+		protected override void request()
+		{
+			long time = now();
+			long cooldown = sector().Cooldown;
+			send(rpc.Meta.operation_collect(m_sectorId, next(Success, time, cooldown, -1), MetaMap.getOperationReward(m_sectorId), time, null));
+		}
+	}
+}

@@ -1,0 +1,104 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Engine;
+using entryPoint;
+using settings;
+using utils;
+
+namespace metaMap
+{
+	/// <summary>
+	/// A reward sector the player controls. Its menu starts the operation that yields the rewards
+	/// (rpc.Meta.start_operation) or the upgrade of the operation to its next level
+	/// (rpc.Meta.start_operation_upgrade). When the player loses the zone the rewards lock again
+	/// (failure).
+	/// </summary>
+	public class SectorRewards : SectorState
+	{
+		private string m_upgrade;
+		private string m_choice;
+
+		public SectorRewards(int sectorId, string operation, string pendingLocked, string upgrade)
+			: base(sectorId, operation, pendingLocked)
+		{
+			m_upgrade = upgrade;
+		}
+
+		protected override string ModelUrl { get { return sector().operationModelURL(); } }
+
+		protected override Color getOutlineColor()
+		{
+			return OWNED_OUTLINE;
+		}
+
+		public override string Success
+		{
+			get
+			{
+				return m_choice != null ? m_choice : base.Success;
+			}
+		}
+
+		public override State.EResult enter(object data)
+		{
+			m_choice = null;
+			return base.enter(data);
+		}
+
+		public override State.EResult update(float time)
+		{
+			string key = pollStored(time);
+			if (key != null && m_choice == null && (key == Failure || !metaData().ownsZone(m_sectorId)))
+			{
+				next(Failure);
+				return State.EResult.EFailure;
+			}
+
+			// A refused start leaves the rewards as they are.
+			State.EResult result = serverResult(time);
+			if (result == State.EResult.EFailure)
+			{
+				m_choice = null;
+				return State.EResult.EContinue;
+			}
+			return result;
+		}
+
+		public override void click()
+		{
+			int level = metaData().getSectorLevel(m_sectorId);
+			SectorOptions options = createOptions(text("sectorRewards_body"));
+			options.ButtonLabels[0] = text("sectorRewards_start");
+			options.OnButton1 = startOperation;
+
+			if (level < MetaMap.getOperationLevelCount(m_sectorId))
+			{
+				options.ButtonLabels[1] = text("sectorRewards_upgrade");
+				options.ButtonCosts[1] = MetaMap.getOperationLevel(m_sectorId, level + 1).UpgradeCost;
+				options.OnButton2 = startUpgrade;
+			}
+		}
+
+		private void startOperation()
+		{
+			if (m_choice == null)
+			{
+				m_choice = base.Success;
+				long time = now();
+				long duration = (long)MetaMap.getOperationLevel(m_sectorId, metaData().getSectorLevel(m_sectorId)).Duration;
+				send(rpc.Meta.start_operation(m_sectorId, next(m_choice, time, duration, -1), time, null));
+			}
+		}
+
+		private void startUpgrade()
+		{
+			if (m_choice == null)
+			{
+				m_choice = m_upgrade;
+				long time = now();
+				next(m_choice, time, (long)MetaMap.getOperationUpgradeDuration(m_sectorId), -1);
+				send(rpc.Meta.start_operation_upgrade(m_sectorId, time, null));
+			}
+		}
+	}
+}
