@@ -17,7 +17,7 @@ namespace entryPoint
 	/// </summary>
 	public class SectorEnemy : SectorState
 	{
-		protected const string ENEMY_MODEL = "Meta2/Prefabs/SectorEnemy3D";
+		public const string ENEMY_MODEL = "Meta2/Prefabs/SectorEnemy3D";
 
 		protected int m_enemyId = -1;
 		protected long m_enemyTime;
