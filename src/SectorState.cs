@@ -85,14 +85,10 @@ public class SectorState : State
 
 		if (IsTransition)
 		{
-			// The old model fades while the move plays, unless the transition shows its own.
+			// The old model stays while the move plays, unless the transition shows its own.
 			if (ModelUrl != null)
 			{
 				showModel();
-			}
-			else if (MetaMapManager.Instance != null)
-			{
-				MetaMapManager.fadeoutSector(m_sectorId);
 			}
 			m_wait = TRANSITION_TIME;
 		}
@@ -146,7 +142,7 @@ public class SectorState : State
 	}
 
 	/// <summary>
-	/// A state that plays a move between two states: it keeps (and fades) the old model and answers
+	/// A state that plays a move between two states: it keeps the old model and answers
 	/// after TRANSITION_TIME at the earliest.
 	/// </summary>
 	protected virtual bool IsTransition
@@ -212,6 +208,17 @@ public class SectorState : State
 
 	protected virtual void onModelLoaded(GameObject model)
 	{
+	}
+
+	/// <summary>
+	/// Fades the sector's model out, as it leaves the sector.
+	/// </summary>
+	protected void fadeOut()
+	{
+		if (MetaMapManager.Instance != null)
+		{
+			MetaMapManager.fadeoutSector(m_sectorId);
+		}
 	}
 
 	protected void clearModel()

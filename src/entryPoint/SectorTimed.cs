@@ -182,8 +182,12 @@ namespace entryPoint
 			if (m_timerMesh != null)
 			{
 				m_timerMesh.Dispose();
+				m_timerMesh = null;
 			}
-			m_timerMesh = new MetaMapTimerMesh(model, "Timer", TIMER_MATERIAL, getOutlineColor(), TIMER_RENDER_QUEUE);
+			if (MaterialCache.getMaterial(TIMER_MATERIAL) != null)
+			{
+				m_timerMesh = new MetaMapTimerMesh(model, "Timer", TIMER_MATERIAL, getOutlineColor(), TIMER_RENDER_QUEUE);
+			}
 		}
 
 		private string getBodyText()

@@ -18,10 +18,14 @@ namespace metaMap
 		{
 		}
 
+		private long m_timedOut = -1;
+
 		public override State.EResult update(float time)
 		{
-			if (BalanceSettings.ENEMY_TIMEOUT > 0 && now() - m_enemyTime > BalanceSettings.ENEMY_TIMEOUT)
+			// One search per enemy that timed out.
+			if (BalanceSettings.ENEMY_TIMEOUT > 0 && now() - m_enemyTime > BalanceSettings.ENEMY_TIMEOUT && m_timedOut != m_enemyTime)
 			{
+				m_timedOut = m_enemyTime;
 				findNew();
 			}
 			return base.update(time);

@@ -30,6 +30,12 @@ namespace metaMap
 			return m_unclaimed ? LOCKED_OUTLINE : OWNED_OUTLINE;
 		}
 
+		public override State.EResult enter(object data)
+		{
+			fadeOut();
+			return base.enter(data);
+		}
+
 		protected override void request()
 		{
 			moveOn(Success);

@@ -21,6 +21,12 @@ namespace metaMap
 
 		protected override bool RequestOnEnter { get { return true; } }
 
+		public override State.EResult enter(object data)
+		{
+			fadeOut();
+			return base.enter(data);
+		}
+
 		protected override void request()
 		{
 			moveOn(Success);
