@@ -286,9 +286,9 @@ public class SectorState : State
 		return TimeUtils.getServerTime();
 	}
 
-	protected static meta.MetaData metaData()
+	protected static MetaData metaData()
 	{
-		return meta.MetaData.getMetaData(world.UserSerialization.ELocation.Home);
+		return MetaData.getMetaData(world.UserSerialization.ELocation.Home);
 	}
 
 	/// <summary>
@@ -532,7 +532,7 @@ public class SectorState : State
 			return false;
 		}
 
-		meta.MetaData data = metaData();
+		MetaData data = metaData();
 		Vector2 position = MetaMapManager.Instance.sectorPosition(m_sectorId);
 		for (int i = 0; i < 6; ++i)
 		{

@@ -155,7 +155,7 @@ namespace entryPoint
 			options.ButtonLabels[0] = text(IsArena ? "sectorArena_attack" : "sectorEnemy_attack");
 			if (!IsArena)
 			{
-				options.ButtonCosts[0] = MetaMap.getAttackCost(m_sectorId);
+				options.ButtonCosts[0] = MetaMap.getAttackCost(world.Player.getPlayer(world.UserSerialization.ELocation.Home).CommandRank);
 			}
 			options.OnButton1 = attack;
 

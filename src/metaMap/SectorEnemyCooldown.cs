@@ -49,7 +49,7 @@ namespace metaMap
 		{
 			SectorOptions options = createTimedOptions();
 			options.ButtonLabels[0] = text("sectorCooldown_bribe");
-			options.ButtonCosts[0] = MetaMap.getAttackCost(m_sectorId);
+			options.ButtonCosts[0] = MetaMap.getAttackCost(world.Player.getPlayer(world.UserSerialization.ELocation.Home).CommandRank);
 			options.OnButton1 = bribe;
 		}
 
