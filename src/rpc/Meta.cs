@@ -32,7 +32,7 @@ namespace rpc
 
 			string action = "set";
 			Dictionary<string, object> data = new Dictionary<string, object>();
-			data.Add("data", player.Meta.save());
+			data.Add("data", metaMap.MetaData.save());
 
 			return call(action, data, null);
 		}

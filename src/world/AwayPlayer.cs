@@ -19,7 +19,7 @@ using utils;
 	/*****************************************************************************************/   
 	public class AwayPlayer : Player
 	{
-		private meta.MetaData 			m_meta;
+		private metaMap.MetaData 			m_meta;
 		private BoostData				m_boosts;
 		private TransactionData			m_transactionData;
 		private	Dictionary<string, string> m_wallTemplates;
@@ -51,7 +51,7 @@ using utils;
 				// deal with meta
 				if (p.ContainsKey("m"))								
 				{
-					m_meta = new meta.MetaData(this, p["m"],UserSerialization.ELocation.Away);
+					m_meta = new metaMap.MetaData(this, p["m"],UserSerialization.ELocation.Away);
 				}
 
 				// inbox
@@ -100,7 +100,7 @@ using utils;
 
 			if (m_meta == null)
 			{
-				m_meta = new meta.MetaData();											// away player can't be null
+				m_meta = new metaMap.MetaData();											// away player can't be null
 			}
 
 		}
@@ -111,7 +111,7 @@ using utils;
 		/********************************************************************************/
 		/***			PROPERTIES															***/
 		/********************************************************************************/
-		public override meta.MetaData Meta
+		public override metaMap.MetaData Meta
 		{
 			get { return m_meta; }
 			set { m_meta = value; }

@@ -585,7 +585,7 @@ namespace world
             return false;
         }
 
-        public virtual meta.MetaData Meta
+        public virtual metaMap.MetaData Meta
         {
             get { return null; }
             set { }
