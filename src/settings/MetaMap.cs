@@ -72,6 +72,13 @@ namespace settings
             public Dictionary<int, List<Reward>> EnemyRewards;
             public string Operation;
             public string[] Challenges;
+            /// <summary>
+            /// Seconds that a scan of the sector, a claim of it once won, and the cooldown after
+            /// a lost battle on it take.
+            /// </summary>
+            public long ScanTime;
+            public long ClaimTime;
+            public long Cooldown;
 
             /// <summary>
             /// The prefab of the sector's operation, or null when it runs none.
@@ -285,6 +292,9 @@ namespace settings
             }
             sector.Operation = getPossibleString(data, "Operation");
             sector.Challenges = getPossibleStringArray(data, "Challenges");
+            sector.ScanTime = getPossibleInt(data, "ScanTime");
+            sector.ClaimTime = getPossibleInt(data, "ClaimTime");
+            sector.Cooldown = getPossibleInt(data, "Cooldown");
             return sector;
         }
 
