@@ -64,6 +64,17 @@ namespace metaMap
             SectorAI.STATE_REWARDS_LOCKED, SectorAI.STATE_PREVIEW, SectorAI.STATE_ZONE_WAR,
         };
 
+        /// <summary>
+        /// The states an arena or a black market sector starts in: such sectors are never won, so
+        /// they do not count against holding their zone.
+        /// </summary>
+        private static readonly HashSet<string> HUB_STATES = new HashSet<string>
+        {
+            SectorAI.STATE_ARENA_HUB, SectorAI.STATE_ARENA_LOCKED, SectorAI.STATE_ARENA_PENDING_UNLOCK,
+            SectorAI.STATE_ARENA_SCAN, SectorAI.STATE_ARENA, SectorAI.STATE_BLACK_MARKET_LOCKED,
+            SectorAI.STATE_BLACK_MARKET_PENDING, SectorAI.STATE_BLACK_MARKET,
+        };
+
         private static MetaData[] m_metaData = new MetaData[(int)UserSerialization.ELocation.Max];
 
         /// <summary>
@@ -385,17 +396,18 @@ namespace metaMap
         }
 
         /// <summary>
-        /// The player controls the zone of this sector when he holds every sector of it.
+        /// The player controls the zone of this sector when he holds every sector of it that can
+        /// be held (all but its arenas and black markets).
         /// </summary>
         public bool ownsZone(int sectorId)
         {
             int zoneId = sectorId >> 16;
             bool any = false;
-            foreach (int id in MetaMap.Sectors.Keys)
+            foreach (MetaMap.Sector sector in MetaMap.Sectors.Values)
             {
-                if ((id >> 16) == zoneId)
+                if ((sector.Id >> 16) == zoneId && !HUB_STATES.Contains(stateKey(sector.State)))
                 {
-                    if (!ownsSector(id))
+                    if (!ownsSector(sector.Id))
                     {
                         return false;
                     }
