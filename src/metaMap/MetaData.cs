@@ -114,8 +114,18 @@ namespace metaMap
             return getMetaData(UserSerialization.ELocation.Home);
         }
 
+        /// <summary>
+        /// The map of the player loaded at the location: an away player's own (he always keeps
+        /// one, if only an empty one), else the one last loaded there.
+        /// </summary>
         public static MetaData getMetaData(UserSerialization.ELocation location)
         {
+            AwayPlayer away = Player.loaded() ? Player.getPlayer(location) as AwayPlayer : null;
+            if (away != null && away.Meta != null)
+            {
+                return away.Meta;
+            }
+
             return m_metaData[(int)location];
         }
 
@@ -126,7 +136,7 @@ namespace metaMap
 
         public static bool loaded(UserSerialization.ELocation location)
         {
-            return m_metaData[(int)location] != null;
+            return getMetaData(location) != null;
         }
 
         /// <summary>
