@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 using Engine;
 using entryPoint;
@@ -9,8 +8,8 @@ namespace metaMap
 {
 	/// <summary>
 	/// An operation in progress, for the time its fields give (the duration of the sector's
-	/// operation level); then the pending operation reports it. When the player loses the zone the
-	/// rewards lock (failure).
+	/// operation level); then the pending operation reports it. When the player no longer owns a
+	/// sector next to it the rewards lock (failure).
 	/// </summary>
 	public class SectorOperation : SectorTimed
 	{
@@ -34,7 +33,7 @@ namespace metaMap
 		public override State.EResult update(float time)
 		{
 			string key = pollStored(time);
-			if (key != null && (key == Failure || !metaData().ownsZone(m_sectorId)))
+			if (key != null && (key == Failure || !neighbourOwned()))
 			{
 				next(Failure);
 				return State.EResult.EFailure;

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 using Engine;
 using entryPoint;
@@ -9,7 +8,7 @@ namespace metaMap
 {
 	/// <summary>
 	/// The operation rests for the time its fields give; then the rewards are available again, or
-	/// locked when the player no longer controls the zone.
+	/// locked when the player no longer owns a sector next to it.
 	/// </summary>
 	public class SectorOperationCooldown : SectorTimed
 	{
@@ -38,7 +37,7 @@ namespace metaMap
 
 		protected override bool complete(long currentTime, bool bribe)
 		{
-			bool owned = metaData().ownsZone(m_sectorId);
+			bool owned = neighbourOwned();
 			send(rpc.Meta.set_sector_state(m_sectorId, next(owned ? Success : Failure), currentTime), delegate(object reply)
 			{
 				return owned;

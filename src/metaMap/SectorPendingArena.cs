@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Engine;
-using entryPoint;
 using settings;
 using utils;
 

@@ -1,7 +1,5 @@
-using System.Collections.Generic;
 using UnityEngine;
 using Engine;
-using entryPoint;
 using settings;
 using utils;
 
@@ -10,8 +8,8 @@ namespace metaMap
 	/// <summary>
 	/// A reward sector the player controls. Its menu starts the operation that yields the rewards
 	/// (rpc.Meta.start_operation) or the upgrade of the operation to its next level
-	/// (rpc.Meta.start_operation_upgrade). When the player loses the zone the rewards lock again
-	/// (failure).
+	/// (rpc.Meta.start_operation_upgrade). When the player no longer owns a sector next to it the
+	/// rewards lock again (failure).
 	/// </summary>
 	public class SectorRewards : SectorState
 	{
@@ -48,7 +46,7 @@ namespace metaMap
 		public override State.EResult update(float time)
 		{
 			string key = pollStored(time);
-			if (key != null && m_choice == null && (key == Failure || !metaData().ownsZone(m_sectorId)))
+			if (key != null && m_choice == null && (key == Failure || !neighbourOwned()))
 			{
 				next(Failure);
 				return State.EResult.EFailure;

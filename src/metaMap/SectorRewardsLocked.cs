@@ -1,15 +1,13 @@
-using System.Collections.Generic;
 using UnityEngine;
 using Engine;
-using entryPoint;
 using settings;
 using utils;
 
 namespace metaMap
 {
 	/// <summary>
-	/// A reward (operation) sector whose zone the player does not control; its rewards become
-	/// available once the player owns the zone (MetaData.ownsZone).
+	/// A reward (operation) sector the player cannot use; its rewards become available once the
+	/// player owns a sector next to it.
 	/// </summary>
 	public class SectorRewardsLocked : SectorState
 	{
@@ -33,7 +31,7 @@ namespace metaMap
 		public override State.EResult update(float time)
 		{
 			string key = pollStored(time);
-			if (key != null && (key == Success || metaData().ownsZone(m_sectorId)))
+			if (key != null && (key == Success || neighbourOwned()))
 			{
 				return State.EResult.ESuccess;
 			}

@@ -1,15 +1,14 @@
-using System.Collections.Generic;
 using UnityEngine;
 using Engine;
-using entryPoint;
 using settings;
 using utils;
+using metaMap.zone;
 
 namespace metaMap
 {
 	/// <summary>
-	/// A reward sector the player has not found yet; it shows itself (locked) once the player owns
-	/// a sector next to it.
+	/// A reward sector the player has not found yet; it shows itself (locked) once its zone is
+	/// open.
 	/// </summary>
 	public class SectorRewardsUnknown : SectorState
 	{
@@ -26,7 +25,7 @@ namespace metaMap
 		public override State.EResult update(float time)
 		{
 			string key = pollStored(time);
-			if (key != null && (key == Success || neighbourOwned()))
+			if (key != null && (key == Success || metaData().getSectorZoneType(m_sectorId) != ESubZoneType.Locked))
 			{
 				return State.EResult.ESuccess;
 			}
