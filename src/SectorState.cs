@@ -76,11 +76,16 @@ public class SectorState : State
 		m_nextState = null;
 		m_nextFields = null;
 
-		// Fields handed over by the state that moved here.
+		// Fields handed over by the state that moved here; a state restored from the saved
+		// string had them before it was entered.
 		string[] fields = data as string[];
 		if (fields != null)
 		{
 			deserialize(fields);
+		}
+		else if (Statemachine.EnterState != Statemachine.EEnterState.EFromLoad)
+		{
+			m_fields = null;
 		}
 
 		if (IsTransition)
@@ -385,12 +390,17 @@ public class SectorState : State
 	}
 
 	/// <summary>
-	/// The enemy's id in what a state handed over: the battle's data ("eid") or the fields.
+	/// The enemy's id in what a state handed over (the battle's data, "eid", or the fields), else in
+	/// the fields the state was restored with.
 	/// </summary>
-	protected static int enemyOf(object data)
+	protected int enemyOf(object data)
 	{
 		string[] fields = data as string[];
-		return fields != null ? readInt(fields, 2, -1) : (int)readReply(data, "eid", -1);
+		if (fields != null)
+		{
+			return readInt(fields, 2, -1);
+		}
+		return data != null ? (int)readReply(data, "eid", -1) : readInt(m_fields, 2, -1);
 	}
 
 	protected static int readInt(string[] fields, int index, int fallback)

@@ -59,7 +59,6 @@ namespace entryPoint
 			{
 				m_timer.start(now());
 				m_duration = defaultDuration();
-				started();
 			}
 			m_restored = false;
 			return result;
@@ -139,13 +138,6 @@ namespace entryPoint
 		protected virtual long defaultDuration()
 		{
 			return 0;
-		}
-
-		/// <summary>
-		/// Runs when the state starts afresh (not restored), e.g. to tell the server.
-		/// </summary>
-		protected virtual void started()
-		{
 		}
 
 		/// <summary>
