@@ -198,16 +198,11 @@ public class SectorState : State
 		return NEUTRAL_OUTLINE;
 	}
 
-	protected virtual Color getFillColor()
-	{
-		return getOutlineColor();
-	}
-
 	protected void showModel()
 	{
 		if (MetaMapManager.Instance != null)
 		{
-			MetaMapManager.Instance.setModel(m_sectorId, ModelUrl, MetaMapManager.MODEL_3D, getFillColor(), getOutlineColor(), onModelLoaded);
+			MetaMapManager.Instance.setModel(m_sectorId, ModelUrl, MetaMapManager.MODEL_3D, getOutlineColor(), getOutlineColor(), onModelLoaded);
 		}
 	}
 
@@ -230,7 +225,7 @@ public class SectorState : State
 	{
 		if (MetaMapManager.Instance != null)
 		{
-			MetaMapManager.Instance.setModel(m_sectorId, null, MetaMapManager.MODEL_3D, getFillColor(), getOutlineColor(), null);
+			MetaMapManager.Instance.setModel(m_sectorId, null, MetaMapManager.MODEL_3D, getOutlineColor(), getOutlineColor(), null);
 		}
 	}
 
