@@ -66,14 +66,19 @@ namespace metaMap
 		{
 			int level = metaData().getSectorLevel(m_sectorId);
 			SectorOptions options = createOptions(text("sectorRewards_body"));
-			options.ButtonLabels[0] = text("sectorRewards_start");
-			options.OnButton1 = startOperation;
-
 			if (level < MetaMap.getOperationLevelCount(m_sectorId))
 			{
-				options.ButtonLabels[1] = text("sectorRewards_upgrade");
-				options.ButtonCosts[1] = MetaMap.getOperationLevel(m_sectorId, level + 1).UpgradeCost;
-				options.OnButton2 = startUpgrade;
+				// The menu lays out buttons with a cost first.
+				options.ButtonLabels[0] = text("sectorRewards_upgrade");
+				options.ButtonCosts[0] = MetaMap.getOperationLevel(m_sectorId, level + 1).UpgradeCost;
+				options.OnButton1 = startUpgrade;
+				options.ButtonLabels[1] = text("sectorRewards_start");
+				options.OnButton2 = startOperation;
+			}
+			else
+			{
+				options.ButtonLabels[0] = text("sectorRewards_start");
+				options.OnButton1 = startOperation;
 			}
 		}
 
