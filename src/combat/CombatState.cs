@@ -129,7 +129,7 @@ namespace combat
 		public static bool HasPowerBuilding;
 		public static int PowerQueueSize;
 
-		public static Dictionary<string, int> DamageLog = new Dictionary<string, int>();
+		public static Dictionary<string, float> DamageLog = new Dictionary<string, float>();
 		public static Dictionary<string, List<int>> DamageRecord = new Dictionary<string, List<int>>();
 
 		// This fight's record ------------------------------------------------------------------

@@ -1,0 +1,26 @@
+namespace combat.replay
+{
+	/// <summary>
+	/// Recorded when a blink ends: whether the unit bounced back to where it came from. Played
+	/// back, it tells the unit's blink (CombatDispatcher.OnReplayBlinkReturn) to do the same.
+	/// </summary>
+	public class BlinkReturn : combat.Event
+	{
+		private int m_owner;
+		private bool m_return;
+
+		public BlinkReturn(int owner, bool returnBlink)
+		{
+			m_owner = owner;
+			m_return = returnBlink;
+		}
+
+		public override void execute()
+		{
+			if (CombatDispatcher.instance.OnReplayBlinkReturn != null)
+			{
+				CombatDispatcher.instance.OnReplayBlinkReturn(m_owner, m_return);
+			}
+		}
+	}
+}
