@@ -26,7 +26,7 @@ namespace rendering
 			}
 			Vector3 up = RotationParent != null ? RotationParent.transform.up : Vector3.up;
 			Vector3 toCamera = camera.transform.position - transform.position;
-			Vector3 facing = toCamera - Vector3.Project(toCamera, up);
+			Vector3 facing = toCamera - up * Vector3.Dot(toCamera, up);
 			if (facing.sqrMagnitude > 0f)
 			{
 				transform.rotation = Quaternion.LookRotation(-facing, up);
