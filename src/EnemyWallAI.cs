@@ -1,0 +1,48 @@
+using System;
+using settings;
+
+/// <summary>
+/// AI of a wall on the opponent's base. A wall does nothing but stand in the way: it is
+/// registered as an enemy unit so it can be hit and destroyed, is static for the object
+/// manager, and never keeps the opponent from being defeated.
+/// </summary>
+public class EnemyWallAI : UnitAI {
+  private UnitTemplate m_template;
+  private bool m_registered;
+
+  public EnemyWallAI() {
+  }
+
+  protected override void Start() {
+    base.Start();
+    Engine.ObjectManager.instance.registerEnemyUnit(gameObject);
+    m_registered = true;
+  }
+
+  protected override void OnDestroy() {
+    if (m_registered) {
+      Engine.ObjectManager.instance.unregisterEnemyUnit(gameObject);
+      m_registered = false;
+    }
+    base.OnDestroy();
+  }
+
+  public override void SetTemplateData(String templateName, ObjectTemplate template) {
+    base.SetTemplateData(templateName, template);
+    m_template = new UnitTemplate();
+    m_template.Id = templateName;
+    m_template.Name = template.Name;
+    m_template.Template = template.Template;
+    m_template.DeathFX = template.DeathFX;
+    m_template.DeathSFX = template.DeathSFX;
+  }
+
+  public override UnitTemplate Template {
+    get { return m_template; }
+    set { m_template = value; }
+  }
+
+  public override bool preventsDefeat() {
+    return false;
+  }
+}
