@@ -23,18 +23,14 @@ namespace units
 
 		private float m_damage;
 		private float m_tickTimeout;
-		private MagneticRiftFXBehaviour m_fx;
 
 		public override void setStats(PowerTemplate template)
 		{
 			base.setStats(template);
 			m_damage = SettingsReader.getPossibleFloat(template.MagneticRift, "Damage");
 			m_tickTimeout = TICK;
-			m_fx = GetComponentInChildren<MagneticRiftFXBehaviour>();
-			if (m_fx != null)
-			{
-				m_fx.Initialize(m_radius);
-			}
+			// The vortex effect (MagneticRiftFXBehaviour on the prefab) is sized to the radius.
+			gameObject.BroadcastMessage("Initialize", m_radius, SendMessageOptions.DontRequireReceiver);
 		}
 
 		protected override void updatePower(float time)
@@ -56,10 +52,7 @@ namespace units
 
 		protected override void expire()
 		{
-			if (m_fx != null)
-			{
-				m_fx.OnKilled();
-			}
+			gameObject.BroadcastMessage("OnKilled", SendMessageOptions.DontRequireReceiver);
 			base.expire();
 		}
 
