@@ -1,0 +1,53 @@
+using Engine;
+using UnityEngine;
+
+namespace units.states {
+  /// <summary>
+  /// A mech landing on the battlefield: while it deploys it cannot be targeted (the AI's
+  /// Deploying flag) and takes no orders. After the deploy time it goes to idle (success), or
+  /// straight to moving (failure) if it was given a move order while deploying.
+  /// </summary>
+  public class DeployState : State {
+    private PlayerAI m_ai;
+    private float m_seconds;
+    private float m_timeout;
+    private int m_id;
+    private bool m_moveOrdered;
+
+    public DeployState( string success, string failure, PlayerAI ai, float seconds )
+      : base( success, failure ) {
+      m_ai = ai;
+      m_seconds = seconds;
+    }
+
+    public override State.EResult enter( object data ) {
+      base.enter( data );
+      m_id = m_ai.gameObject.GetInstanceID();
+      m_timeout = m_seconds;
+      m_moveOrdered = false;
+      m_ai.Deploying = true;
+      StateDispatcher.instance.OnSetDestination += onSetDestination;
+      return EResult.EContinue;
+    }
+
+    public override State.EResult update( float time ) {
+      m_timeout -= time;
+      if ( m_timeout <= 0f ) {
+        return m_moveOrdered ? EResult.EFailure : EResult.ESuccess;
+      }
+      return EResult.EContinue;
+    }
+
+    public override void exit( Statemachine.EExitState exitState ) {
+      StateDispatcher.instance.OnSetDestination -= onSetDestination;
+      m_ai.Deploying = false;
+      base.exit( exitState );
+    }
+
+    private void onSetDestination( int id, Vector3 pos ) {
+      if ( id == m_id ) {
+        m_moveOrdered = true;
+      }
+    }
+  }
+}
