@@ -147,8 +147,8 @@ namespace world.ui {
 					// canBuy only checks affordability. Resources are deducted later, in
 					// onRemapQuery, after the player answers Yes.
 					int[] costs = CostUtils.createCosts(Settings.RemapCost);
-					EPopupResult result = player.canBuy(costs);
-					if (result == EPopupResult.OK) {
+					Player.EBuyResult result = player.canBuy(costs);
+					if (result == Player.EBuyResult.Success) {
 						buyRemap(m_index);
 					} else {
 						var cameras = new List<Camera>();

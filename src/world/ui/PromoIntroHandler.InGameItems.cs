@@ -515,8 +515,8 @@ namespace world.ui
 			Player player = Player.getPlayer(UserSerialization.ELocation.Home);
 			// Items are granted locally only after the spend succeeds; the server call follows,
 			// sending the new balance.
-			CurrencyResult currencyResult = player.spend(utils.CostUtils.createCosts(m_cost), Player.EUpdateResourcesContext.Promo, m_promotion.id);
-			if (currencyResult == CurrencyResult.Success)
+			Player.EBuyResult currencyResult = player.spend(utils.CostUtils.createCosts(m_cost), Player.EUpdateResourcesContext.Promo, m_promotion.id);
+			if (currencyResult == Player.EBuyResult.Success)
 			{
 				string bundleId = m_promotion.getCustomParam("bundleid");
 				if (bundleId != null)
