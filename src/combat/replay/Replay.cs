@@ -1,0 +1,135 @@
+using System.Collections.Generic;
+using UnityEngine;
+using net;
+using settings;
+using utils;
+using world;
+
+namespace combat.replay
+{
+	/// <summary>
+	/// The record of a battle, made at the start of a live battle and played back in replay mode:
+	/// the attacker's mechs with their damage and reinforcement flags, the attacker's player blob,
+	/// the defender's world blob and the attacker's stats at the start. The battle clock runs with
+	/// updateTime. play fetches a stored replay by its code from the server and loads the combat
+	/// scene with it.
+	/// </summary>
+	public class Replay
+	{
+		public const int VERSION = 2;
+
+		public int Version = VERSION;
+		public List<Mech> Mechs;
+		public List<bool> Reinforcments;
+		public object PlayerBlob;
+		public object Blob;
+		public string AttackerAllianceInsignia;
+		public Dictionary<string, object> Stats = new Dictionary<string, object>();
+		public float Time = 0f;
+
+		public Replay(int numMechs)
+		{
+			Mechs = new List<Mech>(numMechs);
+			Reinforcments = new List<bool>(numMechs);
+		}
+
+		public void addMech(Mech mech, bool reinforcement)
+		{
+			Mechs.Add(mech);
+			Reinforcments.Add(reinforcement);
+		}
+
+		/// <summary>
+		/// Records the attacker's command rank, rating and alliance as they stand at the start.
+		/// </summary>
+		public void setStats()
+		{
+			Player player = Player.getPlayer(UserSerialization.ELocation.Home);
+			Stats["rank"] = player.CommandRank;
+			Stats["rating"] = player.Rating;
+			Stats["alliance"] = player.Alliance;
+		}
+
+		public void updateTime(float time)
+		{
+			Time += time;
+		}
+
+		/// <summary>
+		/// Fetches the replay stored under code (for the user userId, or -1 for the one who shared
+		/// it) and starts it. source tells where it was opened from, for the stats.
+		/// </summary>
+		public static void play(string code, int userId, string source)
+		{
+			Dictionary<string, object> args = new Dictionary<string, object>();
+			args.Add("code", code);
+			args.Add("uid", userId);
+			args.Add("src", source);
+
+			ResponsePromise promise = CYTATEC.instance.call("replay", "get", args);
+			promise.onSuccess = (object data) =>
+			{
+				Replay replay = load(data as Dictionary<string, object>);
+				if (replay == null)
+				{
+					onUnavailable();
+					return;
+				}
+				CombatState.Replay = replay;
+				CombatState.Mode = CombatState.EMode.Replay;
+				LoadSceneInstance.LoadScene(LoadSceneInstance.ESceneType.Replay);
+			};
+			promise.onFailure = (int error) =>
+			{
+				Engine.Logger.Crash("replay " + code + " failed: " + error);
+				onUnavailable();
+			};
+		}
+
+		/// <summary>
+		/// A replay from the server's record: "m" the mechs (id, template, damage, reinforcement),
+		/// "p" the player blob, "b" the world blob, "i" the insignia, "v" the version. Null when
+		/// the record has no mechs or names a mech template that is not in the config.
+		/// </summary>
+		public static Replay load(Dictionary<string, object> data)
+		{
+			if (data == null || !(data.ContainsKey("m") && data["m"] is List<object>))
+			{
+				return null;
+			}
+			List<object> mechs = (List<object>)data["m"];
+			Replay replay = new Replay(mechs.Count);
+			foreach (object entry in mechs)
+			{
+				Dictionary<string, object> m = entry as Dictionary<string, object>;
+				MechTemplate template;
+				if (m == null || !MechTemplate.Templates.TryGetValue(m["t"].ToString(), out template))
+				{
+					return null;
+				}
+				Mech mech = new Mech();
+				mech.Id = m["id"].ToString();
+				mech.Template = template;
+				mech.Damage = m.ContainsKey("d") ? System.Convert.ToSingle(m["d"]) : 0f;
+				replay.addMech(mech, m.ContainsKey("r") && System.Convert.ToBoolean(m["r"]));
+			}
+			replay.PlayerBlob = data.ContainsKey("p") ? data["p"] : null;
+			replay.Blob = data.ContainsKey("b") ? data["b"] : null;
+			replay.AttackerAllianceInsignia = data.ContainsKey("i") && data["i"] != null ? data["i"].ToString() : null;
+			replay.Version = data.ContainsKey("v") ? System.Convert.ToInt32(data["v"]) : 1;
+			return replay;
+		}
+
+		private static void onUnavailable()
+		{
+			if (Engine.LayerManager.Current == null)
+			{
+				return;
+			}
+			Engine.BannerLayer banner = new Engine.BannerLayer(Localizer.lookup("notices", "replay_unavailable"));
+			banner.Header = Localizer.lookup("notices", "replay_unavailableHeader");
+			banner.AdditionalCameras.Add(utils.NGUIUtils.UiCam);
+			Engine.LayerManager.Current.addLayer(banner);
+		}
+	}
+}
