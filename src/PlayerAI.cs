@@ -192,7 +192,7 @@ public class PlayerAI : units.PlayerControlledAI
          }
          // The dead flag is added after removeEMP has cleared the stunned flag, so the button ends
          // up showing only the dead state.
-         setAbilityState((int)combat.AbilityButton.Status.Dead, true);
+         setAbilityState((int)combat.AbilityButton.EStatus.Dead, true);
          if (StateDispatcher.instance.OnMechKilled != null)
          {
             object data = gameObject;
@@ -567,7 +567,7 @@ public class PlayerAI : units.PlayerControlledAI
    {
       base.setEMP(disabled);
       m_upperBody.Activate(!disabled);
-      setAbilityState((int)combat.AbilityButton.Status.Stunned, disabled);
+      setAbilityState((int)combat.AbilityButton.EStatus.Stunned, disabled);
    }
    public override void allowDisable(bool allow)
    {
@@ -681,7 +681,7 @@ public class PlayerAI : units.PlayerControlledAI
       {
          ability.OnClick += onAbilityClick;
       }
-      ability.Status = (int)combat.AbilityButton.Status.Enabled;
+      ability.Status = (int)combat.AbilityButton.EStatus.Enabled;
       // A reinforcement's button stays hidden until activateAbilityButton takes over an existing
       // slot.
       buttonObj.SetActive(Reinforcement == false);
