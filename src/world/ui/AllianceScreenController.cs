@@ -1,0 +1,144 @@
+using UnityEngine;
+using UI;
+using utils;
+using world.alliance;
+
+namespace world.ui
+{
+	/// <summary>
+	/// The alliance screen. It shows the alliance named by ViewAllianceId (set when an alliance is
+	/// asked to be displayed), or the player's own when none is named: its name, tag, rating,
+	/// members and description, read from the server. A player without an alliance sees the
+	/// invitation to join one. restart reads the alliance again after a change. Closing the screen
+	/// tells the dispatcher the alliance screens are hidden and calls the handler given to Create.
+	/// </summary>
+	public class AllianceScreenController : MonoBehaviour
+	{
+		public delegate void OnEvent();
+
+		/// <summary>
+		/// The id of the alliance to show; null for the player's own.
+		/// </summary>
+		public static string ViewAllianceId = null;
+
+		private static bool s_opened = false;
+
+		private OnEvent m_onClosed;
+		private GameObject m_blurredBackground;
+		private bool m_closed = false;
+
+		public static bool Opened
+		{
+			get { return s_opened; }
+		}
+
+		public static void Create(OnEvent onClosed)
+		{
+			GameObject obj = NGUIUtils.Create("UI/Game/Alliance", NGUIUtils.ANCHOR_WINDOWS);
+			AllianceScreenController controller = obj.AddComponent<AllianceScreenController>();
+			controller.m_onClosed = onClosed;
+			NGUIUtils.setTarget(obj, obj);
+			s_opened = true;
+		}
+
+		private void Start()
+		{
+			m_blurredBackground = BlurredBackBufferDeferred.Create(null, Camera.main);
+			BlurredBackBufferDeferred blur = m_blurredBackground.GetComponent<BlurredBackBufferDeferred>();
+			blur.ExcludeFromBlur(gameObject);
+			blur.Parent = transform;
+			blur.Depth = 0;
+
+			NGUIUtils.setClick(gameObject, "Button Close", close);
+			restart();
+		}
+
+		/// <summary>
+		/// Reads the alliance shown and fills the screen with it.
+		/// </summary>
+		public void restart()
+		{
+			string id = ViewAllianceId;
+			Player player = Player.getPlayer(UserSerialization.ELocation.Home);
+			if (string.IsNullOrEmpty(id))
+			{
+				id = player.Alliance;
+			}
+
+			if (string.IsNullOrEmpty(id))
+			{
+				show(null);
+				return;
+			}
+			if (Alliance.PlayerAlliance != null && Alliance.PlayerAlliance.Info.Id == id)
+			{
+				show(Alliance.PlayerAlliance);
+				return;
+			}
+			NGUIUtils.setLabel(gameObject, "Label Title", Localizer.lookup("ui", "loading"));
+			Alliance.read(id, onRead);
+		}
+
+		private void onRead(AllianceResult result)
+		{
+			if (m_closed)
+			{
+				return;
+			}
+			show(result.Error == 0 ? result.Alliance : null);
+		}
+
+		private void show(Alliance alliance)
+		{
+			Transform info = UnityUtils.getTransform(gameObject, "Alliance Info");
+			Transform none = UnityUtils.getTransform(gameObject, "No Alliance");
+			info.gameObject.SetActive(alliance != null);
+			none.gameObject.SetActive(alliance == null);
+			if (alliance == null)
+			{
+				NGUIUtils.setLabel(gameObject, "Label Title", Localizer.lookup("ui", "alliance_header"));
+				NGUIUtils.setLabel(none.gameObject, "Label Desc", Localizer.lookup("ui", "alliance_join_desc"));
+				return;
+			}
+
+			AllianceInfo data = alliance.Info;
+			NGUIUtils.setLabel(gameObject, "Label Title", data.Name);
+			NGUIUtils.setLabel(info.gameObject, "Label Tag", data.Tag);
+			NGUIUtils.setLabel(info.gameObject, "Label Rating", Alliance.RatingAsString(data.Rating));
+			NGUIUtils.setLabel(info.gameObject, "Label Members", data.NumMembers + "/" + data.MaxNumMembers);
+			NGUIUtils.setLabel(info.gameObject, "Label Desc", data.Description);
+			Transform insignia = UnityUtils.getTransform(info.gameObject, "Insignia");
+			if (insignia != null && insignia.childCount == 0 && !string.IsNullOrEmpty(data.Insignia))
+			{
+				AllianceBadge.CreateOnSprite(insignia.gameObject, data.Insignia, true);
+			}
+		}
+
+		private void close()
+		{
+			if (m_closed)
+			{
+				return;
+			}
+			m_closed = true;
+			s_opened = false;
+			ViewAllianceId = null;
+			BlurredBackBufferDeferred.Dispose(m_blurredBackground);
+			m_blurredBackground = null;
+			Destroy(gameObject);
+			UIDispatcher.hideAlliance();
+			if (m_onClosed != null)
+			{
+				m_onClosed();
+			}
+		}
+
+		private void OnDestroy()
+		{
+			if (!m_closed)
+			{
+				s_opened = false;
+			}
+		}
+	}
+}
