@@ -24,8 +24,26 @@ namespace world.ui.mechbay
 			base.dispose(newSlot);
 		}
 
+		/// <summary>
+		/// In the deploy screen an empty position opens the rig selection for it, unless the
+		/// position is not unlocked yet; in the hangar the card is centred.
+		/// </summary>
 		protected override void onClicked()
 		{
+			if (combat.CombatState.instance != null)
+			{
+				Player player = Player.getPlayer(UserSerialization.ELocation.Home);
+				if (m_slotIndex >= player.MechData.getMechSlots())
+				{
+					showLockedPopup();
+				}
+				else
+				{
+					UI.UIDispatcher.Instance.OnMechSlotClicked(m_slotIndex);
+				}
+				return;
+			}
+
 			if (UI.UIDispatcher.Instance.OnEmptySlotClicked != null)
 			{
 				UI.UIDispatcher.Instance.OnEmptySlotClicked(m_slotIndex);
