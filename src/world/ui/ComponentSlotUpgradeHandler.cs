@@ -1,5 +1,5 @@
 using System;
-using Data.UserSerialization;
+using static world.UserSerialization;
 using Game;
 using world.ui.mechbay;
 

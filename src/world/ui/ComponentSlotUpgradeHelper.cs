@@ -1,4 +1,4 @@
-using Data.UserSerialization;
+using static world.UserSerialization;
 using world.ui.mechbay;
 
 namespace world.ui

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Data.UserSerialization;
+using static world.UserSerialization;
 using Game;
 using UnityEngine;
 

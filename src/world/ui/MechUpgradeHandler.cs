@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Data.UserSerialization;
+using static world.UserSerialization;
 using Engine;
 using Game;
 using settings;
@@ -88,7 +88,7 @@ namespace world.ui
             else if (m_owned)
             {
                 MechTemplate template = MechTemplate.getTemplate(Destination);
-                ui.mechbay.MechTemplateInfoLayer popup = new ui.mechbay.MechTemplateInfoLayer(Mech, template, null, ui.mechbay.ResearchBay.getTarget());
+                MechTemplateInfoLayer popup = new MechTemplateInfoLayer(Mech, template, null, ui.mechbay.ResearchBay.getTarget());
                 popup.AdditionalCameras.Add(utils.NGUIUtils.UiCam);
                 LayerManager.Current.addLayer(popup);
             }
@@ -166,7 +166,7 @@ namespace world.ui
             {
                 Player player = Player.getPlayer(ELocation.Home);
                 Mech newMech = player.MechData.getMech(Mech.Id);
-                ui.mechbay.MechLevelupController.Create(newMech);
+                MechLevelupController.Create(newMech);
                 if (UI.UIDispatcher.Instance.OnRefreshTierPage != null)
                 {
                     UI.UIDispatcher.Instance.OnRefreshTierPage.Invoke(m_cachedPage);

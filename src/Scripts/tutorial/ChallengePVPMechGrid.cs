@@ -1,7 +1,9 @@
 using settings;
 using UnityEngine;
+using world;
+using world.ui.mechbay;
 
-namespace world.ui.mechbay
+namespace Scripts.tutorial
 {
 	/// <summary>
 	/// The line-up of a mech challenge. Its Order puts "-1" first: the challenge's own mech, lent
