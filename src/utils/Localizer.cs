@@ -91,6 +91,14 @@ namespace utils
 		}
 
 		/// <summary>
+		/// The text of a key in "table:key" form, without substitutions.
+		/// </summary>
+		public static string lookup(string key)
+		{
+			return lookup(key, null);
+		}
+
+		/// <summary>
 		/// The same for a key in "table:key" form; a missing key gives the key as it was given.
 		/// </summary>
 		public static string lookup(string key, Dictionary<string, string> subs)
@@ -118,11 +126,44 @@ namespace utils
 		}
 
 		/// <summary>
+		/// The language the strings are loaded in.
+		/// </summary>
+		public static string systemLanguage
+		{
+			get { return LANGUAGE; }
+		}
+
+		/// <summary>
+		/// Substitutions for lookup, one named value; more are chained with add.
+		/// </summary>
+		public static Substitutions sub(string name, string value)
+		{
+			return new Substitutions().add(name, value);
+		}
+
+		public class Substitutions : Dictionary<string, string>
+		{
+			public Substitutions add(string name, string value)
+			{
+				this[name] = value;
+				return this;
+			}
+		}
+
+		/// <summary>
 		/// A whole number with the language's digit grouping: 12345 reads "12,345".
 		/// </summary>
 		public static string formatNumber(int value)
 		{
-			return value.ToString("N0", CultureInfo.GetCultureInfo(LANGUAGE));
+			return formatNumber(value, "N0");
+		}
+
+		/// <summary>
+		/// A number in the given .NET format ("N0", "N1", ...) with the language's separators.
+		/// </summary>
+		public static string formatNumber(int value, string format)
+		{
+			return value.ToString(format, CultureInfo.GetCultureInfo(LANGUAGE));
 		}
 	}
 }
