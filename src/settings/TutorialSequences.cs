@@ -135,6 +135,12 @@ namespace settings
 
                 if (Actions[m_current].update(time))
                 {
+                    // A step may hand what it holds on to the next one (one text popup kept
+                    // open for the next text) before it ends.
+                    if (m_current + 1 < Actions.Count)
+                    {
+                        Actions[m_current].use(Actions[m_current + 1]);
+                    }
                     Actions[m_current].deinit();
                     m_current++;
                     if (m_current < Actions.Count)
@@ -160,13 +166,14 @@ namespace settings
             }
 
             /// <summary>
-            /// Ends the step that is running, if any; the sequence then counts as finished.
+            /// Kills the sequence: the step that is running, if any, lets go of what it holds, and
+            /// no further step runs.
             /// </summary>
             public void deinit()
             {
                 if (m_current < Actions.Count)
                 {
-                    Actions[m_current].deinit();
+                    Actions[m_current].dispose();
                 }
                 m_current = Actions.Count;
             }
