@@ -299,8 +299,8 @@ namespace Engine
                         ObjectTemplate nextTemplate = ObjectTemplate.Templates[nextId];
                         if (nextTemplate != null)
                         {
-                            EObjectChangeTechLevel upgradeable = nextTemplate.canUpgrade(player);
-                            if (upgradeable == EObjectChangeTechLevel.Okay)
+                            world.Player.EBuyResult upgradeable = nextTemplate.canUpgrade(player);
+                            if (upgradeable == world.Player.EBuyResult.Success)
                             {
                                 count++;
                             }
