@@ -261,7 +261,7 @@ namespace settings
                 LoadoutSlot slot = BalanceSettings.getLoadoutSlot(type);
                 // Passes cLevel - 1 as the level index, matching the level-2-at-index-0 layout of
                 // Levels.
-                remainingTime = player.Research.getRemainingUpgradeTime(slot, mechId, cLevel - 1, ref percent);
+                remainingTime = player.Research.getRemainingUpgradeTime(slot, mechId, cLevel - 1, out percent);
             }
         }
         public class SlotLevel

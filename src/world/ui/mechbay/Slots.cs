@@ -262,7 +262,7 @@ namespace world.ui.mechbay
                 float progress = 0.0f; 
                 settings.BalanceSettings.LoadoutSlot loadoutSlot = settings.BalanceSettings.getLoadoutSlot(type);
                 // The timer uses slotLevel - 1, so a level 0 slot asks about level -1.
-                isResearching = player.Research.getRemainingUpgradeTime(loadoutSlot, m_mech.Id, slotLevel - 1, ref progress) > 0;
+                isResearching = player.Research.getRemainingUpgradeTime(loadoutSlot, m_mech.Id, slotLevel - 1, out progress) > 0;
                 if(isResearching)
                 {
                     timer.gameObject.SetActive(true);
