@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Engine.Extensions;
 using Path=pathing.Path;
 using PathManager=pathing.PathManager;
-using Structure=world.Structure;
+//using Structure=world.Structure; // unused alias of a type that does not exist
 using Mech=world.Mech;
 using ComponentUtils=world.ComponentUtils;
 using Billboard=utils.Billboard;

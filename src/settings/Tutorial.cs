@@ -124,7 +124,7 @@ namespace settings
 		
 		public static bool shouldShowOutOfTimeSequence()
 		{
-			if (combat.CombatState.Mode == combat.ECombatMode.Tutorial)
+			if (combat.CombatState.Mode == combat.CombatState.EMode.Tutorial)
 			{
 				var player = world.Player.getPlayer(world.UserSerialization.ELocation.Home);
 				if (!player.TutorialData.isDone(TutorialData.ComplexIntroMeta) &&

@@ -379,7 +379,7 @@ namespace world
                     continue;
                 }
 
-                world.Engine.ObjectManager.Entry spawnEntry = world.Engine.ObjectManager.instance.getEntry(spawnId);
+                Engine.ObjectManager.Entry spawnEntry = Engine.ObjectManager.instance.getEntry(spawnId);
                 StoredDataModule spawnData = spawnEntry.obj.GetComponent<StoredDataModule>();                    
                 settings.ObjectTemplate spawnSettings = spawnData.getTemplate();
 
