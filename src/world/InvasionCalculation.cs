@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+
+using settings;
+
+namespace world
+{
+	/// <summary>
+	/// Works an invasion of the player's base, as the inbox reports it, into the player: the
+	/// resources it took (with the protected share kept), the defense rewards earned, and the losses
+	/// recorded for the inbox to show.
+	/// </summary>
+	public static class InvasionCalculation
+	{
+		public static void ProcessInvasion(Player player, object message)
+		{
+			Dictionary<string, object> messageData = (Dictionary<string, object>)message;
+			int transactionId = int.Parse(messageData["id"].ToString());
+			Dictionary<string, object> invasionData = (Dictionary<string, object>)messageData["data"];
+
+			int[] lost = combat.CombatResources.getInvasionResourcesLost(player, invasionData);
+			int[] amounts = player.removeResourcesFromInvasion(transactionId.ToString(), meta.SessionStatus.CommandShipLevel, lost);
+
+			// The inbox shows what was taken as positive amounts.
+			int[] taken = new int[amounts.Length];
+			for (int i = 0; i < amounts.Length; ++i)
+			{
+				taken[i] = -amounts[i];
+			}
+			if (player.InvasionData != null)
+			{
+				player.InvasionData.Set(transactionId.ToString(), taken);
+			}
+
+			player.defensiveRewards(invasionData, transactionId);
+
+			player.Transactions.done(transactionId);
+		}
+	}
+}
