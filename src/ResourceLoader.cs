@@ -4,7 +4,7 @@ using assets;
 /// <summary>
 /// Loads assets by URL: "bundle:name" from the asset bundle of that key, any other URL from Resources.
 /// </summary>
-public static class ResourceLoader
+public static partial class ResourceLoader
 {
 	public delegate void OnAssetLoaded<T>(T asset, object userData);
 

@@ -5,7 +5,7 @@ using Engine.audio;
 using world;
 using rendering;
 using UnityEngine;
-using ResourceLoader;
+using static ResourceLoader;
 using units;
 using units.states;
 using Platform;
