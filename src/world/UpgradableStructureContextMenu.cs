@@ -160,7 +160,7 @@ namespace world
 				return false;
 
 			ObjectTemplate nextTemplate = settings.ObjectTemplate.Templates[nextId];
-			if(Player.getPlayer(UserSerialization.ELocation.Home).canUpgrade(nextTemplate) == EUnmetRequirements.None)
+			if(Player.getPlayer(UserSerialization.ELocation.Home).canUpgrade(nextTemplate) == Player.EBuyResult.Success)
 				now = true;
 	
 			return true;
