@@ -713,7 +713,7 @@ namespace world
 		/// The upgrade runs for the next template's UpgradeTime from its start. Returns the seconds
 		/// left; remaining gets the share still to go (1 at the start, 0 when done).
 		/// </summary>
-		public long getRemainingUpgradeTime(Mech mech, ref float remaining)
+		public long getRemainingUpgradeTime(Mech mech, out float remaining)
 		{
 			Dictionary<string, object> data = getData(mech.Id);
 			if (data == null || !data.ContainsKey(UPGRADE_TIME))

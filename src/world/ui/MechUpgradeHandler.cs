@@ -188,7 +188,7 @@ namespace world.ui
                 {
                     m_timeout = 0.5f;
                     float progress = 0f;
-                    long timeLeft = player.MechData.getRemainingUpgradeTime(Mech, ref progress);
+                    long timeLeft = player.MechData.getRemainingUpgradeTime(Mech, out progress);
                     string timestr = utils.TimeUtils.format(timeLeft);
 
                     UnityEngine.Transform fill = utils.UnityUtils.getTransform(Layer, "Sprite Filled");

@@ -402,7 +402,7 @@ namespace world.ui.mechbay
 					if (isUpgrading)
 					{
 						float remaining = 0f;
-						player.MechData.getRemainingUpgradeTime(Mech, ref remaining);
+						player.MechData.getRemainingUpgradeTime(Mech, out remaining);
 
 						go = UnityUtils.getTransform(upgrade.gameObject, "Sprite Filled");
 						UISprite sprite = go.GetComponent<UISprite>();
