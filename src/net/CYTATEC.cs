@@ -439,7 +439,7 @@ namespace net
 			{
 				password = SystemInfo.deviceUniqueIdentifier;
 
-				ResponsePromise promise = User.create(password);
+				ResponsePromise promise = global::rpc.User.create(password);
 				promise.onSuccess = delegate(object data)
 				{
 					// { 'id': '123456789', 'name': '...' }
@@ -457,7 +457,7 @@ namespace net
 			}
 			else
 			{
-				ResponsePromise promise = User.authenticate(uid, password);
+				ResponsePromise promise = global::rpc.User.authenticate(uid, password);
 				promise.onSuccess = delegate(object data)
 				{
 					createSession(data);

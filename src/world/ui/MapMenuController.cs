@@ -186,12 +186,12 @@ namespace world.ui {
 				Player player = Player.getPlayer(UserSerialization.ELocation.Home);
 				var costs = CostUtils.createCosts(Settings.RemapCost);
 				// A failed spend leaves the screen idle and closable, with no request sent.
-				EPopupResult purchaseResult = player.spend(costs, rpc.Player.EUpdateResourcesContext.Remap);
+				EPopupResult purchaseResult = player.spend(costs, Player.EUpdateResourcesContext.Remap);
 				if (purchaseResult == EPopupResult.OK) {
 					m_waitingForResult = true;
 					m_loading.SetActive(true);
 					// The resources sent are the ones left after the deduction above.
-					var promise = Player.switch_map(index, player.resources());
+					var promise = rpc.Player.switch_map(index, player.resources());
 					promise.onSuccess = onSuccess;
 				}
 			}
