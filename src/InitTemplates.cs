@@ -79,8 +79,8 @@ public class InitTemplates: utils.BatchJob {
 
 			// Subscribe before checking isReady so a ready event is not missed; promoOnReady
 			// unsubscribes, so it runs once.
-			PromoManager.onReady += promoOnReady;
-			if( PromoManager.isReady) {
+			Platform.PromoManager.onReady += promoOnReady;
+			if( Platform.PromoManager.isReady) {
 				promoOnReady();
 			}
 
@@ -93,7 +93,7 @@ public class InitTemplates: utils.BatchJob {
 	}
 
 	private void promoOnReady() {
-		PromoManager.onReady -= promoOnReady;
+		Platform.PromoManager.onReady -= promoOnReady;
 
 		Settings.promoOnReady();
 		ObjectTemplate.promoOnReady();
