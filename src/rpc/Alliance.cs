@@ -162,6 +162,20 @@ namespace rpc
 			return call("ping", data);
 		}
 
+		/// <summary>
+		/// Shares a replay with the alliance: meta names the battle, message is the player's
+		/// words with it. The server hands it to the members as a replay transaction.
+		/// </summary>
+		public static ResponsePromise share_replay(string allianceId, string meta, string message)
+		{
+			Dictionary<string, object> data = new Dictionary<string, object>();
+			data["id"] = allianceId;
+			data["meta"] = meta;
+			data["message"] = message;
+
+			return call("share_replay", data);
+		}
+
 		#region Helpers
 
 		/// <summary>
