@@ -2,10 +2,6 @@ using System.Collections.Generic;
 
 using net;
 using world;
-using cloudmanager;
-using galaxyscreen;
-using json;
-
 namespace rpc
 {
 	/// <summary>

@@ -1,11 +1,6 @@
 using System;
 using System.Collections.Generic;
-
-using json;
 using net;
-using cloudmanager;
-using galaxyscreen;
-
 using Random = UnityEngine.Random;
 
 namespace rpc
