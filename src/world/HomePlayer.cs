@@ -341,12 +341,16 @@ namespace world
 		/***			REPAIR																***/
 		/********************************************************************************/
 		/// <summary>
-		/// Pays the repair (its cost worked out from the mech's template by the caller) and starts it:
-		/// it takes the mech's repair time.
+		/// Pays the repair and starts it: it takes the mech's repair time. Without a cost given, the
+		/// repair costs what the mech's template asks for its damage.
 		/// </summary>
 		public override void startRepair(Mech mech, int[] cost, string location)
 		{
-			if (cost != null && spend(cost, EUpdateResourcesContext.MechRepair) != EBuyResult.Success)
+			if (cost == null)
+			{
+				cost = m_mechData.getRepairCost(mech.Id);
+			}
+			if (spend(cost, EUpdateResourcesContext.MechRepair) != EBuyResult.Success)
 			{
 				return;
 			}

@@ -517,6 +517,39 @@ namespace world
 			return total > 0f ? left / total : 1f;
 		}
 
+		/// <summary>
+		/// What repairing the mech's damage costs, per resource, from its template: RepairCostsPerHealth
+		/// for each point of health lost plus RepairCostsPerPercentage for each percent of its health
+		/// lost, rounded up.
+		/// </summary>
+		public int[] getRepairCost(string mechId)
+		{
+			int[] cost = new int[Player.RESOURCE_COUNT];
+			Dictionary<string, object> data = getData(mechId);
+			if (data == null)
+			{
+				return cost;
+			}
+
+			MechTemplate template = MechTemplate.getTemplate(data[TEMPLATE].ToString());
+			float damage = getDamage(mechId);
+			float percent = getDamagePercent(mechId) * 100f;
+			for (int i = 0; i < cost.Length; ++i)
+			{
+				float amount = 0f;
+				if (template.RepairCostsPerHealth != null && i < template.RepairCostsPerHealth.Length)
+				{
+					amount += template.RepairCostsPerHealth[i] * damage;
+				}
+				if (template.RepairCostsPerPercentage != null && i < template.RepairCostsPerPercentage.Length)
+				{
+					amount += template.RepairCostsPerPercentage[i] * percent;
+				}
+				cost[i] = UnityEngine.Mathf.CeilToInt(amount);
+			}
+			return cost;
+		}
+
 		public bool isRepairing(string mechId)
 		{
 			Dictionary<string, object> data = getData(mechId);
