@@ -152,7 +152,7 @@ namespace world
 			result[PLAYER_INVENTORY] = m_inventory;
 			result[PLAYER_BUBBLE] = m_bubbleData.save();
 			result[PLAYER_BOOSTS] = m_boosts.save();
-			result[PLAYER_INBOX] = m_transactions.save();
+			result[PLAYER_INBOX] = m_transactions.serialize();
 			result[PLAYER_STATS] = m_statsData.save();
 			result[PLAYER_POWERS] = m_powersData.save();
 			result[PLAYER_ZONE_WAR] = m_zoneWar.save();

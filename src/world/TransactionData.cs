@@ -43,12 +43,20 @@ public class TransactionData
 	}
 
 	/// <summary>
-	/// The blob to store; saving clears the dirty flag.
+	/// The changes have been sent to the server: the data is no longer dirty. Returns the blob.
 	/// </summary>
 	public object save()
 	{
 		m_dirty = false;
 
+		return serialize();
+	}
+
+	/// <summary>
+	/// The blob to keep in the player's data; the dirty flag stays as it is.
+	/// </summary>
+	public object serialize()
+	{
 		return new Dictionary<string, object>
 		{
 			{ DONE, m_done.ConvertAll<object>(i => i) },
