@@ -18,7 +18,9 @@ namespace Platform
 			InGameItem,
 			PremiumProduct,
 			CrossPromotion,
-			Custom
+			Custom,
+			// Opens the promotion's own popup layout (its "popuplayout" parameter).
+			Url
 		}
 		
 		public enum EStatsAction
@@ -124,6 +126,9 @@ namespace Platform
 					break;
 					case "custom":
 						m_actionType = EPromoActionType.Custom;
+					break;
+					case "url":
+						m_actionType = EPromoActionType.Url;
 					break;
 				}
 			}

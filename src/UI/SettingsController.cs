@@ -338,7 +338,7 @@ namespace UI
 			// The cost array is assumed to be indexed by resource type, with only the third slot
 			// used. Affordability is checked before asking, and the shortfall goes to the purchase
 			// screen.
-			if(Player.ECostResult.Success == player.canBuy(cost))
+			if(Player.EBuyResult.Success == player.canBuy(cost))
 			{
 				Dictionary<string, string>
 								sub 	= new Dictionary<string, string>();
@@ -385,7 +385,7 @@ namespace UI
 			// The cost is taken from the local resources only after the server accepts the rename,
 			// so a failed request never charges the player. If spend fails, the name is not
 			// updated but chat still reconnects and the screen closes.
-			if(Player.EResult.Success == player.spend(cost, Player.EUpdateResourcesContext.Rename))
+			if(Player.EBuyResult.Success == player.spend(cost, Player.EUpdateResourcesContext.Rename))
 			{
 				// Update name. use server response instead of user input. server name could modify input
 				var response	= data as Dictionary<string, object>;

@@ -61,6 +61,19 @@ namespace rpc
 			return call("switch_map", args, clientResources);
 		}
 
+		/// <summary>
+		/// An in-game item promotion bought; data tells the server what goes with it (where a
+		/// placed item stands).
+		/// </summary>
+		public static ResponsePromise buy_promo(string promoId, int[] clientResources, Dictionary<string, object> data)
+		{
+			Dictionary<string, object> args = new Dictionary<string, object>();
+			args.Add("id", promoId);
+			args.Add("d", data);
+
+			return call("buy_promo", args, clientResources);
+		}
+
 		#region Helpers
 
 		/// <summary>

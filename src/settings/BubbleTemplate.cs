@@ -166,7 +166,7 @@ namespace settings{
             // A next id equal to the current template marks the end of the upgrade chain.
             if (nextId != null && nextId != storedDataModule.Template){
               var nextTemplate = settings.ObjectTemplate.Templates[nextId];
-              if (player.canUpgrade(nextTemplate) == ObjectTemplate.EPurchaseReason.Ready){
+              if (player.canUpgrade(nextTemplate) == world.Player.EBuyResult.Success){
                 return unit;
               }
             }

@@ -379,7 +379,7 @@ namespace settings{
     public static int getMax(int commandRank, int maxCommandShipLevel, string[] objectTemplates){
       //gets total count of all potential objects in the cap
       var evaluatedTemplates = new List<CapTemplate>();
-	  var isDev = net.CYTATEC.instance.getEnvironment() == net.CYTATEC.Environment.STAGING;
+	  var isDev = net.CYTATEC.instance.getEnvironment() == net.CYTATEC.ENV_STAGING;
       var total = 0;
       foreach(var objectTemplateId in objectTemplates){
         var objectTemplate = ObjectTemplate.Templates[objectTemplateId];

@@ -849,7 +849,7 @@ namespace settings
 						// product-linked items only when the purchase manager accepts their
 						// ProductId.
 						if (DevOnly) {
-								if (CYTATEC.instance.getEnvironment () != CYTATEC.Env.Env.DEV) {
+								if (CYTATEC.instance.getEnvironment () != CYTATEC.ENV_DEVELOPMENT) {
 										return false;
 								}
 						}

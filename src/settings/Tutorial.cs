@@ -11,6 +11,14 @@ namespace settings
     /// </summary>
     public class Tutorial : SettingsReader
     {
+        /// <summary>
+        /// Tutorial steps that the code names, by their step id (the number in the name).
+        /// </summary>
+        public static class eStep
+        {
+            public const int MidCampaignQuestIntro_08 = 8;
+        }
+
         public static int[] BotLevelDeltas;
         public static Modifiers DamageModifiers;
 

@@ -17,6 +17,14 @@ namespace utils
 			return result;
 		}
 
+		/// <summary>
+		/// The flags with the bit cleared.
+		/// </summary>
+		public static int reset( int flags, int bit )
+		{
+			return flags & ~(1 << bit);
+		}
+
 		public static bool isSet( int flags, int bit )
 		{
 			return (flags & 1 << bit) == 0 ? false : true;

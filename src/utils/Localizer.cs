@@ -107,6 +107,14 @@ namespace utils
 			return (colon > 0 ? find(key.Substring(0, colon), key.Substring(colon + 1), subs) : null) ?? key;
 		}
 
+		/// <summary>
+		/// Whether table has a text for key.
+		/// </summary>
+		public static bool exists(string table, string key)
+		{
+			return find(table, key, null) != null;
+		}
+
 		static string find(string table, string key, Dictionary<string, string> subs)
 		{
 			Dictionary<string, string> strings;

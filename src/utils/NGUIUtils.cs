@@ -21,6 +21,20 @@ namespace utils
 		public const int ANCHOR_HUD = 0;
 		public const int ANCHOR_WINDOWS = 1;
 		public const int ANCHOR_DYNAMIC = 2;
+		// In the windows, after removing the one made before from the same prefab.
+		public const int ENSURE_SINGLETON = 3;
+
+		/// <summary>
+		/// Where a window goes among the others: below them all, or above.
+		/// </summary>
+		public enum ELayer
+		{
+			Bottom,
+			Top
+		}
+
+		// The windows made with ENSURE_SINGLETON, by prefab name.
+		private static Dictionary<string, GameObject> m_singletons = new Dictionary<string, GameObject>();
 
 		public const float VIEWPORT_HEIGHT = 768;
 
@@ -599,10 +613,37 @@ namespace utils
 		public static GameObject Create(string name, int anchor)
 		{
 			GameObject templateObj = TemplateCache.getTemplate(name);
+			if (anchor == ENSURE_SINGLETON)
+			{
+				GameObject old;
+				if (m_singletons.TryGetValue(name, out old) && old != null)
+				{
+					GameObject.Destroy(old);
+				}
+				m_singletons[name] = NGUITools.AddChild(m_windowsParent, templateObj);
+				return m_singletons[name];
+			}
 			GameObject newObj = NGUITools.AddChild(
 				anchor == ANCHOR_DYNAMIC ? NGUIUtils.DynamicLayer : m_windowsParent,
 				templateObj);
 
+			return newObj;
+		}
+
+		/// <summary>
+		/// A window placed below or above the other windows.
+		/// </summary>
+		public static GameObject Create(string name, ELayer layer)
+		{
+			GameObject newObj = Create(name, ANCHOR_WINDOWS);
+			if (layer == ELayer.Bottom)
+			{
+				newObj.transform.SetAsFirstSibling();
+			}
+			else
+			{
+				newObj.transform.SetAsLastSibling();
+			}
 			return newObj;
 		}
 

@@ -311,7 +311,7 @@ namespace utils
 				}
 				// An upgrade needs both a valid construction check and at least one owned
 				// instance.
-				return template.canUpgrade(player) == ObjectTemplate.eConstructionFlags.Valid && UpgradeUtils.HasTemplateBuild(templateId);
+				return template.canUpgrade(player) == world.Player.EBuyResult.Success && UpgradeUtils.HasTemplateBuild(templateId);
 			}
 			return false;
 		}

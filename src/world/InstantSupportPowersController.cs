@@ -201,7 +201,7 @@ namespace world
 				int[] cost = slot.Template.getBuyAndBribeCostAsInfluence();
 				// The power is added only if the spend succeeds; on a spend error nothing changes
 				// and the screen stays open.
-				if (player.spend(cost, Player.EUpdateResourcesContext.SpeedupPowerBuild) == Player.ESpendError.NoError)
+				if (player.spend(cost, Player.EUpdateResourcesContext.SpeedupPowerBuild) == Player.EBuyResult.Success)
 				{
 					player.PowersData.addPowerInstant(slot.Template);
 					onClose();

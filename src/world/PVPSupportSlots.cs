@@ -277,7 +277,7 @@ namespace world
 				// Read again at confirm time, since time has passed while the popup was open, so
 				// the charge matches the remaining time then.
 				int[] cost = getSkipCost();
-				if (player.spend(cost, Player.EUpdateResourcesContext.SpeedupPowerBuild) == Player.ESpendError.NoError)
+				if (player.spend(cost, Player.EUpdateResourcesContext.SpeedupPowerBuild) == Player.EBuyResult.Success)
 				{
 					// The listener in PVPSupportSlots skips the build by this id and rebuilds the
 					// queue.

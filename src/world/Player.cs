@@ -85,6 +85,12 @@ namespace world
         public const int RESOURCE_CREDITS = 1;
         public const int RESOURCE_INFLUENCE = 2;
         public const int RESOURCE_COUNT = 3;
+        // The resources by the names the meta map's screens give them.
+        public const int PLASMA = RESOURCE_PHAZON;
+        public const int CASH = RESOURCE_CREDITS;
+        public const int INFLUENCE = RESOURCE_INFLUENCE;
+        public const int RATING = RESOURCE_RATING;
+        public const int BATTLEPOINTS = RESOURCE_XP;
 
         public const string PLAYER_MAP_INDEX = "mi";
         public const string PLAYER_RESOURCES = "r";

@@ -121,7 +121,7 @@ namespace world {
 			m_wallTemplates = new Dictionary<string, settings.ObjectTemplate>();
 			m_data = new Dictionary<string, Dictionary<int, Dictionary<int, int>>[]>();
 			
-			if(m_location == UserSerialization.ELocation.HOME && WorldDispatcher.instance != null){
+			if(m_location == UserSerialization.ELocation.Home && WorldDispatcher.instance != null){
 				WorldDispatcher.instance.OnObjectMoved += onObjectMoved;
 				WorldDispatcher.instance.OnObjectPositionUpdated += onObjectPositionUpdated;
 				WorldDispatcher.instance.OnObjectRepair += onObjectRepair;
@@ -134,7 +134,7 @@ namespace world {
 		private void dispose() {
 			// Events were only subscribed for HOME in the constructor, so only HOME unsubscribes
 			// here.
-			if (m_location == UserSerialization.ELocation.HOME) {
+			if (m_location == UserSerialization.ELocation.Home) {
 				if(WorldDispatcher.instance != null){
 					WorldDispatcher.instance.OnObjectMoved -= onObjectMoved;
 					WorldDispatcher.instance.OnObjectPositionUpdated -= onObjectPositionUpdated;
@@ -687,7 +687,7 @@ namespace world {
 
 				// At home the sensor is a bare object. Away, UnitFactory builds it from the
 				// template and a game id that getGameId derives from the position.
-				if(m_location == UserSerialization.ELocation.HOME){
+				if(m_location == UserSerialization.ELocation.Home){
 					sensor = new GameObject(WALL_PHYSICS);
 					sensor.transform.parent = m_physics.transform;
 					sensor.transform.position = position;

@@ -78,7 +78,7 @@ namespace world.ui {
 			processor.AddCamera(NGUIUtils.UiCam);
 			
 			Transform mceCost = UnityUtils.getTransform(gameObject, "Sprite Resource");
-			UnityUtils.setButtonResourceIcon(mceCost.gameObject, UserSerialization.EResource.InfluencePts);
+			UnityUtils.setButtonResourceIcon(mceCost.gameObject, EResource.Influence);
 			var sprite = mceCost.GetComponent<UISprite>();
 			// The flat sprite is hidden so only the 3D icon shows. The icon is pulled forward to
 			// sit in front of the button.

@@ -372,7 +372,7 @@ namespace world.ui
 				}
 				LayerManager.Current.addLayer(popupLayer);
 			}
-			else if (player.getResource(PlayerResources.Influence) >= m_cost)
+			else if (player.getResource(world.EResource.Influence) >= m_cost)
 			{
 				showQueryPopup();
 			}
@@ -494,7 +494,7 @@ namespace world.ui
 				Player player = Player.getPlayer(UserSerialization.ELocation.Home);
 				// Both checks run again at confirm time, because funds or free ground may have
 				// changed while the popup was open.
-				if (player.getResource(PlayerResources.Influence) >= m_cost && canPurchasePromo())
+				if (player.getResource(world.EResource.Influence) >= m_cost && canPurchasePromo())
 				{
 					buyPromo();
 				}
@@ -551,7 +551,7 @@ namespace world.ui
 			PromoManager.onReady += promoOnReady;
 
 			Dictionary<string, object> overrideParams = new Dictionary<string, object>();
-			overrideParams.Add("influence_balance", player.getResource(PlayerResources.Influence));
+			overrideParams.Add("influence_balance", player.getResource(world.EResource.Influence));
 			overrideParams.Add("bundle_bought-" + bundleId, 1);
 			PromoManager.setOverideParams(overrideParams);
 			PromoManager.retry();

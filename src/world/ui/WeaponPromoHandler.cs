@@ -438,7 +438,7 @@ namespace world.ui
             int m = player.MechData.numMatches(ct, 0);
             // When the item fits exactly one mech, a third button is offered. Its result, Three,
             // equips the item straight onto that mech.
-            PopupLayer.EType type = m == 1 ? PopupLayer.EType.YesYesNo : PopupLayer.EType.YesNo;
+            PopupLayer.EType type = m == 1 ? PopupLayer.EType.Purchase : PopupLayer.EType.YesNo;
             ConfirmPurchaseController.Create(ct, type, m_promoTransform.gameObject, onPurchaseQueryResult, ct, new List<Camera>() {NGUIUtils.UiCam});     
         }
 
@@ -452,7 +452,7 @@ namespace world.ui
                 ComponentTemplate ct = ComponentTemplate.ComponentTemplates[m_items[0]];
                 // The item is granted only if the spend succeeds. On failure, nothing is added,
                 // but the popup still closes through onPopupButton.
-                if (player.spend(CostUtils.createCosts(m_cost), Player.EUpdateResourcesContext.Promo, m_promotion.id) == Player.ESpendResult.Success)
+                if (player.spend(CostUtils.createCosts(m_cost), Player.EUpdateResourcesContext.Promo, m_promotion.id) == Player.EBuyResult.Success)
                 {
                     player.addToInventory(ct.Id, 1);
 

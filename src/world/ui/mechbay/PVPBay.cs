@@ -408,7 +408,7 @@ namespace world.ui.mechbay
 
 					// Affordability is checked once against the full total, before the cost is
 					// split into the two spends below.
-					if (player.canBuy(costs) == Player.ECanSpendResult.Success) {
+					if (player.canBuy(costs) == Player.EBuyResult.Success) {
 
 						List<string> repairingRigs = m_selectedMechs.getRepairingRigs();
 						List<string> deadRigs = m_selectedMechs.getDeadRigs();
@@ -422,7 +422,7 @@ namespace world.ui.mechbay
 							costs[2] -= bribeCost;
 
 							// The context string is the number of rigs being bribed.
-							if (player.spend(utils.CostUtils.createCosts(bribeCost), Player.EUpdateResourcesContext.MechRepairBribe, repairingRigs.Count.ToString()) == Player.ECanSpendResult.Success) {
+							if (player.spend(utils.CostUtils.createCosts(bribeCost), Player.EUpdateResourcesContext.MechRepairBribe, repairingRigs.Count.ToString()) == Player.EBuyResult.Success) {
 								RepairUtils.startBribe(repairingRigs, true, m_mechBay.Location);
 
 								updateMechs(repairingRigs);
@@ -430,7 +430,7 @@ namespace world.ui.mechbay
 						}
 
 						if (deadRigs.Count > 0) {
-							if (player.spend(costs, Player.EUpdateResourcesContext.MechRepairBribe, deadRigs.Count.ToString()) == Player.ECanSpendResult.Success) {
+							if (player.spend(costs, Player.EUpdateResourcesContext.MechRepairBribe, deadRigs.Count.ToString()) == Player.EBuyResult.Success) {
 								RepairUtils.startBribe(deadRigs, false, m_mechBay.Location);
 
 								updateMechs(deadRigs);

@@ -76,7 +76,7 @@ namespace world.ui.mechbay
 			// before either list is built.
 			m_mech = mech;
 			m_type = type;
-			m_isDev = net.CYTATEC.instance.getEnvironment() == net.CYTATEC.EEnvironment.Dev;
+			m_isDev = net.CYTATEC.instance.getEnvironment() == net.CYTATEC.ENV_DEVELOPMENT;
 			m_mechSlotLevel = p.MechData.getComponentSlotLevel(mech.Id, Player.getComponentTypeIndex(type));
 			Dictionary<string, ComponentTemplate> loadout = p.getMechLoadout(mech, false, false);
 			// Null when the mech has nothing in this slot, so no template is skipped as equipped.
@@ -200,11 +200,11 @@ namespace world.ui.mechbay
 			// canBuy is checked before the confirm popup, so shortage errors appear without asking
 			// first.
 			Player.EBuyResult r = p.canBuy(purchaseData.Template, false	);
-			if(r == Player.EBuyResult.Ok)
+			if(r == Player.EBuyResult.Success)
 			{
 				var data = purchaseData.Template;
 				// YesNoThree: Yes buys, Three buys and equips, No cancels.
-				Engine.PopupLayer.EType type = Engine.PopupLayer.EType.YesNoThree;
+				Engine.PopupLayer.EType type = Engine.PopupLayer.EType.Purchase;
 				Engine.PopupLayer.onResult result = onPurchaseQueryResult;
 				var resultData = purchaseData;
 				var cameras = new List<UnityEngine.Camera>();
@@ -273,7 +273,7 @@ namespace world.ui.mechbay
 		
 		private void onBuyComplete(Player.EBuyResult buyResult, string itemId, object data)
 		{
-			if(buyResult == Player.EBuyResult.Ok)
+			if(buyResult == Player.EBuyResult.Success)
 			{
 				PurchaseData d = data as PurchaseData;
 				Player p = Player.getPlayer();
