@@ -8,6 +8,61 @@ namespace daltezo.chat
 		public static ChatController Instance = new ChatController();
 
 		private BuddyManager m_buddyManager = new BuddyManager();
+		private EServiceState m_serviceState = EServiceState.CLOSED;
+
+		/// <summary>
+		/// The account and server of this session, set when the session starts.
+		/// </summary>
+		public ChatConfig ChatConfig = new ChatConfig();
+
+		public OnServiceStateDelegate OnServiceStateDelegate;
+
+		public EServiceState ServiceState
+		{
+			get { return m_serviceState; }
+		}
+
+		/// <summary>
+		/// Connects to the chat server of ChatConfig. The game's chat speaks XMPP, and this build
+		/// carries no XMPP transport, so a connection is reported unavailable; so is a config that
+		/// names no server.
+		/// </summary>
+		public void Connect()
+		{
+			if (m_serviceState == EServiceState.CONNECTING || m_serviceState == EServiceState.CONNECTED)
+			{
+				return;
+			}
+			setServiceState(EServiceState.CONNECTING);
+			if (!ChatConfig.hasServer())
+			{
+				ChatLogger.Log("no chat server in the session");
+			}
+			else
+			{
+				ChatLogger.Log("no XMPP transport for " + ChatConfig.XmppDomain);
+			}
+			setServiceState(EServiceState.UNAVAILABLE);
+		}
+
+		/// <summary>
+		/// Closes the connection and connects again with the config as it is now (a new password,
+		/// another alliance room).
+		/// </summary>
+		public void Reconnect()
+		{
+			setServiceState(EServiceState.CLOSED);
+			Connect();
+		}
+
+		private void setServiceState(EServiceState state)
+		{
+			m_serviceState = state;
+			if (OnServiceStateDelegate != null)
+			{
+				OnServiceStateDelegate(state);
+			}
+		}
 
 		public BuddyManager GetBuddyManager()
 		{
