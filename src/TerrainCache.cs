@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// The terrain tiles kept on disk under the cache folder.
 /// </summary>
-public class TerrainCache
+public partial class TerrainCache
 {
 	private static string CACHE_PATH
 	{

@@ -5,7 +5,7 @@ namespace metaMap
 	/// <summary>
 	/// Hub of meta map events; handlers subscribe to the public delegates and the map raises them.
 	/// </summary>
-	public class MetaMapDispatcher
+	public partial class MetaMapDispatcher
 	{
 		public static MetaMapDispatcher Instance = new MetaMapDispatcher();
 
@@ -35,6 +35,19 @@ namespace metaMap
 		// The selected sector's options are to be shown again, or the selection ended.
 		public onEvent OnSectorOptions;
 		public onEvent OnSelectedEnded;
+		// The player leaves the meta map (for the home base, a visit or a battle).
+		public onEvent OnLeave;
+
+		/// <summary>
+		/// Tells the map's listeners that the player leaves it.
+		/// </summary>
+		public static void leave()
+		{
+			if (Instance.OnLeave != null)
+			{
+				Instance.OnLeave();
+			}
+		}
 
 		/// <summary>
 		/// Shows the selected sector's options again (a popup over them closed).

@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace utils
 {
-	public class TextUtils
+	public partial class TextUtils
 	{
 		/// <summary>
 		/// The colour of a cost or requirement the player cannot meet.
