@@ -19,7 +19,7 @@ namespace units {
 			
 			Player player = Player.getPlayer(UserSerialization.ELocation.Home);
 
-			SpecialAbilityTemplate specTemplate = SpecialAbilityTemplate.getTemplate(Mech.Template.SpecialAbility);
+			SpecialAbilityTemplate specTemplate = units.SpecialAbilityTemplate.getTemplate(Mech.Template.SpecialAbility);
 			m_maxDrones = specTemplate.NumItems;
 			m_maxDrones += ComponentUtils.abilityDronesAddition(Mech, player.MechData);
 		}

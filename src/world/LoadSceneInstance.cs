@@ -17,7 +17,8 @@ namespace world
 			ReloadWorld,
 			Scout,
 			Visit,
-			TutorialCombat
+			TutorialCombat,
+			Replay
 		}
 
 		public const string WORLD_SCENE = "WorldScene";
@@ -53,6 +54,11 @@ namespace world
 						Tutorial.setupCombat(target);
 					}
 					CombatState.Mode = CombatState.EMode.Live;
+					FullScreenFade.FadeOut(COMBAT_SCENE, FADE_TIME, true);
+					break;
+				case ESceneType.Replay:
+					// The replay to play is already in CombatState.Replay.
+					CombatState.Mode = CombatState.EMode.Replay;
 					FullScreenFade.FadeOut(COMBAT_SCENE, FADE_TIME, true);
 					break;
 			}

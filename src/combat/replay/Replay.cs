@@ -55,6 +55,35 @@ namespace combat.replay
 			Time += time;
 		}
 
+		private class Entry
+		{
+			public float time;
+			public Event ev;
+		}
+
+		// The events recorded in the battle, in the order of the battle clock.
+		private List<Entry> m_events = new List<Entry>();
+		private int m_next = 0;
+
+		/// <summary>
+		/// Records an event of the live battle at the battle clock's time.
+		/// </summary>
+		public void addEvent(Event ev)
+		{
+			m_events.Add(new Entry { time = Time, ev = ev });
+		}
+
+		/// <summary>
+		/// Played back: runs the recorded events whose time has come on the battle clock.
+		/// </summary>
+		public void execute()
+		{
+			while (m_next < m_events.Count && m_events[m_next].time <= Time)
+			{
+				m_events[m_next++].ev.execute();
+			}
+		}
+
 		/// <summary>
 		/// Fetches the replay stored under code (for the user userId, or -1 for the one who shared
 		/// it) and starts it. source tells where it was opened from, for the stats.

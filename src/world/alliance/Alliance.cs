@@ -1047,7 +1047,7 @@ namespace world.alliance
             // For apply_to_join, a kick ban blocks the player (216). A rating below the
             // requirement is allowed only when the player holds an invite or an accepted
             // application.
-            if (Info.InvitationalLevel == InvitationalLevel.apply_to_join)
+            if (Info.InvitationalLevel == InvitationalLevel.apply_invite)
             {
                 if (playerIsOnBlacklistKick())
                 {

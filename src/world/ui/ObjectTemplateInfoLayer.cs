@@ -571,7 +571,7 @@ namespace world.ui
 			if(isapristine)
 			{
 				go.setMode("Pristine");
-				go.addShipToObject(m_template);
+				units.CommandShipModule.addShipToObject(go, m_template);
 			}
 			if(m_template is CommandShipObjectTemplate)
 			{
