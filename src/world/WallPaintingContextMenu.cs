@@ -223,7 +223,7 @@ namespace world
 			{
 				STYLE = STYLE_PLACE;
 				Engine.PopupLayer popup = new Engine.PopupLayer(Localizer.lookup ("ui", "wallEraseAllConfirm"),
-                    Engine.PopupLayer.EType.YesNo, onPopupConfirm);
+                    Engine.PopupLayer.EType.YesNo, onPopupConfirm, null);
 				popup.Icon = "ic_Remove";
 				popup.AdditionalCameras.Add(NGUIUtils.UiCam);
 				Engine.LayerManager.Current.addLayer(popup);
