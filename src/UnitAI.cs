@@ -190,6 +190,13 @@ public class UnitAI : MonoBehaviour {
     set { m_currentHealth = value; }
   }
 
+  /// <summary>
+  /// Adds the modifier (addSpeedModifier(modifier, false) takes it off again).
+  /// </summary>
+  public void addSpeedModifier(units.ISpeedModifier modifier) {
+    addSpeedModifier(modifier, true);
+  }
+
   public virtual void addSpeedModifier(units.ISpeedModifier modifier, bool add) {
   }
 

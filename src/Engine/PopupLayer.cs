@@ -69,6 +69,12 @@ public class PopupLayer : DisplayLayer {
 		m_data = data;
 	}
 
+	/// <summary>
+	/// A popup whose answer needs no data.
+	/// </summary>
+	public PopupLayer(string desc, EType type, onResult result) : this(desc, type, result, null) {
+	}
+
 	public PopupLayer(string desc, EType type = EType.Ok) {
 		m_desc = desc;
 		m_type = convertType(type);

@@ -81,6 +81,14 @@ namespace settings
 		private static Dictionary<string, string> ComponentBases = null;
 		private static HashSet<string> ForcedLoad = null;
 
+		/// <summary>
+		/// The highest value of a stat over the templates, without a prefix.
+		/// </summary>
+		public static float getMaxStat( string name )
+		{
+			return getMaxStat(name, string.Empty);
+		}
+
 		public static float getMaxStat( string name, string prefix)
 		{
 			// Keys are the prefix followed by the stat name; a stat no template set gives 0.

@@ -114,6 +114,14 @@ namespace utils
         /// </summary>
         /// <param name="gameobject"></param>
         /// <param name="index"></param>
+        /// <summary>
+        /// The LUT at full intensity, with no temporal offset.
+        /// </summary>
+        public static void SetLUTOnMesh(GameObject gameobject, int index)
+        {
+            SetLUTOnMesh(gameobject, index, 1f, 0f);
+        }
+
         public static void SetLUTOnMesh(GameObject gameobject, int index, float intensity, float temporalOffset)
         {
             gameobject.renderer.material.SetFloat("_LUTIndex", index + 0.5f);

@@ -567,6 +567,14 @@ namespace world
             return false;
         }
 
+        /// <summary>
+        /// Without an alliance insignia (a drone carries none).
+        /// </summary>
+        public void applyComponents(Mech mech, GameObject obj, bool drone)
+        {
+            applyComponents(mech, obj, drone, null);
+        }
+
         public virtual void applyComponents(Mech mech, GameObject obj, bool drone, string allianceInsignia)
         {
         }

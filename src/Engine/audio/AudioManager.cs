@@ -161,6 +161,14 @@ namespace Engine.audio
 				playMusic(templateName);
 		}
 
+		/// <summary>
+		/// A sound of no object in particular (id 0).
+		/// </summary>
+		public void queue( string templateName )
+		{
+			queue(templateName, 0);
+		}
+
 		public void queue( string templateName, int id )
 		{
 			if ( templateName != null )
