@@ -610,6 +610,14 @@ namespace utils
 			}
 		}
 
+		/// <summary>
+		/// A window, in the windows.
+		/// </summary>
+		public static GameObject Create(string name)
+		{
+			return Create(name, ANCHOR_WINDOWS);
+		}
+
 		public static GameObject Create(string name, int anchor)
 		{
 			GameObject templateObj = TemplateCache.getTemplate(name);

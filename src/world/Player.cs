@@ -845,6 +845,14 @@ namespace world
             onBuyComplete(error, template.Id, data);
         }
 
+        /// <summary>
+        /// The buy check with the object's cap in force.
+        /// </summary>
+        public EBuyResult canBuy(ObjectTemplate template)
+        {
+            return canBuy(template, false);
+        }
+
         public EBuyResult canBuy(ObjectTemplate template, bool ignoreCap)
         {
             // A pending gift of this item skips the rank, cap, template and cost checks

@@ -399,6 +399,13 @@ namespace world
             return false;
         }
 
+        /// <summary>
+        /// The same test with no additional areas.
+        /// </summary>
+        public bool validateForPath(int xPos, int zPos, int id, int ignore, bool testLogical, bool hovers, bool attacker, bool large) {
+            return validateForPath(xPos, zPos, id, ignore, testLogical, hovers, attacker, large, null);
+        }
+
         public bool validateForPath(int xPos, int zPos, int id, int ignore, bool testLogical, bool hovers, bool attacker, bool large, List<Vector3> additionalAreas) {
             if (validGrid(xPos, zPos, testLogical)) {
                 int currId = m_grid[xPos, zPos];
