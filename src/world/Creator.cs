@@ -325,6 +325,27 @@ namespace world {
             }
         }
 
+        /// <summary>
+        /// The lowest and highest position of the meshes, on each axis.
+        /// </summary>
+        private static void GetMinMax(MeshFilter[] meshes, out Vector3 min, out Vector3 max)
+        {
+            min = Vector3.zero;
+            max = Vector3.zero;
+            for (int i = 0; i < meshes.Length; i++)
+            {
+                Vector3 position = meshes[i].transform.position;
+                if (i == 0)
+                {
+                    min = position;
+                    max = position;
+                    continue;
+                }
+                min = new Vector3(Mathf.Min(min.x, position.x), Mathf.Min(min.y, position.y), Mathf.Min(min.z, position.z));
+                max = new Vector3(Mathf.Max(max.x, position.x), Mathf.Max(max.y, position.y), Mathf.Max(max.z, position.z));
+            }
+        }
+
         private static IEnumerator OptimizeWorld(GameObject worldGameObject)
         {
             Vector3 worldOffset = worldGameObject.transform.position;

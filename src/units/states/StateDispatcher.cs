@@ -18,6 +18,7 @@ namespace units.states
 		public delegate void onSourceEvent(int id, int source, object data);
 		public delegate void onTemplateEvent(ObjectTemplate template);
 		public delegate void onCapTestEvent(string inventory, ref bool handled);
+		public delegate void onPositionEvent(int id, Vector3 pos);
 		/// <summary>
 		/// Sets or clears an animation mode of a rig; time clears it after one clip, seconds after
 		/// that many seconds.
@@ -26,7 +27,8 @@ namespace units.states
 
 		public onSetAnimationEvent OnSetAnimation;
 		public onEvent OnSpeedModifierUpdated;
-		public onEvent OnSetDestination;
+		// A unit was ordered to a position.
+		public onPositionEvent OnSetDestination;
 		public onStringEvent OnStateEvent;
 
 		public onEvent OnEnterGame;

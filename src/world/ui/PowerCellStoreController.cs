@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using com.dguzzi.notification;
 using settings;
 using world.ui.mechbay;
+using Platform;
 
 namespace world.ui
 {

@@ -5,6 +5,7 @@ using Engine.Events;
 using settings;
 using utils;
 using GarageActions;
+using units;
 
 namespace world.ui.mechbay
 {
