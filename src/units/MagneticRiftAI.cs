@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Engine;
 using settings;
+using combat;
 
 namespace units
 {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Engine;
 using UnityEngine;
+using combat;
 
 namespace units.states {
   /// <summary>
