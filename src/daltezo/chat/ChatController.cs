@@ -36,11 +36,11 @@ namespace daltezo.chat
 			setServiceState(EServiceState.CONNECTING);
 			if (!ChatConfig.hasServer())
 			{
-				ChatLogger.Log("no chat server in the session");
+				UnityEngine.Debug.Log("[Chat] no chat server in the session");
 			}
 			else
 			{
-				ChatLogger.Log("no XMPP transport for " + ChatConfig.XmppDomain);
+				UnityEngine.Debug.Log("[Chat] no XMPP transport for " + ChatConfig.XmppDomain);
 			}
 			setServiceState(EServiceState.UNAVAILABLE);
 		}
