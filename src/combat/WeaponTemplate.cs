@@ -306,6 +306,14 @@ namespace combat
 		}
 		
 		/// <summary>
+		/// At that speed, without a damage addition.
+		/// </summary>
+		public float DPS(float speed)
+		{
+			return DPS(speed, 0);
+		}
+
+		/// <summary>
 		/// speed scales every time term, so 0.5 halves the cycle and doubles DPS. With a clip: shot
 		/// time per round times ClipSize, plus reload, pre-clip and per-rack reload times; damage
 		/// is ClipSize times RackSize rounds. For example Damage 10, ClipSize 5, ShotTime 0.2,

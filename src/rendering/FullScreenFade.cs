@@ -190,9 +190,9 @@ namespace rendering
 			m_time += Time.deltaTime;
 			float t = m_duration > 0f ? Mathf.Clamp01(m_time / m_duration) : 1f;
 			m_alpha = Mathf.Lerp(m_from, m_to, t);
-			if (m_contextChange && FadeDispatcher.Instance != null && FadeDispatcher.Instance.OnFade != null)
+			if (m_contextChange && FadeDispatcher.Instance != null)
 			{
-				FadeDispatcher.Instance.OnFade(m_alpha, true);
+				FadeDispatcher.Instance.fade(m_alpha, true);
 			}
 			if (t < 1f)
 			{

@@ -200,6 +200,22 @@ namespace units
         }
 
         /// <summary>
+        /// The ability's damage as its template gives it.
+        /// </summary>
+        public float DPS()
+        {
+            return DPS(0f, 0);
+        }
+
+        /// <summary>
+        /// With a damage addition and no extra items.
+        /// </summary>
+        public float DPS(float damageAddition)
+        {
+            return DPS(damageAddition, 0);
+        }
+
+        /// <summary>
         /// A direct weapon takes priority, then a spawned-unit weapon scaled by the item count,
         /// then the flat Damage. Example: weapon damage 10, addition 2, 3 items plus 1 gives (10 +
         /// 2) × 4 = 48.

@@ -205,6 +205,14 @@ namespace world
             return result;
         }
 
+        /// <summary>
+        /// The player of this device (the home player).
+        /// </summary>
+        public static Player getPlayer()
+        {
+            return getPlayer(UserSerialization.ELocation.Home);
+        }
+
         public static Player getPlayer(UserSerialization.ELocation location)
         {
             return m_players[(int)location];
@@ -448,6 +456,14 @@ namespace world
         public virtual bool removeMech(string mechId)
         {
             return false;
+        }
+
+        /// <summary>
+        /// The mechs that can fight, the dead ones left out.
+        /// </summary>
+        public List<Mech> getAvailableMechs(bool allowRepairing)
+        {
+            return getAvailableMechs(allowRepairing, false);
         }
 
         public virtual List<Mech> getAvailableMechs(bool allowRepairing, bool allowDead)

@@ -159,6 +159,14 @@ namespace world.ui
 		}
 
 		/// <summary>
+		/// A rig of no challenge, placed as the defaults give.
+		/// </summary>
+		public static GameObject createRig(GameObject gameObject, settings.MechTemplate mechTemplate)
+		{
+			return createRig(gameObject, mechTemplate, null);
+		}
+
+		/// <summary>
 		/// Placement order: Dash first, then a null challenge or Drone uses defaults, otherwise the
 		/// challenge's own values. A negative x scale mirrors the model. challenge is read only in
 		/// the last branch, so it may be null.

@@ -142,6 +142,14 @@ namespace world.ui.mechbay
 			}
 		}
 
+		/// <summary>
+		/// With no mech picked beforehand.
+		/// </summary>
+		public static PVPBay Create(MechBayController controller)
+		{
+			return Create(controller, null);
+		}
+
 		public static PVPBay Create(MechBayController controller, string startingMechId)
 		{
 			// Mech challenge sectors get ChallengePVPBay, which can override the virtual hooks
