@@ -450,7 +450,7 @@ namespace world.ui.mechbay
 					else {
 						// If the player cannot afford it, resources are offered for purchase; on
 						// success, onInfluencePurchased retries the repair.
-						PurchaseResourcesController.Create(costs, Localizer.lookup("notices", "pvploadout_rigsRepairNoCash"), onInfluencePurchased, null);
+						PurchaseResourcesController.Create(costs, Localizer.lookup("notices", "pvploadout_rigsRepairNoCash"), onInfluencePurchased, null, null, null);
 					}
 				}
 			}
