@@ -219,7 +219,7 @@ namespace metaMap
             // OK opens the confirmation and NoCash opens the resource purchase. Any other result
             // does nothing.
             Player.EBuyResult result = player.canBuy(m_unlockCost);
-            if (result == Player.EBuyResult.OK)
+            if (result == Player.EBuyResult.Success)
             {                
                 PopupLayer popup = new Engine.PopupLayer(Localizer.lookup("meta", "blackMarket_unlockConfirm"), Engine.PopupLayer.EType.YesNo, onSmugglerInfluenceConfirm);
                 popup.Header = Localizer.lookup("meta", "blackMarket_unlockConfirmHeader");                
@@ -253,7 +253,7 @@ namespace metaMap
                 // The unlock is granted only if spend succeeds. Otherwise the popup stays open and
                 // nothing is added.
                 Player.EBuyResult buyResult = player.spend(m_unlockCost, Player.EUpdateResourcesContext.MetaBlackMarketUnlock);
-                if (buyResult == Player.EBuyResult.OK)
+                if (buyResult == Player.EBuyResult.Success)
                 {
                     unlocked(false);
                 }

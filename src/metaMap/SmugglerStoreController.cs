@@ -371,12 +371,12 @@ namespace metaMap
                     Controller.CardVisible = true;
                     Player player = Player.getPlayer(UserSerialization.ELocation.Home);
                     Player.EBuyResult result = player.canBuy(m_template, false);
-                    if (result == Player.EBuyResult.OK)
+                    if (result == Player.EBuyResult.Success)
                     {
                         int numMatches = player.MechData.numMatches(m_template, 0);
                         // When exactly one mech matches at level 0, the three-option popup offers
                         // to equip the item right away. onBuyComplete handles that choice.
-                        PopupLayer.EType popupType = (numMatches == 1) ? Engine.PopupLayer.EType.YesNo_Three : Engine.PopupLayer.EType.YesNo;
+                        PopupLayer.EType popupType = (numMatches == 1) ? Engine.PopupLayer.EType.Purchase : Engine.PopupLayer.EType.YesNo;
                         ConfirmPurchaseController.Create((ObjectTemplate)m_template, popupType, Controller.gameObject, onPurchaseQueryResult, m_template, new List<Camera> { NGUIUtils.UiCam });
                     }
                     else if (result == Player.EBuyResult.NoBattlePoints)
@@ -428,7 +428,7 @@ namespace metaMap
             private void onBuyComplete(Player.EBuyResult buyResult, string itemId, object resultObj)
             {
                 Controller.CardVisible = false;
-                if (buyResult == Player.EBuyResult.OK)
+                if (buyResult == Player.EBuyResult.Success)
                 {
                     Player player = Player.getPlayer(UserSerialization.ELocation.Home);
                     // The bought item is added to the local inventory here, after the buy reports

@@ -30,7 +30,7 @@ namespace world
 
 		int[] costs = onGetBypassCost();
 
-		if(player.canBuy(costs) == Player.EErrorCode.OK)
+		if(player.canBuy(costs) == Player.EBuyResult.Success)
 		{
 		    // The cost getter is passed in, not a fixed cost.
 		    SpendInfluenceQueryPopupLayer layer = new SpendInfluenceQueryPopupLayer(QueryString, PopupLayer.EType.YesNo, onBypassQueryResult, null, onGetBypassCost);

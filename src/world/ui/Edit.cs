@@ -307,7 +307,7 @@ namespace world.ui {
 				var player = Player.getPlayer(UserSerialization.ELocation.Home);
 				int rsrc = CostUtils.nonZeroIndex(cost);
 				UnityUtils.setButtonResourceIcon(icon.gameObject, rsrc);
-				var color = player.canBuy(cost) == EErrorCode.NoError ? Color.white : TextUtils.INVALID_COLOR;
+				var color = player.canBuy(cost) == Player.EBuyResult.Success ? Color.white : TextUtils.INVALID_COLOR;
 				NGUIUtils.setLabel(btn.gameObject, "Label", TextUtils.getResourceString(rsrc, cost[rsrc]), color);
 			}
 		}
