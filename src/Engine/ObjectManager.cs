@@ -1,5 +1,6 @@
 using combat;
 using rpc;
+using Player = world.Player;
 using settings;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,7 @@
 using net;
 using System;
 using rpc;
+using Player = world.Player;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
 using settings;

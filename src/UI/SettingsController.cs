@@ -7,6 +7,7 @@ using utils;
 using net;
 using world;
 using rpc;
+using Player = world.Player;
 using Prime31;
 using @global;
 using daltezo.chat;

@@ -7,6 +7,7 @@ using units.states;
 using Engine.Patterns.Subscription;
 using units;
 using rpc;
+using Player = world.Player;
 using world.ui;
 
 namespace world
