@@ -8,6 +8,7 @@ using Engine.Patterns.Subscription;
 using units;
 using rpc;
 using Player = world.Player;
+using Tutorial = settings.Tutorial;
 using world.ui;
 
 namespace world
