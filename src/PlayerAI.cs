@@ -310,7 +310,7 @@ public class PlayerAI : units.PlayerControlledAI
    /// Adding the same modifier twice crashes. Removing one that is absent does nothing, and the
    /// list goes back to null once it is empty.
    /// </summary>
-   public override void addSpeedModifier(units.ISpeedModifier modifier, bool add)
+   public override void addSpeedModifier(units.ISpeedModifier modifier, bool add = true)
    {
       if (add)
       {

@@ -8,7 +8,17 @@ public static partial class ResourceLoader
 {
 	public delegate void OnAssetLoaded<T>(T asset, object userData);
 
-	public static void Load<T>(string url, OnAssetLoaded<T> onAssetLoaded, object userData) where T : Object
+	/// <summary>
+	/// The asset at once; one from a bundle that has not arrived yet is null.
+	/// </summary>
+	public static T Load<T>(string url) where T : Object
+	{
+		T result = null;
+		Load<T>(url, (asset, data) => result = asset);
+		return result;
+	}
+
+	public static void Load<T>(string url, OnAssetLoaded<T> onAssetLoaded, object userData = null) where T : Object
 	{
 		int colon = url.IndexOf(':');
 		if (colon > 0)

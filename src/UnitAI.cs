@@ -190,7 +190,7 @@ public class UnitAI : MonoBehaviour {
     set { m_currentHealth = value; }
   }
 
-  public virtual void addSpeedModifier(units.ISpeedModifier modifier, bool add) {
+  public virtual void addSpeedModifier(units.ISpeedModifier modifier, bool add = true) {
   }
 
   public virtual float SpeedModifier {

@@ -311,7 +311,7 @@ namespace combat
 		/// is ClipSize times RackSize rounds. For example Damage 10, ClipSize 5, ShotTime 0.2,
 		/// ReloadTime 2, no rack gives 50 / 3 = 16.7 per second.
 		/// </summary>
-		public float DPS(float speed, float damageAddition)
+		public float DPS(float speed, float damageAddition = 0f)
 		{
 			float damage = Damage + damageAddition;
 			

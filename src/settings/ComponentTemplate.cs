@@ -81,7 +81,7 @@ namespace settings
 		private static Dictionary<string, string> ComponentBases = null;
 		private static HashSet<string> ForcedLoad = null;
 
-		public static float getMaxStat( string name, string prefix)
+		public static float getMaxStat( string name, string prefix = "")
 		{
 			// Keys are the prefix followed by the stat name; a stat no template set gives 0.
 			prefix += name;

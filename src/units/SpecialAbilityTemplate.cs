@@ -204,7 +204,7 @@ namespace units
         /// then the flat Damage. Example: weapon damage 10, addition 2, 3 items plus 1 gives (10 +
         /// 2) × 4 = 48.
         /// </summary>
-        public float DPS(float damageAddition, int numItemsAddition)
+        public float DPS(float damageAddition = 0f, int numItemsAddition = 0)
         {
             if (Weapon != null)
             {

@@ -596,6 +596,11 @@ namespace utils
 			}
 		}
 
+		public static GameObject Create(string name)
+		{
+			return Create(name, ANCHOR_WINDOWS);
+		}
+
 		public static GameObject Create(string name, int anchor)
 		{
 			GameObject templateObj = TemplateCache.getTemplate(name);

@@ -114,7 +114,7 @@ namespace utils
         /// </summary>
         /// <param name="gameobject"></param>
         /// <param name="index"></param>
-        public static void SetLUTOnMesh(GameObject gameobject, int index, float intensity, float temporalOffset)
+        public static void SetLUTOnMesh(GameObject gameobject, int index, float intensity = 1f, float temporalOffset = 0f)
         {
             gameobject.renderer.material.SetFloat("_LUTIndex", index + 0.5f);
             gameobject.renderer.material.SetFloat("_Intensity", intensity);

@@ -199,6 +199,14 @@ namespace world
             return result;
         }
 
+        /// <summary>
+        /// The player at home, whose base the screens show.
+        /// </summary>
+        public static Player getPlayer()
+        {
+            return getPlayer(UserSerialization.ELocation.Home);
+        }
+
         public static Player getPlayer(UserSerialization.ELocation location)
         {
             return m_players[(int)location];
@@ -444,7 +452,7 @@ namespace world
             return false;
         }
 
-        public virtual List<Mech> getAvailableMechs(bool allowRepairing, bool allowDead)
+        public virtual List<Mech> getAvailableMechs(bool allowRepairing, bool allowDead = false)
         {
             return null;
         }
@@ -561,7 +569,7 @@ namespace world
             return false;
         }
 
-        public virtual void applyComponents(Mech mech, GameObject obj, bool drone, string allianceInsignia)
+        public virtual void applyComponents(Mech mech, GameObject obj, bool drone, string allianceInsignia = null)
         {
         }
 

@@ -161,6 +161,14 @@ namespace Engine.audio
 				playMusic(templateName);
 		}
 
+		/// <summary>
+		/// A sound that belongs to no one: its channel's id is -1 (0 marks a free channel).
+		/// </summary>
+		public void queue( string templateName )
+		{
+			queue( templateName, -1 );
+		}
+
 		public void queue( string templateName, int id )
 		{
 			if ( templateName != null )

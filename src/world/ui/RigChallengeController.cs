@@ -163,7 +163,7 @@ namespace world.ui
 		/// challenge's own values. A negative x scale mirrors the model. challenge is read only in
 		/// the last branch, so it may be null.
 		/// </summary>
-		public static GameObject createRig(GameObject gameObject, settings.MechTemplate mechTemplate, settings.MetaMap.Challenge challenge)
+		public static GameObject createRig(GameObject gameObject, settings.MechTemplate mechTemplate, settings.MetaMap.Challenge challenge = null)
 		{
 			Vector3 scale = Vector3.one;
 			Quaternion rot = Quaternion.identity;

@@ -678,6 +678,12 @@ namespace UnityEngine
 
 	public class AnimationState
 	{
+		// As Unity's tracked references, a state tests true where it is there.
+		public static implicit operator bool(AnimationState state)
+		{
+			return state != null;
+		}
+
 		public float length
 		{
 			get { return clip != null ? clip.length : 0f; }

@@ -44,6 +44,10 @@ namespace UnityEngine
 		public bool generateMips = true;
 		bool m_created;
 
+		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.ARGB32)
+		{
+		}
+
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
 		{
 			this.width = width;

@@ -142,7 +142,7 @@ namespace world.ui.mechbay
 			}
 		}
 
-		public static PVPBay Create(MechBayController controller, string startingMechId)
+		public static PVPBay Create(MechBayController controller, string startingMechId = null)
 		{
 			// Mech challenge sectors get ChallengePVPBay, which can override the virtual hooks
 			// below.
