@@ -3,6 +3,7 @@ using System;
 using settings;
 using utils;
 using Engine.audio;
+using global;
 
 public class InitQualitySettings : utils.BatchJob {
 	

@@ -11,6 +11,7 @@ using combat;
 using world;
 
 using utils;
+using global;
 
 using Engine.audio;
 

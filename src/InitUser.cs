@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using global;
+using global;
 using meta;
 using Platform;
 using UnityEngine;

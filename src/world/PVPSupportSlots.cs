@@ -4,6 +4,9 @@ using UnityEngine;
 using settings;
 using utils;
 using combat;
+using Engine;
+using UI;
+using world.ui;
 
 namespace world
 {

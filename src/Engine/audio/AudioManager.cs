@@ -3,6 +3,7 @@ using System;
 
 using utils;
 using rendering;
+using global;
 
 
 namespace Engine.audio
