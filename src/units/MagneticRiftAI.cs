@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Engine;
+using combat;
 using settings;
 
 namespace units

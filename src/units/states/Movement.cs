@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Engine;
+using combat;
 using UnityEngine;
 
 namespace units.states {
