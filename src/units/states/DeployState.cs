@@ -44,7 +44,7 @@ namespace units.states {
       base.exit( exitState );
     }
 
-    private void onSetDestination( int id, Vector3 pos ) {
+    private void onSetDestination( int id, object data ) {
       if ( id == m_id ) {
         m_moveOrdered = true;
       }

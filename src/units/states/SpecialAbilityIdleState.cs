@@ -62,7 +62,7 @@ namespace units.states {
     /// <summary>
     /// The AI has already stored the new destination; the state only notes that there is one.
     /// </summary>
-    private void onSetDestination( int id, Vector3 pos ) {
+    private void onSetDestination( int id, object data ) {
       if ( id == m_id ) {
         m_moveOrdered = true;
       }

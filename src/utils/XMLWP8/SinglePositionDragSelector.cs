@@ -127,7 +127,7 @@ namespace utils.XMLWP8
 			mesh.Clear();
 			mesh.vertices = new Vector3[] { from - side + up, from + side + up, to + side + up, to - side + up };
 			mesh.uv = new Vector2[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(1, 1), new Vector2(0, 1) };
-			mesh.triangles = new int[] { 0, 1, 2, 0, 2, 3 };
+			mesh.SetTriangles(new int[] { 0, 1, 2, 0, 2, 3 }, 0);
 		}
 
 		/// <summary>
