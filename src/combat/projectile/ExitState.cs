@@ -2,8 +2,9 @@ using Engine;
 
 namespace combat.projectile {
   /// <summary>
-  /// The end state of a child state machine: entering it exits the machine, so the state that
-  /// runs the machine sees a result other than EContinue and moves on.
+  /// The end state of a child state machine: its first update exits the machine, so the state
+  /// that runs the machine sees a result other than EContinue and moves on. Entering it
+  /// continues, so a machine that reaches it while it is being set up is still running.
   /// </summary>
   public class ExitState : State {
     public ExitState()
@@ -11,7 +12,7 @@ namespace combat.projectile {
     }
 
     public override State.EResult enter( object data ) {
-      return EResult.EExit;
+      return EResult.EContinue;
     }
 
     public override State.EResult update( float time ) {

@@ -20,7 +20,10 @@ namespace units.states {
     public override State.EResult enter( object data ) {
       base.enter( data );
       m_id = Owner.GetInstanceID();
-      return rotate( 0f );
+      // Failure is only given from update: a machine whose failure comes back to this state
+      // (AttackTargetState) would otherwise enter it again and again at once.
+      State.EResult result = rotate( 0f );
+      return result == EResult.EFailure ? EResult.EContinue : result;
     }
 
     public override State.EResult update( float time ) {
