@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using metaMap.zone;
-using SimpleJSON;
 
 public static class MeshUtils
 {

@@ -1,5 +1,4 @@
 using U = UnityEngine;
-using M = Matrix;
 using System.Collections.Generic;
 #if UNITY_EDITOR
 using UE = UnityEditor;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Engine.Events;
-using Engine.Utility;
 
 using net;
 using UI;

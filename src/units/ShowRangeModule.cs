@@ -1,6 +1,5 @@
 using System;
 
-using Engine.Utility;
 
 using utils;
 using world;

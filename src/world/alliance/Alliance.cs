@@ -2,7 +2,6 @@ using net;
 using rpc;
 using settings;
 using utils;
-using chat;
 using UnityEngine;
 using System.Linq;
 using System;

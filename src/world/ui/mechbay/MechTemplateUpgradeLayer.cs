@@ -1,10 +1,9 @@
 using UnityEngine;
 
 using Engine;
-using Engine.Events;
 using settings;
 using utils;
-using GarageActions;
+using units;
 
 namespace world.ui.mechbay
 {

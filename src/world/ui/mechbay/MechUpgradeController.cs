@@ -3,7 +3,6 @@ using UnityEngine;
 
 using settings;
 using rpc;
-using GarageActions;
 
 using Engine;
 using Platform;

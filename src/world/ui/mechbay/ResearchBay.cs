@@ -5,7 +5,6 @@ using UnityEngine;
 using settings;
 using utils;
 using rpc;
-using Engine.Events;
 using UI;
 
 namespace world.ui.mechbay
