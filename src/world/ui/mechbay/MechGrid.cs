@@ -171,7 +171,7 @@ namespace world.ui.mechbay
 			{
 				m_time += time;
 				float t = (m_duration > 0f) ? Mathf.Clamp01(m_time / m_duration) : 1f;
-				setPosition(Mathf.Lerp(m_from, m_to, t));
+				setPosition(t < 1f ? Mathf.Lerp(m_from, m_to, t) : m_to);
 			}
 
 			// A slot can replace itself in its update, so the list is copied first.
