@@ -3,7 +3,7 @@ using UnityEngine;
 namespace ui.mechbay
 {
 	/// <summary>
-	/// Draws an effect's materials at render queue QueueDepth, so it sorts against the UI. With
+	/// Draws an effect's renderers at render queue QueueDepth, so it sorts against the UI. With
 	/// IncrementDepth each further renderer takes the next queue, keeping their order.
 	/// </summary>
 	public class SetRenderQueue : MonoBehaviour
@@ -16,10 +16,7 @@ namespace ui.mechbay
 			int queue = QueueDepth;
 			foreach (Renderer renderer in GetComponentsInChildren<Renderer>(true))
 			{
-				foreach (Material material in renderer.materials)
-				{
-					material.renderQueue = queue;
-				}
+				renderer.material.renderQueue = queue;
 				if (IncrementDepth)
 				{
 					queue++;
