@@ -111,7 +111,7 @@ namespace settings
             }
 
             /// <summary>
-            /// Starts the first step.
+            /// Starts the first step; a sequence without steps is done at once.
             /// </summary>
             public void init()
             {
@@ -119,6 +119,10 @@ namespace settings
                 if (Actions.Count > 0)
                 {
                     Actions[0].init();
+                }
+                else
+                {
+                    complete();
                 }
             }
 
