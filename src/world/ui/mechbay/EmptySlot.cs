@@ -37,7 +37,7 @@ namespace world.ui.mechbay
 				{
 					showLockedPopup();
 				}
-				else
+				else if (UI.UIDispatcher.Instance.OnMechSlotClicked != null)
 				{
 					UI.UIDispatcher.Instance.OnMechSlotClicked(m_slotIndex);
 				}
