@@ -17,7 +17,10 @@ namespace world.ui.mechbay
 		public override void dispose(Bay bay)
 		{
 			NGUIUtils.setClick(m_mechBay.Screen, "Button Market", onMarket, false);
-			m_mechBay.showContextMenu(true);
+			if (HangarBay.ShowsContextMenu(bay))
+			{
+				m_mechBay.showContextMenu(true);
+			}
 			base.dispose(bay);
 		}
 

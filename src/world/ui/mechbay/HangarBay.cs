@@ -50,8 +50,20 @@ namespace world.ui.mechbay
 			{
 				m_screen.SetActive(false);
 			}
-			m_mechBay.showContextMenu(true);
+			if (ShowsContextMenu(bay))
+			{
+				m_mechBay.showContextMenu(true);
+			}
 			base.dispose(bay);
+		}
+
+		/// <summary>
+		/// The context menu of a mech comes back with a bay for a mech; the bays of the empty and
+		/// the unbought slots keep it hidden (the next bay is built before this one is disposed).
+		/// </summary>
+		public static bool ShowsContextMenu(Bay bay)
+		{
+			return bay != null && !(bay is EmptyBay) && !(bay is HangarBay);
 		}
 
 		public override void slotUpdated()
