@@ -3,20 +3,27 @@ using utils;
 namespace world.ui.mechbay
 {
 	/// <summary>
-	/// The bay while an empty hangar slot is centred: it offers the market to fill it. Centring a
-	/// mech or the hangar to buy switches to their bays.
+	/// The bay while an empty hangar slot is centred: its panel offers the market to fill the slot,
+	/// in place of the mech's context menu. Centring a mech or the hangar to buy switches to their
+	/// bays.
 	/// </summary>
 	public class EmptyBay : WorldBay
 	{
 		public EmptyBay(MechBayController controller) : base(controller)
 		{
-			NGUIUtils.setClick(m_mechBay.Screen, "Button Market", onMarket);
+			NGUIUtils.setClick(m_screen, "Button Market", onMarket);
 			m_mechBay.showContextMenu(false);
+		}
+
+		protected override string ScreenName
+		{
+			get { return "Empty"; }
 		}
 
 		public override void dispose(Bay bay)
 		{
-			NGUIUtils.setClick(m_mechBay.Screen, "Button Market", onMarket, false);
+			NGUIUtils.setClick(m_screen, "Button Market", onMarket, false);
+			m_screen.SetActive(false);
 			if (HangarBay.ShowsContextMenu(bay))
 			{
 				m_mechBay.showContextMenu(true);
