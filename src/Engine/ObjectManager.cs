@@ -1,5 +1,6 @@
 using combat;
 using rpc;
+using Player = world.Player;
 using settings;
 using System;
 using System.Collections.Generic;
@@ -299,8 +300,8 @@ namespace Engine
                         ObjectTemplate nextTemplate = ObjectTemplate.Templates[nextId];
                         if (nextTemplate != null)
                         {
-                            EObjectChangeTechLevel upgradeable = nextTemplate.canUpgrade(player);
-                            if (upgradeable == EObjectChangeTechLevel.Okay)
+                            world.Player.EBuyResult upgradeable = nextTemplate.canUpgrade(player);
+                            if (upgradeable == world.Player.EBuyResult.Success)
                             {
                                 count++;
                             }

@@ -7,6 +7,8 @@ using units.states;
 using Engine.Patterns.Subscription;
 using units;
 using rpc;
+using Player = world.Player;
+using Tutorial = settings.Tutorial;
 using world.ui;
 
 namespace world
@@ -160,7 +162,7 @@ namespace world
 				return false;
 
 			ObjectTemplate nextTemplate = settings.ObjectTemplate.Templates[nextId];
-			if(Player.getPlayer(UserSerialization.ELocation.Home).canUpgrade(nextTemplate) == EUnmetRequirements.None)
+			if(Player.getPlayer(UserSerialization.ELocation.Home).canUpgrade(nextTemplate) == Player.EBuyResult.Success)
 				now = true;
 	
 			return true;

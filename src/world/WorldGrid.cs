@@ -379,7 +379,7 @@ namespace world
                     continue;
                 }
 
-                world.Engine.ObjectManager.Entry spawnEntry = world.Engine.ObjectManager.instance.getEntry(spawnId);
+                Engine.ObjectManager.Entry spawnEntry = Engine.ObjectManager.instance.getEntry(spawnId);
                 StoredDataModule spawnData = spawnEntry.obj.GetComponent<StoredDataModule>();                    
                 settings.ObjectTemplate spawnSettings = spawnData.getTemplate();
 
@@ -399,7 +399,7 @@ namespace world
             return false;
         }
 
-        public bool validateForPath(int xPos, int zPos, int id, int ignore, bool testLogical, bool hovers, bool attacker, bool large, List<Vector3> additionalAreas) {
+        public bool validateForPath(int xPos, int zPos, int id, int ignore, bool testLogical, bool hovers, bool attacker, bool large, List<Vector3> additionalAreas = null) {
             if (validGrid(xPos, zPos, testLogical)) {
                 int currId = m_grid[xPos, zPos];
                 // A cell is walkable when it is CLEAR, BLOCK_BUILD, this id or the ignored id.
