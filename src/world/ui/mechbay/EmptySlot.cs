@@ -15,7 +15,6 @@ namespace world.ui.mechbay
 			UnityUtils.setActive(UnityUtils.getTransform(Slot, "Rig"), false);
 			UnityUtils.setActive(UnityUtils.getTransform(Slot, "Empty"), true);
 			NGUIUtils.setLabel(Slot, "Label Name", Localizer.lookup("ui", "hangar_emptySlot"));
-			NGUIUtils.setClick(Slot, onClicked, true);
 		}
 
 		public override void dispose(GridSlot newSlot)
@@ -28,7 +27,7 @@ namespace world.ui.mechbay
 		/// In the deploy screen an empty position opens the rig selection for it, unless the
 		/// position is not unlocked yet; in the hangar the card is centred.
 		/// </summary>
-		protected override void onClicked()
+		protected override void onSlotClicked()
 		{
 			if (combat.CombatState.instance != null)
 			{
@@ -48,7 +47,7 @@ namespace world.ui.mechbay
 			{
 				UI.UIDispatcher.Instance.OnEmptySlotClicked(m_slotIndex);
 			}
-			MechBayController.Instance.MechGrid.centerOn(m_slotIndex, false, MechGrid.CENTER_TIME);
+			base.onSlotClicked();
 		}
 	}
 }

@@ -31,6 +31,7 @@ namespace world.ui.mechbay
 			NGUIUtils.setLabel(Slot, "Label Slot Number", (index + 1).ToString());
 			highlight(false);
 			setSelected(false);
+			NGUIUtils.setClick(Slot, onSlotClicked, true);
 		}
 
 		/// <summary>
@@ -49,7 +50,7 @@ namespace world.ui.mechbay
 		{
 			if (Slot != null)
 			{
-				NGUIUtils.setClick(Slot, onClicked, false);
+				NGUIUtils.setClick(Slot, onSlotClicked, false);
 			}
 			m_current = false;
 		}
@@ -92,8 +93,12 @@ namespace world.ui.mechbay
 			return false;
 		}
 
-		protected virtual void onClicked()
+		/// <summary>
+		/// A card tapped beside the middle one slides into the middle.
+		/// </summary>
+		protected virtual void onSlotClicked()
 		{
+			MechBayController.Instance.MechGrid.centerOn(m_slotIndex, false, MechGrid.CENTER_TIME);
 		}
 
 		private void setSelected(bool selected)

@@ -23,7 +23,6 @@ namespace world.ui.mechbay
 			{
 				UnityUtils.updateCostButton(buy.gameObject, hangar);
 			}
-			NGUIUtils.setClick(Slot, onClicked, true);
 		}
 
 		public override void dispose(GridSlot newSlot)
@@ -32,9 +31,5 @@ namespace world.ui.mechbay
 			base.dispose(newSlot);
 		}
 
-		protected override void onClicked()
-		{
-			MechBayController.Instance.MechGrid.centerOn(m_slotIndex, false, MechGrid.CENTER_TIME);
-		}
 	}
 }
