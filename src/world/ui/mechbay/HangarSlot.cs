@@ -30,6 +30,5 @@ namespace world.ui.mechbay
 			UnityUtils.setActive(UnityUtils.getTransform(Slot, "Locked"), false);
 			base.dispose(newSlot);
 		}
-
 	}
 }
