@@ -23,18 +23,12 @@ namespace world.ui.mechbay
 			{
 				UnityUtils.updateCostButton(buy.gameObject, hangar);
 			}
-			NGUIUtils.setClick(Slot, onClicked, true);
 		}
 
 		public override void dispose(GridSlot newSlot)
 		{
 			UnityUtils.setActive(UnityUtils.getTransform(Slot, "Locked"), false);
 			base.dispose(newSlot);
-		}
-
-		protected override void onClicked()
-		{
-			MechBayController.Instance.MechGrid.centerOn(m_slotIndex, false, MechGrid.CENTER_TIME);
 		}
 	}
 }
