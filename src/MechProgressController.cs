@@ -10,7 +10,8 @@ using world.ui;
 /// The screen that presents the mech a new command rank makes available. CommandRank is set when
 /// the player ranks up; Show then names the mech (the first of an upgrade chain) that needs that
 /// rank, once per rank, and Create opens the screen for it. Closing the screen goes on with the
-/// home base's starting layers; "Show me" opens the mech bay.
+/// home base's starting layers; "Show me" opens the mech bay. Either way the dispatcher hears
+/// that the screen was left (OnMechProgressExit).
 /// </summary>
 public class MechProgressController : MonoBehaviour
 {
@@ -116,5 +117,9 @@ public class MechProgressController : MonoBehaviour
 		}
 		m_displayObjects.Clear();
 		Destroy(gameObject);
+		if (UIDispatcher.Instance.OnMechProgressExit != null)
+		{
+			UIDispatcher.Instance.OnMechProgressExit();
+		}
 	}
 }
