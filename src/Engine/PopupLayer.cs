@@ -62,7 +62,7 @@ public class PopupLayer : DisplayLayer {
 		m_showInput = showInput;
 	}
 
-	public PopupLayer(string desc, EType type, onResult result, object data) {
+	public PopupLayer(string desc, EType type, onResult result, object data = null) {
 		m_desc = desc;
 		m_type = convertType(type);
 		OnResult = result;

@@ -213,7 +213,7 @@ namespace UI
                 }
             }
 
-            m_capture = new RenderTexture(Screen.width, Screen.height, 16);
+            m_capture = new RenderTexture(Screen.width, Screen.height, 16, RenderTextureFormat.ARGB32);
             m_ownsCapture = true;
             int excludedMask = 0;
             foreach (GameObject obj in m_excluded)

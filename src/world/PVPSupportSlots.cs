@@ -4,6 +4,8 @@ using UnityEngine;
 using settings;
 using utils;
 using combat;
+using Engine;
+using UI;
 
 namespace world
 {

@@ -17,6 +17,7 @@ namespace combat.replay
 	public class Replay
 	{
 		public const int VERSION = 2;
+		private const float FADE_TIME = 0.4f;
 
 		public int Version = VERSION;
 		public List<Mech> Mechs;
@@ -77,7 +78,7 @@ namespace combat.replay
 				}
 				CombatState.Replay = replay;
 				CombatState.Mode = CombatState.EMode.Replay;
-				LoadSceneInstance.LoadScene(LoadSceneInstance.ESceneType.Replay);
+				rendering.FullScreenFade.FadeOut(LoadSceneInstance.COMBAT_SCENE, FADE_TIME, true);
 			};
 			promise.onFailure = (int error) =>
 			{

@@ -438,7 +438,7 @@ namespace world.ui
             int m = player.MechData.numMatches(ct, 0);
             // When the item fits exactly one mech, a third button is offered. Its result, Three,
             // equips the item straight onto that mech.
-            PopupLayer.EType type = m == 1 ? PopupLayer.EType.YesYesNo : PopupLayer.EType.YesNo;
+            PopupLayer.EType type = m == 1 ? PopupLayer.EType.Purchase : PopupLayer.EType.YesNo;
             ConfirmPurchaseController.Create(ct, type, m_promoTransform.gameObject, onPurchaseQueryResult, ct, new List<Camera>() {NGUIUtils.UiCam});     
         }
 

@@ -204,7 +204,7 @@ namespace world.ui.mechbay
 			{
 				var data = purchaseData.Template;
 				// YesNoThree: Yes buys, Three buys and equips, No cancels.
-				Engine.PopupLayer.EType type = Engine.PopupLayer.EType.YesNoThree;
+				Engine.PopupLayer.EType type = Engine.PopupLayer.EType.Purchase;
 				Engine.PopupLayer.onResult result = onPurchaseQueryResult;
 				var resultData = purchaseData;
 				var cameras = new List<UnityEngine.Camera>();
