@@ -11,8 +11,9 @@ namespace combat.replay
 	/// The record of a battle, made at the start of a live battle and played back in replay mode:
 	/// the attacker's mechs with their damage and reinforcement flags, the attacker's player blob,
 	/// the defender's world blob and the attacker's stats at the start. The battle clock runs with
-	/// updateTime. play fetches a stored replay by its code from the server and loads the combat
-	/// scene with it.
+	/// updateTime; the events of the fight (camera moves, abilities, ...) are recorded with
+	/// addEvent at the clock's time, and played back with execute once the clock reaches them.
+	/// play fetches a stored replay by its code from the server and loads the combat scene with it.
 	/// </summary>
 	public class Replay
 	{
@@ -27,6 +28,10 @@ namespace combat.replay
 		public string AttackerAllianceInsignia;
 		public Dictionary<string, object> Stats = new Dictionary<string, object>();
 		public float Time = 0f;
+
+		private List<float> m_eventTimes = new List<float>();
+		private List<combat.Event> m_events = new List<combat.Event>();
+		private int m_nextEvent = 0;
 
 		public Replay(int numMechs)
 		{
@@ -54,6 +59,25 @@ namespace combat.replay
 		public void updateTime(float time)
 		{
 			Time += time;
+		}
+
+		public void addEvent(combat.Event e)
+		{
+			m_eventTimes.Add(Time);
+			m_events.Add(e);
+		}
+
+		/// <summary>
+		/// Plays the recorded events that are due, in the order they were recorded.
+		/// </summary>
+		public void execute()
+		{
+			while (m_nextEvent < m_events.Count && m_eventTimes[m_nextEvent] <= Time)
+			{
+				combat.Event e = m_events[m_nextEvent];
+				++m_nextEvent;
+				e.execute();
+			}
 		}
 
 		/// <summary>
