@@ -35,12 +35,12 @@ namespace world.ui
 		{
 			// Each notification type uses one fixed key, so scheduling replaces any pending alert
 			// of that type.
-			CreateNotification(seconds, (int)NotificationsManager.NotificationType.PowerCellsDelivered, "PowerCellsDelivered");
+			CreateNotification(seconds, (int)Platform.NotificationsManager.NotificationType.PowerCellsDelivered, "PowerCellsDelivered");
 		}
 
 		public static void CreateAllChargedNotification(System.Int32 seconds)
 		{
-            CreateNotification(seconds, (int)NotificationsManager.NotificationType.PowerCellsCharged, "PowerCellsAllCharged");
+            CreateNotification(seconds, (int)Platform.NotificationsManager.NotificationType.PowerCellsCharged, "PowerCellsAllCharged");
 		}
 
 		private static void CreateNotification(System.Int32 seconds, int type, string locale)
