@@ -117,8 +117,15 @@ public class InfoController : MonoBehaviour {
 		return false;
 	}
 
+	/// <summary>
+	/// Shows the cost on the purchase button; a window without a cost shows none.
+	/// </summary>
 	protected virtual void updatePurchaseButton(GameObject button) {
-		NGUIUtils.setLabel(button, "Label", PurchaseButtonLabel, PurchaseButtonLabelColor);
+		foreach(string resource in new string[] { "Resource 1", "Resource 2" }) {
+			Transform t = UnityUtils.getTransform(button, resource);
+			if(t != null)
+				t.gameObject.SetActive(false);
+		}
 	}
 
 	protected virtual void updateBribeButton(GameObject button) {
@@ -178,9 +185,7 @@ public class InfoController : MonoBehaviour {
 		if(ShowPurchaseButton) {
 			GameObject button = setActive(PurchaseButton, true);
 			if(button != null) {
-				readTextColor(button);
-				updatePurchaseButton(button);
-				NGUIUtils.setClick(button, OnPurchaseClick, false);
+				initPurchaseButton(button);
 			}
 		}
 		if(ShowTwinButton) {
@@ -189,9 +194,7 @@ public class InfoController : MonoBehaviour {
 				Transform purchase = UnityUtils.getTransform(twin, "Button Purchase");
 				Transform bribe = UnityUtils.getTransform(twin, "Button Bribe");
 				if(purchase != null) {
-					readTextColor(purchase.gameObject);
-					updatePurchaseButton(purchase.gameObject);
-					NGUIUtils.setClick(purchase.gameObject, OnPurchaseClick, false);
+					initPurchaseButton(purchase.gameObject);
 				}
 				if(bribe != null) {
 					updateBribeButton(bribe.gameObject);
@@ -199,6 +202,14 @@ public class InfoController : MonoBehaviour {
 				}
 			}
 		}
+	}
+
+	// The caption takes the purchase label; the cost is shown by updatePurchaseButton.
+	private void initPurchaseButton(GameObject button) {
+		readTextColor(button);
+		NGUIUtils.setLabel(button, "Label Header", PurchaseButtonLabel, PurchaseButtonLabelColor);
+		updatePurchaseButton(button);
+		NGUIUtils.setClick(button, OnPurchaseClick, false);
 	}
 
 	private GameObject setActive(string name, bool active) {
@@ -210,7 +221,7 @@ public class InfoController : MonoBehaviour {
 	}
 
 	private void readTextColor(GameObject button) {
-		UILabel label = NGUIUtils.getWidget<UILabel>(button, "Label");
+		UILabel label = NGUIUtils.getWidget<UILabel>(button, "Label Header");
 		if(label != null)
 			m_textColor = label.color;
 	}
