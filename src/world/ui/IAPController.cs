@@ -39,11 +39,17 @@ namespace world.ui
 			IAPController controller = go.AddComponent<IAPController>();
 			controller.m_config = config ?? new IAPConfig();
 			controller.hide(controller.m_config.ObjectToHide);
+			// The objects handed over stay hidden while the store shows, and are shown again when it
+			// closes, whether they were hidden already or not.
 			if (disabledObjects != null)
 			{
 				foreach (GameObject obj in disabledObjects)
 				{
-					controller.hide(obj);
+					if (obj != null)
+					{
+						obj.SetActive(false);
+						controller.m_hidden.Add(obj);
+					}
 				}
 			}
 			UI.UIDispatcher.IAPStoreOpened();
