@@ -16,7 +16,7 @@ namespace utils
 			Debug.Log("Restart: reloading " + BOOT_SCENE);
 			if (Engine.LayerManager.Current != null)
 			{
-				Engine.LayerManager.Current.dispose();
+				Engine.LayerManager.Current.removeAll();
 			}
 			UI.UIDispatcher.Restart();
 			world.tutorial.TutorialManager.Restart();
