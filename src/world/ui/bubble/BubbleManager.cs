@@ -13,6 +13,8 @@ namespace world.ui.bubble
 	/// none needed); in combat, the start of combat (CombatStarted) or a target user among its
 	/// TargetUsers; on either, the player spending influence (InfluenceSpent). It shows after its
 	/// Delay, over its target or at its DisplayPosition, and goes once tapped, which marks it seen.
+	/// While none is up the conditions are looked at every second, and at once after the events
+	/// that can meet them.
 	/// The manager lasts across scenes: Init and Dispose bracket the home base.
 	/// </summary>
 	public class BubbleManager
@@ -26,6 +28,10 @@ namespace world.ui.bubble
 		private bool m_combatStarted = false;
 		private bool m_influenceSpent = false;
 		private bool m_rescan = true;
+		private float m_rescanTimeout = 0f;
+
+		// Seconds between two looks for a bubble while none is up.
+		private const float RESCAN_TIME = 1f;
 
 		public static BubbleManager Instance
 		{
@@ -57,11 +63,17 @@ namespace world.ui.bubble
 		{
 			if (m_current == null)
 			{
+				m_rescanTimeout -= time;
+				if (m_rescanTimeout <= 0f)
+				{
+					m_rescan = true;
+				}
 				if (!m_rescan || BubbleTemplate.Templates == null)
 				{
 					return;
 				}
 				m_rescan = false;
+				m_rescanTimeout = RESCAN_TIME;
 				findBubble(targetUserId);
 				return;
 			}
