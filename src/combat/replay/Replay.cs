@@ -11,12 +11,14 @@ namespace combat.replay
 	/// The record of a battle, made at the start of a live battle and played back in replay mode:
 	/// the attacker's mechs with their damage and reinforcement flags, the attacker's player blob,
 	/// the defender's world blob and the attacker's stats at the start. The battle clock runs with
-	/// updateTime. play fetches a stored replay by its code from the server and loads the combat
-	/// scene with it.
+	/// updateTime; the events of the fight (camera moves, abilities, ...) are recorded with
+	/// addEvent at the clock's time, and played back with execute once the clock reaches them.
+	/// play fetches a stored replay by its code from the server and loads the combat scene with it.
 	/// </summary>
 	public class Replay
 	{
 		public const int VERSION = 2;
+		private const float FADE_TIME = 0.4f;
 
 		public int Version = VERSION;
 		public List<Mech> Mechs;
@@ -26,6 +28,10 @@ namespace combat.replay
 		public string AttackerAllianceInsignia;
 		public Dictionary<string, object> Stats = new Dictionary<string, object>();
 		public float Time = 0f;
+
+		private List<float> m_eventTimes = new List<float>();
+		private List<combat.Event> m_events = new List<combat.Event>();
+		private int m_nextEvent = 0;
 
 		public Replay(int numMechs)
 		{
@@ -55,6 +61,25 @@ namespace combat.replay
 			Time += time;
 		}
 
+		public void addEvent(combat.Event e)
+		{
+			m_eventTimes.Add(Time);
+			m_events.Add(e);
+		}
+
+		/// <summary>
+		/// Plays the recorded events that are due, in the order they were recorded.
+		/// </summary>
+		public void execute()
+		{
+			while (m_nextEvent < m_events.Count && m_eventTimes[m_nextEvent] <= Time)
+			{
+				combat.Event e = m_events[m_nextEvent];
+				++m_nextEvent;
+				e.execute();
+			}
+		}
+
 		/// <summary>
 		/// Fetches the replay stored under code (for the user userId, or -1 for the one who shared
 		/// it) and starts it. source tells where it was opened from, for the stats.
@@ -77,7 +102,7 @@ namespace combat.replay
 				}
 				CombatState.Replay = replay;
 				CombatState.Mode = CombatState.EMode.Replay;
-				LoadSceneInstance.LoadScene(LoadSceneInstance.ESceneType.Replay);
+				rendering.FullScreenFade.FadeOut(LoadSceneInstance.COMBAT_SCENE, FADE_TIME, true);
 			};
 			promise.onFailure = (int error) =>
 			{
