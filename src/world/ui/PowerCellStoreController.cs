@@ -3,7 +3,6 @@ using utils;
 using UI;
 using Engine;
 using System.Collections.Generic;
-using com.dguzzi.notification;
 using settings;
 using world.ui.mechbay;
 

@@ -1,12 +1,9 @@
 using Engine;
-using Engine.Utils;
-using Net;
 using Platform;
 using UI;
 using UnityEngine;
 using utils;
 using settings;
-using j2__DependencyInjection__;
 
 namespace world.ui
 {

@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
 using Engine;
-using Engine.Utils;
-using Net;
 using Platform;
 using UI;
 using UnityEngine;
 using utils;
 using settings;
-using j2__DependencyInjection__;
 
 namespace world.ui
 {

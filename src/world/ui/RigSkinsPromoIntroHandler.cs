@@ -132,7 +132,7 @@ namespace world.ui
                
                 if (template.RigPositions != null)
                 {
-                    go = world.units.UnitFactory.createDisplayMech(mechT, mechContentBox.gameObject, template.RigScale);
+                    go = units.UnitFactory.createDisplayMech(mechT, mechContentBox.gameObject, template.RigScale);
                     template_pos = template.RigPositions[rigIndex];
                     tempalte_rot = Quaternion.Euler(template.RigRotations[rigIndex]);
                     UnityUtils.SetLayer(go, NGUIUtils.LAYER_UI);
@@ -146,7 +146,7 @@ namespace world.ui
                    float yPos = fakeScaleFactor * -60.0f;
                    float zPos = -fakeScaleFactor * 350.0f;
                    float scale = 61.6f * (1.0f + fakeScaleFactor * 0.2f);
-                   go = world.units.UnitFactory.createDisplayMech(mechT, mechContentBox.gameObject, scale);
+                   go = units.UnitFactory.createDisplayMech(mechT, mechContentBox.gameObject, scale);
                    template_pos = new Vector3(xPos, -147 + yPos, zPos);
                    tempalte_rot = Quaternion.Euler(10, 0, 0);
                    // Rip offset 

@@ -2,7 +2,6 @@ using UnityEngine;
 using settings;
 using utils;
 
-using com.dguzzi.notification;
 
 
 using Engine.Util;
