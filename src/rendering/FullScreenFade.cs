@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using Engine;
 using Engine.audio;
 
 namespace rendering
@@ -8,7 +9,7 @@ namespace rendering
 	/// A fade of the whole screen to a colour and back. A fade out ends black (or in its colour)
 	/// and then calls back or loads a scene; it stays up, across the load, until a fade in takes
 	/// over from it or DestroyAllFades. A fade that goes with a change of context (a new scene)
-	/// fades the sound with it (FadeDispatcher.OnFade). coverUI tells whether the fade covers the
+	/// fades the sound with it (FadeDispatcher). coverUI tells whether the fade covers the
 	/// UI as well as the scene.
 	/// </summary>
 	public class FullScreenFade : MonoBehaviour
@@ -190,9 +191,9 @@ namespace rendering
 			m_time += Time.deltaTime;
 			float t = m_duration > 0f ? Mathf.Clamp01(m_time / m_duration) : 1f;
 			m_alpha = Mathf.Lerp(m_from, m_to, t);
-			if (m_contextChange && FadeDispatcher.Instance != null && FadeDispatcher.Instance.OnFade != null)
+			if (m_contextChange && FadeDispatcher.Instance != null)
 			{
-				FadeDispatcher.Instance.OnFade(m_alpha, true);
+				FadeDispatcher.Instance.fade(m_alpha, true);
 			}
 			if (t < 1f)
 			{

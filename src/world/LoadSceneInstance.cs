@@ -1,6 +1,5 @@
 using combat;
 using rendering;
-using settings;
 
 namespace world
 {
@@ -30,7 +29,7 @@ namespace world
 			LoadScene(type, null);
 		}
 
-		public static void LoadScene(ESceneType type, Tutorial.InitialTarget target)
+		public static void LoadScene(ESceneType type, settings.Tutorial.InitialTarget target)
 		{
 			switch (type)
 			{
@@ -50,7 +49,7 @@ namespace world
 				case ESceneType.TutorialCombat:
 					if (target != null)
 					{
-						Tutorial.setupCombat(target);
+						settings.Tutorial.setupCombat(target);
 					}
 					CombatState.Mode = CombatState.EMode.Live;
 					FullScreenFade.FadeOut(COMBAT_SCENE, FADE_TIME, true);
