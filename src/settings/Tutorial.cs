@@ -184,7 +184,7 @@ namespace settings
 
         public static void loadTarget(Tutorial.InitialTarget target)
         {
-            LoadSceneInstance.LoadScene(LoadSceneInstance.ESceneType.TutorialCombat, target);
+            world.LoadSceneInstance.LoadScene(world.LoadSceneInstance.ESceneType.TutorialCombat, target);
         }
 
         public static void built(GameObject obj)        

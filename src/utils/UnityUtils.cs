@@ -2,6 +2,7 @@ using UnityEngine;
 using utils;
 using System;
 using Platform;
+using rendering;
 using System.Collections.Generic;
 
 namespace utils

@@ -287,7 +287,7 @@ namespace world {
         private static IEnumerator BakeStaticDecals(GameObject worldGameObject)
         {
             // GetComponentsInChildren without arguments skips inactive children.
-            var decalTemplates = worldGameObject.GetComponentsInChildren<DecalTemplate>();
+            var decalTemplates = worldGameObject.GetComponentsInChildren<rendering.DecalTemplate>();
 
             // Yields one frame after every 200 decals.
             int asyncBlockSize = 200;
