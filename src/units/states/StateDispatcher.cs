@@ -32,7 +32,6 @@ namespace units.states
 		public onEvent OnEnterGame;
 		public onEvent OnReinforce;
 		public onStringEvent OnReinforceCancel;
-		public onRefEvent OnReinforcing;
 		public onRefEvent OnMechKilled;
 		public onEvent OnRestore;
 		public onEvent OnDestroyed;
@@ -74,7 +73,7 @@ namespace units.states
 		}
 
 		/// <summary>
-		/// True while the object of that id is being built (or answers so to OnBuilding).
+		/// True while the object of that id is being built: its build state answers OnBuilding.
 		/// </summary>
 		public static bool isBuilding(int id)
 		{
@@ -91,7 +90,9 @@ namespace units.states
 		/// </summary>
 		public static bool isReinforcement(int id)
 		{
-			return ask(instance.OnReinforcing, id);
+			Engine.ObjectManager.Entry entry = Engine.ObjectManager.instance.getEntry(id);
+			PlayerAI ai = entry != null ? entry.unitAi as PlayerAI : null;
+			return ai != null && ai.Reinforcement;
 		}
 
 		private static bool ask(onRefEvent query, int id)
