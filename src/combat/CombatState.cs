@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using units;
 using world;
 
 namespace combat
@@ -147,18 +146,29 @@ namespace combat
 		public float DamagePercent;
 		public int CreditsDockAttackRewards;
 		public int CreditsDockAttackCount;
-		public int[] StartingResources = new int[0];
-		public int[] ResourceStructures = new int[0];
+		/// <summary>The player's resources when the fight began, by resource index.</summary>
+		public int[] StartingResources = new int[Player.RESOURCE_COUNT];
+		/// <summary>The target's structures that hold each resource, by resource index.</summary>
+		public int[] ResourceStructures = new int[Player.RESOURCE_COUNT];
 
 		public bool RecordVideo;
 		public bool RecordAudio;
 
 		/// <summary>
-		/// Starts the record of a fight; the damage logs begin empty.
+		/// Starts the record of a fight: the player's resources as they are now, and empty damage
+		/// logs.
 		/// </summary>
 		public static CombatState create()
 		{
 			instance = new CombatState();
+			Player player = Player.getPlayer(UserSerialization.ELocation.Home);
+			if (player != null)
+			{
+				for (int i = 0; i < Player.RESOURCE_COUNT; ++i)
+				{
+					instance.StartingResources[i] = player.getResource(i);
+				}
+			}
 			DamageLog.Clear();
 			DamageRecord.Clear();
 			PhaseState = EPhaseState.NotActive;
