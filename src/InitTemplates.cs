@@ -6,19 +6,14 @@ using UnityEngine;
 using settings;
 using units;
 
-using units.missions;
-using units.orb;
 using combat;
 
 using world;
-using world.scripted;
 
 using utils;
 using global;
 
 using Engine.audio;
-using Engine.animation;
-using Engine.events;
 
 public class InitTemplates: utils.BatchJob {
 
@@ -79,8 +74,8 @@ public class InitTemplates: utils.BatchJob {
 
 			// Subscribe before checking isReady so a ready event is not missed; promoOnReady
 			// unsubscribes, so it runs once.
-			PromoManager.onReady += promoOnReady;
-			if( PromoManager.isReady) {
+			Platform.PromoManager.onReady += promoOnReady;
+			if( Platform.PromoManager.isReady) {
 				promoOnReady();
 			}
 
@@ -93,7 +88,7 @@ public class InitTemplates: utils.BatchJob {
 	}
 
 	private void promoOnReady() {
-		PromoManager.onReady -= promoOnReady;
+		Platform.PromoManager.onReady -= promoOnReady;
 
 		Settings.promoOnReady();
 		ObjectTemplate.promoOnReady();

@@ -362,6 +362,11 @@ namespace utils
 			setClick(t.gameObject, func, add);
 		}
 		
+		public static void setClick(GameObject parent, EventDelegate.Callback func)
+		{
+			setClick(parent, func, true);
+		}
+
 		/// <summary>
 		/// A UIEventTrigger takes precedence; the UIButton is used only when no trigger is present.
 		/// </summary>
@@ -589,6 +594,11 @@ namespace utils
 			{
 				return m_layer == null ? null : m_layer.m_dynamicLayer;
 			}
+		}
+
+		public static GameObject Create(string name)
+		{
+			return Create(name, ANCHOR_WINDOWS);
 		}
 
 		public static GameObject Create(string name, int anchor)

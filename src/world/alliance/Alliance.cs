@@ -1,9 +1,7 @@
-using system.utils;
 using net;
 using rpc;
 using settings;
 using utils;
-using chat;
 using UnityEngine;
 using System.Linq;
 using System;
