@@ -5,7 +5,8 @@ namespace world
 {
 	/// <summary>
 	/// Leaves the scene for another kind of scene: the home base (again, when it has to be
-	/// rebuilt), a scout or visit of another base, or the tutorial's fight. It sets the fight's
+	/// rebuilt), a scout or visit of another base, the tutorial's fight, or the replay of a fight
+	/// (CombatState.Replay). It sets the fight's
 	/// mode where one is next and fades out into the scene.
 	/// </summary>
 	public class LoadSceneInstance
@@ -16,7 +17,8 @@ namespace world
 			ReloadWorld,
 			Scout,
 			Visit,
-			TutorialCombat
+			TutorialCombat,
+			Replay
 		}
 
 		public const string WORLD_SCENE = "WorldScene";
@@ -52,6 +54,10 @@ namespace world
 						settings.Tutorial.setupCombat(target);
 					}
 					CombatState.Mode = CombatState.EMode.Live;
+					FullScreenFade.FadeOut(COMBAT_SCENE, FADE_TIME, true);
+					break;
+				case ESceneType.Replay:
+					CombatState.Mode = CombatState.EMode.Replay;
 					FullScreenFade.FadeOut(COMBAT_SCENE, FADE_TIME, true);
 					break;
 			}
