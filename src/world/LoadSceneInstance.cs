@@ -1,12 +1,12 @@
 using combat;
 using rendering;
-using settings;
 
 namespace world
 {
 	/// <summary>
 	/// Leaves the scene for another kind of scene: the home base (again, when it has to be
-	/// rebuilt), a scout or visit of another base, or the tutorial's fight. It sets the fight's
+	/// rebuilt), a scout or visit of another base, the tutorial's fight, or the replay of a fight
+	/// (CombatState.Replay). It sets the fight's
 	/// mode where one is next and fades out into the scene.
 	/// </summary>
 	public class LoadSceneInstance
@@ -17,7 +17,8 @@ namespace world
 			ReloadWorld,
 			Scout,
 			Visit,
-			TutorialCombat
+			TutorialCombat,
+			Replay
 		}
 
 		public const string WORLD_SCENE = "WorldScene";
@@ -30,7 +31,7 @@ namespace world
 			LoadScene(type, null);
 		}
 
-		public static void LoadScene(ESceneType type, Tutorial.InitialTarget target)
+		public static void LoadScene(ESceneType type, settings.Tutorial.InitialTarget target)
 		{
 			switch (type)
 			{
@@ -50,9 +51,13 @@ namespace world
 				case ESceneType.TutorialCombat:
 					if (target != null)
 					{
-						Tutorial.setupCombat(target);
+						settings.Tutorial.setupCombat(target);
 					}
 					CombatState.Mode = CombatState.EMode.Live;
+					FullScreenFade.FadeOut(COMBAT_SCENE, FADE_TIME, true);
+					break;
+				case ESceneType.Replay:
+					CombatState.Mode = CombatState.EMode.Replay;
 					FullScreenFade.FadeOut(COMBAT_SCENE, FADE_TIME, true);
 					break;
 			}
