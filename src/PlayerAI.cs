@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Path=pathing.Path;
 using PathManager=pathing.PathManager;
 //using Structure=world.Structure; // unused alias of a type that does not exist
 using Mech=world.Mech;
@@ -23,7 +22,6 @@ using MeritTemplate=settings.MeritTemplate;
 using UnitTemplate=settings.UnitTemplate;
 using UserSerialization=world.UserSerialization;
 using ComponentTemplate=settings.ComponentTemplate;
-using CombatSerialization=combat.CombatSerialization;
 using ArmorTemplate=settings.ArmorTemplate;
 
 public class PlayerAI : units.PlayerControlledAI

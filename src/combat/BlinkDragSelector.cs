@@ -4,8 +4,6 @@ using utils.XMLWP8;
 using settings;
 using Engine;
 using units;
-using Contact = world.Grid.Contact;
-using Path = world.Grid.Path;
 using world;
 
 namespace combat

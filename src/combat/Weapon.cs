@@ -9,11 +9,9 @@ using units.states;
 using Object = UnityEngine.Object;
 using static Engine.ObjectManager;
 using ObjectManager = Engine.ObjectManager;
-using Engine.AbilitySystem;
 using pathing;
 using utils;
 using world;
-using Unit = Engine.AbilitySystem.Unit;
 
 namespace combat
 {
