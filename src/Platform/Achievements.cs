@@ -7,7 +7,7 @@ using metaMap;
 using Prime31;
 using settings;
 using world;
-using world.UserSerialization;
+using static world.UserSerialization;
 
 namespace Platform
 {

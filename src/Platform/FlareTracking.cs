@@ -7,7 +7,7 @@ using MiniJSON;
 using settings;
 using utils;
 using world;
-using world.UserSerialization;
+using static world.UserSerialization;
 
 using net;
 

@@ -167,7 +167,7 @@ namespace settings
 			return 0.0f;	
 		}
 		
-		static public void getStats( ObjectTemplate source, ref string icon, ref string label, ref bool treatAsPercent )
+		static public void getStats( ObjectTemplate source, out string icon, out string label, out bool treatAsPercent )
 		{
 			icon = string.Empty;
 			label = string.Empty;

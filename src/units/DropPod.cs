@@ -1,7 +1,7 @@
 using combat;
 using Engine;
 using Engine.audio;
-using Engine.ObjectManager;
+using static Engine.ObjectManager;
 using settings;
 using System;
 using utils;

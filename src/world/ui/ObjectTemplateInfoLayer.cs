@@ -542,7 +542,7 @@ namespace world.ui
 
 			string name = string.Empty;
 			bool isapristine = false;
-			string template = ObjectTemplate.getTemplateDisplayName(m_template, out name, out isapristine);
+			string template = ObjectTemplate.getTemplateDisplayName(m_template, ref name, ref isapristine);
 			if(m_template.hasAmounts())
 			{
 				scale = 0.9f;
@@ -646,7 +646,7 @@ namespace world.ui
 				foreach(ObjectTemplate t in list)
 				{
 					bool isapristine = false;
-					string template = ObjectTemplate.getTemplateDisplayName(t, out name, out isapristine);
+					string template = ObjectTemplate.getTemplateDisplayName(t, ref name, ref isapristine);
 					if(template != null)
 					{
 						// Uses count as the child index, so it relies on the clone loop above

@@ -79,6 +79,14 @@ namespace world.ui
 		private ProcessManager.Callback m_onBackFurther;
 		private GameObject m_navigationUI;
 		
+		/// <summary>
+		/// The purchase screen for resources that the player lacks, with no context or target.
+		/// </summary>
+		public static void Create(int[] resources, string locale, PurchaseResourcesController.OnEvent onClosed = null, object data = null)
+		{
+			Create(resources, locale, onClosed, data, null, null);
+		}
+
 		public static void Create( 
 			int[] resources,
 		    string locale, 

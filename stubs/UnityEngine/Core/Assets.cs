@@ -336,6 +336,7 @@ namespace UnityEngine
 		public int[] triangles
 		{
 			get { return m_topology == MeshTopology.Triangles ? GetIndices(0) : new int[0]; }
+			set { SetTriangles(value, 0); }
 		}
 
 		// Appends each instance's mesh, moved by its matrix, into this one (one submesh).
@@ -528,6 +529,7 @@ namespace UnityEngine
 	public class Rigidbody : Component
 	{
 		public bool useGravity = true;
+		public bool isKinematic;
 
 		public void Sleep()
 		{

@@ -430,7 +430,7 @@ namespace world.ui.mechbay
 			BalanceSettings.LoadoutSlot slot = BalanceSettings.getLoadoutSlot(type);
 			float percent = 0;
 			long timeRemaining = 0;
-			slot.getRemainingUpgradeTime(m_mech.Id, type, out timeRemaining, out percent);
+			slot.getRemainingUpgradeTime(m_mech.Id, type, ref timeRemaining, ref percent);
 			bool running = timeRemaining > 0;
 			if(running)
 			{

@@ -70,9 +70,9 @@ namespace world.ui.mechbay
 			string header = null;
 
 			// Each call overwrites header, so the label shows the final upgrade's header.
-			MechTemplate.AbilityDamage(out damage, out header);
-			nextUpgrade.AbilityDamage(out damageUpgrade, out header);
-			finalUpgrade.AbilityDamage(out damageMaxUpgrade, out header);
+			MechTemplate.AbilityDamage(ref damage, ref header);
+			nextUpgrade.AbilityDamage(ref damageUpgrade, ref header);
+			finalUpgrade.AbilityDamage(ref damageMaxUpgrade, ref header);
 
 			NGUIUtils.setLabel(progressBars[1], "Label Header", header);
 			NGUIUtils.showInfoBars(progressBars[1], damage, damageUpgrade, damageMaxUpgrade, sat.Icon, true);
