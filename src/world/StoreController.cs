@@ -1296,7 +1296,7 @@ namespace world
 				{
 					//pan to that structure
 					OnStoreClose(null);
-					Engine.LayerManager.Current.addLayer(new world.tutorial.TutorialPanToStructure(cappingObject, new Idle(), false));
+					Engine.LayerManager.Current.addLayer(new world.tutorial.TutorialPanToStructure(cappingObject, new combat.Idle(), false));
 				}
 				else
 				{
@@ -1326,7 +1326,7 @@ namespace world
 						if (cappingObject != null)
 						{ 
 							OnStoreClose(null);
-							Engine.LayerManager.Current.addLayer(new world.tutorial.TutorialPanToStructure(cappingObject, new Idle(), false));
+							Engine.LayerManager.Current.addLayer(new world.tutorial.TutorialPanToStructure(cappingObject, new combat.Idle(), false));
 						}
 					}
 				}

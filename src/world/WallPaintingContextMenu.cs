@@ -211,7 +211,7 @@ namespace world
 			}else if(action == ACTION_EXIT)
 			{
 				WorldInstance.LayerManager.removeAll();
-				WorldInstance.LayerManager.addLayer(new Idle());
+				WorldInstance.LayerManager.addLayer(new combat.Idle());
 				Platform.Achievements.report();
 				return false;
 			}else if(action == ACTION_ERASE)

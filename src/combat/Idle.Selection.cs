@@ -1,0 +1,66 @@
+using Engine;
+
+namespace combat
+{
+	/// <summary>
+	/// Selecting mechs in combat from the idle layer: a tapped mech is selected through a
+	/// CharacterSelected layer, with a CharacterDoubleTap above it for a moment, so that a second
+	/// tap selects every mech. Built with combat/CharacterSelected.cs and CharacterDoubleTap.cs.
+	/// </summary>
+	public partial class Idle
+	{
+		/// <summary>
+		/// When set, tapping the mech that is already the only one selected keeps the selection as
+		/// it is instead of selecting it again.
+		/// </summary>
+		protected virtual bool TestSingleSelection
+		{
+			get { return true; }
+		}
+
+		/// <summary>
+		/// A mech was tapped; data is its instance id.
+		/// </summary>
+		protected virtual void onCharacterSelect(object data)
+		{
+			if (TestSingleSelection && GroupControl.instance.SelectedUnits.Count == 1 && GroupControl.instance.isSelected((int)data))
+			{
+				return;
+			}
+			selectCharacter(this, data);
+		}
+
+		/// <summary>
+		/// Selects the mech of id data: the layer current (null when the caller removed its own
+		/// layer already) gives way to a CharacterSelected layer, with a CharacterDoubleTap above it.
+		/// </summary>
+		public static void selectCharacter(Layer current, object data)
+		{
+			LayerManager layers = LayerManager.Current;
+			if (current != null)
+			{
+				layers.removeLayer(current);
+			}
+			layers.addLayer(new CharacterSelected((int)data));
+			layers.addLayer(new CharacterDoubleTap());
+		}
+
+		partial void onInit()
+		{
+			CombatDispatcher.instance.OnCharacterSelect += onCharacterSelectEvent;
+		}
+
+		partial void onDeinit()
+		{
+			CombatDispatcher.instance.OnCharacterSelect -= onCharacterSelectEvent;
+		}
+
+		private void onCharacterSelectEvent(object data)
+		{
+			if (m_active)
+			{
+				onCharacterSelect(data);
+			}
+		}
+	}
+}
