@@ -616,7 +616,7 @@ namespace world
             get { return null; }
         }
 
-        public virtual NewItemsHelper NewItemsHelper
+        public virtual world.ui.NewItemsHelper NewItemsHelper
         {
             get { return null; }
         }

@@ -389,7 +389,7 @@ namespace world
 			foreach (KeyValuePair<string, settings.ObjectTemplate> entry in settings.ObjectTemplate.Templates)
 			{
 				settings.ObjectTemplate itemToTest = entry.Value;
-				if (itemToTest.Tab == tabName && NewItemsHelper.isVisibleInStore(player, itemToTest))
+				if (itemToTest.Tab == tabName && world.ui.NewItemsHelper.isVisibleInStore(player, itemToTest))
 				{
 					// Entries are keyed by template key. A boost with the same key as a building
 					// replaces it, so each key shows one card.
@@ -400,7 +400,7 @@ namespace world
 			foreach (KeyValuePair<string, settings.BoostTemplate> entry in settings.BoostTemplate.BoostTemplates)
 			{
 				settings.BoostTemplate itemToTest = entry.Value;
-				if (itemToTest.Tab == tabName && NewItemsHelper.isVisibleInStore(player, itemToTest))
+				if (itemToTest.Tab == tabName && world.ui.NewItemsHelper.isVisibleInStore(player, itemToTest))
 				{
 					// Boosts are listed as ObjectTemplate so both kinds go through the same card
 					// code.
