@@ -897,7 +897,7 @@ namespace world.ui.mechbay
 			// Exactly one copy is removed. The list is rebuilt without resetting the scroll
 			// position.
 			player.removeFromInventory(m_storageTemplate.Id, 1);
-			Inventory.salvage(m_storageTemplate.Id, amountToSalvage, player.resources(), player.Tier.Points);
+			rpc.Inventory.salvage(m_storageTemplate.Id, amountToSalvage, player.resources(), player.Tier.Points);
 			AudioManager.Instance.queue("collectResources");
 			updateComponents(false);
 		}
