@@ -1,0 +1,143 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+using Engine;
+using settings;
+using utils;
+using world.ui;
+
+namespace world
+{
+	/// <summary>
+	/// The support structure's screen: a card for each support power the player can build, which
+	/// the player buys to start building it. One screen is open at a time; Instance is the open
+	/// one (the target of the popups opened over it), null when none is.
+	/// </summary>
+	public class SupportScreenController : SupportPowersController
+	{
+		public const string PREFAB = "UI/Game/SupportPowers";
+
+		public static SupportScreenController Instance = null;
+
+		private List<StorePowerSlot> m_storeSlots = new List<StorePowerSlot>();
+		private ProcessManager.Callback m_onBackFurther;
+
+		public static void Create()
+		{
+			if (Instance != null)
+			{
+				return;
+			}
+			GameObject obj = NGUIUtils.Create(PREFAB, 1);
+			obj.AddComponent<SupportScreenController>();
+		}
+
+		void Awake()
+		{
+			Instance = this;
+		}
+
+		void Start()
+		{
+			NGUIUtils.setClick(gameObject, "Button Close", onClose);
+			NGUIUtils.setLabel(gameObject, "Label Title", Localizer.lookup("ui", "support_powers"));
+			m_onBackFurther = ProcessManager.onBack;
+			ProcessManager.setOnBack(onBack);
+
+			initCards();
+		}
+
+		void Update()
+		{
+			foreach (StorePowerSlot slot in m_storeSlots)
+			{
+				slot.update(Time.deltaTime);
+			}
+		}
+
+		void OnDestroy()
+		{
+			if (Instance == this)
+			{
+				Instance = null;
+			}
+		}
+
+		/// <summary>
+		/// One card per power, laid in the screen's table; the table's first child is the card
+		/// template, copied as needed.
+		/// </summary>
+		private void initCards()
+		{
+			Transform grid = UnityUtils.getTransform(gameObject, "Table");
+			List<PowerTemplate> powers = getAvailablePowers();
+
+			int count = grid.childCount;
+			for (int i = count; i < powers.Count; ++i)
+			{
+				UnityUtils.copy(grid.GetChild(0).gameObject);
+			}
+
+			float z = 0.1f;
+			for (int i = 0; i < powers.Count; ++i)
+			{
+				StorePowerSlot slot = new StorePowerSlot(powers[i], this, NGUIUtils.LAYER_FOREGROUND_OBJECT);
+				slot.init(grid.GetChild(i).gameObject, z);
+				m_storeSlots.Add(slot);
+				z += 0.1f;
+			}
+			for (int i = powers.Count; i < count; ++i)
+			{
+				GameObject.Destroy(grid.GetChild(i).gameObject);
+			}
+		}
+
+		/// <summary>
+		/// Buys the power of the card: it goes into the build queue. Without the resources the
+		/// purchase screen opens for what is missing.
+		/// </summary>
+		public override void storeSlotSelected(StorePowerSlot slot)
+		{
+			Player player = Player.getPlayer(UserSerialization.ELocation.Home);
+			int[] cost = slot.Template.Cost();
+			Player.EBuyResult result = player.canBuy(cost);
+			if (result == Player.EBuyResult.Success)
+			{
+				player.buy(slot.Template, false, onBuyComplete, slot);
+			}
+			else if (result == Player.EBuyResult.NoCash)
+			{
+				PurchaseResourcesController.Create(cost, Localizer.lookup("notices", "generic_notEnoughResources"), null, slot, "supportPowers", gameObject);
+			}
+		}
+
+		private void onBuyComplete(Player.EBuyResult result, string id, object data)
+		{
+			if (result == Player.EBuyResult.Success)
+			{
+				StorePowerSlot slot = data as StorePowerSlot;
+				slot.refresh(slot.Template);
+				queueChanged();
+			}
+		}
+
+		private void onBack(object data)
+		{
+			onClose();
+		}
+
+		protected override void onClose()
+		{
+			foreach (StorePowerSlot slot in m_storeSlots)
+			{
+				slot.dispose();
+			}
+			m_storeSlots.Clear();
+
+			ProcessManager.setOnBack(m_onBackFurther);
+			m_onBackFurther = null;
+
+			base.onClose();
+		}
+	}
+}
