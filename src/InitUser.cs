@@ -9,6 +9,7 @@ using system = System;
 using utils;
 using net;
 using rpc;
+using Player = world.Player;
 
 public class InitUser: utils.BatchJob {
 

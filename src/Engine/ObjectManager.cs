@@ -7,6 +7,7 @@ using UnityEngine;
 using units;
 using units.states;
 using world;
+using Player = world.Player;
 
 namespace Engine
 {

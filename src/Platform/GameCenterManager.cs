@@ -8,6 +8,7 @@ using world;
 using utils;
 using System.Linq;
 using System.Collections.Generic;
+using Player = world.Player;
 
 namespace Platform
 {

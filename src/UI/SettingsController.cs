@@ -10,6 +10,7 @@ using rpc;
 using Prime31;
 using @global;
 using daltezo.chat;
+using Player = world.Player;
 
 namespace UI
 {

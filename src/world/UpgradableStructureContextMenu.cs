@@ -124,7 +124,7 @@ namespace world
 			// start the upgrade and may post a cap notification.
 			if(instant)
 			{
-				Tutorial.built(newStructure);
+				settings.Tutorial.built(newStructure);
 				newStructure.SendMessage("onNewPlayerInit", args, SendMessageOptions.DontRequireReceiver);
 				TemplateState.playUpgradeFX(nextTemplate, newStructure);
 				TemplateState.playUpgradeSFX();

@@ -7,6 +7,8 @@ using world;
 using infrastructure;
 using world.alliance;
 using System;
+using Player = world.Player;
+using Alliance = world.alliance.Alliance;
 
 namespace zonewar
 {
