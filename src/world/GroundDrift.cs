@@ -39,7 +39,7 @@ namespace world
             if (m_direction.magnitude <= 0.1f)
             {
                 WorldInstance.LayerManager.removeLayer(this);
-                WorldInstance.LayerManager.addLayer(new Idle());
+                WorldInstance.LayerManager.addLayer(new combat.Idle());
             }
         }
 
