@@ -1,9 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Engine.Extensions;
 using Path=pathing.Path;
 using PathManager=pathing.PathManager;
-using Structure=world.Structure;
+//using Structure=world.Structure; // unused alias of a type that does not exist
 using Mech=world.Mech;
 using ComponentUtils=world.ComponentUtils;
 using Billboard=utils.Billboard;
@@ -192,7 +191,7 @@ public class PlayerAI : units.PlayerControlledAI
          }
          // The dead flag is added after removeEMP has cleared the stunned flag, so the button ends
          // up showing only the dead state.
-         setAbilityState((int)combat.AbilityButton.Status.Dead, true);
+         setAbilityState((int)combat.AbilityButton.EStatus.Dead, true);
          if (StateDispatcher.instance.OnMechKilled != null)
          {
             object data = gameObject;
@@ -311,7 +310,7 @@ public class PlayerAI : units.PlayerControlledAI
    /// Adding the same modifier twice crashes. Removing one that is absent does nothing, and the
    /// list goes back to null once it is empty.
    /// </summary>
-   public override void addSpeedModifier(units.ISpeedModifier modifier, bool add)
+   public override void addSpeedModifier(units.ISpeedModifier modifier, bool add = true)
    {
       if (add)
       {
@@ -567,7 +566,7 @@ public class PlayerAI : units.PlayerControlledAI
    {
       base.setEMP(disabled);
       m_upperBody.Activate(!disabled);
-      setAbilityState((int)combat.AbilityButton.Status.Stunned, disabled);
+      setAbilityState((int)combat.AbilityButton.EStatus.Stunned, disabled);
    }
    public override void allowDisable(bool allow)
    {
@@ -681,7 +680,7 @@ public class PlayerAI : units.PlayerControlledAI
       {
          ability.OnClick += onAbilityClick;
       }
-      ability.Status = (int)combat.AbilityButton.Status.Enabled;
+      ability.Status = (int)combat.AbilityButton.EStatus.Enabled;
       // A reinforcement's button stays hidden until activateAbilityButton takes over an existing
       // slot.
       buttonObj.SetActive(Reinforcement == false);

@@ -2,10 +2,6 @@ using System.Collections.Generic;
 
 using net;
 using world;
-using cloudmanager;
-using galaxyscreen;
-using json;
-
 namespace rpc
 {
 	/// <summary>
@@ -32,7 +28,7 @@ namespace rpc
 
 			string action = "set";
 			Dictionary<string, object> data = new Dictionary<string, object>();
-			data.Add("data", player.Meta.save());
+			data.Add("data", metaMap.MetaData.save());
 
 			return call(action, data, null);
 		}

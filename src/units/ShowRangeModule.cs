@@ -1,12 +1,10 @@
 using System;
 
-using Engine.Utility;
 
 using utils;
 using world;
 using settings;
 using combat;
-using game;
 
 using UnityEngine;
 

@@ -1,8 +1,5 @@
 using System;
 
-using Engine.file;
-using Engine.proc;
-using Engine.utils;
 
 using utils;
 using rendering;
@@ -163,6 +160,14 @@ namespace Engine.audio
 				halt(0);
 			else if (!isGameMusicPlaying && !AudioManager.isNativeMusicPlaying)
 				playMusic(templateName);
+		}
+
+		/// <summary>
+		/// A sound that belongs to no one: its channel's id is -1 (0 marks a free channel).
+		/// </summary>
+		public void queue( string templateName )
+		{
+			queue( templateName, -1 );
 		}
 
 		public void queue( string templateName, int id )

@@ -1,9 +1,7 @@
 using UnityEngine;
 using utils;
-using config;
 using UI;
 using Engine;
-using engine;
 using System.Collections.Generic;
 using com.dguzzi.notification;
 using settings;
@@ -35,12 +33,12 @@ namespace world.ui
 		{
 			// Each notification type uses one fixed key, so scheduling replaces any pending alert
 			// of that type.
-			CreateNotification(seconds, (int)NotificationsManager.NotificationType.PowerCellsDelivered, "PowerCellsDelivered");
+			CreateNotification(seconds, (int)Platform.NotificationsManager.NotificationType.PowerCellsDelivered, "PowerCellsDelivered");
 		}
 
 		public static void CreateAllChargedNotification(System.Int32 seconds)
 		{
-            CreateNotification(seconds, (int)NotificationsManager.NotificationType.PowerCellsCharged, "PowerCellsAllCharged");
+            CreateNotification(seconds, (int)Platform.NotificationsManager.NotificationType.PowerCellsCharged, "PowerCellsAllCharged");
 		}
 
 		private static void CreateNotification(System.Int32 seconds, int type, string locale)
