@@ -8,7 +8,6 @@ using UnityEngine;
 using units;
 using units.states;
 using world;
-using Player = world.Player;
 
 namespace Engine
 {

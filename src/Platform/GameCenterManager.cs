@@ -9,7 +9,6 @@ using world;
 using utils;
 using System.Linq;
 using System.Collections.Generic;
-using Player = world.Player;
 
 namespace Platform
 {

@@ -11,7 +11,6 @@ using Player = world.Player;
 using Prime31;
 using @global;
 using daltezo.chat;
-using Player = world.Player;
 
 namespace UI
 {
