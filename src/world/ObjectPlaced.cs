@@ -85,7 +85,7 @@ namespace world
             }
 
             WorldInstance.LayerManager.removeLayer(this);
-            WorldInstance.LayerManager.addLayer(new Idle());
+            WorldInstance.LayerManager.addLayer(new combat.Idle());
         }
     }
 }

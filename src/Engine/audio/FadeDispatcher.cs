@@ -2,8 +2,8 @@ namespace Engine.audio
 {
 	/// <summary>
 	/// Tells listeners how far the screen has faded: value runs from 0 (clear) to 1 (black), and
-	/// contextChange is set for the fades that change scene. The audio manager follows it to fade
-	/// the game's sound with the picture.
+	/// contextChange is set for the fades that change scene. The full-screen fade calls OnFade as
+	/// its value changes; the audio manager follows it to fade the game's sound with the picture.
 	/// </summary>
 	public class FadeDispatcher
 	{
@@ -11,17 +11,6 @@ namespace Engine.audio
 
 		public static FadeDispatcher Instance = new FadeDispatcher();
 
-		public event onFade OnFade;
-
-		/// <summary>
-		/// Called by the fade each time its value changes.
-		/// </summary>
-		public void fade(float value, bool contextChange)
-		{
-			if (OnFade != null)
-			{
-				OnFade(value, contextChange);
-			}
-		}
+		public onFade OnFade;
 	}
 }
