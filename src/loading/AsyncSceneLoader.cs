@@ -35,22 +35,6 @@ namespace loading
 		private static bool s_loading;
 
 		/// <summary>
-		/// The scene being loaded, or last loaded.
-		/// </summary>
-		public static string SceneName
-		{
-			get { return s_sceneName; }
-		}
-
-		/// <summary>
-		/// True from load until the scene's root behaviour calls loadComplete.
-		/// </summary>
-		public static bool isLoading
-		{
-			get { return s_loading; }
-		}
-
-		/// <summary>
 		/// Starts loading the named scene; the previous scene goes when it is built.
 		/// </summary>
 		public static AsyncOperation load(string sceneName)
