@@ -31,11 +31,6 @@ namespace Engine
 
 		private GameObject m_notice;
 
-		public static State CurrentState
-		{
-			get { return s_state; }
-		}
-
 		public static void SetState(State state)
 		{
 			s_state = state;
