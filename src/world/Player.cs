@@ -624,7 +624,7 @@ namespace world
             get { return null; }
         }
 
-        public virtual NewItemsHelper NewItemsHelper
+        public virtual world.ui.NewItemsHelper NewItemsHelper
         {
             get { return null; }
         }
