@@ -3,8 +3,9 @@ using UnityEngine;
 namespace utils
 {
 	/// <summary>
-	/// The label, click and badge helpers of NGUIUtils in the form the callers use them:
-	/// `gameObject.setLabel(...)`. NGUIUtils is a behaviour, so they cannot be declared there.
+	/// The label, click and badge helpers of NGUIUtils, and CommandShipModule's ship, in the form
+	/// the callers use them: `gameObject.setLabel(...)`. NGUIUtils is a behaviour and
+	/// CommandShipModule a module, so they cannot be declared there.
 	/// </summary>
 	public static class GameObjectExtensions
 	{
@@ -41,6 +42,11 @@ namespace utils
 		public static void SetBadge(this GameObject parent, string badge, string text)
 		{
 			NGUIUtils.SetBadge(parent, badge, text);
+		}
+
+		public static void addShipToObject(this GameObject obj, settings.ObjectTemplate template)
+		{
+			units.CommandShipModule.addShipToObject(obj, template);
 		}
 	}
 }

@@ -33,6 +33,28 @@ namespace utils
 			return material;
 		}
 
+		/// <summary>
+		/// The material at the request's URL, handed to its callback (with the request as the user
+		/// data) at once when it is cached, else when it loads.
+		/// </summary>
+		public static void getMaterial(ResourceLoader.LoadData<Material> loadData)
+		{
+			Material material;
+			if (m_materials.TryGetValue(loadData.Url, out material))
+			{
+				loadData.onAssetLoaded(material, loadData);
+				return;
+			}
+			ResourceLoader.Load<Material>(loadData.Url, (loaded, url) =>
+			{
+				materialLoaded(loaded, url);
+				if (loaded != null)
+				{
+					loadData.onAssetLoaded(loaded, loadData);
+				}
+			}, loadData.Url);
+		}
+
 		private static void materialLoaded(Material material, object userData)
 		{
 			if (material == null)

@@ -839,7 +839,7 @@ namespace world
             onBuyComplete(error, template.Id, data);
         }
 
-        public EBuyResult canBuy(ObjectTemplate template, bool ignoreCap)
+        public EBuyResult canBuy(ObjectTemplate template, bool ignoreCap = false)
         {
             // A pending gift of this item skips the rank, cap, template and cost checks
             // altogether.

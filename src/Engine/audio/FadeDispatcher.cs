@@ -12,5 +12,13 @@ namespace Engine.audio
 		public static FadeDispatcher Instance = new FadeDispatcher();
 
 		public onFade OnFade;
+
+		public void fade(float value, bool contextChange)
+		{
+			if (OnFade != null)
+			{
+				OnFade(value, contextChange);
+			}
+		}
 	}
 }

@@ -186,8 +186,8 @@ namespace world.ui {
 				Player player = Player.getPlayer(UserSerialization.ELocation.Home);
 				var costs = CostUtils.createCosts(Settings.RemapCost);
 				// A failed spend leaves the screen idle and closable, with no request sent.
-				EPopupResult purchaseResult = player.spend(costs, Player.EUpdateResourcesContext.Remap);
-				if (purchaseResult == EPopupResult.OK) {
+				Player.EBuyResult purchaseResult = player.spend(costs, Player.EUpdateResourcesContext.Remap);
+				if (purchaseResult == Player.EBuyResult.Success) {
 					m_waitingForResult = true;
 					m_loading.SetActive(true);
 					// The resources sent are the ones left after the deduction above.
