@@ -452,7 +452,7 @@ namespace world.ui
                 ComponentTemplate ct = ComponentTemplate.ComponentTemplates[m_items[0]];
                 // The item is granted only if the spend succeeds. On failure, nothing is added,
                 // but the popup still closes through onPopupButton.
-                if (player.spend(CostUtils.createCosts(m_cost), Player.EUpdateResourcesContext.Promo, m_promotion.id) == Player.ESpendResult.Success)
+                if (player.spend(CostUtils.createCosts(m_cost), Player.EUpdateResourcesContext.Promo, m_promotion.id) == Player.EBuyResult.Success)
                 {
                     player.addToInventory(ct.Id, 1);
 
