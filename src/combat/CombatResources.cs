@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+using world;
+
+namespace combat
+{
+	/// <summary>
+	/// The resources a battle moves between the two players.
+	/// </summary>
+	public class CombatResources
+	{
+		/// <summary>
+		/// The resources that an invasion of the player's base took, as the server reports it: the
+		/// invasion's data lists them under "lr", plasma then credits.
+		/// </summary>
+		public static int[] getInvasionResourcesLost(Player player, Dictionary<string, object> invasionData)
+		{
+			int[] lost = new int[Player.RESOURCE_INFLUENCE];
+			List<object> looted = invasionData.ContainsKey("lr") ? invasionData["lr"] as List<object> : null;
+			for (int i = 0; looted != null && i < lost.Length && i < looted.Count; ++i)
+			{
+				lost[i] = System.Convert.ToInt32(looted[i]);
+			}
+			return lost;
+		}
+	}
+}
