@@ -6,7 +6,7 @@ namespace utils
 	/// <summary>
 	/// Shared materials by URL, loaded through ResourceLoader on first use.
 	/// </summary>
-	public partial class MaterialCache
+	public class MaterialCache
 	{
 		private static Dictionary<string, Material> m_materials = new Dictionary<string, Material>();
 		private static Dictionary<string, string> m_shaderReplacements = new Dictionary<string, string>();
