@@ -3,7 +3,7 @@ using System;
 using settings;
 using utils;
 using Engine.audio;
-using @global;
+using global;
 
 public class InitQualitySettings : utils.BatchJob {
 	

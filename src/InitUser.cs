@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using global;
+using global;
 using meta;
 using Platform;
 using UnityEngine;
@@ -9,6 +10,7 @@ using system = System;
 using utils;
 using net;
 using rpc;
+using Player = world.Player;
 
 public class InitUser: utils.BatchJob {
 

@@ -1,15 +1,12 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Path=pathing.Path;
 using PathManager=pathing.PathManager;
 //using Structure=world.Structure; // unused alias of a type that does not exist
 using Mech=world.Mech;
 using ComponentUtils=world.ComponentUtils;
 using Billboard=utils.Billboard;
 using UnityUtils=utils.UnityUtils;
-using MaterialUtils=utils.MaterialUtils;
 using MaterialCache=utils.MaterialCache;
-using TimerManager=utils.TimerManager;
 using StateDispatcher=units.states.StateDispatcher;
 using Player=world.Player;
 using StoreEnum=Engine.ObjectManager.Store;
@@ -23,7 +20,6 @@ using MeritTemplate=settings.MeritTemplate;
 using UnitTemplate=settings.UnitTemplate;
 using UserSerialization=world.UserSerialization;
 using ComponentTemplate=settings.ComponentTemplate;
-using CombatSerialization=combat.CombatSerialization;
 using ArmorTemplate=settings.ArmorTemplate;
 
 public class PlayerAI : units.PlayerControlledAI
@@ -310,7 +306,7 @@ public class PlayerAI : units.PlayerControlledAI
    /// Adding the same modifier twice crashes. Removing one that is absent does nothing, and the
    /// list goes back to null once it is empty.
    /// </summary>
-   public override void addSpeedModifier(units.ISpeedModifier modifier, bool add)
+   public override void addSpeedModifier(units.ISpeedModifier modifier, bool add = true)
    {
       if (add)
       {

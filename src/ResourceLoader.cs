@@ -9,17 +9,16 @@ public static partial class ResourceLoader
 	public delegate void OnAssetLoaded<T>(T asset, object userData);
 
 	/// <summary>
-	/// The asset at once: from Resources, or from a bundle that is already in; null for a bundle
-	/// not downloaded yet (it is fetched, and the asset is there on a later call).
+	/// The asset at once; one from a bundle that has not arrived yet is null.
 	/// </summary>
 	public static T Load<T>(string url) where T : Object
 	{
 		T result = null;
-		Load<T>(url, delegate(T asset, object userData) { result = asset; }, null);
+		Load<T>(url, (asset, data) => result = asset);
 		return result;
 	}
 
-	public static void Load<T>(string url, OnAssetLoaded<T> onAssetLoaded, object userData) where T : Object
+	public static void Load<T>(string url, OnAssetLoaded<T> onAssetLoaded, object userData = null) where T : Object
 	{
 		int colon = url.IndexOf(':');
 		if (colon > 0)

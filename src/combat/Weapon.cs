@@ -7,13 +7,11 @@ using Engine.Util;
 using units;
 using units.states;
 using Object = UnityEngine.Object;
-using Engine;
 using static Engine.ObjectManager;
-using Engine.AbilitySystem;
+using ObjectManager = Engine.ObjectManager;
 using pathing;
 using utils;
 using world;
-using Unit = Engine.AbilitySystem.Unit;
 
 namespace combat
 {

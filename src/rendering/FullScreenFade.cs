@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using Engine;
 using Engine.audio;
 
 namespace rendering
@@ -8,7 +9,7 @@ namespace rendering
 	/// A fade of the whole screen to a colour and back. A fade out ends black (or in its colour)
 	/// and then calls back or loads a scene; it stays up, across the load, until a fade in takes
 	/// over from it or DestroyAllFades. A fade that goes with a change of context (a new scene)
-	/// fades the sound with it (FadeDispatcher.OnFade). coverUI tells whether the fade covers the
+	/// fades the sound with it (FadeDispatcher). coverUI tells whether the fade covers the
 	/// UI as well as the scene.
 	/// </summary>
 	public class FullScreenFade : MonoBehaviour

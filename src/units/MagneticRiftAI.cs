@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Engine;
-using settings;
 using combat;
+using settings;
 
 namespace units
 {

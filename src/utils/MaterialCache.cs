@@ -6,7 +6,7 @@ namespace utils
 	/// <summary>
 	/// Shared materials by URL, loaded through ResourceLoader on first use.
 	/// </summary>
-	public partial class MaterialCache
+	public class MaterialCache
 	{
 		private static Dictionary<string, Material> m_materials = new Dictionary<string, Material>();
 		private static Dictionary<string, string> m_shaderReplacements = new Dictionary<string, string>();
@@ -31,6 +31,28 @@ namespace utils
 				m_materials.TryGetValue(url, out material);
 			}
 			return material;
+		}
+
+		/// <summary>
+		/// The material at the request's URL, handed to its callback (with the request as the user
+		/// data) at once when it is cached, else when it loads.
+		/// </summary>
+		public static void getMaterial(ResourceLoader.LoadData<Material> loadData)
+		{
+			Material material;
+			if (m_materials.TryGetValue(loadData.Url, out material))
+			{
+				loadData.onAssetLoaded(material, loadData);
+				return;
+			}
+			ResourceLoader.Load<Material>(loadData.Url, (loaded, url) =>
+			{
+				materialLoaded(loaded, url);
+				if (loaded != null)
+				{
+					loadData.onAssetLoaded(loaded, loadData);
+				}
+			}, loadData.Url);
 		}
 
 		private static void materialLoaded(Material material, object userData)

@@ -610,9 +610,6 @@ namespace utils
 			}
 		}
 
-		/// <summary>
-		/// A window, in the windows.
-		/// </summary>
 		public static GameObject Create(string name)
 		{
 			return Create(name, ANCHOR_WINDOWS);

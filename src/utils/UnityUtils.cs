@@ -2,6 +2,7 @@ using UnityEngine;
 using utils;
 using System;
 using Platform;
+using rendering;
 using System.Collections.Generic;
 
 namespace utils
@@ -114,15 +115,7 @@ namespace utils
         /// </summary>
         /// <param name="gameobject"></param>
         /// <param name="index"></param>
-        /// <summary>
-        /// The LUT at full intensity, with no temporal offset.
-        /// </summary>
-        public static void SetLUTOnMesh(GameObject gameobject, int index)
-        {
-            SetLUTOnMesh(gameobject, index, 1f, 0f);
-        }
-
-        public static void SetLUTOnMesh(GameObject gameobject, int index, float intensity, float temporalOffset)
+        public static void SetLUTOnMesh(GameObject gameobject, int index, float intensity = 1f, float temporalOffset = 0f)
         {
             gameobject.renderer.material.SetFloat("_LUTIndex", index + 0.5f);
             gameobject.renderer.material.SetFloat("_Intensity", intensity);

@@ -6,6 +6,7 @@ using utils;
 using combat;
 using Engine;
 using UI;
+using world.ui;
 
 namespace world
 {

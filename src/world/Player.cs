@@ -206,7 +206,7 @@ namespace world
         }
 
         /// <summary>
-        /// The player of this device (the home player).
+        /// The player at home, whose base the screens show.
         /// </summary>
         public static Player getPlayer()
         {
@@ -458,15 +458,7 @@ namespace world
             return false;
         }
 
-        /// <summary>
-        /// The mechs that can fight, the dead ones left out.
-        /// </summary>
-        public List<Mech> getAvailableMechs(bool allowRepairing)
-        {
-            return getAvailableMechs(allowRepairing, false);
-        }
-
-        public virtual List<Mech> getAvailableMechs(bool allowRepairing, bool allowDead)
+        public virtual List<Mech> getAvailableMechs(bool allowRepairing, bool allowDead = false)
         {
             return null;
         }
@@ -583,15 +575,7 @@ namespace world
             return false;
         }
 
-        /// <summary>
-        /// Without an alliance insignia (a drone carries none).
-        /// </summary>
-        public void applyComponents(Mech mech, GameObject obj, bool drone)
-        {
-            applyComponents(mech, obj, drone, null);
-        }
-
-        public virtual void applyComponents(Mech mech, GameObject obj, bool drone, string allianceInsignia)
+        public virtual void applyComponents(Mech mech, GameObject obj, bool drone, string allianceInsignia = null)
         {
         }
 
@@ -646,7 +630,7 @@ namespace world
             get { return null; }
         }
 
-        public virtual NewItemsHelper NewItemsHelper
+        public virtual world.ui.NewItemsHelper NewItemsHelper
         {
             get { return null; }
         }
@@ -861,15 +845,7 @@ namespace world
             onBuyComplete(error, template.Id, data);
         }
 
-        /// <summary>
-        /// The buy check with the object's cap in force.
-        /// </summary>
-        public EBuyResult canBuy(ObjectTemplate template)
-        {
-            return canBuy(template, false);
-        }
-
-        public EBuyResult canBuy(ObjectTemplate template, bool ignoreCap)
+        public EBuyResult canBuy(ObjectTemplate template, bool ignoreCap = false)
         {
             // A pending gift of this item skips the rank, cap, template and cost checks
             // altogether.

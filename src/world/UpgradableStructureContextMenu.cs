@@ -7,6 +7,8 @@ using units.states;
 using Engine.Patterns.Subscription;
 using units;
 using rpc;
+using Player = world.Player;
+using Tutorial = settings.Tutorial;
 using world.ui;
 
 namespace world

@@ -3,7 +3,7 @@ using System;
 
 using utils;
 using rendering;
-using @global;
+using global;
 
 
 namespace Engine.audio
@@ -163,11 +163,11 @@ namespace Engine.audio
 		}
 
 		/// <summary>
-		/// A sound of no object in particular (id 0).
+		/// A sound that belongs to no one: its channel's id is -1 (0 marks a free channel).
 		/// </summary>
 		public void queue( string templateName )
 		{
-			queue(templateName, 0);
+			queue( templateName, -1 );
 		}
 
 		public void queue( string templateName, int id )

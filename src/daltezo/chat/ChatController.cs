@@ -36,11 +36,11 @@ namespace daltezo.chat
 			setServiceState(EServiceState.CONNECTING);
 			if (!ChatConfig.hasServer())
 			{
-				UnityEngine.Debug.Log("[Chat] no chat server in the session");
+				ChatLogger.Log("no chat server in the session");
 			}
 			else
 			{
-				UnityEngine.Debug.Log("[Chat] no XMPP transport for " + ChatConfig.XmppDomain);
+				ChatLogger.Log("no XMPP transport for " + ChatConfig.XmppDomain);
 			}
 			setServiceState(EServiceState.UNAVAILABLE);
 		}

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Engine;
-using UnityEngine;
 using combat;
+using UnityEngine;
 
 namespace units.states {
   /// <summary>

@@ -18,7 +18,6 @@ namespace units.states
 		public delegate void onSourceEvent(int id, int source, object data);
 		public delegate void onTemplateEvent(ObjectTemplate template);
 		public delegate void onCapTestEvent(string inventory, ref bool handled);
-		public delegate void onPositionEvent(int id, Vector3 pos);
 		/// <summary>
 		/// Sets or clears an animation mode of a rig; time clears it after one clip, seconds after
 		/// that many seconds.
@@ -27,14 +26,12 @@ namespace units.states
 
 		public onSetAnimationEvent OnSetAnimation;
 		public onEvent OnSpeedModifierUpdated;
-		// A unit was ordered to a position.
-		public onPositionEvent OnSetDestination;
+		public onEvent OnSetDestination;
 		public onStringEvent OnStateEvent;
 
 		public onEvent OnEnterGame;
 		public onEvent OnReinforce;
 		public onStringEvent OnReinforceCancel;
-		public onRefEvent OnReinforcing;
 		public onRefEvent OnMechKilled;
 		public onEvent OnRestore;
 		public onEvent OnDestroyed;
@@ -76,7 +73,7 @@ namespace units.states
 		}
 
 		/// <summary>
-		/// True while the object of that id is being built (or answers so to OnBuilding).
+		/// True while the object of that id is being built: its build state answers OnBuilding.
 		/// </summary>
 		public static bool isBuilding(int id)
 		{
@@ -93,7 +90,9 @@ namespace units.states
 		/// </summary>
 		public static bool isReinforcement(int id)
 		{
-			return ask(instance.OnReinforcing, id);
+			Engine.ObjectManager.Entry entry = Engine.ObjectManager.instance.getEntry(id);
+			PlayerAI ai = entry != null ? entry.unitAi as PlayerAI : null;
+			return ai != null && ai.Reinforcement;
 		}
 
 		private static bool ask(onRefEvent query, int id)

@@ -427,7 +427,7 @@ namespace world.ui
 							string icon = string.Empty;
 							string desc = string.Empty;
 							bool percent = false;
-							StructureModifiers.getStats(Template, ref icon, ref desc, ref percent);
+							StructureModifiers.getStats(Template, out icon, out desc, out percent);
 
 							NGUIUtils.setLabel(bars[bar_idx],"Label Header",Localizer.lookup(desc)); 
 							if(next && percent)

@@ -142,15 +142,7 @@ namespace world.ui.mechbay
 			}
 		}
 
-		/// <summary>
-		/// With no mech picked beforehand.
-		/// </summary>
-		public static PVPBay Create(MechBayController controller)
-		{
-			return Create(controller, null);
-		}
-
-		public static PVPBay Create(MechBayController controller, string startingMechId)
+		public static PVPBay Create(MechBayController controller, string startingMechId = null)
 		{
 			// Mech challenge sectors get ChallengePVPBay, which can override the virtual hooks
 			// below.
@@ -450,7 +442,7 @@ namespace world.ui.mechbay
 					else {
 						// If the player cannot afford it, resources are offered for purchase; on
 						// success, onInfluencePurchased retries the repair.
-						PurchaseResourcesController.Create(costs, Localizer.lookup("notices", "pvploadout_rigsRepairNoCash"), onInfluencePurchased, null, null, null);
+						PurchaseResourcesController.Create(costs, Localizer.lookup("notices", "pvploadout_rigsRepairNoCash"), onInfluencePurchased, null);
 					}
 				}
 			}
