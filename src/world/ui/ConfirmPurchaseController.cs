@@ -191,11 +191,11 @@ namespace world.ui
 	    if(StatHeaders == null)
 	    {
 		Player player = Player.getPlayer(UserSerialization.ELocation.Home);
-		// Look for a matching mech in Home first, then in Reserve. If neither has one, instID
-		// stays null and is still passed to getMech.
-		string instID = player.MechData.getMatch(m_template as ComponentTemplate, UserSerialization.ELocation.Home);
+		// Look for a mech whose slot takes the part first, then for any mech the part is not
+		// locked for. If neither is there, instID stays null and is still passed to getMech.
+		string instID = player.MechData.getMatch(m_template as ComponentTemplate, 0);
 		if(instID == null)
-		    instID = player.MechData.getMatch(m_template as ComponentTemplate, UserSerialization.ELocation.Reserve);
+		    instID = player.MechData.getMatch(m_template as ComponentTemplate, (m_template as ComponentTemplate).RequiredSlotLevel);
 		    
 		Mech mech = player.MechData.getMech(instID);
 
