@@ -1,0 +1,159 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using settings;
+using units;
+using UnityEngine;
+using utils;
+using world;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The core's templates as the boot batch reads them from the server stand-in's config.json, and the
+	// player that the game builds on them.
+	public class CoreTests : ConfigTest
+	{
+		const UserSerialization.ELocation Home = UserSerialization.ELocation.Home;
+
+		// The boot batch up to InitTemplates (added in the reverse of their order), its config and strings
+		// from the server stand-in.
+		void InitTemplatesFromTheServer()
+		{
+			using (GameServer.Server server = GameServer.Server.Start(UnityEngine.Resources.Folder, Path.Combine(m_dataDir, "players"), 0))
+			{
+				Environment.SetEnvironmentVariable("GAME_URL_MAP", HostProgram.UrlMap(server.Url));
+				bool done = false;
+				Batch batch = new Batch("init");
+				batch.onComplete = ms => done = true;
+				batch.AddJob(new InitTemplates());
+				batch.AddJob(new InitConfig());
+				batch.AddJob(new InitLocalizer());
+				batch.AddJob(new InitManifest());
+				batch.AddJob(new InitEnvironments());
+				batch.AddJob(new InitProcessManager());
+				batch.AddJob(new InitVerifyNetworkReachability());
+				batch.Start();
+				Assert.True(RunUntil(() => done, 400));
+			}
+		}
+
+		[Fact]
+		public void InitTemplatesReadsTheConfigIntoTheTemplatesThatTheGameHandsOut()
+		{
+			string log = CaptureOutput(InitTemplatesFromTheServer);
+			Assert.DoesNotContain("Crash:", log);
+			Assert.DoesNotContain("Bomb:", log);
+			Assert.Null(ConfigManager.config);
+
+			// A structure upgrade takes what it leaves out from its base.
+			HangarObjectTemplate hangar = Assert.IsType<HangarObjectTemplate>(ObjectTemplate.getTemplate("hangar02"));
+			Assert.Equal(2, hangar.RigSlots);
+			Assert.Equal("Support", hangar.Tab);
+			Assert.Equal(new[] { 0, 900, 0 }, hangar.Cost());
+			GameObject prefab = TemplateCache.getTemplate(hangar.Template);
+			Assert.Equal("Hangar02", prefab.name);
+			Assert.Same(prefab, TemplateCache.getTemplate("Structures/Hangar02"));
+
+			MechTemplate mech = MechTemplate.getTemplate("mech01_02");
+			Assert.Equal(1400, mech.BaseHealth);
+			Assert.Equal(4f, mech.MaxSpeed);
+			Assert.Equal(new[] { "laser01" }, mech.Loadout);
+
+			UnitTemplate guard = EnemyTemplate.Templates["guard02"];
+			Assert.Equal("Units/Guard01", guard.Template);
+			Assert.Equal(25, guard.XP);
+
+			Assert.Equal("laser01", UpgradeMatrix.getRoot("laser02"));
+			Assert.Equal(2, UpgradeMatrix.getLevel("commandShip02"));
+		}
+
+		[Fact]
+		public void UserSerializationSavesThePlayerAndLoadsItBackWithItsStructuresMechsAndResources()
+		{
+			CaptureOutput(InitTemplatesFromTheServer);
+			WallManager.Init(Home);
+			try
+			{
+				Player player = Player.load(null, Home);
+				string mechId = player.addNewMech("mech01_02", null);
+				player.spend(new[] { 100, 0, 0 }, Player.EUpdateResourcesContext.BuyItem);
+				List<GameObject> built = new List<GameObject>();
+				foreach (Settings.StartingObject start in Settings.StartingObjects[0])
+				{
+					built.Add(UnitFactory.CreateHomeStructure(start.Template, Engine.ObjectManager.instance.nextId(),
+						new Vector3(start.Postion.x, 0, start.Postion.y), Quaternion.Euler(0, start.Rotation, 0)));
+					// As HomeStructureModule (not in the build yet) does when the structure starts and ends.
+					Engine.ObjectManager.instance.registerPlayerUnit(built[built.Count - 1]);
+				}
+
+				UserSerialization.save();
+				// The server keeps the blob as JSON and hands it back under "data".
+				string stored = MiniJSON.Json.Serialize(UserSerialization.GetBlob(Home));
+				built.ForEach(Engine.ObjectManager.instance.unregisterPlayerUnit);
+				Engine.ObjectManager.instance.deinit();
+				EngineHost.Reset();
+				UserSerialization.reset();
+
+				UserSerialization.load(new Dictionary<string, object> { { "data", MiniJSON.Json.Deserialize(stored) } }, Home);
+				metaMap.MetaData.load(UserSerialization.GetMetaBlob(Home), Home);
+				Player loaded = Player.load(UserSerialization.GetPlayerBlob(Home), Home);
+				WorldSerializer.load(UserSerialization.GetWorldBlob(Home), Home, false);
+
+				Assert.NotSame(player, loaded);
+				Assert.Equal(new[] { 400, 1000, 50 }, loaded.resources());
+				Assert.Equal("mech01_02", loaded.MechData.getMech(mechId).Template.Id);
+				List<string> structures = new List<string>();
+				foreach (StoredDataModule data in UnityEngine.Object.FindObjectsOfType(typeof(StoredDataModule)))
+				{
+					structures.Add(data.Template + "@" + data.transform.position.x + "," + data.transform.position.z);
+				}
+				structures.Sort();
+				Assert.Equal(new[] { "commandShip01@20,20", "creditMine01@24,16", "hangar01@14,20", "turret01@20,26" }, structures);
+			}
+			finally
+			{
+				Engine.ObjectManager.instance.deinit();
+				WallManager.Dispose();
+			}
+		}
+
+		[Fact]
+		public void ThePlayerCannotSpendMoreThanItHoldsAndAnUpgradeCostsTheNextTemplateOfItsChain()
+		{
+			CaptureOutput(InitTemplatesFromTheServer);
+			Player player = Player.load(null, Home);
+			Assert.Equal(new[] { 500, 1000, 50 }, player.resources());
+
+			Assert.Equal(Player.EBuyResult.NoCash, player.canBuy(new[] { 0, 1001, 0 }));
+			Assert.Equal(Player.EBuyResult.NoCash, player.spend(new[] { 100, 1001, 0 }, Player.EUpdateResourcesContext.BuyItem));
+			Assert.Equal(new[] { 500, 1000, 50 }, player.resources());
+			Assert.Equal(Player.EBuyResult.Success, player.spend(new[] { 100, 1000, 0 }, Player.EUpdateResourcesContext.BuyItem));
+			Assert.Equal(new[] { 400, 0, 50 }, player.resources());
+
+			// The command ship's upgrade is the next template of its chain, at that template's cost.
+			ObjectTemplate next = ObjectTemplate.Templates[UpgradeMatrix.getNext("commandShip01")];
+			Assert.Equal("commandShip02", next.Id);
+			// The base's command ship stands at level 1.
+			meta.SessionStatus.CommandShipLevel = 1;
+			bool now = true;
+			Assert.True(UpgradableStructureContextMenu.canUpgrade("commandShip01", ref now));
+			Assert.False(now);
+			player.refund(new[] { 0, 2000, 0 });
+			Assert.True(UpgradableStructureContextMenu.canUpgrade("commandShip01", ref now));
+			Assert.True(now);
+			Assert.False(UpgradableStructureContextMenu.canUpgrade("commandShip02", ref now));
+			// The turret's upgrade asks a command rank the player lacks, the hangar's a command ship of level 2.
+			Assert.Equal(Player.EBuyResult.NoCommandRank, player.canUpgrade(ObjectTemplate.Templates[UpgradeMatrix.getNext("turret01")]));
+			Assert.Equal(Player.EBuyResult.NoCommandShipLevel, player.canUpgrade(ObjectTemplate.Templates[UpgradeMatrix.getNext("hangar01")]));
+			meta.SessionStatus.CommandShipLevel = -1;
+
+			// A mech's upgrade runs for the next template's UpgradeTime (600 s); finishing it now costs
+			// that wait on the rig upgrade curve, 600^0.5 rounded up.
+			Mech mech = player.MechData.getMech(player.addNewMech("mech01_01", null));
+			Assert.Equal(0, CostUtils.getUpgradeCost(mech));
+			player.MechData.setUpgradeTime(mech.Id, TimeUtils.getServerTime());
+			Assert.Equal(25, CostUtils.getUpgradeCost(mech));
+		}
+	}
+}
