@@ -109,7 +109,7 @@ namespace Game.Tests
 					structures.Add(data.Template + "@" + data.transform.position.x + "," + data.transform.position.z);
 				}
 				structures.Sort();
-				Assert.Equal(new[] { "commandShip01@20,20", "creditMine01@24,16", "hangar01@14,20", "turret01@20,26" }, structures);
+				Assert.Equal(new[] { "commandShip01@20,20", "dock01@16,14", "extractor01@24,16", "hangar01@14,20", "turret02_01@20,26" }, structures);
 			}
 			finally
 			{
@@ -144,7 +144,7 @@ namespace Game.Tests
 			Assert.True(now);
 			Assert.False(UpgradableStructureContextMenu.canUpgrade("commandShip02", ref now));
 			// The turret's upgrade asks a command rank the player lacks, the hangar's a command ship of level 2.
-			Assert.Equal(Player.EBuyResult.NoCommandRank, player.canUpgrade(ObjectTemplate.Templates[UpgradeMatrix.getNext("turret01")]));
+			Assert.Equal(Player.EBuyResult.NoCommandRank, player.canUpgrade(ObjectTemplate.Templates[UpgradeMatrix.getNext("turret02_01")]));
 			Assert.Equal(Player.EBuyResult.NoCommandShipLevel, player.canUpgrade(ObjectTemplate.Templates[UpgradeMatrix.getNext("hangar01")]));
 			meta.SessionStatus.CommandShipLevel = -1;
 
