@@ -1,11 +1,12 @@
 using UnityEngine;
 using units;
 using combat;
+using Engine;
 
 /// <summary>
 /// The body of a unit: its health and the bar that shows it.
 /// </summary>
-public partial class BodyModule : MonoBehaviour
+public class BodyModule : MonoBehaviour
 {
 	/// <summary>
 	/// The messages a body answers: damage (with a DamageInfo), and the invulnerability that a
@@ -40,6 +41,12 @@ public partial class BodyModule : MonoBehaviour
 	private HealthBar m_healthBar;
 
 	/// <summary>
+	/// The unit's AI, which keeps the current health and dies with the body. A structure that
+	/// was given none uses the AI on its object.
+	/// </summary>
+	public UnitAI AI;
+
+	/// <summary>
 	/// The bar shown over the unit; minor units use a smaller one.
 	/// </summary>
 	protected virtual HealthBar createHealthBar()
@@ -49,7 +56,10 @@ public partial class BodyModule : MonoBehaviour
 
 	protected virtual void Start()
 	{
-		startCore();
+		if (AI == null)
+		{
+			AI = GetComponent<UnitAI>();
+		}
 		m_healthBar = createHealthBar();
 		m_healthBar.init(gameObject);
 		updateHealth();
@@ -157,7 +167,14 @@ public partial class BodyModule : MonoBehaviour
 			{
 				CombatDispatcher.instance.OnUnitKilled(new CombatDispatcher.UnitKilledData(id));
 			}
-			killed();
+			if (AI != null)
+			{
+				AI.Killed();
+			}
+			else
+			{
+				ObjectManager.instance.destroy(gameObject, false);
+			}
 		}
 	}
 
@@ -167,11 +184,9 @@ public partial class BodyModule : MonoBehaviour
 		{
 			m_healthBar.Value = m_baseHealth > 0f ? (m_baseHealth - m_damage) / m_baseHealth : 0f;
 		}
-		healthChanged();
+		if (AI != null)
+		{
+			AI.CurrentHealth = BaseHealth - Damage;
+		}
 	}
-
-	// The unit's AI is told of its health and its death (BodyModule.Core.cs).
-	partial void startCore();
-	partial void healthChanged();
-	partial void killed();
 }

@@ -1,11 +1,14 @@
 using UnityEngine;
+using world;
 
 /// <summary>
 /// Root behaviour of the combat scene; the current phase is updated with it.
 /// </summary>
-public partial class CombatInstance : MonoBehaviour
+public class CombatInstance : MonoBehaviour
 {
 	private static CombatInstance s_instance;
+	private static combat.EventQueue s_eventQueue = new combat.EventQueue();
+	private static AIProcess s_aiProcess;
 
 	/// <summary>
 	/// Whether a combat scene is running.
@@ -15,28 +18,49 @@ public partial class CombatInstance : MonoBehaviour
 		return s_instance != null;
 	}
 
+	/// <summary>
+	/// The combat events (damage, effects, sounds, objects made and removed) that the units'
+	/// states and weapons give on the AI thread; they run on the main thread each frame.
+	/// </summary>
+	public static combat.EventQueue EventQueue
+	{
+		get { return s_eventQueue; }
+	}
+
+	/// <summary>
+	/// The thread that runs the units' state machines and the delayed shots.
+	/// </summary>
+	public static AIProcess AIProcess
+	{
+		get { return s_aiProcess; }
+	}
+
 	protected virtual void Awake()
 	{
 		s_instance = this;
-		awakeCore();
+		s_eventQueue = new combat.EventQueue();
+		s_aiProcess = new AIProcess();
+		s_aiProcess.init();
 	}
 
 	protected virtual void Update()
 	{
-		updateCore(Time.deltaTime);
+		s_aiProcess.update(Time.deltaTime);
+		s_eventQueue.execute();
 	}
 
 	protected virtual void OnDestroy()
 	{
-		destroyCore();
+		if (s_aiProcess != null)
+		{
+			s_aiProcess.deinit();
+			s_aiProcess = null;
+		}
+		// Events left over from this fight are not run in the next.
+		s_eventQueue = new combat.EventQueue();
 		if (s_instance == this)
 		{
 			s_instance = null;
 		}
 	}
-
-	// The combat's AI thread and its event queue (CombatInstance.Core.cs).
-	partial void awakeCore();
-	partial void updateCore(float time);
-	partial void destroyCore();
 }

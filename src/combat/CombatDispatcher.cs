@@ -1,12 +1,13 @@
 using UnityEngine;
 using UI.RewardScreen;
+using units;
 
 namespace combat
 {
 	/// <summary>
 	/// Hub of combat events; handlers subscribe to the public delegates and the combat phases raise them.
 	/// </summary>
-	public partial class CombatDispatcher
+	public class CombatDispatcher
 	{
 		public static CombatDispatcher instance = new CombatDispatcher();
 
@@ -100,6 +101,16 @@ namespace combat
 			{
 				this.id = id;
 			}
+		}
+
+		/// <summary>
+		/// Handed to the OnSpecialAbilityStart listeners: the unit's listener fills in the ability
+		/// it starts and where it stands.
+		/// </summary>
+		public class SpecialAbilityData
+		{
+			public SpecialAbility ability;
+			public Vector3 position;
 		}
 	}
 }

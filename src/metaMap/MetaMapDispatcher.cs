@@ -1,11 +1,13 @@
 using UnityEngine;
+using combat;
+using world;
 
 namespace metaMap
 {
 	/// <summary>
 	/// Hub of meta map events; handlers subscribe to the public delegates and the map raises them.
 	/// </summary>
-	public partial class MetaMapDispatcher
+	public class MetaMapDispatcher
 	{
 		public static MetaMapDispatcher Instance = new MetaMapDispatcher();
 
@@ -47,6 +49,19 @@ namespace metaMap
 			{
 				Instance.OnLeave();
 			}
+		}
+
+		/// <summary>
+		/// The player attacks the enemy of a sector: the combat state takes the enemy, the sector
+		/// and the kind of battle, the map is left and the enemy's base is scouted before the fight.
+		/// </summary>
+		public void OnAttack(int enemyId, int sectorId, CombatState.EType type)
+		{
+			CombatState.TargetUserId = enemyId;
+			CombatState.MetaSectorId = sectorId;
+			CombatState.Type = type;
+			leave();
+			LoadSceneInstance.LoadScene(LoadSceneInstance.ESceneType.Scout);
 		}
 
 		/// <summary>

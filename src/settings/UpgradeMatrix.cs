@@ -7,7 +7,7 @@ namespace settings
 	/// The config's "upgrades" section gives each chain as a list of template ids, from the root
 	/// (level 1) to the final upgrade; an enemy template leads back to its base (setRoot).
 	/// </summary>
-	public partial class UpgradeMatrix
+	public class UpgradeMatrix
 	{
 		private static Dictionary<string, string> m_roots = new Dictionary<string, string>();
 		// The chain of each root, in level order.
@@ -117,6 +117,27 @@ namespace settings
 		{
 			List<string> chain = getChain(id);
 			return chain[chain.Count - 1];
+		}
+
+		/// <summary>
+		/// The highest level of the template's chain that a player of commandRank can reach while
+		/// the command ship is at most maxCommandShipLevel: each step needs both the command rank and
+		/// the command ship level its template asks. 0 when not even the root can be had.
+		/// </summary>
+		public static int maxLevel(int commandRank, int maxCommandShipLevel, string templateId)
+		{
+			List<string> chain = getChain(getRoot(templateId));
+			int level = 0;
+			foreach (string id in chain) {
+				ObjectTemplate template;
+				if (ObjectTemplate.Templates != null && ObjectTemplate.Templates.TryGetValue(id, out template)) {
+					if (template.RequiredCommandRank > commandRank || template.RequiredCommandShipLevel > maxCommandShipLevel) {
+						break;
+					}
+				}
+				level++;
+			}
+			return level;
 		}
 
 		/// <summary>
