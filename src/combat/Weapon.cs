@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using settings;
-using Engine.Util;
 using units;
 using units.states;
 using Object = UnityEngine.Object;

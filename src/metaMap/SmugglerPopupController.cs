@@ -4,7 +4,6 @@ using UnityEngine;
 using combat;
 using Engine;
 using Engine.audio;
-using Engine.Util;
 using settings;
 using UI;
 using utils;

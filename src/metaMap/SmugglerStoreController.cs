@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UI;
-using Engine.Util;
 using Engine;
 using utils;
 using world;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Engine.Util;
 using units;
 
 namespace settings{

@@ -7,7 +7,6 @@ using utils;
 using world;
 using world.alliance;
 using Engine;
-using ObjectComponent = world.ObjectComponent;
 using Random = System.Random;
 
 namespace settings

@@ -9,7 +9,6 @@ using Player=world.Player;
 using StoreEnum=Engine.ObjectManager.Store;
 using ValidateResult=combat.CombatUtils.ValidateResult;
 using ValidateType=combat.CombatUtils.ValidateType;
-using WorkerData=world.WorkerData;
 
 namespace units
 {

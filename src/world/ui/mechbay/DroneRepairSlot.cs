@@ -2,7 +2,6 @@ using UnityEngine;
 using settings;
 using utils;
 using Engine;
-using Engine.Util;
 
 namespace world.ui.mechbay
 {

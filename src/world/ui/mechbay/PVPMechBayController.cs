@@ -4,7 +4,6 @@ using utils;
 
 
 
-using Engine.Util;
 
 using UnityEngine;
 using Object = UnityEngine.Object;

@@ -2,7 +2,6 @@ using UnityEngine;
 using utils;
 using settings;
 using Engine;
-using Engine.Util;
 using UI;
 
 namespace world.ui.mechbay
