@@ -4,9 +4,20 @@ using assets;
 /// <summary>
 /// Loads assets by URL: "bundle:name" from the asset bundle of that key, any other URL from Resources.
 /// </summary>
-public static partial class ResourceLoader
+public static class ResourceLoader
 {
 	public delegate void OnAssetLoaded<T>(T asset, object userData);
+
+	/// <summary>
+	/// A load request that the asset caches take: the asset's URL, the callback given the asset
+	/// once it is there (with this request as its user data), and the caller's own data.
+	/// </summary>
+	public class LoadData<T> where T : Object
+	{
+		public string Url;
+		public object UserData;
+		public OnAssetLoaded<T> onAssetLoaded;
+	}
 
 	/// <summary>
 	/// The asset at once; one from a bundle that has not arrived yet is null.

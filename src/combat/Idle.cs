@@ -8,8 +8,8 @@ namespace combat
 	/// The input layer at rest, on the home base and in combat. A press on the ground hands over
 	/// to the layer that DownLayer makes (a GroundStart, which pans or ends in a new Idle); on the
 	/// home base this layer gives way to it, in combat it stays below it. Only the top layer of the
-	/// stack reacts. Selecting mechs in combat is the part in Idle.Selection.cs, and the ground
-	/// press layer the part in Idle.Ground.cs: each comes into the build with the layers it makes.
+	/// stack reacts. Selecting mechs in combat is the part in Idle.Selection.cs: it comes into the
+	/// build with the layers it makes.
 	/// </summary>
 	public partial class Idle : Layer
 	{
@@ -51,9 +51,7 @@ namespace combat
 		/// </summary>
 		protected virtual Layer DownLayer(Vector3 pos)
 		{
-			Layer down = null;
-			makeDownLayer(pos, ref down);
-			return down;
+			return new GroundStart(pos);
 		}
 
 		private void onWorldInputStart(Vector3 pos)
@@ -78,7 +76,5 @@ namespace combat
 		partial void onInit();
 
 		partial void onDeinit();
-
-		partial void makeDownLayer(Vector3 pos, ref Layer down);
 	}
 }
