@@ -4,7 +4,6 @@ using utils;
 using UI;
 using world.ui;
 using world.ui.mechbay;
-using Engine.upgrade;
 
 
 namespace world

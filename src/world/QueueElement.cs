@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using utils;
-using xml;
 using settings;
 using Engine;
 
