@@ -7,6 +7,11 @@ namespace zonewar
 	{
 		private ZoneWarState m_state;
 
+		public ZoneWarState State
+		{
+			get { return m_state; }
+		}
+
 		/// <summary>
 		/// Replaces the state: the old one is disposed and the new one starts from data.
 		/// </summary>

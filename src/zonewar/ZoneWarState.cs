@@ -4,7 +4,6 @@ using net;
 using rpc;
 using settings;
 using world;
-using infrastructure;
 using world.alliance;
 using System;
 using Player = world.Player;
