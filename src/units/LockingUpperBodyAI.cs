@@ -1,9 +1,4 @@
-using Engine.Utility;
-using Engine.Source.Commands;
-using Engine.Path;
-using Engine.Components;
 
-using Global;
 using utils;
 using UnityEngine;
 

@@ -4,7 +4,6 @@ using utils;
 using world;
 using settings;
 using combat;
-using game;
 
 using UnityEngine;
 

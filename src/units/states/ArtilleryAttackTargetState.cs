@@ -1,5 +1,4 @@
 using Engine;
-using structure;
 using combat;
 using combat.projectile;
 

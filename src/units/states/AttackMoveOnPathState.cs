@@ -2,7 +2,6 @@ using Engine;
 using UnityEngine;
 using utils;
 using combat.projectile;
-using order;
 
 namespace units.states {
   /// <summary>

@@ -1,5 +1,4 @@
 using Engine;
-using structure;
 
 namespace units.states {
   public class FireWeaponAtPositionState : State {
