@@ -2,6 +2,7 @@ using UnityEngine;
 using Engine;
 using settings;
 using world;
+using utils;
 
 namespace units.states.structure
 {
