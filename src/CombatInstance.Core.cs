@@ -22,6 +22,18 @@ public partial class CombatInstance
 		get { return s_aiProcess; }
 	}
 
+	/// <summary>
+	/// Tries the defences of a member of the player's alliance: the member's base is scouted, then
+	/// fought as a test that changes neither side.
+	/// </summary>
+	public static void AttackAllianceMember(int location, int memberId)
+	{
+		combat.CombatState.Location = location;
+		combat.CombatState.TargetUserId = memberId;
+		combat.CombatState.Type = combat.CombatState.EType.TestDefences;
+		LoadSceneInstance.LoadScene(LoadSceneInstance.ESceneType.Scout);
+	}
+
 	partial void awakeCore()
 	{
 		s_eventQueue = new combat.EventQueue();

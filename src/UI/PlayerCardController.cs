@@ -209,7 +209,7 @@ namespace UI
 		    	CombatState.TargetUserId = playerId;
 		    	CombatState.Type = CombatState.EType.Default;
 		    	
-		    	LoadSceneInstance.LoadScene(LoadSceneInstance.ESceneType.Visit);
+		    	world.LoadSceneInstance.LoadScene(world.LoadSceneInstance.ESceneType.Visit);
 		    }
 	    }
 		

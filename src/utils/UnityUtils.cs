@@ -1207,7 +1207,7 @@ namespace utils
             }
         }
 
-        public static void convertStrings(GameObject parent)
+        public static void convertStrings(this GameObject parent)
         {
             convertStrings(parent, "ui:");
         }

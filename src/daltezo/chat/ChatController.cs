@@ -70,6 +70,27 @@ namespace daltezo.chat
 		}
 
 		/// <summary>
+		/// Mutes a participant: it goes into the roster's "blocked" group (added to the roster under
+		/// its name when not there yet).
+		/// </summary>
+		public void MuteChatParticipant(string jid, string name)
+		{
+			BuddyEntry buddy = m_buddyManager.GetBuddyList().GetBuddy(jid);
+			if (buddy == null)
+			{
+				buddy = new BuddyEntry { Jid = jid, Name = name };
+				m_buddyManager.GetBuddyList().AddBuddy(buddy);
+			}
+			buddy.Groups.Add("blocked");
+		}
+
+		public bool IsMuted(string jid)
+		{
+			BuddyEntry buddy = jid == null ? null : m_buddyManager.GetBuddyList().GetBuddy(jid);
+			return buddy != null && buddy.Blocked;
+		}
+
+		/// <summary>
 		/// Lifts a mute: the participant leaves the roster's "blocked" group.
 		/// </summary>
 		public void UnmuteChatParticipant(string jid, string name)

@@ -9,6 +9,7 @@ namespace world.ui
 		Message,
 		Attack,
 		Reward,
-		Alliance
+		Alliance,
+		All
 	}
 }

@@ -84,7 +84,7 @@ namespace world.ui
 			// m_activeTransform and the buttons that every label below and initButtons use.
 			showChildsByTopic(InboxTopic.Invasion);
 
-			NGUIUtils.setLabel(m_activeTransform.gameObject, "Label Time", utils.TimeUtils.asString(m_seconds));
+			NGUIUtils.setLabel(m_activeTransform.gameObject, "Label Time", utils.TimeUtils.format((long)m_seconds));
 			NGUIUtils.setLabel(m_activeTransform.gameObject, "Label Level", m_commandRank.ToString(System.Globalization.CultureInfo.InvariantCulture));
 			NGUIUtils.setLabel(m_activeTransform.gameObject, "Label RewardName", m_ago);
 			NGUIUtils.setLabel(m_activeTransform.gameObject, "Label RewardHeader", string.Empty);

@@ -536,8 +536,32 @@ namespace UnityEngine
 		}
 	}
 
+	public enum LightType
+	{
+		Spot,
+		Directional,
+		Point,
+		Area
+	}
+
 	public class Light : Behaviour
 	{
+		public LightType type = LightType.Point;
+		public int cullingMask = -1;
+
+		// The active lights of that type whose culling mask takes in the layer.
+		public static Light[] GetLights(LightType type, int layer)
+		{
+			var lights = new List<Light>();
+			foreach (Light light in FindObjectsOfType(typeof(Light)))
+			{
+				if (light.type == type && (light.cullingMask & (1 << layer)) != 0)
+				{
+					lights.Add(light);
+				}
+			}
+			return lights.ToArray();
+		}
 	}
 
 	// Plays nothing: a sound counts as playing from Play until its clip's length has passed (or Stop,
