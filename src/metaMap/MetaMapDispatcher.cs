@@ -28,6 +28,8 @@ namespace metaMap
 		public onEvent OnZoom;
 
 		public onEvent OnMapLoaded;
+		// The map's textures are to be set again (the planet's, after they were unloaded).
+		public onEvent OnResetTextures;
 		// The player's meta status came from the server.
 		public onEvent OnStatusUpdated;
 		// A sector's state changed; the data is the sector's id.

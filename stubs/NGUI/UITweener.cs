@@ -6,6 +6,15 @@ using UnityEngine;
 
 public abstract class UITweener : MonoBehaviour
 {
+	public enum Method
+	{
+		Linear,
+		EaseIn,
+		EaseOut,
+		EaseInOut
+	}
+
+	public Method method = Method.Linear;
 	public float duration = 1f;
 	public float delay;
 	public bool ignoreTimeScale = true;
@@ -42,7 +51,7 @@ public abstract class UITweener : MonoBehaviour
 	{
 		mFactor = mDirection > 0f ? 0f : 1f;
 		mWaited = 0f;
-		OnUpdate(animationCurve.Evaluate(mFactor), false);
+		OnUpdate(animationCurve.Evaluate(shaped(mFactor)), false);
 	}
 
 	public void AddOnFinished(EventDelegate del)
@@ -64,13 +73,28 @@ public abstract class UITweener : MonoBehaviour
 		}
 		mFactor = duration > 0f ? Mathf.Clamp01(mFactor + mDirection * Time.deltaTime / duration) : (mDirection > 0f ? 1f : 0f);
 		bool finished = mDirection > 0f ? mFactor >= 1f : mFactor <= 0f;
-		OnUpdate(animationCurve.Evaluate(mFactor), finished);
+		OnUpdate(animationCurve.Evaluate(shaped(mFactor)), finished);
 		if (finished)
 		{
 			mWaited = 0f;
 			enabled = false;
 			EventDelegate.Execute(onFinished);
 		}
+	}
+
+	// The factor shaped by the method, as NGUI eases it.
+	float shaped(float factor)
+	{
+		switch (method)
+		{
+			case Method.EaseIn:
+				return 1f - Mathf.Sin(0.5f * Mathf.PI * (1f - factor));
+			case Method.EaseOut:
+				return Mathf.Sin(0.5f * Mathf.PI * factor);
+			case Method.EaseInOut:
+				return factor - Mathf.Sin(factor * 2f * Mathf.PI) / (2f * Mathf.PI);
+		}
+		return factor;
 	}
 
 	protected abstract void OnUpdate(float factor, bool isFinished);

@@ -93,7 +93,7 @@ namespace world.ui
 			PurchaseResourcesController.OnEvent onClosed,
 			object data, 
 			string context,
-			GameObject target,
+			GameObject target = null,
 			PurchaseResourcesController.OnEvent onClosedAfterInfluenceBought = null)
 		{
 			// Without cameras or disabled objects, placed at z -100.
