@@ -107,7 +107,7 @@ namespace metaMap
             {
                 t.gameObject.setLabel("Label", label, TextUtils.INVALID_COLOR);
             }
-            Transform res = t.getTransform("1 Resource");
+            Transform res = t.gameObject.getTransform("1 Resource");
             res.gameObject.setButtonResourceIcon(-20);
             t.gameObject.setLabel("Label Subheader", Localizer.lookup("meta", "blackMarket_button1Header"));
 
@@ -116,7 +116,7 @@ namespace metaMap
             // the cost array.
             int cost = CostUtils.nonZeroCost(m_unlockCost);
             t.gameObject.setLabel("Label", cost.ToString());
-            res = t.getTransform("1 Resource");
+            res = t.gameObject.getTransform("1 Resource");
             res.gameObject.setButtonResourceIcon(CostUtils.nonZeroIndex(m_unlockCost));
             t.gameObject.setLabel("Label Subheader", Localizer.lookup("meta", "blackMarket_button2Header"));
 

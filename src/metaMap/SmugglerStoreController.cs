@@ -67,7 +67,7 @@ namespace metaMap
             BlurredBackBufferDeferred blurrer = m_blurredBackground.GetComponent<BlurredBackBufferDeferred>();
             blurrer.Parent = gameObject.transform;
             blurrer.AddCamera(NGUIUtils.UiCam);
-            blurrer.AddCamera(metaMap.MetaMapManager.NavigationCamera);
+            blurrer.AddCamera(global::MetaMapManager.NavigationCamera);
             blurrer.AddCamera(Camera.main);
             blurrer.Depth = 0;
             blurrer.Position = 0;

@@ -1425,7 +1425,7 @@ namespace utils
             return updateCostButton(parent, template.Cost(), 0, template.ProductId);
         }
 
-        public static GameObject updateCostButton(GameObject parent, int[] cost, int xpCost, string productId)
+        public static GameObject updateCostButton(this GameObject parent, int[] cost, int xpCost, string productId)
         {
             // Find out whether we have 1 or 2 costs
             int numCosts = 0;
@@ -1529,7 +1529,7 @@ namespace utils
             return maxCostButton;
         }
 
-        public static void setButtonResourceIcon(GameObject obj, int resource)
+        public static void setButtonResourceIcon(this GameObject obj, int resource)
         {
             setButtonResourceIcon(obj, resource, -1);
         }

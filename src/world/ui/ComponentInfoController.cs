@@ -1,6 +1,5 @@
 using UnityEngine;
 using settings;
-using loader;
 using UI;
 
 namespace world.ui

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using settings;
-using loader;
-using Engine.utils;
 using utils;
 
 namespace world.ui
@@ -226,7 +224,7 @@ namespace world.ui
     {
       List<Bar> result = new List<Bar>();
       Player player = Player.getPlayer(UserSerialization.ELocation.Home);
-      var currentLoadout = player.getMechLoadout(mech);
+      var currentLoadout = player.getMechLoadout(mech, false, false);
       ComponentTemplate toSwitch;
       currentLoadout.TryGetValue(template.Type, out toSwitch);
       // isSame is true when the template already sits in its slot. toSwitch stays null when the
