@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using Engine;
 using net;
-using game;
 using world.alliance;
 using utils;
-using session;
 
 namespace UI {
 	public class JoinFlowHelper {

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using json;
 using net;
-using cloudmanager;
 
 using Random = UnityEngine.Random;
 

@@ -14,6 +14,10 @@ public class UIScrollView : MonoBehaviour
 
 	public Vector3 currentMomentum = Vector3.zero;
 
+	// Called when a drag of the content starts; the host does not drag, so it is only kept.
+	public delegate void OnDragNotification();
+	public OnDragNotification onDragStarted;
+
 	protected UIPanel mPanel;
 	Vector3 mStartPosition;
 

@@ -3,15 +3,10 @@ using utils;
 using System.Collections.Generic;
 using settings;
 using world.ui.mechbay;
-using combat.items;
 using Platform;
-using constants;
 using units.states.structure;
-using world.ui.popup;
 using rendering;
-using avatar;
 using metaMap;
-using control;
 
 namespace world.ui
 {

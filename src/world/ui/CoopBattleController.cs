@@ -4,7 +4,6 @@ using UnityEngine;
 using Json = System.Collections.Generic.Dictionary<string, object>;
 using utils;
 using units;
-using Engine.Utility;
 using world;
 
 using Object = UnityEngine.Object;

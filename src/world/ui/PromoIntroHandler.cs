@@ -62,7 +62,7 @@ namespace world.ui
             NGUIUtils.setClick(promoTransform.gameObject, "Button Purchase", onPopupButton);
         }
 
-        public void Update()
+        public virtual void Update()
         {
             // Does nothing without a timer label or when the label is disabled. Checks the label
             // component, not the active state that initPrefab sets.
