@@ -1,6 +1,5 @@
 using UnityEngine;
 using utils;
-using Engine.Util;
 
 namespace world.ui.mechbay
 {
