@@ -14,7 +14,7 @@ using Xunit;
 namespace Game.Tests
 {
 	// What a scene file holds for the UI: the UI root with its camera, the HUD and the windows' parent.
-	static class SceneFile
+	static class CoreRulesScene
 	{
 		public static GameObject BuildUi()
 		{
@@ -95,7 +95,7 @@ namespace Game.Tests
 			// prefabs, and each sector's machine starts in the state the meta data holds.
 			EngineHost.RegisterScene("MetaScene2", () =>
 			{
-				SceneFile.BuildUi();
+				CoreRulesScene.BuildUi();
 				GameObject terrain = new GameObject("TerrainRoot");
 				GameObject terrainCamera = new GameObject("Camera");
 				terrainCamera.transform.parent = terrain.transform;
@@ -175,7 +175,7 @@ namespace Game.Tests
 	}
 
 	// Popups shown through the scene's LayerManager, answered by clicks on their buttons.
-	public class PopupTests : EngineTest
+	public class PopupRulesTests : EngineTest
 	{
 		readonly List<string> m_results = new List<string>();
 		LayerManager m_layers;
@@ -221,7 +221,7 @@ namespace Game.Tests
 
 		void Open()
 		{
-			EngineHost.RegisterScene("Scene", () => SceneFile.BuildUi());
+			EngineHost.RegisterScene("Scene", () => CoreRulesScene.BuildUi());
 			EngineHost.LoadScene("Scene");
 			NGUIUtils.SceneInit();
 			ShapeAlertPrefab();
