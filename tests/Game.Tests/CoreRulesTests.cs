@@ -127,6 +127,9 @@ namespace Game.Tests
 			LoadConfig();
 			MechTemplate.Init(ConfigManager.config);
 			MechTemplate template = MechTemplate.getTemplate("mech01_01");
+			// Outside the tutorial (its short repairs may be loaded by an earlier test).
+			int tutorialStage = Tutorial.RepairTimeOverrideStage;
+			Tutorial.RepairTimeOverrideStage = 0;
 
 			// Mech 1 has lost half of its health; mech 2's repair ended a second ago.
 			long now = TimeUtils.getServerTime();
@@ -170,6 +173,7 @@ namespace Game.Tests
 			finally
 			{
 				Player.clearPlayer(UserSerialization.ELocation.Home);
+				Tutorial.RepairTimeOverrideStage = tutorialStage;
 			}
 		}
 	}
@@ -226,6 +230,8 @@ namespace Game.Tests
 			NGUIUtils.SceneInit();
 			ShapeAlertPrefab();
 			m_layers = new LayerManager();
+			// No click delay unless a test sets one (the config's may be loaded by an earlier test).
+			ClientSettings.PopupButtonBlockDelay = 0f;
 		}
 
 		[Fact]
