@@ -9,6 +9,11 @@ namespace combat
 	public class CombatResources
 	{
 		/// <summary>
+		/// What the attacker has looted in this fight so far, by resource index.
+		/// </summary>
+		public int[] LootedByAttacker = new int[Player.RESOURCE_COUNT];
+
+		/// <summary>
 		/// The resources that an invasion of the player's base took, as the server reports it: the
 		/// invasion's data lists them under "lr", plasma then credits.
 		/// </summary>

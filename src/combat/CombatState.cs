@@ -55,6 +55,17 @@ namespace combat
 		}
 
 		/// <summary>
+		/// A share of resources the fight pays beside the loot (an alliance's payout), by resource
+		/// index, with the locale key ("table:key") of its label.
+		/// </summary>
+		public class AdditionalResource
+		{
+			public int ResourceType;
+			public float Amount;
+			public string Locale;
+		}
+
+		/// <summary>
 		/// Abilities' hits per target, with the time of the last hit, so that bonuses for hitting the
 		/// same target again can be told apart. Old entries are dropped in update.
 		/// </summary>
@@ -137,6 +148,8 @@ namespace combat
 		public List<string> PowersUsed = new List<string>();
 		public AbilityHits AbilityHistory = new AbilityHits();
 		public Dictionary<int, InvadingMech> InvadingMechs = new Dictionary<int, InvadingMech>();
+		public List<AdditionalResource> AdditionalResources = new List<AdditionalResource>();
+		public CombatResources CombatResources = new CombatResources();
 
 		public string DeployedId;
 		/// <summary>The rig deployed last, whose power cell the next sync reports; DeployedVal tells whether the cell came from the inventory.</summary>
