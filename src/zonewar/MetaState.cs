@@ -8,7 +8,8 @@ namespace zonewar
 	/// One state of the zone war's schedule (schedule, lobby, placement, active, endround,
 	/// inactive). It lasts until its end time: the server's ("e" of the state's data, in server
 	/// seconds) or, when the client enters it itself, Duration seconds from then; update then
-	/// names the next state. A state without an end time lasts until the server moves the war on.
+	/// names the next state. A state without an end time (a negative Duration) lasts until the
+	/// server moves the war on.
 	/// </summary>
 	public abstract class MetaState
 	{
@@ -20,7 +21,7 @@ namespace zonewar
 		/// <summary>The key of the state that follows when the time is up.</summary>
 		protected abstract string Next { get; }
 
-		/// <summary>How long the state lasts when the client enters it itself; 0 for no end.</summary>
+		/// <summary>How long the state lasts when the client enters it itself; negative for no end.</summary>
 		protected abstract int Duration { get; }
 
 		public virtual void init(Dictionary<string, object> data)
@@ -31,7 +32,7 @@ namespace zonewar
 			}
 			else
 			{
-				m_end = Duration > 0 ? TimeUtils.getServerTime() + Duration : -1;
+				m_end = Duration >= 0 ? TimeUtils.getServerTime() + Duration : -1;
 			}
 		}
 

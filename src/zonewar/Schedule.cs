@@ -8,7 +8,7 @@ namespace zonewar
 	{
 		protected override string Key { get { return "schedule"; } }
 		protected override string Next { get { return "lobby"; } }
-		protected override int Duration { get { return 0; } }
+		protected override int Duration { get { return -1; } }
 
 		public override int getRound(int round)
 		{
