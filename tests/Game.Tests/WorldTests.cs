@@ -34,6 +34,11 @@ namespace Game.Tests
 				{ "a_score", null } };
 		}
 
+		static string Hint(string state)
+		{
+			return utils.Localizer.lookup("ui", "zonewar_hint_" + state);
+		}
+
 		static string Now()
 		{
 			ZoneWarState state = ZoneWarManager.Instance.State;
@@ -62,8 +67,8 @@ namespace Game.Tests
 				ZoneWarDispatcher.Instance.OnStateUpdated -= record;
 			}
 			Assert.Equal(new[] {
-				"zonewar_hint_endround 1", "zonewar_hint_placement 2", "zonewar_hint_active 2",
-				"zonewar_hint_endround 2", "zonewar_hint_inactive 2", "zonewar_hint_schedule 0" }, seen);
+				Hint("endround") + " 1", Hint("placement") + " 2", Hint("active") + " 2",
+				Hint("endround") + " 2", Hint("inactive") + " 2", Hint("schedule") + " 0" }, seen);
 		}
 
 		[Fact]
