@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using settings;
+using UnityEngine;
 using world;
 using Xunit;
 using zonewar;
@@ -86,6 +87,66 @@ namespace Game.Tests
 			Assert.True(state.hasEnemyNeighbour(6, 5, ""));
 			Assert.False(state.hasEnemyNeighbour(4, 6, ""));
 			Assert.False(state.hasEnemyNeighbour(1, 1, ""));
+		}
+	}
+
+	public class BuildQueueTests : EngineTest
+	{
+		// A queue slot as the support screen's prefab has it: one child per state, the building
+		// card with its slider, time label and cancel button, and the icon.
+		static Transform Slot()
+		{
+			Transform slot = new GameObject("Slot").transform;
+			foreach (string name in new[] { "Locked", "Progress", "Ready", "Empty", "Waiting", "Sprite Icon" })
+			{
+				new GameObject(name).transform.parent = slot;
+			}
+			slot.Find("Sprite Icon").gameObject.AddComponent<UISprite>();
+			Transform card = slot.Find("Progress");
+			new GameObject("Button Cancel").transform.parent = card;
+			new GameObject("Slider").AddComponent<UISlider>().transform.parent = card;
+			new GameObject("Label").AddComponent<UILabel>().transform.parent = card;
+			return slot;
+		}
+
+		static bool[] Shown(Transform slot)
+		{
+			List<bool> shown = new List<bool>();
+			foreach (string name in new[] { "Locked", "Progress", "Ready", "Empty", "Waiting" })
+			{
+				shown.Add(slot.Find(name).gameObject.activeSelf);
+			}
+			return shown.ToArray();
+		}
+
+		[Fact]
+		public void EachElementShowsItsPowersPlaceInTheQueueAndTheBuildingOneItsShareDoneAndTimeLeft()
+		{
+			PowerTemplate shield = new PowerTemplate { Id = "shield", Icon = "ic_Shield", BuildTime = 60 };
+			PowerTemplate.PowerTemplates = new Dictionary<string, PowerTemplate> { { "shield", shield } };
+			long now = utils.TimeUtils.getServerTime();
+			Player.load(new Dictionary<string, object> { { Player.PLAYER_POWERS, new List<object> {
+				new Dictionary<string, object> { { "i", 1 }, { "t", "shield" }, { "s", (int)PowersData.Type.READY }, { "m", now + 15 } },
+				new Dictionary<string, object> { { "i", 2 }, { "t", "shield" }, { "s", (int)PowersData.Type.QUEUED }, { "m", now + 75 } } } } },
+				UserSerialization.ELocation.Home);
+
+			Transform building = Slot(), waiting = Slot(), ready = Slot(), empty = Slot();
+			// The screen updates its elements each frame; the first update is the one that knows
+			// the power (init runs from the base constructor, before the id is kept).
+			new BuildingQueueElement(building, shield, 1).update(0.1f);
+			new WaitingQueueElement(waiting, shield, 2);
+			new ReadyQueueElement(ready, shield, 3);
+			new EmptyQueueElement(empty);
+
+			Assert.Equal(new[] { false, true, false, false, false }, Shown(building));
+			Assert.Equal(new[] { false, false, false, false, true }, Shown(waiting));
+			Assert.Equal(new[] { false, false, true, false, false }, Shown(ready));
+			Assert.Equal(new[] { false, false, false, true, false }, Shown(empty));
+			Assert.Equal("ic_Shield", waiting.Find("Sprite Icon").GetComponent<UISprite>().spriteName);
+			Assert.False(empty.Find("Sprite Icon").gameObject.activeSelf);
+			// 15 of the 60 seconds left (14 when a second has turned since).
+			Assert.InRange(building.GetComponentInChildren<UISlider>().value, 0.74f, 0.77f);
+			Assert.Contains(building.Find("Progress/Label").GetComponent<UILabel>().text, new[] { utils.TimeUtils.format(15), utils.TimeUtils.format(14) });
 		}
 	}
 }
