@@ -88,6 +88,24 @@ namespace Game.Tests
 			Assert.False(state.hasEnemyNeighbour(4, 6, ""));
 			Assert.False(state.hasEnemyNeighbour(1, 1, ""));
 		}
+
+		[Fact]
+		public void APressOnAnAllianceHexPlacesThePlayerThereAndOnlyThere()
+		{
+			SetUp();
+			ZoneWarManager.Init(War("placement", 0, new Dictionary<string, object> {
+				{ "", new List<object> { "0,0", "1,0" } }, { ENEMY, new List<object> { "0,0" } } }));
+			ZoneWarState state = ZoneWarManager.Instance.State;
+
+			Assert.False(state.isMemberActive(state.LocalMember));
+			state.hexClicked(0, 0);
+			state.hexClicked(1, 0);
+			state.hexClicked(6, 6);
+			Assert.Equal(new Vector2(1, 0), state.getMemberPosition(state.LocalMember));
+			Assert.False(state.HexStates(0, 0).hasMember(state.LocalMember));
+			Assert.Equal("", state.HexStates(1, 0).getOwningAlliance());
+			Assert.True(state.isMemberActive(state.LocalMember));
+		}
 	}
 
 	public class BuildQueueTests : EngineTest
