@@ -167,4 +167,39 @@ namespace Game.Tests
 			Assert.Contains(building.Find("Progress/Label").GetComponent<UILabel>().text, new[] { utils.TimeUtils.format(15), utils.TimeUtils.format(14) });
 		}
 	}
+
+	public class WallTests : EngineTest
+	{
+		[Fact]
+		public void RepairMakesEveryDestroyedWallStandAgain()
+		{
+			Player.load(new Dictionary<string, object>(), UserSerialization.ELocation.Home);
+			WorldDispatcher.Init();
+			WallManager.Init(UserSerialization.ELocation.Home);
+			try
+			{
+				WallManager walls = WallManager.Instance;
+				walls.addWall(3, 4, "wall01", false, false);
+				walls.addWall(4, 4, "wall01", false, false);
+				walls.addWall(5, 4, "wall01", false, false);
+				walls.destroyWall(3, 4, "wall01", true, false);
+				walls.destroyWall(5, 4, "wall01", true, false);
+				Assert.True(walls.isDestroyed(3, 4));
+
+				world.repair.Repair.startRepair();
+
+				string id = null;
+				for (int x = 3; x <= 5; x++)
+				{
+					Assert.False(walls.isDestroyed(x, 4));
+					Assert.True(walls.wallExists(x, 4, ref id));
+				}
+			}
+			finally
+			{
+				WallManager.Dispose();
+				WorldDispatcher.Dispose();
+			}
+		}
+	}
 }
