@@ -17,7 +17,8 @@ namespace zonewar
 		{
 			ZoneWarState state = ZoneWarManager.Instance.State;
 			string alliance = Player.getPlayer(UserSerialization.ELocation.Home).Alliance;
-			if (state.hexOwner(x, y) == alliance)
+			string owner = state.hexOwner(x, y);
+			if (owner != null && owner == alliance)
 			{
 				state.addMember(x, y, alliance, state.LocalMember);
 				ZoneWarDispatcher.stateUpdated();

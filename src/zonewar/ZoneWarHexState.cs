@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace zonewar
 {
@@ -17,9 +18,10 @@ namespace zonewar
 		{
 			if (hasMember(id))
 				return false;
-			if (!m_members.ContainsKey(alliance ?? string.Empty))
-				m_members[alliance ?? string.Empty] = new List<int>();
-			m_members[alliance ?? string.Empty].Add(id);
+			string key = alliance ?? string.Empty;
+			if (!m_members.ContainsKey(key))
+				m_members[key] = new List<int>();
+			m_members[key].Add(id);
 			return true;
 		}
 
@@ -109,7 +111,7 @@ namespace zonewar
 				{
 					members++;
 					List<int> attackers = state.getAttackers(id);
-					if (attackers != null && attackers.Exists(a => state.getMemberPosition(a) == new UnityEngine.Vector2(x, y)))
+					if (attackers != null && attackers.Exists(a => state.getMemberPosition(a) == new Vector2(x, y)))
 						attacked++;
 				}
 			}

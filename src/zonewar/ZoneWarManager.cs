@@ -9,7 +9,7 @@ namespace zonewar
 	/// alliance plays the zone war alone, in the sandbox. The defense scores add up the score of
 	/// the defenses built on the player's base and on the base being visited, as the bases load.
 	/// The state itself (ZoneWarState) is kept by the part of this class in
-	/// ZoneWarManager.State.cs, which comes into the build with ZoneWarState.
+	/// ZoneWarManager.State.cs.
 	/// </summary>
 	public partial class ZoneWarManager
 	{
