@@ -1,5 +1,6 @@
 // Stand-in for the game's server: an HTTP server on 127.0.0.1 that serves, by GET, the data files of
-// Resources/ where the client downloads them. Anything else is answered 404.
+// Resources/ where the client downloads them, and answers the client's RPC calls POSTed to "/"
+// (Rpc). Anything else is answered 404.
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -14,21 +15,23 @@ namespace GameServer
 	{
 		readonly HttpListener m_listener = new HttpListener();
 		readonly string m_resources;
-		readonly string m_players;
+		readonly Rpc m_rpc;
 
 		public string Url { get; }
 
 		Server(string resourcesFolder, string playersFolder, int port)
 		{
 			m_resources = resourcesFolder;
-			m_players = playersFolder;
 			Directory.CreateDirectory(playersFolder);
+			Players players = new Players(playersFolder, Path.Combine(Path.GetDirectoryName(typeof(Server).Assembly.Location), "StartingPlayer.json"));
+			object config = Json.Parse(File.ReadAllText(Path.Combine(resourcesFolder, "Configuration/config.json")));
+			m_rpc = new Rpc(players, new Actions(players, (System.Collections.Generic.Dictionary<string, object>)config));
 			Url = "http://127.0.0.1:" + port + "/";
 			m_listener.Prefixes.Add(Url);
 		}
 
 		// Starts listening on 127.0.0.1 at the port (0: a free one). The players folder keeps each
-		// player's state for the RPC part.
+		// player's state.
 		public static Server Start(string resourcesFolder, string playersFolder, int port)
 		{
 			if (port == 0)
@@ -90,6 +93,19 @@ namespace GameServer
 					body = Gzip(Read("Configuration/config.json"));
 					type = "application/gzip";
 				}
+			}
+			else if (context.Request.HttpMethod == "POST" && path == "/")
+			{
+				byte[] request;
+				using (MemoryStream input = new MemoryStream())
+				{
+					context.Request.InputStream.CopyTo(input);
+					request = input.ToArray();
+				}
+				string signature;
+				string reply = m_rpc.Answer(request, context.Request.Headers["Content-Encoding"] == "gzip", context.Request.Headers["X-CYTATEC"], out signature);
+				context.Response.AddHeader("X-CYTATEC", signature);
+				body = System.Text.Encoding.UTF8.GetBytes(reply);
 			}
 			if (body == null)
 			{

@@ -1,0 +1,66 @@
+// Stand-in for the game's server: the players' accounts and saved state, one file a player in the
+// players folder (<id>.json): id, name, password, dates, linked platform ids, and "data", the blob
+// that UserSerialization.load reads ({player, world, meta}). A new player's data is a copy of
+// StartingPlayer.json beside the stand-in (the config's startingObjects as the home base, and the
+// starting resources).
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace GameServer
+{
+	public sealed class Players
+	{
+		readonly string m_folder;
+		readonly string m_startingFile;
+
+		public Players(string folder, string startingFile)
+		{
+			m_folder = folder;
+			m_startingFile = startingFile;
+		}
+
+		public Dictionary<string, object> Create(string password)
+		{
+			int id = 1;
+			foreach (string file in Directory.GetFiles(m_folder, "*.json"))
+			{
+				int used;
+				if (int.TryParse(Path.GetFileNameWithoutExtension(file), out used) && used >= id)
+				{
+					id = used + 1;
+				}
+			}
+			long now = Now();
+			Dictionary<string, object> player = new Dictionary<string, object>
+			{
+				{ "id", (long)id },
+				{ "name", "Commander " + id },
+				{ "password", password },
+				{ "date_created", now },
+				{ "date_modified", now },
+				{ "data", Json.Parse(File.ReadAllText(m_startingFile)) },
+			};
+			Save(player);
+			return player;
+		}
+
+		// The player of that id; null when there is none.
+		public Dictionary<string, object> Load(int id)
+		{
+			string file = Path.Combine(m_folder, id + ".json");
+			return File.Exists(file) ? (Dictionary<string, object>)Json.Parse(File.ReadAllText(file)) : null;
+		}
+
+		public void Save(Dictionary<string, object> player)
+		{
+			player["date_modified"] = Now();
+			File.WriteAllText(Path.Combine(m_folder, player["id"] + ".json"), Json.Write(player));
+		}
+
+		public static long Now()
+		{
+			return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+		}
+	}
+}
