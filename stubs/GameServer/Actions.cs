@@ -27,6 +27,7 @@ namespace GameServer
 		delegate object Action(Dictionary<string, object> player, Dictionary<string, object> args);
 
 		readonly Players m_players;
+		readonly Dictionary<string, object> m_config;
 		readonly Dictionary<string, object> m_settings;
 		readonly Dictionary<string, Action> m_actions;
 
@@ -34,6 +35,7 @@ namespace GameServer
 		public Actions(Players players, Dictionary<string, object> config)
 		{
 			m_players = players;
+			m_config = config;
 			m_settings = (Dictionary<string, object>)config["settings"];
 			m_actions = new Dictionary<string, Action>
 			{
@@ -45,6 +47,16 @@ namespace GameServer
 				{ "world/set_mech_markers", (p, a) => SaveWorld(p, "mm", a["mm"]) },
 				{ "tutorial/bubble", Bubble },
 				{ "boosts/remove", RemoveBoosts },
+				{ "inventory/buy", Buy },
+				{ "inventory/salvage", Salvage },
+				{ "player/buy_resources", BuyResources },
+				{ "world/upgrade", Upgrade },
+				{ "objectives/in_progress", (p, a) => SetObjective(p, a, (bool)a["set"] ? "new" : null) },
+				{ "objectives/done", (p, a) => SetObjective(p, a, "done") },
+				{ "objectives/complete", CompleteObjective },
+				{ "transaction/create", CreateTransaction },
+				{ "transaction/destroy", DestroyTransaction },
+				{ "transaction/inbox", Inbox },
 			};
 		}
 
@@ -76,12 +88,14 @@ namespace GameServer
 		{
 			string name = args["name"].ToString().Trim();
 			int cost = m_settings.ContainsKey("RenameCost") ? Convert.ToInt32(m_settings["RenameCost"]) : 100;
-			List<object> resources = (List<object>)Blob(player, "player")["r"];
-			if (name.Length == 0 || Convert.ToInt64(resources[RESOURCE_INFLUENCE]) < cost)
+			long[] resources = Resources(player);
+			long[] price = new long[resources.Length];
+			price[RESOURCE_INFLUENCE] = cost;
+			if (name.Length == 0 || !Spend(resources, price))
 			{
 				throw new Refused(ERROR_FAILURE);
 			}
-			resources[RESOURCE_INFLUENCE] = Convert.ToInt64(resources[RESOURCE_INFLUENCE]) - cost;
+			Blob(player, "player")["r"] = new List<long>(resources);
 			player["name"] = name;
 			return new Dictionary<string, object> { { "name", name }, { "r", resources } };
 		}
@@ -111,12 +125,359 @@ namespace GameServer
 		// Drops the expired boosts from the player's boosts ("b", keyed by boost).
 		object RemoveBoosts(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
-			Dictionary<string, object> boosts = Blob(player, "player").ContainsKey("b") ? Blob(player, "player")["b"] as Dictionary<string, object> : null;
+			Dictionary<string, object> boosts = Part(Blob(player, "player"), "b");
 			foreach (object id in (List<object>)args["ids"])
 			{
-				boosts?.Remove(id.ToString());
+				boosts.Remove(id.ToString());
 			}
 			return true;
+		}
+
+		// An item of the config bought: a component with RequiredXP costs tier points, a store
+		// product (ProductId) needs the store's receipt and gives its Amounts, any other costs its
+		// Cost in resources (and gives its Amounts, when it has them). A boost runs for its Duration (on from the end of
+		// the same boost, while that runs); a wall goes to the inventory by its BundleSize. The
+		// answer holds the resources and tier points left; false when the player cannot pay.
+		object Buy(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			string id = args["id"].ToString();
+			Dictionary<string, object> blob = Blob(player, "player");
+			long[] resources = Resources(player);
+			long points = blob.ContainsKey("p") ? Convert.ToInt64(blob["p"]) : 0;
+			if (Template(id) == null)
+			{
+				return false;
+			}
+			long requiredXP = Convert.ToInt64(Field(id, "RequiredXP") ?? 0L);
+			if (requiredXP != 0)
+			{
+				if (points < requiredXP)
+				{
+					return false;
+				}
+				points -= requiredXP;
+			}
+			else if (Field(id, "ProductId") != null ? !args.ContainsKey("receipt") : !Spend(resources, Numbers(Field(id, "Cost"))))
+			{
+				return false;
+			}
+			long[] amounts = Numbers(Field(id, "Amounts"));
+			for (int i = 0; i < amounts.Length; ++i)
+			{
+				resources[i] += amounts[i];
+			}
+			if (((Dictionary<string, object>)m_config["boosts"]).ContainsKey(id))
+			{
+				Dictionary<string, object> boosts = Part(blob, "b");
+				long now = Players.Now();
+				long end = boosts.ContainsKey(id) ? Math.Max(now, Convert.ToInt64(boosts[id])) : now;
+				boosts[id] = end + Convert.ToInt64(Field(id, "Duration"));
+			}
+			if ((Field(id, "Tab") as string) == "Wall")
+			{
+				Dictionary<string, object> inventory = Part(blob, "i");
+				long bundle = Convert.ToInt64(Field(id, "BundleSize") ?? 0L);
+				inventory[id] = (inventory.ContainsKey(id) ? Convert.ToInt64(inventory[id]) : 0) + (bundle != 0 ? bundle : 1);
+			}
+			blob["r"] = new List<long>(resources);
+			blob["p"] = points;
+			return new Dictionary<string, object> { { "r", resources }, { "p", points } };
+		}
+
+		// One item of the inventory salvaged for the amounts given.
+		object Salvage(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			string id = args["id"].ToString();
+			Dictionary<string, object> blob = Blob(player, "player");
+			Dictionary<string, object> inventory = Part(blob, "i");
+			long count = inventory.ContainsKey(id) ? Convert.ToInt64(inventory[id]) : 0;
+			if (count <= 0)
+			{
+				return false;
+			}
+			if (count == 1)
+			{
+				inventory.Remove(id);
+			}
+			else
+			{
+				inventory[id] = count - 1;
+			}
+			long[] resources = Resources(player);
+			long[] amounts = Numbers(args["r"]);
+			for (int i = 0; i < amounts.Length; ++i)
+			{
+				resources[i] += amounts[i];
+			}
+			blob["r"] = new List<long>(resources);
+			return new Dictionary<string, object> { { "r", resources }, { "p", blob.ContainsKey("p") ? blob["p"] : 0L } };
+		}
+
+		// Resources bought with influence, priced as Settings.getPremiumAmountForResources.
+		object BuyResources(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			long[] wanted = Numbers(args["r"]);
+			long[] resources = Resources(player);
+			long[] price = new long[resources.Length];
+			price[RESOURCE_INFLUENCE] = PremiumFor(wanted);
+			if (!Spend(resources, price))
+			{
+				return false;
+			}
+			for (int i = 0; i < wanted.Length; ++i)
+			{
+				resources[i] += wanted[i];
+			}
+			Blob(player, "player")["r"] = new List<long>(resources);
+			return new Dictionary<string, object> { { "r", resources } };
+		}
+
+		// The structure of that game id in the home base becomes the next of its upgrade chain
+		// (config "upgrades"), for its Cost, or at once for influence: the time skip of its
+		// BuildTime and the premium value of its Cost (as UpgradeInfoController prices it).
+		object Upgrade(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			Dictionary<string, object> world = Blob(player, "world");
+			List<object> names = (List<object>)world["t"];
+			Dictionary<string, object> structure = null;
+			foreach (Dictionary<string, object> o in (List<object>)world["o"])
+			{
+				if (Convert.ToInt32(o["i"]) == Convert.ToInt32(args["id"]))
+				{
+					structure = o;
+				}
+			}
+			if (structure == null)
+			{
+				return false;
+			}
+			string next = null;
+			foreach (object chain in ((Dictionary<string, object>)m_config["upgrades"]).Values)
+			{
+				List<object> levels = (List<object>)chain;
+				int at = levels.IndexOf(names[Convert.ToInt32(structure["t"])]);
+				if (at >= 0 && at + 1 < levels.Count)
+				{
+					next = levels[at + 1].ToString();
+				}
+			}
+			if (next == null)
+			{
+				return false;
+			}
+			long[] resources = Resources(player);
+			long[] cost = Numbers(Field(next, "Cost"));
+			if ((bool)args["instant"])
+			{
+				long[] premium = new long[resources.Length];
+				premium[RESOURCE_INFLUENCE] = Bribe(Convert.ToInt32(Field(next, "BuildTime") ?? 0L), Floats(m_settings["BuildConversion"])) + PremiumFor(cost);
+				cost = premium;
+			}
+			if (!Spend(resources, cost))
+			{
+				return false;
+			}
+			if (!names.Contains(next))
+			{
+				names.Add(next);
+			}
+			structure["t"] = (long)names.IndexOf(next);
+			Blob(player, "player")["r"] = new List<long>(resources);
+			return new Dictionary<string, object> { { "r", resources } };
+		}
+
+		// The state of an objective ("ob": id -> "new", "done", "collect"); null drops it.
+		static object SetObjective(Dictionary<string, object> player, Dictionary<string, object> args, string state)
+		{
+			Dictionary<string, object> objectives = Part(Blob(player, "player"), "ob");
+			if (state == null)
+			{
+				objectives.Remove(args["id"].ToString());
+			}
+			else
+			{
+				objectives[args["id"].ToString()] = state;
+			}
+			return true;
+		}
+
+		// A done objective gives its Reward; its state becomes "collect".
+		object CompleteObjective(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			string id = args["id"].ToString();
+			Dictionary<string, object> objectives = Part(Blob(player, "player"), "ob");
+			Dictionary<string, object> objective = null;
+			foreach (Dictionary<string, object> o in (List<object>)m_config["objectives"])
+			{
+				if (o["Id"].ToString() == id)
+				{
+					objective = o;
+				}
+			}
+			if (objective == null || !objectives.ContainsKey(id) || objectives[id].ToString() != "done")
+			{
+				return false;
+			}
+			long[] resources = Resources(player);
+			long[] reward = Numbers(objective["Reward"]);
+			for (int i = 0; i < reward.Length; ++i)
+			{
+				resources[i] += reward[i];
+			}
+			objectives[id] = "collect";
+			Blob(player, "player")["r"] = new List<long>(resources);
+			return new Dictionary<string, object> { { "r", resources } };
+		}
+
+		// The inbox of a player is kept beside its blob ("inbox"), each transaction numbered in
+		// the order they come: {id, type, data, sender, name, stamp}.
+		object CreateTransaction(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			int uid = Convert.ToInt32(args["uid"]);
+			Dictionary<string, object> target = uid == Convert.ToInt32(player["id"]) ? player : m_players.Load(uid);
+			if (target == null)
+			{
+				throw new Refused(Rpc.ERROR_UNKNOWN_USER);
+			}
+			List<object> inbox = target.ContainsKey("inbox") ? (List<object>)target["inbox"] : new List<object>();
+			long id = inbox.Count == 0 ? 1 : Convert.ToInt64(((Dictionary<string, object>)inbox[inbox.Count - 1])["id"]) + 1;
+			inbox.Add(new Dictionary<string, object>
+			{
+				{ "id", id }, { "type", args["type"] }, { "data", args["data"] },
+				{ "sender", player["id"] }, { "name", player["name"] }, { "stamp", Players.Now() },
+			});
+			target["inbox"] = inbox;
+			if (target != player)
+			{
+				m_players.Save(target);
+			}
+			return true;
+		}
+
+		static object DestroyTransaction(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			if (player.ContainsKey("inbox"))
+			{
+				((List<object>)player["inbox"]).RemoveAll(t => ((Dictionary<string, object>)t)["id"].ToString() == args["id"].ToString());
+			}
+			return true;
+		}
+
+		// The transactions after the id "since", of the type and sender asked for, when asked.
+		static object Inbox(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			List<object> found = new List<object>();
+			foreach (Dictionary<string, object> t in player.ContainsKey("inbox") ? (List<object>)player["inbox"] : new List<object>())
+			{
+				if ((!args.ContainsKey("since") || Convert.ToInt64(t["id"]) > Convert.ToInt64(args["since"]))
+					&& (!args.ContainsKey("type") || t["type"].ToString() == args["type"].ToString())
+					&& (!args.ContainsKey("sender") || t["sender"].ToString() == args["sender"].ToString()))
+				{
+					found.Add(t);
+				}
+			}
+			return found;
+		}
+
+		// The config entry of an item: objects, components or boosts.
+		Dictionary<string, object> Template(string id)
+		{
+			foreach (string group in new[] { "objects", "components", "boosts" })
+			{
+				Dictionary<string, object> templates = (Dictionary<string, object>)m_config[group];
+				if (templates.ContainsKey(id))
+				{
+					return (Dictionary<string, object>)templates[id];
+				}
+			}
+			return null;
+		}
+
+		// A field of an item, taken from its Base when the item does not give it; null when none does.
+		object Field(string id, string name)
+		{
+			Dictionary<string, object> template = Template(id);
+			if (template == null)
+			{
+				return null;
+			}
+			if (template.ContainsKey(name))
+			{
+				return template[name];
+			}
+			return template.ContainsKey("Base") ? Field(template["Base"].ToString(), name) : null;
+		}
+
+		// The premium value of resources, as Settings.getPremiumValueForResource prices each.
+		long PremiumFor(long[] resources)
+		{
+			float[] firstUnits = Floats(m_settings["ResourceConversionFirstUnits"]);
+			float[] max = Floats(m_settings["ResourceConversionMax"]);
+			float[] willCost = Floats(m_settings["ResourceConversionWillCost"]);
+			float premiums = 0;
+			for (int i = 0; i < resources.Length; ++i)
+			{
+				if (resources[i] > 0)
+				{
+					premiums += Curve(firstUnits[i], max[i], willCost[i], resources[i]);
+				}
+			}
+			return (long)Math.Round(premiums);
+		}
+
+		// Settings.bribeCost: the premium price of a wait of that many seconds.
+		static long Bribe(int seconds, float[] costs)
+		{
+			return seconds > 0 ? (long)Math.Round(Curve(costs[0], costs[1], costs[2], seconds)) : 0;
+		}
+
+		// The price curve of Settings: B2 at one unit, D2 at C2 units, each price rounded up.
+		static float Curve(float b2, float c2, float d2, float h2)
+		{
+			return MathF.Ceiling(b2 * MathF.Pow(h2, -MathF.Log(b2 / (d2 / c2)) / MathF.Log(c2)) * h2);
+		}
+
+		// Takes the cost from the resources; false (and nothing taken) when they do not cover it.
+		static bool Spend(long[] resources, long[] cost)
+		{
+			for (int i = 0; i < cost.Length; ++i)
+			{
+				if (resources[i] < cost[i])
+				{
+					return false;
+				}
+			}
+			for (int i = 0; i < cost.Length; ++i)
+			{
+				resources[i] -= cost[i];
+			}
+			return true;
+		}
+
+		static long[] Resources(Dictionary<string, object> player)
+		{
+			return Numbers(Blob(player, "player")["r"]);
+		}
+
+		static long[] Numbers(object list)
+		{
+			List<object> items = list as List<object> ?? new List<object>();
+			return items.ConvertAll(n => Convert.ToInt64(n)).ToArray();
+		}
+
+		static float[] Floats(object list)
+		{
+			return ((List<object>)list).ConvertAll(n => Convert.ToSingle(n)).ToArray();
+		}
+
+		// An entry of the player blob that holds a dictionary, made empty when it is not there.
+		static Dictionary<string, object> Part(Dictionary<string, object> blob, string key)
+		{
+			if (!(blob.ContainsKey(key) && blob[key] is Dictionary<string, object>))
+			{
+				blob[key] = new Dictionary<string, object>();
+			}
+			return (Dictionary<string, object>)blob[key];
 		}
 
 		static object Save(Dictionary<string, object> player, string part, object value)

@@ -89,6 +89,32 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void PurchasesTakeTheirCostFromTheStoredResourcesAndAnswerWhatIsLeft()
+		{
+			LogIn();
+			int uid = CYTATEC.instance.getUserId();
+			// a bundle of walls for 50 credits, then the hangar (game id 2) upgraded for 900 credits
+			Dictionary<string, object> bought = (Dictionary<string, object>)Reply(rpc.Inventory.buy("wall01", null, new[] { 500, 950, 50 }, 0, null, null));
+			Assert.Equal("500,950,50", string.Join(",", (IEnumerable<object>)bought["r"]));
+			Dictionary<string, object> upgraded = (Dictionary<string, object>)Reply(rpc.World.upgrade(2, false, 1000));
+			Assert.Equal("500,50,50", string.Join(",", (IEnumerable<object>)upgraded["r"]));
+			// the next command ship costs 2000 credits: refused as the caller reads a failure
+			int failure = 0;
+			rpc.Inventory.buy("commandShip02", null, null, -1, null, null).onFailure = code => failure = code;
+			Assert.True(RunUntil(() => failure != 0, 200));
+			Assert.Equal(rpc.Inventory.ERROR_FAILURE, failure);
+
+			UserSerialization.load(Reply(rpc.User.read(uid)), UserSerialization.ELocation.Home);
+			Dictionary<string, object> player = (Dictionary<string, object>)UserSerialization.GetPlayerBlob(UserSerialization.ELocation.Home);
+			Dictionary<string, object> world = (Dictionary<string, object>)UserSerialization.GetWorldBlob(UserSerialization.ELocation.Home);
+			Assert.Equal("500,50,50", string.Join(",", (List<object>)player["r"]));
+			Assert.Equal("10", ((Dictionary<string, object>)player["i"])["wall01"].ToString());
+			Dictionary<string, object> hangar = (Dictionary<string, object>)((List<object>)world["o"])[1];
+			Assert.Equal("hangar02", ((List<object>)world["t"])[Convert.ToInt32(hangar["t"])]);
+			Assert.Null(FatalHeader());
+		}
+
+		[Fact]
 		public void TheClientRefusesAReplyWithAWrongSignature()
 		{
 			LogIn();
