@@ -24,6 +24,9 @@ namespace GameServer
 		const int ERROR_FAILURE = 200;
 		const int RESOURCE_INFLUENCE = 2;
 
+		// the loadout slot of each component type, as Player.getComponentTypeIndex gives it
+		static readonly List<string> COMPONENT_TYPES = new List<string> { "Core", "Weapon", "Frame", "Ability", "Custom", "Main" };
+
 		delegate object Action(Dictionary<string, object> player, Dictionary<string, object> args);
 
 		readonly Players m_players;
@@ -57,6 +60,15 @@ namespace GameServer
 				{ "transaction/create", CreateTransaction },
 				{ "transaction/destroy", DestroyTransaction },
 				{ "transaction/inbox", Inbox },
+				{ "mechs/buy", BuyMech },
+				{ "mechs/sell", SellMech },
+				{ "mechs/equip", (p, a) => Equip(p, a, true) },
+				{ "mechs/unequip", (p, a) => Equip(p, a, false) },
+				{ "mechs/set_order", SetOrder },
+				{ "player/switch_map", SwitchMap },
+				{ "user/link", Link },
+				{ "user/lookup", Lookup },
+				{ "user/report", Report },
 			};
 		}
 
@@ -379,10 +391,179 @@ namespace GameServer
 			return found;
 		}
 
-		// The config entry of an item: objects, components or boosts.
+		// The player's mechs ("md" of the player blob, as MechData keeps them): "m" mech id -> {t, d,
+		// l: component type index -> component id}, "o" and "ro" the orders; "id" is the last mech
+		// id handed out. A mech bought gets the next id and its template's Loadout, for its Cost
+		// (a mech of a bundle is paid with the bundle).
+		object BuyMech(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			string template = args["id"].ToString();
+			if (Field(template, "Cost") == null)
+			{
+				return false;
+			}
+			long[] resources = Resources(player);
+			if (!(bool)args["b"] && !Spend(resources, Numbers(Field(template, "Cost"))))
+			{
+				return false;
+			}
+			Dictionary<string, object> blob = Blob(player, "player");
+			long id = (blob.ContainsKey("id") ? Convert.ToInt64(blob["id"]) : 0) + 1;
+			Dictionary<string, object> loadout = new Dictionary<string, object>();
+			foreach (object component in (Field(template, "Loadout") as List<object>) ?? new List<object>())
+			{
+				string type = Field(component.ToString(), "Type") as string;
+				if (type != null)
+				{
+					loadout[COMPONENT_TYPES.IndexOf(type).ToString()] = component;
+				}
+			}
+			Part(Part(blob, "md"), "m")[id.ToString()] = new Dictionary<string, object> { { "t", template }, { "d", 0.0 }, { "l", loadout } };
+			blob["id"] = id;
+			blob["r"] = new List<long>(resources);
+			return new Dictionary<string, object> { { "r", resources } };
+		}
+
+		// A mech sold leaves the mechs and the orders; it gives nothing back.
+		object SellMech(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			string id = args["id"].ToString();
+			Dictionary<string, object> mechs = Part(Blob(player, "player"), "md");
+			if (!Part(mechs, "m").Remove(id))
+			{
+				return false;
+			}
+			foreach (string order in new[] { "o", "ro" })
+			{
+				if (mechs.ContainsKey(order))
+				{
+					((List<object>)mechs[order]).RemoveAll(m => m.ToString() == id);
+				}
+			}
+			return new Dictionary<string, object> { { "r", Resources(player) } };
+		}
+
+		// Puts the component in its type's slot of the mech's loadout, or takes it out.
+		object Equip(Dictionary<string, object> player, Dictionary<string, object> args, bool equip)
+		{
+			Dictionary<string, object> mechs = Part(Part(Blob(player, "player"), "md"), "m");
+			string item = args["item_id"].ToString();
+			string type = Field(item, "Type") as string;
+			if (!mechs.ContainsKey(args["mech_id"].ToString()) || type == null)
+			{
+				return false;
+			}
+			Dictionary<string, object> loadout = Part((Dictionary<string, object>)mechs[args["mech_id"].ToString()], "l");
+			string slot = COMPONENT_TYPES.IndexOf(type).ToString();
+			if (equip)
+			{
+				loadout[slot] = item;
+			}
+			else if (loadout.ContainsKey(slot) && loadout[slot].ToString() == item)
+			{
+				loadout.Remove(slot);
+			}
+			return true;
+		}
+
+		object SetOrder(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			Dictionary<string, object> mechs = Part(Blob(player, "player"), "md");
+			mechs["o"] = args["order"];
+			mechs["ro"] = args["rorder"];
+			return true;
+		}
+
+		// The base moves to the map of that index for settings.RemapCost influence (200 when the
+		// config gives none).
+		object SwitchMap(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			long[] resources = Resources(player);
+			long[] price = new long[resources.Length];
+			price[RESOURCE_INFLUENCE] = m_settings.ContainsKey("RemapCost") ? Convert.ToInt64(m_settings["RemapCost"]) : 200;
+			if (!Spend(resources, price))
+			{
+				return false;
+			}
+			Dictionary<string, object> blob = Blob(player, "player");
+			blob["mi"] = args["mi"];
+			blob["r"] = new List<long>(resources);
+			return new Dictionary<string, object> { { "r", resources } };
+		}
+
+		// Links the Game Center id sent ("gc_id") to the player, kept as "gcid" (which the session
+		// answer names). A player linked to another id answers {gc_id}; an id that another player
+		// holds answers that player's {name}; otherwise true.
+		object Link(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			if (!args.ContainsKey("gc_id"))
+			{
+				return false;
+			}
+			string id = args["gc_id"].ToString();
+			if (player.ContainsKey("gcid") && player["gcid"].ToString() != id)
+			{
+				return new Dictionary<string, object> { { "gc_id", player["gcid"] } };
+			}
+			foreach (Dictionary<string, object> other in m_players.All())
+			{
+				if (other.ContainsKey("gcid") && other["gcid"].ToString() == id && other["id"].ToString() != player["id"].ToString())
+				{
+					return new Dictionary<string, object> { { "name", other["name"] } };
+				}
+			}
+			player["gcid"] = id;
+			return true;
+		}
+
+		// For each kind of platform id sent ("gc_id", "gpgs_id"), the players that hold them:
+		// platform id -> {game_uid, name}.
+		object Lookup(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			Dictionary<string, object> found = new Dictionary<string, object>();
+			List<Dictionary<string, object>> all = m_players.All();
+			foreach (string kind in new[] { "gc_id", "gpgs_id" })
+			{
+				if (!args.ContainsKey(kind))
+				{
+					continue;
+				}
+				string key = kind == "gc_id" ? "gcid" : kind;
+				Dictionary<string, object> users = new Dictionary<string, object>();
+				foreach (object id in (List<object>)args[kind])
+				{
+					foreach (Dictionary<string, object> other in all)
+					{
+						if (other.ContainsKey(key) && other[key].ToString() == id.ToString())
+						{
+							users[id.ToString()] = new Dictionary<string, object> { { "game_uid", other["id"] }, { "name", other["name"] } };
+						}
+					}
+				}
+				found[kind] = users;
+			}
+			return found;
+		}
+
+		// A report on another player is kept with that player ("reports").
+		object Report(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			Dictionary<string, object> target = m_players.Load(Convert.ToInt32(args["uid"]));
+			if (target == null)
+			{
+				throw new Refused(Rpc.ERROR_UNKNOWN_USER);
+			}
+			List<object> reports = target.ContainsKey("reports") ? (List<object>)target["reports"] : new List<object>();
+			reports.Add(new Dictionary<string, object> { { "by", player["id"] }, { "reason", args["reason"] }, { "message", args.ContainsKey("message") ? args["message"] : null }, { "stamp", Players.Now() } });
+			target["reports"] = reports;
+			m_players.Save(target);
+			return true;
+		}
+
+		// The config entry of an item: objects, components, boosts or mechs.
 		Dictionary<string, object> Template(string id)
 		{
-			foreach (string group in new[] { "objects", "components", "boosts" })
+			foreach (string group in new[] { "objects", "components", "boosts", "playerMechs" })
 			{
 				Dictionary<string, object> templates = (Dictionary<string, object>)m_config[group];
 				if (templates.ContainsKey(id))

@@ -52,6 +52,16 @@ namespace GameServer
 			return File.Exists(file) ? (Dictionary<string, object>)Json.Parse(File.ReadAllText(file)) : null;
 		}
 
+		public List<Dictionary<string, object>> All()
+		{
+			List<Dictionary<string, object>> all = new List<Dictionary<string, object>>();
+			foreach (string file in Directory.GetFiles(m_folder, "*.json"))
+			{
+				all.Add((Dictionary<string, object>)Json.Parse(File.ReadAllText(file)));
+			}
+			return all;
+		}
+
 		public void Save(Dictionary<string, object> player)
 		{
 			player["date_modified"] = Now();
