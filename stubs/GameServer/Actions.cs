@@ -69,7 +69,19 @@ namespace GameServer
 				{ "user/link", Link },
 				{ "user/lookup", Lookup },
 				{ "user/report", Report },
+				{ "meta/operation_collect", OperationCollect },
+				{ "meta/unlock_zone", (p, a) => Zone(p, a, true) },
+				{ "meta/lock_zone", (p, a) => Zone(p, a, false) },
+				{ "leaderboard/top", Top },
+				{ "stats/combat_log", CombatLog },
 			};
+			// the sector moves to the state sent, which the client stores in its meta data too
+			foreach (string action in new[] { "win", "arena_win", "arena_loss", "arena_unlock", "arena_cooldown_complete",
+				"enemy_to_unscanned", "loss", "operation_complete", "revenge_attack", "revenge_attack_complete",
+				"rewards_available", "threat", "invaded", "unlock", "scan", "claim", "unlock_challenge", "set_state", "start_operation" })
+			{
+				m_actions["meta/" + action] = (p, a) => SetSector(p, a);
+			}
 		}
 
 		public object Run(string call, Dictionary<string, object> player, Dictionary<string, object> args)
@@ -557,6 +569,65 @@ namespace GameServer
 			reports.Add(new Dictionary<string, object> { { "by", player["id"] }, { "reason", args["reason"] }, { "message", args.ContainsKey("message") ? args["message"] : null }, { "stamp", Players.Now() } });
 			target["reports"] = reports;
 			m_players.Save(target);
+			return true;
+		}
+
+		// The sector's state in the meta blob ("s": sector id -> state, as MetaData keeps it).
+		static object SetSector(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			Part(Blob(player, "meta"), "s")[args["id"].ToString()] = args["state"];
+			return true;
+		}
+
+		// An operation's rewards ("r", when sent) collected as the sector moves on.
+		static object OperationCollect(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			SetSector(player, args);
+			long[] resources = Resources(player);
+			long[] rewards = Numbers(args.ContainsKey("r") ? args["r"] : null);
+			for (int i = 0; i < rewards.Length; ++i)
+			{
+				resources[i] += rewards[i];
+			}
+			Blob(player, "player")["r"] = new List<long>(resources);
+			return new Dictionary<string, object> { { "r", resources } };
+		}
+
+		// A zone unlocked or locked again ("z" of the meta blob).
+		static object Zone(Dictionary<string, object> player, Dictionary<string, object> args, bool unlock)
+		{
+			Dictionary<string, object> meta = Blob(player, "meta");
+			List<object> zones = meta.ContainsKey("z") ? (List<object>)meta["z"] : new List<object>();
+			zones.RemoveAll(z => z.ToString() == args["id"].ToString());
+			if (unlock)
+			{
+				zones.Add(args["id"]);
+			}
+			meta["z"] = zones;
+			return true;
+		}
+
+		// The players of the best rating ("rt" of the player blob; settings.RatingStartingAmount
+		// for one who has none yet), best first, as many as asked: {name, rating}.
+		object Top(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			long starting = m_settings.ContainsKey("RatingStartingAmount") ? Convert.ToInt64(m_settings["RatingStartingAmount"]) : 0;
+			List<Dictionary<string, object>> rows = new List<Dictionary<string, object>>();
+			foreach (Dictionary<string, object> other in m_players.All())
+			{
+				Dictionary<string, object> blob = Blob(other, "player");
+				rows.Add(new Dictionary<string, object> { { "name", other["name"] }, { "rating", blob.ContainsKey("rt") ? Convert.ToInt64(blob["rt"]) : starting } });
+			}
+			rows.Sort((a, b) => Convert.ToInt64(b["rating"]).CompareTo(Convert.ToInt64(a["rating"])));
+			return rows.GetRange(0, Math.Min(rows.Count, Convert.ToInt32(args["count"])));
+		}
+
+		// A battle's log kept with the player ("combat_logs").
+		static object CombatLog(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			List<object> logs = player.ContainsKey("combat_logs") ? (List<object>)player["combat_logs"] : new List<object>();
+			logs.Add(args);
+			player["combat_logs"] = logs;
 			return true;
 		}
 
