@@ -115,6 +115,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ACallAnsweredWithAnErrorIsNotCountedSoTheCallsAfterItKeepInSequence()
+		{
+			LogIn();
+			// the client retries the unknown user's read (five times) before its onFailure, and the
+			// save queued behind it goes in the same batches
+			int failure = 0;
+			object saved = null;
+			rpc.User.read(999).onFailure = code => failure = code;
+			rpc.World.walls(new List<object>(), new List<object>()).onSuccess = data => saved = data;
+			Assert.True(RunUntil(() => failure != 0 && saved != null, 600));
+			Assert.Equal(209, failure);
+			Assert.Equal(true, saved);
+			Assert.Equal("600", ((Dictionary<string, object>)Reply(net.rpc.Session.refresh()))["ttl"].ToString());
+			Assert.Null(FatalHeader());
+		}
+
+		[Fact]
 		public void TheClientRefusesAReplyWithAWrongSignature()
 		{
 			LogIn();
