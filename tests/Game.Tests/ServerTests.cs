@@ -74,14 +74,20 @@ namespace Game.Tests
 			Dictionary<string, object> world = (Dictionary<string, object>)UserSerialization.GetWorldBlob(UserSerialization.ELocation.Home);
 			Assert.Equal(new object[] { "commandShip01", "hangar01", "extractor01", "dock01", "turret02_01" }, ((List<object>)world["t"]).ToArray());
 			Assert.Equal("14,0,20,90", ((Dictionary<string, object>)((List<object>)world["o"])[1])["p"]);
-			Assert.Equal(true, Reply(rpc.World.walls(new List<object> { "wall01,3,4" }, new List<object>())));
+			// sixty walls: above the size the client gzips its request at
+			List<object> walls = new List<object>();
+			for (int i = 0; i < 60; i++)
+			{
+				walls.Add("wall01," + i + ",4");
+			}
+			Assert.Equal(true, Reply(rpc.World.walls(walls, new List<object>())));
 			Assert.Equal(true, Reply(rpc.User.update_from_inbox(null, 1000, new[] { 400, 900, 40 }, 12, null, 3)));
 
 			LogIn();
 			Assert.Equal(uid, CYTATEC.instance.getUserId());
 			UserSerialization.load(Reply(rpc.User.read(uid)), UserSerialization.ELocation.Home);
 			world = (Dictionary<string, object>)UserSerialization.GetWorldBlob(UserSerialization.ELocation.Home);
-			Assert.Equal("wall01,3,4", ((List<object>)world["w"])[0]);
+			Assert.Equal(walls, (List<object>)world["w"]);
 			Dictionary<string, object> player = (Dictionary<string, object>)UserSerialization.GetPlayerBlob(UserSerialization.ELocation.Home);
 			Assert.Equal("400,900,40", string.Join(",", (List<object>)player["r"]));
 			Assert.Equal("12", player["p"].ToString());
