@@ -66,6 +66,8 @@ namespace GameServer
 				{ "mechs/unequip", (p, a) => Equip(p, a, false) },
 				{ "mechs/set_order", SetOrder },
 				{ "player/switch_map", SwitchMap },
+				{ "player/upgrade_rank", UpgradeRank },
+				{ "player/buy_attack", BuyAttack },
 				{ "user/link", Link },
 				{ "user/lookup", Lookup },
 				{ "user/report", Report },
@@ -500,6 +502,38 @@ namespace GameServer
 			Dictionary<string, object> blob = Blob(player, "player");
 			blob["mi"] = args["mi"];
 			blob["r"] = new List<long>(resources);
+			return new Dictionary<string, object> { { "r", resources } };
+		}
+
+		// The command rank ("cr", 1 at first) goes up by one to the rank sent, for that rank's cost
+		// (config tree.CommandRank.Costs, the first for rank 1).
+		object UpgradeRank(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			Dictionary<string, object> blob = Blob(player, "player");
+			int rank = Convert.ToInt32(args["cr"]);
+			List<object> costs = (List<object>)((Dictionary<string, object>)((Dictionary<string, object>)m_config["tree"])["CommandRank"])["Costs"];
+			long[] resources = Resources(player);
+			if (rank != Math.Max(1, blob.ContainsKey("cr") ? Convert.ToInt32(blob["cr"]) : 1) + 1 || rank > costs.Count || !Spend(resources, Numbers(costs[rank - 1])))
+			{
+				return false;
+			}
+			blob["cr"] = rank;
+			blob["r"] = new List<long>(resources);
+			return new Dictionary<string, object> { { "r", resources } };
+		}
+
+		// An attack bought at the command rank sent, for metaMap.AttackCost of that rank (the last
+		// one above the list).
+		object BuyAttack(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			List<object> costs = (List<object>)((Dictionary<string, object>)m_config["metaMap"])["AttackCost"];
+			int index = Math.Clamp(Convert.ToInt32(args["cr"]) - 1, 0, costs.Count - 1);
+			long[] resources = Resources(player);
+			if (!Spend(resources, Numbers(costs[index])))
+			{
+				return false;
+			}
+			Blob(player, "player")["r"] = new List<long>(resources);
 			return new Dictionary<string, object> { { "r", resources } };
 		}
 
