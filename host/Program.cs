@@ -12,12 +12,76 @@ public static class HostProgram
 {
 	public const string FirstScene = "LoadingScene";
 
-	// Scene name -> objects -> the behaviours on them that nothing in the code creates or adds.
+	// What each scene file holds for the UI: the UI root with its camera, the HUD and the windows' parent
+	// (an object's path -> the components on it).
+	static readonly Dictionary<string, string[]> Ui = new Dictionary<string, string[]>
+	{
+		{ "UI Root", new[] { "UIRoot" } },
+		{ "UI Root/UICamera", new[] { "UnityEngine.Camera", "UICamera" } },
+		{ "UI Root/HUD", new string[0] },
+		{ "UI Root/Windows", new string[0] },
+	};
+
+	// The home base: its HUD's widgets, which the code looks up by name.
+	static readonly Dictionary<string, string[]> WorldScene = new Dictionary<string, string[]>
+	{
+		{ "UI Root/Windows/Tips", new string[0] },
+		{ "UI Root/HUD/Label Tips", new[] { "UILabel" } },
+		{ "UI Root/HUD/Popup List", new string[0] },
+		{ "UI Root/HUD/Popup List/Grid", new[] { "UIGrid" } },
+		{ "UI Root/HUD/Popup List/0 Main", new string[0] },
+		{ "UI Root/HUD/Button Attack", new[] { "UIButton" } },
+		{ "UI Root/HUD/Button Attack/Badge", new string[0] },
+		{ "UI Root/HUD/Button Attack/Sprite Icon", new[] { "UISprite" } },
+		{ "UI Root/HUD/Button Attack/Label", new[] { "UILabel" } },
+		{ "UI Root/HUD/Button Shop", new[] { "UIButton" } },
+		{ "UI Root/HUD/Button Shop/Badge", new string[0] },
+		{ "UI Root/HUD/Button Settings", new[] { "UIButton" } },
+		{ "UI Root/HUD/CommandRank Button", new[] { "UIButton" } },
+		{ "UI Root/HUD/CommandRank Button/Sprite Glow", new[] { "UISprite" } },
+		{ "UI Root/HUD/CommandRank Button/ChargeUp", new[] { "UIPlayTween" } },
+		{ "UI Root/HUD/CommandRank Button/Notif", new string[0] },
+		{ "UI Root/HUD/CommandRank Button/Notif/Label", new[] { "UILabel" } },
+		{ "UI Root/HUD/CommandRank Button/Label PlayerLevel", new[] { "UILabel" } },
+		{ "UI Root/HUD/Button Rigs", new[] { "UIButton" } },
+		{ "UI Root/HUD/Button Alliance", new[] { "UIButton" } },
+		{ "UI Root/HUD/Button Alliance/Label", new[] { "UILabel" } },
+		{ "UI Root/HUD/Button Leaderboards", new[] { "UIButton" } },
+		{ "UI Root/HUD/Button Demo", new[] { "UIButton" } },
+		{ "UI Root/HUD/Label Demo", new[] { "UILabel" } },
+		{ "UI Root/HUD/1 Chat", new[] { "UIButton" } },
+		{ "UI Root/HUD/1 Chat/Badge", new string[0] },
+		{ "UI Root/HUD/Objective", new string[0] },
+		{ "UI Root/HUD/Objective/Label Name", new[] { "UILabel" } },
+		{ "UI Root/HUD/Objective/Label Desc", new[] { "UILabel" } },
+		{ "UI Root/HUD/Phazon", new string[0] },
+		{ "UI Root/HUD/Phazon/Slider", new[] { "UISlider" } },
+		{ "UI Root/HUD/Credits", new string[0] },
+		{ "UI Root/HUD/Credits/Slider", new[] { "UISlider" } },
+		{ "UI Root/HUD/Label PlayerPhazon", new[] { "UILabel" } },
+		{ "UI Root/HUD/Label PlayerCredits", new[] { "UILabel" } },
+		{ "UI Root/HUD/Label PlayerMerits", new[] { "UILabel" } },
+		{ "UI Root/HUD/XP", new string[0] },
+		{ "UI Root/HUD/XP/Label", new[] { "UILabel" } },
+		{ "UI Root/HUD/XP/Slider", new[] { "UISlider" } },
+		{ "UI Root/HUD/PowerCells", new string[0] },
+		{ "UI Root/HUD/PowerCells/Label", new[] { "UILabel" } },
+		{ "UI Root/HUD/AnchorTopRight", new string[0] },
+		{ "UI Root/HUD/AnchorTopRight/Promo", new string[0] },
+		{ "UI Root/HUD/AnchorTopRight/Promo/Label", new[] { "UILabel" } },
+		{ "UI Root/HUD/AnchorTopRight/Promo/Pane", new string[0] },
+		{ "UI Root/HUD/AnchorTopRight/Promo/Quad", new string[0] },
+		{ "Main Camera", new[] { "tag=MainCamera", "UnityEngine.Camera" } },
+		{ "Instance", new[] { "WorldInstance" } },
+	};
+
+	// Scene name -> objects -> the behaviours on them that nothing in the code creates or adds ("tag=T":
+	// the object's tag).
 	static readonly Dictionary<string, Dictionary<string, string[]>> Scenes = new Dictionary<string, Dictionary<string, string[]>>
 	{
 		{ FirstScene, new Dictionary<string, string[]> { { "Instance", new[] { "LoadingInstance", "loading.IntroController" } } } },
 		{ "TitleScene", new Dictionary<string, string[]> { { "Instance", new[] { "TitleInstance" } } } },
-		{ "WorldScene", new Dictionary<string, string[]> { { "Instance", new[] { "WorldInstance" } } } },
+		{ "WorldScene", WorldScene },
 		{ "MetaScene2", new Dictionary<string, string[]> { { "Instance", new[] { "MetaMapInstance" } }, { "MetaMapManager", new[] { "MetaMapManager" } } } },
 		{ "CombatScene", new Dictionary<string, string[]> { { "Instance", new[] { "CombatInstance" } } } },
 	};
@@ -69,12 +133,22 @@ public static class HostProgram
 
 	static void Build(Dictionary<string, string[]> objects, TextWriter output)
 	{
-		foreach (KeyValuePair<string, string[]> entry in objects)
+		foreach (KeyValuePair<string, string[]> entry in Ui.Concat(objects))
 		{
-			GameObject go = new GameObject(entry.Key);
+			int slash = entry.Key.LastIndexOf('/');
+			GameObject go = new GameObject(entry.Key.Substring(slash + 1));
+			if (slash >= 0)
+			{
+				go.transform.parent = GameObject.Find(entry.Key.Substring(0, slash)).transform;
+			}
 			foreach (string typeName in entry.Value)
 			{
-				Type type = typeof(UILabel).Assembly.GetType(typeName);
+				if (typeName.StartsWith("tag="))
+				{
+					go.tag = typeName.Substring(4);
+					continue;
+				}
+				Type type = typeof(UILabel).Assembly.GetType(typeName) ?? typeof(GameObject).Assembly.GetType(typeName);
 				if (type == null)
 				{
 					output.WriteLine(typeName + " is not in the build");

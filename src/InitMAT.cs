@@ -1,6 +1,7 @@
 using UnityEngine;
 using MATSDK;
 using Platform;
+using utils;
 
 public class InitMAT : BatchJob {
 

@@ -13,6 +13,8 @@ public class InitProcessManager: utils.BatchJob {
 	/// The data passed back is ignored; readiness is all that matters here.
 	/// </summary>
 	private void OnProcessManagerReady(System.Object data){
+		// The game's clock follows the process manager's pauses and resumes.
+		GlobalTime.Init();
 		OnComplete();
 	}
 }

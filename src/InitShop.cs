@@ -3,6 +3,7 @@ using Platform;
 using rpc;
 using System.Collections.Generic;
 using UnityEngine;
+using utils;
 
 public class InitShop : utils.BatchJob {
 

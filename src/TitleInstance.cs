@@ -2,8 +2,9 @@ using UnityEngine;
 using title;
 
 /// <summary>
-/// The title screen's root behaviour: tells the init batch when the title screen has started and
-/// shows what is loading.
+/// The title screen's root behaviour: tells the init batch when the title screen has started,
+/// shows what is loading, and once the batch is complete loads the home base, over which it stays
+/// until the base is built.
 /// </summary>
 public class TitleInstance : MonoBehaviour
 {
@@ -16,6 +17,7 @@ public class TitleInstance : MonoBehaviour
 
 	static TitleInstance m_instance;
 	UILabel m_label;
+	bool m_loadingWorld;
 
 	void Awake()
 	{
@@ -34,6 +36,16 @@ public class TitleInstance : MonoBehaviour
 		if (start != null)
 		{
 			start();
+		}
+	}
+
+	void Update()
+	{
+		if (!m_loadingWorld && LoadingInstance.isInitComplete())
+		{
+			m_loadingWorld = true;
+			DontDestroyOnLoad(gameObject);
+			loading.AsyncSceneLoader.load(world.LoadSceneInstance.WORLD_SCENE);
 		}
 	}
 

@@ -42,6 +42,12 @@ namespace metaMap
 		// The player leaves the meta map (for the home base, a visit or a battle).
 		public onEvent OnLeave;
 
+		public delegate void onThreatEvent(int targetID, int threatID);
+
+		// A threat on a sector next to the player's (the target) starts or ends.
+		public onThreatEvent OnAdjacentThreatStart;
+		public onThreatEvent OnAdjacentThreatEnd;
+
 		/// <summary>
 		/// Tells the map's listeners that the player leaves it.
 		/// </summary>

@@ -97,6 +97,12 @@ namespace units
             StoredDataModule info = rig.AddComponent<StoredDataModule>();
             info.Template = templateName;
 
+            // The player's command ship sets the level that the resource caps and upgrades follow.
+            if (template is CommandShipObjectTemplate)
+            {
+                meta.SessionStatus.CommandShipLevel = UpgradeMatrix.getLevel(templateName);
+            }
+
             // Components are given as a comma-separated list of type names and added in list
             // order.
             addComponent(rig, template.HomeComponents);

@@ -69,6 +69,18 @@ namespace utils
 		}
 
 		/// <summary>
+		/// The player's profile as the session starts (tier, rank, locale, device, ...).
+		/// </summary>
+		public static void user(Dictionary<string, object> payload)
+		{
+			count("user", 1);
+			foreach (KeyValuePair<string, object> entry in payload)
+			{
+				Debug.Log("[Stats] user." + entry.Key + " = " + entry.Value);
+			}
+		}
+
+		/// <summary>
 		/// The player's command rank went up to rank.
 		/// </summary>
 		public static void advance_command_rank(int rank)

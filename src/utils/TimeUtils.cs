@@ -5,6 +5,24 @@ namespace utils
 	public class TimeUtils
 	{
 		static long m_worldTimeStart = -1;
+		static long m_serverOffset = 0;
+
+		/// <summary>
+		/// Sets the server's time (seconds since 1970, UTC) as the session starts; getServerTime
+		/// follows it from then on.
+		/// </summary>
+		public static void Init(long serverTime)
+		{
+			m_serverOffset = serverTime - DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+		}
+
+		/// <summary>
+		/// The device's time zone: minutes ahead of UTC.
+		/// </summary>
+		public static int getUtcOffsetMinutes()
+		{
+			return (int)TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalMinutes;
+		}
 
 		/// <summary>
 		/// A duration in seconds in its two largest units: "2d 3h", "1h 5m", "4m 10s", "45s".
@@ -57,7 +75,7 @@ namespace utils
 		/// </summary>
 		public static long getServerTime()
 		{
-			return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+			return DateTimeOffset.UtcNow.ToUnixTimeSeconds() + m_serverOffset;
 		}
 	}
 }

@@ -76,6 +76,7 @@ namespace GameServer
 				{ "meta/lock_zone", (p, a) => Zone(p, a, false) },
 				{ "leaderboard/top", Top },
 				{ "stats/combat_log", CombatLog },
+				{ "shop/items", ShopItems },
 			};
 			// the sector moves to the state sent, which the client stores in its meta data too
 			foreach (string action in new[] { "win", "arena_win", "arena_loss", "arena_unlock", "arena_cooldown_complete",
@@ -94,6 +95,23 @@ namespace GameServer
 				throw new Refused(Rpc.ERROR_MALFORMED_REQUEST);
 			}
 			return action(player, args);
+		}
+
+		// The store's products: each item of the config with a ProductId, as {"pid": ProductId}.
+		object ShopItems(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			List<object> items = new List<object>();
+			foreach (string group in new[] { "objects", "components", "boosts", "playerMechs" })
+			{
+				foreach (string id in ((Dictionary<string, object>)m_config[group]).Keys)
+				{
+					if (Field(id, "ProductId") != null)
+					{
+						items.Add(new Dictionary<string, object> { { "pid", Field(id, "ProductId") } });
+					}
+				}
+			}
+			return items;
 		}
 
 		// The saved blob of the user asked for, as UserSerialization.load reads it.
@@ -186,6 +204,10 @@ namespace GameServer
 			else if (Field(id, "ProductId") != null ? !args.ContainsKey("receipt") : !Spend(resources, Numbers(Field(id, "Cost"))))
 			{
 				return false;
+			}
+			if (args.ContainsKey("receipt"))
+			{
+				player["payer"] = true;
 			}
 			long[] amounts = Numbers(Field(id, "Amounts"));
 			for (int i = 0; i < amounts.Length; ++i)

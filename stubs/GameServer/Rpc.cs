@@ -184,6 +184,10 @@ namespace GameServer
 				{ "ttl", SESSION_TTL },
 				{ "date_created", player["date_created"] },
 				{ "date_modified", player["date_modified"] },
+				// the session's start, as InitCYTATEC reads it: the server's clock and whether the
+				// player ever paid in the store
+				{ "time", Players.Now() },
+				{ "payer", player.ContainsKey("payer") },
 			};
 			foreach (string link in new[] { "gcid", "gpgs_id" })
 			{

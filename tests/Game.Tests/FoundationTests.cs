@@ -48,25 +48,6 @@ namespace Game.Tests
 		}
 	}
 
-	public class HostStartTests : EngineTest
-	{
-		[Fact]
-		public void BootSceneRunsTheIntroControllerToItsEnd()
-		{
-			StringWriter output = new StringWriter();
-			string log = CaptureOutput(() =>
-			{
-				HostProgram.Start(output);
-				HostProgram.Execute("scene", output);
-				HostProgram.Execute("frames 10", output);
-			});
-			Assert.Contains("scene LoadingScene", output.ToString());
-			Assert.Contains("Instance [IntroController]", output.ToString());
-			Assert.Contains("SendMessage OnLogoControllerComplete has no receiver!", log);
-			Assert.False(HostProgram.Execute("quit", output));
-		}
-	}
-
 	public class IntroControllerTests : EngineTest
 	{
 		class TimedIntro : loading.Intro

@@ -37,6 +37,11 @@ namespace UnityEngine
 	{
 		Color[] m_pixels;
 
+		// For blank placeholders (Resources, asset bundles): one pixel.
+		Texture2D() : this(1, 1)
+		{
+		}
+
 		public Texture2D(int width, int height)
 		{
 			this.width = width;
@@ -267,6 +272,11 @@ namespace UnityEngine
 		}
 
 		public void SetVector(string propertyName, Vector4 value)
+		{
+			m_properties[propertyName] = value;
+		}
+
+		public void SetMatrix(string propertyName, Matrix4x4 value)
 		{
 			m_properties[propertyName] = value;
 		}
@@ -605,6 +615,8 @@ namespace UnityEngine
 	public class ParticleSystem : Component
 	{
 		public float startSize = 1f;
+		public float startLifetime = 5f;
+		public bool enableEmission = true;
 	}
 
 	public class Camera : Behaviour
@@ -801,17 +813,30 @@ namespace UnityEngine
 			m_states.ForEach(s => s.enabled = false);
 		}
 
+		public void Stop(string name)
+		{
+			AnimationState state = this[name];
+			if (state != null)
+			{
+				state.enabled = false;
+			}
+		}
+
 		public IEnumerator GetEnumerator()
 		{
 			return m_states.ToArray().GetEnumerator();
 		}
 	}
 
-	// On this stand-in device no Java class is there: calls answer null or the default, as the code allows.
+	// On this stand-in device no Java class is there but Unity's own player, whose current activity is
+	// an object too: calls answer null or the default, as the code allows.
 	public class AndroidJavaObject : IDisposable
 	{
+		readonly string m_className;
+
 		public AndroidJavaObject(string className, params object[] args)
 		{
+			m_className = className;
 		}
 
 		public T Call<T>(string methodName, params object[] args)
@@ -830,6 +855,10 @@ namespace UnityEngine
 
 		public T GetStatic<T>(string fieldName)
 		{
+			if (m_className == "com.unity3d.player.UnityPlayer" && fieldName == "currentActivity" && typeof(T) == typeof(AndroidJavaObject))
+			{
+				return (T)(object)new AndroidJavaObject("android.app.Activity");
+			}
 			return default(T);
 		}
 

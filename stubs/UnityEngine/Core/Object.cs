@@ -74,6 +74,12 @@ namespace UnityEngine
 			}
 		}
 
+		// Unity's older name for Destroy.
+		public static void DestroyObject(Object obj)
+		{
+			Destroy(obj, 0f);
+		}
+
 		public static void DestroyImmediate(Object obj)
 		{
 			if (obj != null)

@@ -157,4 +157,16 @@ namespace UnityEngine
 			return keys[keys.Length - 1].value;
 		}
 	}
+
+	// Unity's immediate-mode GUI (OnGUI). Nothing is drawn and no pointer reaches it, so no button
+	// is ever clicked.
+	public static class GUI
+	{
+		public static Color color = Color.white;
+
+		public static bool Button(Rect position, string text)
+		{
+			return false;
+		}
+	}
 }
