@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using net;
+using UnityEngine;
+using world;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The program's start as the host runs it: the boot scene's intro, LoadingInstance's init batch
+	// against the server stand-in, the title screen, then the home base.
+	public class StartTests : ConfigTest, IDisposable
+	{
+		readonly string m_players;
+		GameServer.Server m_server;
+
+		public StartTests()
+		{
+			m_players = Path.Combine(m_dataDir, "players");
+			m_server = GameServer.Server.Start(UnityEngine.Resources.Folder, m_players, 0);
+			Environment.SetEnvironmentVariable("GAME_URL_MAP", HostProgram.UrlMap(m_server.Url));
+		}
+
+		public new void Dispose()
+		{
+			m_server.Dispose();
+			CYTATEC.reset();
+			UserSerialization.reset();
+			base.Dispose();
+		}
+
+		// A new run of the program until the condition holds (given the output so far): the engine and
+		// the client's session start empty, PlayerPrefs and the server's players stay.
+		static string Boot(Func<string, bool> until)
+		{
+			EngineHost.Reset();
+			CYTATEC.reset();
+			UserSerialization.reset();
+			StringWriter output = new StringWriter();
+			TextWriter previous = Console.Out;
+			Console.SetOut(output);
+			try
+			{
+				HostProgram.Start(output);
+				RunUntil(() => until(output.ToString()), 3000);
+			}
+			finally
+			{
+				Console.SetOut(previous);
+			}
+			return output.ToString();
+		}
+
+		// The text of the label of that name (null when there is none); GameObject.Find would make a
+		// placeholder of a missing one.
+		static string Label(string name)
+		{
+			foreach (UILabel label in UnityEngine.Object.FindObjectsOfType(typeof(UILabel)))
+			{
+				if (label.name == name)
+				{
+					return label.text;
+				}
+			}
+			return null;
+		}
+
+		static bool HomeBaseShown(string log)
+		{
+			return Application.loadedLevelName == "WorldScene" && !TitleInstance.isActive() && Label("Label PlayerCredits") == "1,000";
+		}
+
+		static string[] Structures()
+		{
+			List<string> structures = new List<string>();
+			foreach (StoredDataModule data in UnityEngine.Object.FindObjectsOfType(typeof(StoredDataModule)))
+			{
+				structures.Add(data.Template);
+			}
+			structures.Sort();
+			return structures.ToArray();
+		}
+
+		[Fact]
+		public void TheBootSceneLogsInANewPlayerThenTheSameOneAndLoadsItsHomeBase()
+		{
+			string[] startingBase = { "commandShip01", "dock01", "extractor01", "hangar01", "turret02_01" };
+			Boot(HomeBaseShown);
+			Assert.True(HomeBaseShown(null));
+			Assert.True(LoadingInstance.isInitComplete());
+			int uid = CYTATEC.instance.getUserId();
+			Assert.True(uid > 0);
+			Assert.Equal(uid, PlayerPrefs.GetInt(CYTATEC.PREF_USER_ID));
+			Assert.Equal(new[] { uid + ".json" }, Array.ConvertAll(Directory.GetFiles(m_players), Path.GetFileName));
+			Assert.Equal(startingBase, Structures());
+			Assert.Equal("500", Label("Label PlayerPhazon"));
+			Assert.Null(Label("Label Header"));
+
+			Boot(HomeBaseShown);
+			Assert.True(HomeBaseShown(null));
+			Assert.Equal(uid, CYTATEC.instance.getUserId());
+			Assert.Single(Directory.GetFiles(m_players));
+			Assert.Equal(startingBase, Structures());
+		}
+
+		[Fact]
+		public void InitUserShowsTheFatalWhenTheServerAnswersTheReadOfThePlayerWithAnError()
+		{
+			// A player whose stored state the server has lost: the login and the store's items are
+			// answered, the read of the player is refused.
+			bool created = false;
+			CYTATEC.instance.OnInitSuccess = data => created = true;
+			CYTATEC.instance.init();
+			Assert.True(RunUntil(() => created, 200));
+			string file = Path.Combine(m_players, CYTATEC.instance.getUserId() + ".json");
+			Dictionary<string, object> player = (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(file));
+			player.Remove("data");
+			File.WriteAllText(file, MiniJSON.Json.Serialize(player));
+
+			string log = Boot(output => output.Contains("InitUser failed") && Label("Label Header") != null);
+			Assert.Contains("Crash: InitUser failed: code=" + CYTATEC.ERROR_MALFORMED_REQUEST, log);
+			Assert.Contains("[Stats] init_failed.InitUser +1", log);
+			Assert.DoesNotContain("init_failed.InitShop", log);
+			Assert.Equal(utils.Localizer.lookup("internal", "fatal_clientDisabledHeader"), Label("Label Header"));
+			EngineHost.RunFrames(40);
+			Assert.False(LoadingInstance.isInitComplete());
+			Assert.Equal("TitleScene", Application.loadedLevelName);
+		}
+	}
+}
