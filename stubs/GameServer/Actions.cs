@@ -7,7 +7,7 @@ using System.Collections.Generic;
 
 namespace GameServer
 {
-	public sealed class Actions
+	public sealed partial class Actions
 	{
 		// A request refused with an error code, answered as {"e":code}.
 		public sealed class Refused : Exception
@@ -84,6 +84,9 @@ namespace GameServer
 			{
 				m_actions["meta/" + action] = (p, a) => SetSector(p, a);
 			}
+			// the rest, one file a service
+			AddMeta();
+			AddMechs();
 		}
 
 		public object Run(string call, Dictionary<string, object> player, Dictionary<string, object> args)

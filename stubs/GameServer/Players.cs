@@ -2,7 +2,8 @@
 // players folder (<id>.json): id, name, password, dates, linked platform ids, and "data", the blob
 // that UserSerialization.load reads ({player, world, meta}). A new player's data is a copy of
 // StartingPlayer.json beside the stand-in (the config's startingObjects as the home base, and the
-// starting resources).
+// starting resources). Records that players share (alliances, zone wars, transfer codes) are kept
+// one file each in a folder of their kind under the players folder (<kind>/<id>.json).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -66,6 +67,37 @@ namespace GameServer
 		{
 			player["date_modified"] = Now();
 			File.WriteAllText(Path.Combine(m_folder, player["id"] + ".json"), Json.Write(player));
+		}
+
+		// The shared record of that kind and id; null when there is none.
+		public Dictionary<string, object> LoadRecord(string kind, string id)
+		{
+			string file = Path.Combine(m_folder, kind, id + ".json");
+			return File.Exists(file) ? (Dictionary<string, object>)Json.Parse(File.ReadAllText(file)) : null;
+		}
+
+		public List<Dictionary<string, object>> Records(string kind)
+		{
+			List<Dictionary<string, object>> all = new List<Dictionary<string, object>>();
+			string folder = Path.Combine(m_folder, kind);
+			foreach (string file in Directory.Exists(folder) ? Directory.GetFiles(folder, "*.json") : new string[0])
+			{
+				all.Add((Dictionary<string, object>)Json.Parse(File.ReadAllText(file)));
+			}
+			return all;
+		}
+
+		// Keeps the record under its id; a record saved as null is dropped.
+		public void SaveRecord(string kind, string id, Dictionary<string, object> record)
+		{
+			string file = Path.Combine(m_folder, kind, id + ".json");
+			if (record == null)
+			{
+				File.Delete(file);
+				return;
+			}
+			Directory.CreateDirectory(Path.GetDirectoryName(file));
+			File.WriteAllText(file, Json.Write(record));
 		}
 
 		public static long Now()

@@ -1,0 +1,203 @@
+// Stand-in for the game's server: the rest of the "mechs" service (rpc/Mechs.cs), on the mechs of
+// the player blob ("md"."m": mech id -> {t, d, l, ...} as MechData keeps them: "rs"/"re"/"ra"/"rb"
+// the repair's start, end, auto flag and boost, "ut" the upgrade's start, "up" the level-up screen
+// pending, "pc" the end times of the power cells recharging).
+using System;
+using System.Collections.Generic;
+
+namespace GameServer
+{
+	public sealed partial class Actions
+	{
+		void AddMechs()
+		{
+			m_actions["mechs/start_repair"] = StartRepair;
+			m_actions["mechs/complete_repair"] = (p, a) => CompleteRepair(Mech(p, a["mech_id"].ToString()));
+			m_actions["mechs/skip_repairing"] = SkipRepairs;
+			m_actions["mechs/skip_repair"] = SkipRepairs;
+			m_actions["mechs/start_upgrade"] = StartMechUpgrade;
+			m_actions["mechs/complete_upgrade"] = CompleteMechUpgrade;
+			m_actions["mechs/clear_upgrade_pending"] = (p, a) => { Mech(p, a["mech_id"].ToString()).Remove("up"); return true; };
+			m_actions["mechs/use_power_cell"] = UsePowerCell;
+		}
+
+		// The repair starts for what the mech's template asks for its damage (free when a repair
+		// drone does it, "auto") and lasts the template's RepairTime.
+		object StartRepair(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			Dictionary<string, object> mech = Mech(player, args["mech_id"].ToString());
+			long[] resources = Resources(player);
+			bool auto = (bool)args["auto"];
+			if (mech.ContainsKey("re") || (!auto && !Spend(resources, RepairCost(mech))))
+			{
+				return false;
+			}
+			long start = Convert.ToInt64(args["time"]);
+			mech["rs"] = start;
+			mech["re"] = start + Convert.ToInt64(Field(mech["t"].ToString(), "RepairTime") ?? 0L);
+			mech["ra"] = auto;
+			if (Convert.ToInt32(args["id"]) != 0)
+			{
+				mech["rb"] = args["id"];
+			}
+			return Keep(player, resources);
+		}
+
+		// The mech is whole again.
+		static object CompleteRepair(Dictionary<string, object> mech)
+		{
+			foreach (string key in new[] { "rs", "re", "ra" })
+			{
+				mech.Remove(key);
+			}
+			mech["d"] = 0.0;
+			return true;
+		}
+
+		// The repairs of the mechs finished now, for influence: for each, the wait of its repair
+		// time times its share of damage, priced on settings.RepairConversion (as CostUtils does).
+		object SkipRepairs(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			List<Dictionary<string, object>> mechs = ((List<object>)args["mech_ids"]).ConvertAll(id => Mech(player, id.ToString()));
+			long[] resources = Resources(player);
+			long[] price = new long[resources.Length];
+			foreach (Dictionary<string, object> mech in mechs)
+			{
+				int seconds = (int)Math.Ceiling(Convert.ToDouble(Field(mech["t"].ToString(), "RepairTime") ?? 0L) * DamageShare(mech));
+				price[RESOURCE_INFLUENCE] += Bribe(seconds, Floats(m_settings["RepairConversion"]));
+			}
+			if (!Spend(resources, price))
+			{
+				return false;
+			}
+			mechs.ForEach(mech => CompleteRepair(mech));
+			return Keep(player, resources);
+		}
+
+		// The mech's next template (its upgrade chain in config "upgrades") is bought for its Cost
+		// and RequiredXP tier points; the upgrade runs from the time sent.
+		object StartMechUpgrade(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			Dictionary<string, object> mech = Mech(player, args["mech_id"].ToString());
+			string next = NextOf(mech["t"].ToString());
+			Dictionary<string, object> blob = Blob(player, "player");
+			long points = (blob.ContainsKey("p") ? Convert.ToInt64(blob["p"]) : 0) - Convert.ToInt64(next != null ? Field(next, "RequiredXP") ?? 0L : 0L);
+			long[] resources = Resources(player);
+			if (next == null || mech.ContainsKey("ut") || points < 0 || !Spend(resources, Numbers(Field(next, "Cost"))))
+			{
+				return false;
+			}
+			mech["ut"] = args["time"];
+			blob["p"] = points;
+			Dictionary<string, object> answer = Keep(player, resources);
+			answer["p"] = points;
+			return answer;
+		}
+
+		// The upgrade ends: the mech becomes its next template, with the level-up screen pending.
+		// Ended early ("bribe"), the time left costs influence on settings.RigUpgradeConversion.
+		object CompleteMechUpgrade(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			Dictionary<string, object> mech = Mech(player, args["mech_id"].ToString());
+			string next = NextOf(mech["t"].ToString());
+			long[] resources = Resources(player);
+			if (next == null || !mech.ContainsKey("ut"))
+			{
+				return false;
+			}
+			long left = Convert.ToInt64(mech["ut"]) + Convert.ToInt64(Field(next, "UpgradeTime") ?? 0L) - Convert.ToInt64(args["time"]);
+			long[] price = new long[resources.Length];
+			price[RESOURCE_INFLUENCE] = (bool)args["bribe"] ? Bribe((int)left, Floats(m_settings["RigUpgradeConversion"])) : 0;
+			if (!Spend(resources, price))
+			{
+				return false;
+			}
+			mech["t"] = next;
+			mech.Remove("ut");
+			mech["up"] = true;
+			return Keep(player, resources);
+		}
+
+		// A power cell spent on the mech deployed: one of the player's own from the inventory ("i"),
+		// else one of the mech's charged cells (settings.MechMaxCells), which recharges for the
+		// template's PowerCellRechargeTime after the ones spent before it.
+		object UsePowerCell(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			if ((bool)args["i"])
+			{
+				Dictionary<string, object> inventory = Part(Blob(player, "player"), "i");
+				foreach (Dictionary<string, object> pack in ((Dictionary<string, object>)m_config["powerCells"]).Values)
+				{
+					string cell = ((Dictionary<string, object>)pack["PowerCells"])["Item"].ToString();
+					if (inventory.ContainsKey(cell) && Convert.ToInt64(inventory[cell]) > 0)
+					{
+						inventory[cell] = Convert.ToInt64(inventory[cell]) - 1;
+						return true;
+					}
+				}
+				return false;
+			}
+			Dictionary<string, object> mech = Mech(player, args["id"].ToString());
+			long now = Convert.ToInt64(args["ts"]);
+			List<object> charging = mech.ContainsKey("pc") ? (List<object>)mech["pc"] : new List<object>();
+			charging.RemoveAll(end => Convert.ToInt64(end) <= now);
+			if (charging.Count >= (m_settings.ContainsKey("MechMaxCells") ? Convert.ToInt32(m_settings["MechMaxCells"]) : 3))
+			{
+				return false;
+			}
+			long start = charging.Count > 0 ? Math.Max(now, Convert.ToInt64(charging[charging.Count - 1])) : now;
+			charging.Add(start + Convert.ToInt64(Field(mech["t"].ToString(), "PowerCellRechargeTime") ?? 0L));
+			mech["pc"] = charging;
+			return true;
+		}
+
+		// The mech of that id; an unknown one is refused.
+		static Dictionary<string, object> Mech(Dictionary<string, object> player, string id)
+		{
+			Dictionary<string, object> mechs = Part(Part(Blob(player, "player"), "md"), "m");
+			if (!mechs.ContainsKey(id))
+			{
+				throw new Refused(ERROR_FAILURE);
+			}
+			return (Dictionary<string, object>)mechs[id];
+		}
+
+		// MechData.getDamagePercent: the damage over the template's BaseHealth, at most 1.
+		double DamageShare(Dictionary<string, object> mech)
+		{
+			double health = Convert.ToDouble(Field(mech["t"].ToString(), "BaseHealth") ?? 0L);
+			return health > 0 ? Math.Clamp(Convert.ToDouble(mech.ContainsKey("d") ? mech["d"] : 0.0) / health, 0, 1) : 0;
+		}
+
+		// MechData.getRepairCost: per resource, RepairCostsPerHealth times the damage and
+		// RepairCostsPerPercentage times its percent, rounded up.
+		long[] RepairCost(Dictionary<string, object> mech)
+		{
+			string template = mech["t"].ToString();
+			double damage = Convert.ToDouble(mech.ContainsKey("d") ? mech["d"] : 0.0);
+			float[] perHealth = Field(template, "RepairCostsPerHealth") != null ? Floats(Field(template, "RepairCostsPerHealth")) : new float[0];
+			float[] perPercent = Field(template, "RepairCostsPerPercentage") != null ? Floats(Field(template, "RepairCostsPerPercentage")) : new float[0];
+			long[] cost = new long[Math.Max(perHealth.Length, perPercent.Length)];
+			for (int i = 0; i < cost.Length; ++i)
+			{
+				cost[i] = (long)Math.Ceiling((i < perHealth.Length ? perHealth[i] * damage : 0) + (i < perPercent.Length ? perPercent[i] * DamageShare(mech) * 100 : 0));
+			}
+			return cost;
+		}
+
+		// The template after this one in its upgrade chain (config "upgrades"); null at the end.
+		string NextOf(string template)
+		{
+			foreach (object chain in ((Dictionary<string, object>)m_config["upgrades"]).Values)
+			{
+				List<object> levels = (List<object>)chain;
+				int at = levels.IndexOf(template);
+				if (at >= 0 && at + 1 < levels.Count)
+				{
+					return levels[at + 1].ToString();
+				}
+			}
+			return null;
+		}
+	}
+}
