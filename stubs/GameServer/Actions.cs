@@ -86,7 +86,9 @@ namespace GameServer
 			}
 			// the rest, one file a service
 			AddMeta();
+			AddAlliance();
 			AddMechs();
+			AddServices();
 		}
 
 		public object Run(string call, Dictionary<string, object> player, Dictionary<string, object> args)
@@ -280,29 +282,13 @@ namespace GameServer
 			{
 				return false;
 			}
-			string next = null;
-			foreach (object chain in ((Dictionary<string, object>)m_config["upgrades"]).Values)
-			{
-				List<object> levels = (List<object>)chain;
-				int at = levels.IndexOf(names[Convert.ToInt32(structure["t"])]);
-				if (at >= 0 && at + 1 < levels.Count)
-				{
-					next = levels[at + 1].ToString();
-				}
-			}
+			string next = NextOf(names[Convert.ToInt32(structure["t"])].ToString());
 			if (next == null)
 			{
 				return false;
 			}
 			long[] resources = Resources(player);
-			long[] cost = Numbers(Field(next, "Cost"));
-			if ((bool)args["instant"])
-			{
-				long[] premium = new long[resources.Length];
-				premium[RESOURCE_INFLUENCE] = Bribe(Convert.ToInt32(Field(next, "BuildTime") ?? 0L), Floats(m_settings["BuildConversion"])) + PremiumFor(cost);
-				cost = premium;
-			}
-			if (!Spend(resources, cost))
+			if (!Spend(resources, UpgradePrice(next, (bool)args["instant"], resources.Length)))
 			{
 				return false;
 			}

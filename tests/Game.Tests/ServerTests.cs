@@ -120,6 +120,106 @@ namespace Game.Tests
 			Assert.Null(FatalHeader());
 		}
 
+		// The error code a refused call ends in.
+		static int Failure(ResponsePromise promise)
+		{
+			int code = 0;
+			promise.onFailure = c => code = c;
+			RunUntil(() => code != 0, 600);
+			return code;
+		}
+
+		// The player blob and the meta blob as the player's saved state holds them now.
+		static Dictionary<string, object> Saved(string part)
+		{
+			Dictionary<string, object> user = (Dictionary<string, object>)Reply(rpc.User.read(CYTATEC.instance.getUserId()));
+			return (Dictionary<string, object>)((Dictionary<string, object>)user["data"])[part];
+		}
+
+		[Fact]
+		public void MetaMovesStoreTheSectorsStateAndThoseThatCostAreRefusedWithoutTheirPrice()
+		{
+			LogIn();
+			long now = TimeUtils.getServerTime();
+			Assert.Equal(true, Reply(rpc.Meta.win(65538, "etc," + now + ",300,-1", now, 300)));
+			// the black market for battle points, which a new player has none of, then for its
+			// 500 credits: it gives the smuggler's items
+			Dictionary<string, object> unlock = new Dictionary<string, object> { { "id", 65541 }, { "state", "bmp" }, { "ts", now }, { "p", true } };
+			Assert.Equal(rpc.Meta.ERROR_FAILURE, Failure(rpc.Meta.pending_unlock_black_market(unlock, null, 0)));
+			unlock["p"] = false;
+			Dictionary<string, object> unlocked = (Dictionary<string, object>)Reply(rpc.Meta.pending_unlock_black_market(unlock, null, 0));
+			Assert.Equal("500,500,50", string.Join(",", (IEnumerable<object>)unlocked["r"]));
+			// the mine's next level costs 1000 credits
+			Assert.Equal(rpc.Meta.ERROR_FAILURE, Failure(rpc.Meta.start_operation_upgrade(65540, now, null)));
+
+			Dictionary<string, object> sectors = (Dictionary<string, object>)Saved("meta")["s"];
+			Assert.Equal("etc," + now + ",300,-1", sectors["65538"]);
+			Assert.Equal("bmp", sectors["65541"]);
+			Assert.False(sectors.ContainsKey("65540"));
+			Dictionary<string, object> player = Saved("player");
+			Assert.Equal("500,500,50", string.Join(",", (List<object>)player["r"]));
+			Assert.Equal("1", ((Dictionary<string, object>)player["i"])["shield01"].ToString());
+			Assert.Null(FatalHeader());
+		}
+
+		[Fact]
+		public void AnAllianceIsCreatedForItsPriceJoinedAndLeftAndEndsWithItsLastMember()
+		{
+			LogIn();
+			int leader = CYTATEC.instance.getUserId();
+			world.alliance.Alliance created = world.alliance.Alliance.load(Reply(rpc.Alliance.create("IRN", "Iron", "first")));
+			Assert.Equal(world.alliance.AllianceRank.leader, created.getRankForMember(leader));
+			Assert.Equal(leader, created.Info.OwnerId);
+			Assert.Equal(221, Failure(rpc.Alliance.create("IRN", "Iron again", null)));
+
+			// a second player finds it and joins it, then leaves it
+			string password = PlayerPrefs.GetString(CYTATEC.PREF_PASSWORD);
+			PlayerPrefs.DeleteKey(CYTATEC.PREF_USER_ID);
+			LogIn();
+			int member = CYTATEC.instance.getUserId();
+			world.alliance.AllianceDirectory found = world.alliance.AllianceDirectory.load(Reply(rpc.Alliance.find("ir", "en_UN", 0, true)));
+			Assert.Equal("Iron", Assert.Single(found.Values).Name);
+			world.alliance.Alliance joined = world.alliance.Alliance.load(Reply(rpc.Alliance.join(created.Info.Id, member)));
+			Assert.Equal(2, joined.Info.NumMembers);
+			Assert.True(joined.isMember(member));
+			Assert.Equal(created.Info.Id, Saved("player")["ally"]);
+			Assert.Equal(true, Reply(rpc.Alliance.remove(created.Info.Id, member)));
+			Assert.False(Saved("player").ContainsKey("ally"));
+
+			// the leader leaves last: the alliance is gone, and a new one costs more than he holds
+			PlayerPrefs.SetInt(CYTATEC.PREF_USER_ID, leader);
+			PlayerPrefs.SetString(CYTATEC.PREF_PASSWORD, password);
+			LogIn();
+			Assert.Equal(true, Reply(rpc.Alliance.remove(created.Info.Id, leader)));
+			Assert.Equal(rpc.Alliance.ERROR_ALLIANCE_FAILURE, Failure(rpc.Alliance.read(created.Info.Id)));
+			Assert.Equal(rpc.Alliance.ERROR_ALLIANCE_FAILURE, Failure(rpc.Alliance.create("IRN", "Iron", "second")));
+			Assert.Null(FatalHeader());
+		}
+
+		[Fact]
+		public void AMechUpgradeIsRefusedWithoutItsTierPointsAndEndedEarlyForInfluence()
+		{
+			LogIn();
+			long now = TimeUtils.getServerTime();
+			Assert.Equal("500,500,50", string.Join(",", (IEnumerable<object>)((Dictionary<string, object>)Reply(rpc.Mechs.buy("mech01_01", false, null)))["r"]));
+			// the next template asks 1500 credits and 200 tier points
+			Assert.Equal(rpc.Mechs.ERROR_FAILURE, Failure(rpc.Mechs.startUpgrade("1", null, -1, now, null)));
+			Assert.Equal(true, Reply(rpc.User.update_from_inbox(null, now, new[] { 500, 2000, 500 }, 300, null, 0)));
+			Dictionary<string, object> started = (Dictionary<string, object>)Reply(rpc.Mechs.startUpgrade("1", null, -1, now, null));
+			Assert.Equal("500,500,500", string.Join(",", (IEnumerable<object>)started["r"]));
+			Assert.Equal("100", started["p"].ToString());
+			Dictionary<string, object> ended = (Dictionary<string, object>)Reply(rpc.Mechs.completeUpgrade("1", null, now, true));
+
+			Dictionary<string, object> player = Saved("player");
+			Assert.Equal(string.Join(",", (IEnumerable<object>)ended["r"]), string.Join(",", (List<object>)player["r"]));
+			Assert.InRange(Convert.ToInt32(((List<object>)player["r"])[2]), 1, 499);
+			Dictionary<string, object> mech = (Dictionary<string, object>)((Dictionary<string, object>)((Dictionary<string, object>)player["md"])["m"])["1"];
+			Assert.Equal("mech01_02", mech["t"]);
+			Assert.Equal(true, mech["up"]);
+			Assert.False(mech.ContainsKey("ut"));
+			Assert.Null(FatalHeader());
+		}
+
 		[Fact]
 		public void ACallAnsweredWithAnErrorIsNotCountedSoTheCallsAfterItKeepInSequence()
 		{
