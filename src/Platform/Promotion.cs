@@ -201,6 +201,11 @@ namespace Platform
 		public string getLocalizedMessage(string key) { return getValue(key, m_localizedMessage); }
 		
 		public string getLocalizedSplash(string key) { return getValue(key, m_localizedSplash); }
+
+		/// <summary>
+		/// The localized message of that key, else its splash, else empty.
+		/// </summary>
+		public string getLocalizedDefault(string key) { return getLocalizedMessage(key) ?? getLocalizedSplash(key) ?? string.Empty; }
 		
 		public string getCustomParam(string key) { return getValue(key, m_customParams); }
 		

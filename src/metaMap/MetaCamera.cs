@@ -17,6 +17,11 @@ namespace metaMap
 
 		public static MetaCamera Instance;
 
+		public Camera Camera
+		{
+			get { return GetComponent<Camera>(); }
+		}
+
 		public float CurrentZoom
 		{
 			get { return transform.position.magnitude; }

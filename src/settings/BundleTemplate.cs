@@ -20,6 +20,7 @@ namespace settings{
 
     public Vector3 QuadPos;
     public string Id;
+    public string ProductId;
     public string Title;
     public string Name;
     public string Desc;
@@ -55,6 +56,7 @@ namespace settings{
         bt.RigRotations = getPossibleVector3Array(configEntry, "RigRotations");
         bt.QuadPos = getPossibleVector3(configEntry, "QuadPos");
         bt.Id = getPossibleString(configEntry, "Id");
+        bt.ProductId = getPossibleString(configEntry, "ProductId");
         bt.Title = getPossibleString(configEntry, "Title");
         // Name is read through the locale lookup. Title, Desc, the query strings, Header and
         // Button keep their raw config values.

@@ -34,6 +34,21 @@ namespace utils
 			NGUIUtils.setClick(parent, func, add);
 		}
 
+		public static void setEnabled(this GameObject parent, string name, bool enabled)
+		{
+			NGUIUtils.setEnabled(parent, name, enabled);
+		}
+
+		public static Transform getTransform(this Transform parent, string name)
+		{
+			return UnityUtils.getTransform(parent.gameObject, name);
+		}
+
+		public static void getTransforms(this Transform parent, string name, System.Collections.Generic.List<Transform> list)
+		{
+			UnityUtils.getTransforms(parent.gameObject, name, list);
+		}
+
 		public static void SetBadge(this GameObject parent, string badge, int count)
 		{
 			NGUIUtils.SetBadge(parent, badge, count);

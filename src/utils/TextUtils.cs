@@ -26,6 +26,14 @@ namespace utils
 		}
 
 		/// <summary>
+		/// Whether every character of the text is white space (true for an empty text).
+		/// </summary>
+		public static bool isAllWhiteSpace(string text)
+		{
+			return text.Trim().Length == 0;
+		}
+
+		/// <summary>
 		/// The localized name of a resource (-1 XP, 0 plasma, 1 credits, 2 influence, ...).
 		/// </summary>
 		public static string getResourceName(int resource)

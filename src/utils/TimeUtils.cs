@@ -32,6 +32,20 @@ namespace utils
 		}
 
 		/// <summary>
+		/// How long ago, in whole days, a time that many seconds back was: "today", "1 day ago",
+		/// "5 days ago".
+		/// </summary>
+		public static string formatDaysAgo(long seconds)
+		{
+			long days = Math.Max(0, seconds) / 86400;
+			if (days == 0)
+			{
+				return Localizer.lookup("ui", "time_today");
+			}
+			return Localizer.lookup("ui", days == 1 ? "time_dayAgo" : "time_daysAgo", Localizer.sub("value", days.ToString()));
+		}
+
+		/// <summary>
 		/// Starts the world's clock again (a scene is set up or torn down).
 		/// </summary>
 		public static void Reset()

@@ -1580,7 +1580,7 @@ namespace utils
             }
         }
 
-        public static void Set3DResourceIcon(UIWidget sprite, string templateName, int layer)
+        public static void Set3DResourceIcon(this UIWidget sprite, string templateName, int layer)
         {
             // The previous icon is removed with DestroyImmediate so it is gone before a new child
             // with the same name is added; a null template only clears it.

@@ -16,6 +16,8 @@ namespace daltezo.chat
 		public ChatConfig ChatConfig = new ChatConfig();
 
 		public OnServiceStateDelegate OnServiceStateDelegate;
+		public OnRoomStateDelegate OnRoomStateDelegate;
+		public ChatMessageManager ChatMessageManager = new ChatMessageManager();
 
 		public EServiceState ServiceState
 		{
@@ -62,6 +64,20 @@ namespace daltezo.chat
 			{
 				OnServiceStateDelegate(state);
 			}
+		}
+
+		/// <summary>
+		/// The rooms of the chat service: the one for all players and the one of the session's
+		/// alliance (none without an alliance).
+		/// </summary>
+		public string GetGlobalChatroomName()
+		{
+			return "global@" + ChatConfig.ChatServiceName;
+		}
+
+		public string GetAllianceChatroomName()
+		{
+			return string.IsNullOrEmpty(ChatConfig.AllianceId) ? null : ChatConfig.AllianceId + "@" + ChatConfig.ChatServiceName;
 		}
 
 		public BuddyManager GetBuddyManager()

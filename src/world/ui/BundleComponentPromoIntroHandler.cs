@@ -286,7 +286,7 @@ namespace world.ui
 		{
 			// In the city the hangar opens through its state; elsewhere the mech bay is created
 			// directly and the meta camera switched off.
-			if (combat.CombatState.Location == EState.City)
+			if ((EState)combat.CombatState.Location == EState.City)
 			{
 				WorldDispatcher.onScreenOpened();
 				HangarState.openHangar();

@@ -8,8 +8,6 @@ using UI;
 using utils;
 using settings;
 using Engine;
-using Engine.UI;
-using Engine.Utility;
 using Json = System.Collections.Generic.Dictionary<string, object>;
 #endregion
 

@@ -2,7 +2,7 @@
 using System;
 using System.Collections.Generic;
 using Engine;
-using Engine.UI;
+using UI;
 using UnityEngine;
 using settings;
 using utils;

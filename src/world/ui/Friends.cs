@@ -2,8 +2,6 @@
 using System;
 using System.Collections.Generic;
 using Engine;
-using Engine.UI;
-using Engine.Utility;
 using net;
 using Platform;
 using UI;

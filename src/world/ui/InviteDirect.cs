@@ -1,8 +1,6 @@
 #region Using Statements
 using System.Collections.Generic;
 using Engine;
-using Engine.UI;
-using Engine.Utility;
 using UI;
 using UnityEngine;
 using settings;

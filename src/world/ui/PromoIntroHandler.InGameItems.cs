@@ -515,6 +515,18 @@ namespace world.ui
 			Player.EBuyResult currencyResult = player.spend(utils.CostUtils.createCosts(m_cost), Player.EUpdateResourcesContext.Promo, m_promotion.id);
 			if (currencyResult == Player.EBuyResult.Success)
 			{
+				encashPromo();
+			}
+		}
+
+		/// <summary>
+		/// Grants the bundle's items and tells the server of the promotion bought, with
+		/// m_purchaseData (a receipt, a placement).
+		/// </summary>
+		protected void encashPromo()
+		{
+			Player player = Player.getPlayer(UserSerialization.ELocation.Home);
+			{
 				string bundleId = m_promotion.getCustomParam("bundleid");
 				if (bundleId != null)
 				{

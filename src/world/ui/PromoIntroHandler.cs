@@ -26,6 +26,26 @@ namespace world.ui
             m_promoTransform = promoTransform;
 
             NGUIUtils.setLabel(promoTransform.gameObject, "Label Title", promotion.getLocalizedTitle());
+            SetupTimer();
+
+            Transform purchaseBtn = promoTransform.gameObject.getTransform ("Button Purchase");
+            string btnText = promotion.getLocalizedMessage("buttontext");
+            // Keeps the prefab's own button text when the promotion has no buttontext message.
+            if(purchaseBtn != null && string.IsNullOrEmpty(btnText) == false)
+            {
+                NGUIUtils.setLabel(purchaseBtn.gameObject, "Label", btnText);
+            }
+            NGUIUtils.setClick(promoTransform.gameObject, "Button Purchase", onPopupButton);
+        }
+
+        /// <summary>
+        /// Shows the time left on the promotion's timer labels, or hides them, as the promotion
+        /// asks.
+        /// </summary>
+        protected void SetupTimer()
+        {
+            Platform.Promotion promotion = m_promotion;
+            Transform promoTransform = m_promoTransform;
 
             // The timer is shown only for events over time lasting under a year; longer events
             // count as open ended.
@@ -51,15 +71,6 @@ namespace world.ui
                 }
                 timerHeaderLabel.gameObject.SetActive(showTimer);
             }
-
-            Transform purchaseBtn = promoTransform.gameObject.getTransform ("Button Purchase");
-            string btnText = promotion.getLocalizedMessage("buttontext");
-            // Keeps the prefab's own button text when the promotion has no buttontext message.
-            if(purchaseBtn != null && string.IsNullOrEmpty(btnText) == false)
-            {
-                NGUIUtils.setLabel(purchaseBtn.gameObject, "Label", btnText);
-            }
-            NGUIUtils.setClick(promoTransform.gameObject, "Button Purchase", onPopupButton);
         }
 
         public virtual void Update()
