@@ -59,13 +59,12 @@ namespace world.ui
 			}
 		}
 
+		/// <summary>
+		/// A row is shown unmarked until its controller draws into it.
+		/// </summary>
 		public virtual void initChild(Transform child)
 		{
-			Transform insignia = UnityUtils.getTransform(child.gameObject, "Sprite Insignia");
-			if (insignia != null)
-			{
-				insignia.gameObject.SetActive(false);
-			}
+			AllianceUtils.setPanel(child.gameObject, false);
 		}
 
 		public void dispose()
@@ -81,7 +80,7 @@ namespace world.ui
 		/// One row of the list: init binds it to the row drawn at index, and a click on the row
 		/// calls onClick.
 		/// </summary>
-		public class Controller
+		public abstract class Controller
 		{
 			protected JoinScreen m_join;
 
@@ -97,11 +96,10 @@ namespace world.ui
 
 			public virtual void dispose()
 			{
+				m_join = null;
 			}
 
-			protected virtual void onClick()
-			{
-			}
+			protected abstract void onClick();
 		}
 
 		/// <summary>
