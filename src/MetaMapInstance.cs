@@ -87,6 +87,12 @@ public class MetaMapInstance : MonoBehaviour
 		}
 
 		turnToStartingZone(metaData);
+
+		// The map is built: the meta scene has loaded.
+		if (UI.UIDispatcher.Instance != null && UI.UIDispatcher.Instance.OnMetaSceneLoaded != null)
+		{
+			UI.UIDispatcher.Instance.OnMetaSceneLoaded();
+		}
 	}
 
 	/// <summary>

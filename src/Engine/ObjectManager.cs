@@ -396,7 +396,7 @@ namespace Engine
             return count;
         }
 
-        public int count(string templateName, bool heirarchy, bool live, bool any)
+        public int count(string templateName, bool heirarchy, bool live, bool any = false)
         {
             return count(templateName, heirarchy, live, any, false);
         }
@@ -693,7 +693,7 @@ namespace Engine
         /// The exact template is tried before the root, and the first entry matching either way is
         /// returned.
         /// </summary>
-        public GameObject getObject(string template, bool heirarchy)
+        public GameObject getObject(string template, bool heirarchy = true)
         {
             bool check = heirarchy;
             foreach (KeyValuePair<int,Entry> pair in m_objects)

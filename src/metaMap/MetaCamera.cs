@@ -55,6 +55,14 @@ namespace metaMap
 			get { return Mathf.InverseLerp(MIN_ZOOM, MAX_ZOOM, CurrentZoom); }
 		}
 
+		/// <summary>
+		/// Turns the player's control of the camera on or off.
+		/// </summary>
+		public void enable(bool on)
+		{
+			enabled = on;
+		}
+
 		private void Awake()
 		{
 			Instance = this;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using combat.unit;
+using units;
 using Engine;
 using settings;
 using UI;

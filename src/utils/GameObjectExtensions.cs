@@ -44,6 +44,19 @@ namespace utils
 			NGUIUtils.SetBadge(parent, badge, text);
 		}
 
+		/// <summary>
+		/// The tutorial's highlight that points the player at a button: the button highlight, put
+		/// on the button at its centre. The caller destroys it when it is done with it.
+		/// </summary>
+		public static GameObject highlightButton(this GameObject button)
+		{
+			GameObject highlight = UnityUtils.createUIObject("UI/Game/ButtonHighlight");
+			highlight.transform.parent = button.transform;
+			highlight.transform.localPosition = Vector3.zero;
+			highlight.transform.localScale = Vector3.one;
+			return highlight;
+		}
+
 		public static void addShipToObject(this GameObject obj, settings.ObjectTemplate template)
 		{
 			units.CommandShipModule.addShipToObject(obj, template);

@@ -416,7 +416,7 @@ namespace utils
 			}
 		}
 
-		public static void addClick(GameObject parent, EventDelegate.Callback func, bool add)
+		public static void addClick(GameObject parent, EventDelegate.Callback func, bool add = true)
 		{
 			UIEventTrigger trigger = parent.GetComponent(typeof(UIEventTrigger)) as UIEventTrigger;
 			if (trigger != null)

@@ -12,6 +12,8 @@ public class UIPanel : UIRect
 
 	public RenderQueue renderQueue = RenderQueue.Automatic;
 	public int startingRenderQueue = 3000;
+	// The renderer's sorting order of the panel's draw calls.
+	public int sortingOrder;
 
 	[SerializeField] int mDepth;
 	[SerializeField] float mAlpha = 1f;
