@@ -4,9 +4,9 @@ using utils;
 namespace tutorial
 {
 	/// <summary>
-	/// The tutorial's objective panel ("TutorialObjectives"): it comes in with the objective's
-	/// text, and once it has been on screen for SHOW_SECONDS the handler is called. The panel
-	/// stays, among the sequence's Objectives, until the sequence's executer goes.
+	/// The tutorial's objective panel ("TutorialObjectives", the prefab holds the objective): once
+	/// it has been on screen for SHOW_SECONDS the handler is called. The panel stays, among the
+	/// sequence's Objectives, until the sequence's executer goes.
 	/// </summary>
 	public class ShowObjective : MonoBehaviour
 	{
@@ -21,7 +21,6 @@ namespace tutorial
 		{
 			GameObject obj = NGUIUtils.Create("UI/Game/TutorialObjectives", NGUIUtils.ANCHOR_WINDOWS);
 			obj.name = "TutorialObjectives";
-			NGUIUtils.setLabel(obj, "Label", Localizer.lookup("tutorial:objective"));
 			Objectives.Add(obj);
 			ShowObjective show = obj.AddComponent<ShowObjective>();
 			show.m_onComplete = onComplete;
