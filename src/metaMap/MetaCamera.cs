@@ -17,6 +17,11 @@ namespace metaMap
 
 		public static MetaCamera Instance;
 
+		public Camera Camera
+		{
+			get { return GetComponent<Camera>(); }
+		}
+
 		public float CurrentZoom
 		{
 			get { return transform.position.magnitude; }
@@ -53,6 +58,14 @@ namespace metaMap
 		public float CurrentNormalizedZoom
 		{
 			get { return Mathf.InverseLerp(MIN_ZOOM, MAX_ZOOM, CurrentZoom); }
+		}
+
+		/// <summary>
+		/// Turns the player's control of the camera on or off.
+		/// </summary>
+		public void enable(bool on)
+		{
+			enabled = on;
 		}
 
 		private void Awake()

@@ -34,6 +34,21 @@ namespace utils
 			NGUIUtils.setClick(parent, func, add);
 		}
 
+		public static void setEnabled(this GameObject parent, string name, bool enabled)
+		{
+			NGUIUtils.setEnabled(parent, name, enabled);
+		}
+
+		public static Transform getTransform(this Transform parent, string name)
+		{
+			return UnityUtils.getTransform(parent.gameObject, name);
+		}
+
+		public static void getTransforms(this Transform parent, string name, System.Collections.Generic.List<Transform> list)
+		{
+			UnityUtils.getTransforms(parent.gameObject, name, list);
+		}
+
 		public static void SetBadge(this GameObject parent, string badge, int count)
 		{
 			NGUIUtils.SetBadge(parent, badge, count);
@@ -42,6 +57,19 @@ namespace utils
 		public static void SetBadge(this GameObject parent, string badge, string text)
 		{
 			NGUIUtils.SetBadge(parent, badge, text);
+		}
+
+		/// <summary>
+		/// The tutorial's highlight that points the player at a button: the button highlight, put
+		/// on the button at its centre. The caller destroys it when it is done with it.
+		/// </summary>
+		public static GameObject highlightButton(this GameObject button)
+		{
+			GameObject highlight = UnityUtils.createUIObject("UI/Game/ButtonHighlight");
+			highlight.transform.parent = button.transform;
+			highlight.transform.localPosition = Vector3.zero;
+			highlight.transform.localScale = Vector3.one;
+			return highlight;
 		}
 
 		public static void addShipToObject(this GameObject obj, settings.ObjectTemplate template)
