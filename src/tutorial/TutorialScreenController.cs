@@ -169,7 +169,7 @@ namespace tutorial
 			}
 			box.transform.localPosition = m_offset;
 			setActive(box, "Character", !m_hideCharacter);
-			NGUIUtils.setLabel(box, "Label", m_text);
+			box.transform.Find("Label").GetComponent<UILabel>().text = m_text;
 			setActive("Tap", !m_noTap);
 			setActive("Background", m_background);
 			updateBackground();
@@ -178,8 +178,8 @@ namespace tutorial
 		// The large and the small text box: only the one in use shows.
 		private GameObject boxObject()
 		{
-			Transform large = UnityUtils.getTransform(gameObject, "Text Box Large");
-			Transform small = UnityUtils.getTransform(gameObject, "Text Box");
+			Transform large = transform.Find("Text Box Large");
+			Transform small = transform.Find("Text Box");
 			large.gameObject.SetActive(m_large);
 			small.gameObject.SetActive(!m_large);
 			return m_large ? large.gameObject : small.gameObject;
