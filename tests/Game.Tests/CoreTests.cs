@@ -65,7 +65,7 @@ namespace Game.Tests
 			Assert.Equal(25, guard.XP);
 
 			Assert.Equal("laser01", UpgradeMatrix.getRoot("laser02"));
-			Assert.Equal(2, UpgradeMatrix.getLevel("commandShip02"));
+			Assert.Equal(2, UpgradeMatrix.getLevel("MainHull02"));
 		}
 
 		[Fact]
@@ -109,7 +109,7 @@ namespace Game.Tests
 					structures.Add(data.Template + "@" + data.transform.position.x + "," + data.transform.position.z);
 				}
 				structures.Sort();
-				Assert.Equal(new[] { "commandShip01@20,20", "dock01@16,14", "extractor01@24,16", "hangar01@14,20", "turret02_01@20,26" }, structures);
+				Assert.Equal(new[] { "dock01@16,14", "extractor01@24,16", "hangar01@14,20", "MainHull@20,20", "turret02_01@20,26" }, structures);
 			}
 			finally
 			{
@@ -132,17 +132,17 @@ namespace Game.Tests
 			Assert.Equal(new[] { 400, 0, 50 }, player.resources());
 
 			// The command ship's upgrade is the next template of its chain, at that template's cost.
-			ObjectTemplate next = ObjectTemplate.Templates[UpgradeMatrix.getNext("commandShip01")];
-			Assert.Equal("commandShip02", next.Id);
+			ObjectTemplate next = ObjectTemplate.Templates[UpgradeMatrix.getNext("MainHull")];
+			Assert.Equal("MainHull02", next.Id);
 			// The base's command ship stands at level 1.
 			meta.SessionStatus.CommandShipLevel = 1;
 			bool now = true;
-			Assert.True(UpgradableStructureContextMenu.canUpgrade("commandShip01", ref now));
+			Assert.True(UpgradableStructureContextMenu.canUpgrade("MainHull", ref now));
 			Assert.False(now);
 			player.refund(new[] { 0, 2000, 0 });
-			Assert.True(UpgradableStructureContextMenu.canUpgrade("commandShip01", ref now));
+			Assert.True(UpgradableStructureContextMenu.canUpgrade("MainHull", ref now));
 			Assert.True(now);
-			Assert.False(UpgradableStructureContextMenu.canUpgrade("commandShip02", ref now));
+			Assert.False(UpgradableStructureContextMenu.canUpgrade("MainHull02", ref now));
 			// The turret's upgrade asks a command rank the player lacks, the hangar's a command ship of level 2.
 			Assert.Equal(Player.EBuyResult.NoCommandRank, player.canUpgrade(ObjectTemplate.Templates[UpgradeMatrix.getNext("turret02_01")]));
 			Assert.Equal(Player.EBuyResult.NoCommandShipLevel, player.canUpgrade(ObjectTemplate.Templates[UpgradeMatrix.getNext("hangar01")]));

@@ -72,7 +72,7 @@ namespace Game.Tests
 			// the starting base of the config, then the walls that the client saves
 			UserSerialization.load(Reply(rpc.User.read(uid)), UserSerialization.ELocation.Home);
 			Dictionary<string, object> world = (Dictionary<string, object>)UserSerialization.GetWorldBlob(UserSerialization.ELocation.Home);
-			Assert.Equal(new object[] { "commandShip01", "hangar01", "extractor01", "dock01", "turret02_01" }, ((List<object>)world["t"]).ToArray());
+			Assert.Equal(new object[] { "MainHull", "hangar01", "extractor01", "dock01", "turret02_01" }, ((List<object>)world["t"]).ToArray());
 			Assert.Equal("14,0,20,90", ((Dictionary<string, object>)((List<object>)world["o"])[1])["p"]);
 			// sixty walls: above the size the client gzips its request at
 			List<object> walls = new List<object>();
@@ -106,7 +106,7 @@ namespace Game.Tests
 			Assert.Equal("500,50,50", string.Join(",", (IEnumerable<object>)upgraded["r"]));
 			// the next command ship costs 2000 credits: refused as the caller reads a failure
 			int failure = 0;
-			rpc.Inventory.buy("commandShip02", null, null, -1, null, null).onFailure = code => failure = code;
+			rpc.Inventory.buy("MainHull02", null, null, -1, null, null).onFailure = code => failure = code;
 			Assert.True(RunUntil(() => failure != 0, 200));
 			Assert.Equal(rpc.Inventory.ERROR_FAILURE, failure);
 

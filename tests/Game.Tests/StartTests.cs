@@ -85,7 +85,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheBootSceneLogsInANewPlayerThenTheSameOneAndLoadsItsHomeBase()
 		{
-			string[] startingBase = { "commandShip01", "dock01", "extractor01", "hangar01", "turret02_01" };
+			string[] startingBase = { "dock01", "extractor01", "hangar01", "MainHull", "turret02_01" };
 			Boot(HomeBaseShown);
 			Assert.True(HomeBaseShown(null));
 			Assert.True(LoadingInstance.isInitComplete());
