@@ -693,7 +693,7 @@ namespace Engine
         /// The exact template is tried before the root, and the first entry matching either way is
         /// returned.
         /// </summary>
-        public GameObject getObject(string template, bool heirarchy)
+        public GameObject getObject(string template, bool heirarchy = true)
         {
             bool check = heirarchy;
             foreach (KeyValuePair<int,Entry> pair in m_objects)

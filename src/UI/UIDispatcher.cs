@@ -139,7 +139,7 @@ namespace UI
         /// Each static helper checks the instance and the delegate, so raising an event with no
         /// listeners does nothing.
         /// </summary>
-        public static void tip(string str, bool localised)
+        public static void tip(string str, bool localised = false)
         {
             if (Instance != null && Instance.OnTip != null)
             {

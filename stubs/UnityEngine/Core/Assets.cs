@@ -723,6 +723,17 @@ namespace UnityEngine
 		public bool enabled;
 	}
 
+	// Keeps the state it was told to play; nothing is animated.
+	public class Animator : Behaviour
+	{
+		public string CurrentState;
+
+		public void Play(string stateName)
+		{
+			CurrentState = stateName;
+		}
+	}
+
 	// Keeps its clips and which one plays; nothing is animated.
 	public class Animation : Behaviour, IEnumerable
 	{

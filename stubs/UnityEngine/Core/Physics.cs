@@ -198,6 +198,16 @@ namespace UnityEngine
 			return false;
 		}
 
+		public static bool GetMouseButtonDown(int button)
+		{
+			return false;
+		}
+
+		public static bool GetMouseButtonUp(int button)
+		{
+			return false;
+		}
+
 		public static float GetAxis(string axisName)
 		{
 			return 0f;
