@@ -9,6 +9,8 @@ public class CombatInstance : MonoBehaviour
 	private static CombatInstance s_instance;
 	private static combat.EventQueue s_eventQueue = new combat.EventQueue();
 	private static AIProcess s_aiProcess;
+	private static Engine.LayerManager s_layerManager;
+	private combat.phase.Phase m_phase;
 
 	/// <summary>
 	/// Whether a combat scene is running.
@@ -36,6 +38,88 @@ public class CombatInstance : MonoBehaviour
 	}
 
 	/// <summary>
+	/// The input layers of the fight (deploy, selection, abilities, powers).
+	/// </summary>
+	public static Engine.LayerManager LayerManager
+	{
+		get { return s_layerManager; }
+	}
+
+	/// <summary>
+	/// Disposes the phase that runs and starts the given one; each frame updates it from then on.
+	/// </summary>
+	public void setPhase(combat.phase.Phase phase)
+	{
+		if (m_phase != null)
+		{
+			m_phase.dispose();
+		}
+		m_phase = phase;
+		m_phase.init();
+	}
+
+	/// <summary>
+	/// A frame of the fight while both sides stand: the input layers and the camera.
+	/// </summary>
+	public void updateBattle(float time)
+	{
+		s_layerManager.update(time);
+		WorldCamera.instance.update(time);
+	}
+
+	/// <summary>
+	/// A side has fallen (win: the enemy's): the fight ends as OnEnd tells, and Complete follows.
+	/// </summary>
+	public void battleComplete(bool win)
+	{
+		if (combat.CombatDispatcher.instance.OnEnd != null)
+		{
+			combat.CombatDispatcher.instance.OnEnd(false, false);
+		}
+		complete(win);
+	}
+
+	/// <summary>
+	/// The back key in the fight: the player quits, which ends it as a loss.
+	/// </summary>
+	public void OnBackButton(object data)
+	{
+		combat.CombatDispatcher.instance.OnEnd(true, false);
+	}
+
+	/// <summary>
+	/// The pause button shows where the player may leave the fight.
+	/// </summary>
+	public void updatePauseButton()
+	{
+		Transform pause = utils.UnityUtils.getTransform(CombatUI.Instance.HUD, "Button Pause");
+		pause.gameObject.SetActive(world.tutorial.TutorialManager.allowCombatExit());
+	}
+
+	private void onEnd(bool playerQuit, bool timerExpired)
+	{
+		if (playerQuit && !(m_phase is combat.phase.Complete))
+		{
+			complete(false);
+		}
+	}
+
+	// A live fight that ends is a battle whose outcome Complete shows and stores.
+	private void complete(bool win)
+	{
+		combat.CombatState.PhaseState = combat.CombatState.EPhaseState.NotActive;
+		if (combat.CombatDispatcher.instance.OnCombatComplete != null)
+		{
+			combat.CombatDispatcher.instance.OnCombatComplete();
+		}
+		if (combat.CombatState.Mode == combat.CombatState.EMode.Live)
+		{
+			combat.CombatState.Mode = combat.CombatState.EMode.Battle;
+		}
+		setPhase(new combat.phase.Complete(win, win));
+	}
+
+	/// <summary>
 	/// Tries the defences of a member of the player's alliance: the member's base is scouted, then
 	/// fought as a test that changes neither side.
 	/// </summary>
@@ -53,16 +137,31 @@ public class CombatInstance : MonoBehaviour
 		s_eventQueue = new combat.EventQueue();
 		s_aiProcess = new AIProcess();
 		s_aiProcess.init();
+		s_layerManager = new Engine.LayerManager();
+		combat.CombatDispatcher.instance.OnEnd += onEnd;
+	}
+
+	protected virtual void Start()
+	{
+		setPhase(new combat.phase.Init());
 	}
 
 	protected virtual void Update()
 	{
 		s_aiProcess.update(Time.deltaTime);
 		s_eventQueue.execute();
+		m_phase.update(Time.deltaTime, this);
 	}
 
 	protected virtual void OnDestroy()
 	{
+		combat.CombatDispatcher.instance.OnEnd -= onEnd;
+		if (m_phase != null)
+		{
+			m_phase.dispose();
+			m_phase = null;
+		}
+		s_layerManager.dispose();
 		if (s_aiProcess != null)
 		{
 			s_aiProcess.deinit();

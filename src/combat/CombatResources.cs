@@ -14,6 +14,21 @@ namespace combat
 		public int[] LootedByAttacker = new int[Player.RESOURCE_COUNT];
 
 		/// <summary>
+		/// What the attacker can loot from the defender's base, by resource index.
+		/// </summary>
+		public int[] AttackerLootAvailable = new int[Player.RESOURCE_COUNT];
+
+		/// <summary>
+		/// The loot that the fight's bonuses add to what is available so far, by resource index.
+		/// </summary>
+		public int[] BonusLoot = new int[Player.RESOURCE_COUNT];
+
+		public int getCurrentBonusLoot(int resource)
+		{
+			return BonusLoot[resource];
+		}
+
+		/// <summary>
 		/// The resources that an invasion of the player's base took, as the server reports it: the
 		/// invasion's data lists them under "lr", plasma then credits.
 		/// </summary>

@@ -6,6 +6,7 @@ namespace combat
 	/// Selecting mechs in combat from the idle layer: a tapped mech is selected through a
 	/// CharacterSelected layer, with a CharacterDoubleTap above it for a moment, so that a second
 	/// tap selects every mech. Built with combat/CharacterSelected.cs and CharacterDoubleTap.cs.
+	/// An ability, power or reserve mech armed on the HUD opens its aiming layer above.
 	/// </summary>
 	public partial class Idle
 	{
@@ -48,11 +49,43 @@ namespace combat
 		partial void onInit()
 		{
 			CombatDispatcher.instance.OnCharacterSelect += onCharacterSelectEvent;
+			CombatDispatcher.instance.OnAbilityToggled += onAbilityToggled;
+			CombatDispatcher.instance.OnPowerToggled += onPowerToggled;
+			CombatDispatcher.instance.OnCharacterReinforcement += onCharacterReinforcement;
 		}
 
 		partial void onDeinit()
 		{
 			CombatDispatcher.instance.OnCharacterSelect -= onCharacterSelectEvent;
+			CombatDispatcher.instance.OnAbilityToggled -= onAbilityToggled;
+			CombatDispatcher.instance.OnPowerToggled -= onPowerToggled;
+			CombatDispatcher.instance.OnCharacterReinforcement -= onCharacterReinforcement;
+		}
+
+		// A mech's ability, a support power or a reserve mech armed from the HUD: its aiming layer
+		// goes on top, and hands back to this one when it is done.
+		private void onAbilityToggled(int id, object data)
+		{
+			if (m_active)
+			{
+				LayerManager.Current.addLayer(new AbilityActive(id, data as PlayerAI));
+			}
+		}
+
+		private void onPowerToggled(object data)
+		{
+			if (m_active && data != null)
+			{
+				LayerManager.Current.addLayer(new PowerActive(data));
+			}
+		}
+
+		private void onCharacterReinforcement(object data)
+		{
+			if (m_active && (int)data >= 0)
+			{
+				LayerManager.Current.addLayer(new ReinforcementActive((int)data));
+			}
 		}
 
 		private void onCharacterSelectEvent(object data)

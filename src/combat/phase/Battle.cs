@@ -4,7 +4,6 @@ using Engine;
 using world;
 
 using units;
-using combat.ui;
 
 namespace combat.phase {
 	

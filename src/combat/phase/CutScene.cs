@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using Engine;
 using Engine.audio;
 using world;
-using combat.ui;
 using UnityEngine;
 
 using world.tutorial;
 using units;
 using units.states;
-using combat.util;
 using Platform;
 
 namespace combat.phase {

@@ -48,7 +48,7 @@ namespace combat.phase
       else if ( CombatState.Mode == CombatState.EMode.Visit )
       {
         Engine.audio.AudioManager.Instance.playMusic( "scoutMusic" );
-        instance.setPhase( new Visit() );
+        instance.setPhase( new Scout() );
       }
       else if ( CombatState.Mode == CombatState.EMode.Scout )
       {

@@ -1,6 +1,7 @@
 using rendering;
 using UI;
 using UnityEngine;
+using utils;
 using world.ui.mechbay;
 
 namespace combat.phase

@@ -7,7 +7,6 @@ using UI;
 using rendering;
 using UnityEngine;
 using settings;
-using drawing;
 
 namespace combat.phase
 {

@@ -1,0 +1,24 @@
+using units;
+using units.states;
+
+namespace combat.replay
+{
+	/// <summary>
+	/// Recorded when the player starts aiming a unit's special ability. Played back, the unit shows
+	/// that it aims (its AbilityStart animation); the AbilityExecute recorded after it casts.
+	/// </summary>
+	public class AbilityStart : combat.Event
+	{
+		private int m_owner;
+
+		public AbilityStart(int owner)
+		{
+			m_owner = owner;
+		}
+
+		public override void execute()
+		{
+			StateDispatcher.setAnimation(m_owner, MechAnimController.EMode.AbilityStart, true);
+		}
+	}
+}
