@@ -59,10 +59,15 @@ public class CombatInstance : MonoBehaviour
 	}
 
 	/// <summary>
-	/// A frame of the fight while both sides stand: the input layers and the camera.
+	/// A frame of the fight while both sides stand: the replay's clock, the input layers and the
+	/// camera.
 	/// </summary>
 	public void updateBattle(float time)
 	{
+		if (combat.CombatState.Replay != null)
+		{
+			combat.CombatState.Replay.updateTime(time);
+		}
 		s_layerManager.update(time);
 		WorldCamera.instance.update(time);
 	}
