@@ -1,5 +1,4 @@
 using UnityEngine;
-using utils;
 
 namespace combat
 {
@@ -18,8 +17,8 @@ namespace combat
 		{
 			m_damagePercent = damagePercent;
 			m_shown = 0f;
-			NGUIUtils.setLabel(gameObject, "Label Title", Localizer.lookup("ui", win ? "combatCompleteVictory" : "combatCompleteDefeat", null));
-			NGUIUtils.setLabel(gameObject, "Label Name", targetName);
+			label("Label Title").text = Localizer.lookup("ui", win ? "combatCompleteVictory" : "combatCompleteDefeat", null);
+			label("Label Name").text = targetName;
 			showDamage();
 		}
 
@@ -40,7 +39,12 @@ namespace combat
 
 		private void showDamage()
 		{
-			NGUIUtils.setLabel(gameObject, "Label Damage", Mathf.RoundToInt(m_shown) + "%");
+			label("Label Damage").text = Mathf.RoundToInt(m_shown) + "%";
+		}
+
+		private UILabel label(string name)
+		{
+			return transform.Find(name).GetComponent<UILabel>();
 		}
 	}
 }

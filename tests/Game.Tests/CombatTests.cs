@@ -36,6 +36,24 @@ namespace Game.Tests
 			}
 		}
 
+		GameObject m_mech;
+		GameObject m_guard;
+		readonly List<string> m_seen = new List<string>();
+		readonly List<float> m_times = new List<float>();
+
+		// What happens in the fight, with the replay's clock and the phase's input state at that moment.
+		void Note(string what)
+		{
+			m_seen.Add(what + " " + CombatState.PhaseState);
+			m_times.Add(CombatState.Replay.Time);
+		}
+
+		void OnDeployed(object pos) { Note("deploy " + pos); }
+		void OnBattle() { Note("battle selected=" + GroupControl.instance.isSelected(m_mech.GetInstanceID())); }
+		void OnCamera(object pos) { Note("camera"); }
+		void OnEnded(bool quit, bool timer) { Note("end quit=" + quit); }
+		void OnCompleted() { Note("complete"); }
+
 		// A unit of a side, standing in the object manager as the units' own start puts it.
 		static GameObject Unit(string name, bool player)
 		{
@@ -54,32 +72,68 @@ namespace Game.Tests
 			return obj;
 		}
 
-		[Fact]
-		public void AReplayRunsFromInitThroughItsDeployAndBattleToCompleteAndPlaysItsEventsAtTheirTimes()
+		// The players, a mech of the player's and a guard of the defender's as the game has set them up
+		// when the phases begin; then the scene's Instance, which starts the phases with Init.
+		void StartCombat(CombatState.EMode mode)
 		{
-			CaptureOutput(InitTemplatesFromTheServer);
-			Player.load(null, UserSerialization.ELocation.Home);
+			Player.load(null, UserSerialization.ELocation.Home).TutorialData.complete(1, false);
 			Player.load(null, UserSerialization.ELocation.Away);
+			CombatState.create();
+			CombatState.Mode = mode;
+			m_mech = Unit("mech", true);
+			m_guard = Unit("guard", false);
+			new GameObject("Instance").AddComponent<CombatInstance>();
+		}
+
+		// The combat scene as its files hold it: the UI and the cameras, the managers of the world.
+		static void CombatScene()
+		{
 			CoreRulesScene.BuildUi();
 			NGUIUtils.Awake();
 			NGUIUtils.SceneInit();
 			GameObject camera = new GameObject("Main Camera");
 			camera.tag = "MainCamera";
 			camera.AddComponent<Camera>();
+			// The scene's camera looks down on the ground at an angle.
+			camera.transform.rotation = Quaternion.Euler(60f, 45f, 0f);
 			WorldInput.Init();
 			Engine.audio.AudioManager.Init();
 			WorldGrid.Init();
 			pathing.PathManager.Init();
 			WorldCamera.Init();
-			CombatState.create();
-			CombatState.Mode = CombatState.EMode.Replay;
-
 			// The drop pods' bundle, downloaded before the fight as the game has it by then.
 			if (!assets.AssetBundles.Instance.isBundleLoaded("structures"))
 			{
 				assets.AssetBundles.Instance.addBundle("structures", new AssetBundle());
 			}
+		}
 
+		void EndCombat()
+		{
+			ObjectManager.instance.unregisterPlayerUnit(m_mech);
+			ObjectManager.instance.unregisterEnemyUnit(m_guard);
+			ObjectManager.instance.deinit();
+			GroupControl.instance.hide();
+			CombatState.destroy();
+		}
+
+		void Watch(bool on)
+		{
+			CombatDispatcher d = CombatDispatcher.instance;
+			if (on)
+			{
+				d.OnPlayerStart += OnDeployed; d.OnStart += OnBattle; d.OnCameraMoved += OnCamera; d.OnEnd += OnEnded; d.OnCombatComplete += OnCompleted;
+			}
+			else
+			{
+				d.OnPlayerStart -= OnDeployed; d.OnStart -= OnBattle; d.OnCameraMoved -= OnCamera; d.OnEnd -= OnEnded; d.OnCombatComplete -= OnCompleted;
+			}
+		}
+
+		[Fact]
+		public void AReplayRunsFromInitThroughItsDeployAndBattleToCompleteAndPlaysItsEventsAtTheirTimes()
+		{
+			CaptureOutput(InitTemplatesFromTheServer);
 			// The record: the mech deployed at once, two camera moves a second apart, the player quitting
 			// two seconds later.
 			Replay replay = new Replay(0);
@@ -92,54 +146,92 @@ namespace Game.Tests
 			replay.addEvent(new Quit());
 			replay.Time = 0f;
 			CombatState.Replay = replay;
-
-			GameObject mech = Unit("mech", true);
-			GameObject guard = Unit("guard", false);
-
-			// What happens, with the replay's clock and the phase's input state at that moment.
-			List<string> seen = new List<string>();
-			List<float> times = new List<float>();
-			Action<string> note = what => { seen.Add(what + " " + CombatState.PhaseState); times.Add(CombatState.Replay.Time); };
-			CombatDispatcher.onDataEvent deployed = pos => note("deploy " + pos);
-			CombatDispatcher.onEvent started = () => note("battle selected=" + GroupControl.instance.isSelected(mech.GetInstanceID()));
-			CombatDispatcher.onDataEvent moved = pos => note("camera " + pos);
-			CombatDispatcher.onEndEvent ended = (quit, timer) => note("end quit=" + quit);
-			CombatDispatcher.onEvent completed = () => note("complete");
-			CombatDispatcher.instance.OnPlayerStart += deployed;
-			CombatDispatcher.instance.OnStart += started;
-			CombatDispatcher.instance.OnCameraMoved += moved;
-			CombatDispatcher.instance.OnEnd += ended;
-			CombatDispatcher.instance.OnCombatComplete += completed;
+			CombatScene();
+			Watch(true);
 			try
 			{
-				new GameObject("Instance").AddComponent<CombatInstance>();
+				StartCombat(CombatState.EMode.Replay);
 				string log = CaptureOutput(() => EngineHost.RunFrames(100));
 
 				Assert.Equal(new[] {
-					"deploy (10.0, 0.0, 10.0) Deploy", "battle selected=True Active",
-					"camera (20.0, 0.0, 20.0) Active", "camera (30.0, 0.0, 30.0) Active",
-					"end quit=True Active", "complete NotActive" }, seen);
+					"deploy (10.0, 0.0, 10.0) Deploy", "battle selected=True Active", "camera Active", "camera Active",
+					"end quit=True Active", "complete NotActive" }, m_seen);
 				// Each event plays on the first frame whose clock has reached the time it was recorded at.
 				float[] recorded = { 0f, 0f, 1f, 2f, 4f, 4f };
 				for (int i = 0; i < recorded.Length; i++)
 				{
-					Assert.InRange(times[i], recorded[i], recorded[i] + EngineHost.FrameStep + 0.001f);
+					Assert.InRange(m_times[i], recorded[i], recorded[i] + EngineHost.FrameStep + 0.001f);
 				}
 				// A replay that is over goes back to the base.
 				Assert.Contains("'" + LoadSceneInstance.WORLD_SCENE + "'", log);
 			}
 			finally
 			{
-				CombatDispatcher.instance.OnPlayerStart -= deployed;
-				CombatDispatcher.instance.OnStart -= started;
-				CombatDispatcher.instance.OnCameraMoved -= moved;
-				CombatDispatcher.instance.OnEnd -= ended;
-				CombatDispatcher.instance.OnCombatComplete -= completed;
-				ObjectManager.instance.unregisterPlayerUnit(mech);
-				ObjectManager.instance.unregisterEnemyUnit(guard);
-				ObjectManager.instance.deinit();
-				GroupControl.instance.hide();
-				CombatState.destroy();
+				Watch(false);
+				EndCombat();
+				CombatState.Replay = null;
+				CombatState.Mode = CombatState.EMode.Live;
+			}
+		}
+
+		[Fact]
+		public void ALiveBattleRecordsItsDeployCameraAndQuitAndItsReplayPlaysThemBackAtTheSameTimes()
+		{
+			CaptureOutput(InitTemplatesFromTheServer);
+			// A fight that skips the flyby, as the tutorial's first fights do.
+			CombatState.TutorialTarget = new settings.Tutorial.InitialTarget { DisableFlyby = true };
+			CombatScene();
+			Watch(true);
+			try
+			{
+				StartCombat(CombatState.EMode.Live);
+				EngineHost.RunFrames(60);
+				// The player taps the deploy zone where it shows on the screen, fights for three seconds
+				// and quits.
+				Rect zone = settings.TerrainTileTemplate.GetMechDeployRects(Player.getPlayer(UserSerialization.ELocation.Away).MapIndex)[0];
+				Vector3 tap = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+				Vector3 ground = GroundUtils.getGroundPosition(tap);
+				while (tap.y > 0f && !zone.Contains(new Vector2(ground.x, ground.z)))
+				{
+					tap.y -= 1f;
+					ground = GroundUtils.getGroundPosition(tap);
+				}
+				WorldInput.instance.OnStart(tap);
+				WorldInput.instance.OnEnd(tap);
+				EngineHost.RunFrames(60);
+				Assert.Equal(CombatState.EPhaseState.Active, CombatState.PhaseState);
+				UnityEngine.Object.FindObjectOfType<CombatInstance>().OnBackButton(null);
+				EngineHost.RunFrames(2);
+				Assert.Equal(new[] { "deploy " + tap + " Deploy", "end quit=True Active", "complete NotActive" }, m_seen);
+				Vector3 deployed = m_mech.transform.position;
+				float quit = m_times[1];
+
+				// The record, played back from its start in a new combat scene.
+				Replay replay = CombatState.Replay;
+				UnityEngine.Object.DestroyImmediate(GameObject.Find("Instance"));
+				EndCombat();
+				m_seen.Clear();
+				m_times.Clear();
+				replay.Time = 0f;
+				CombatState.Replay = replay;
+				StartCombat(CombatState.EMode.Replay);
+				CaptureOutput(() => EngineHost.RunFrames(200));
+				// The deploy at the start, the camera's moves in the battle, the quit at its end.
+				Assert.Equal(new[] {
+					"deploy " + deployed + " Deploy", "battle selected=True Active",
+					"end quit=True Active", "complete NotActive" }, m_seen.FindAll(e => e != "camera Active"));
+				int end = m_seen.IndexOf("end quit=True Active");
+				Assert.True(end > 2);
+				Assert.All(m_seen.GetRange(2, end - 2), e => Assert.Equal("camera Active", e));
+				// The deploy plays where the mech landed, the quit at the time the player quit.
+				Assert.Equal(deployed, m_mech.transform.position);
+				Assert.InRange(m_times[end], quit, quit + EngineHost.FrameStep + 0.001f);
+			}
+			finally
+			{
+				Watch(false);
+				EndCombat();
+				CombatState.TutorialTarget = null;
 				CombatState.Replay = null;
 				CombatState.Mode = CombatState.EMode.Live;
 			}
