@@ -35,10 +35,10 @@ public static class HostProgram
 		{ "UI Root/HUD/Popup List/2 Log", new string[0] },
 		{ "UI Root/HUD/Popup List/2 Log/Badge", new string[0] },
 		{ "UI Root/HUD/Popup List/2 Log/Label", new[] { "UILabel" } },
-		{ "UI Root/HUD/Button Attack", new[] { "UIButton" } },
-		{ "UI Root/HUD/Button Attack/Badge", new string[0] },
-		{ "UI Root/HUD/Button Attack/Sprite Icon", new[] { "UISprite" } },
-		{ "UI Root/HUD/Button Attack/Label", new[] { "UILabel" } },
+		{ "UI Root/HUD/Popup List/Button Attack", new[] { "UIButton", "UIButtonMessage:functionName=OnAttack" } },
+		{ "UI Root/HUD/Popup List/Button Attack/Badge", new string[0] },
+		{ "UI Root/HUD/Popup List/Button Attack/Sprite Icon", new[] { "UISprite" } },
+		{ "UI Root/HUD/Popup List/Button Attack/Label", new[] { "UILabel" } },
 		{ "UI Root/HUD/Button Shop", new[] { "UIButton" } },
 		{ "UI Root/HUD/Button Shop/Badge", new string[0] },
 		{ "UI Root/HUD/Button Settings", new[] { "UIButton" } },
@@ -153,13 +153,19 @@ public static class HostProgram
 					go.tag = typeName.Substring(4);
 					continue;
 				}
-				Type type = typeof(UILabel).Assembly.GetType(typeName) ?? typeof(GameObject).Assembly.GetType(typeName);
+				// "Type:field=value": the component with one of its fields set, as the scene file sets it.
+				string[] parts = typeName.Split(':', '=');
+				Type type = typeof(UILabel).Assembly.GetType(parts[0]) ?? typeof(GameObject).Assembly.GetType(parts[0]);
 				if (type == null)
 				{
 					output.WriteLine(typeName + " is not in the build");
 					continue;
 				}
-				go.AddComponent(type);
+				Component component = go.AddComponent(type);
+				if (parts.Length == 3)
+				{
+					type.GetField(parts[1]).SetValue(component, parts[2]);
+				}
 			}
 		}
 	}

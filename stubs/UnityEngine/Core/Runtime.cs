@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.Json;
 
 namespace UnityEngine
@@ -412,15 +413,53 @@ namespace UnityEngine
 			{
 				GameObject prefab = new GameObject(Path.GetFileName(path), true);
 				prefab.m_placeholder = true;
+				Shape(prefab, path);
 				return prefab;
 			}
 			if (typeof(Component).IsAssignableFrom(type))
 			{
 				GameObject prefab = new GameObject(Path.GetFileName(path), true);
 				prefab.m_placeholder = true;
+				Shape(prefab, path);
 				return prefab.GetComponent(type);
 			}
 			return type.IsAbstract ? null : (Object)Activator.CreateInstance(type, true);
+		}
+
+		// The prefab's shape, where the Resources folder holds one as "PATH.prefab": its children by path
+		// and the components on each, for the code that walks a prefab's children itself. A component
+		// may set fields as the prefab sets them, a GameObject field by its path in the prefab ("." the
+		// root): {"Message": ["UILabel"], "Button01": ["UIButton", "UIButtonMessage:functionName=OnOk:target=."]}.
+		// Anything else the code looks up stays a placeholder.
+		static void Shape(GameObject prefab, string path)
+		{
+			string file = Path.Combine(Folder, path + ".prefab");
+			if (!File.Exists(file))
+			{
+				return;
+			}
+			foreach (KeyValuePair<string, string[]> entry in JsonSerializer.Deserialize<Dictionary<string, string[]>>(File.ReadAllText(file)))
+			{
+				GameObject child = entry.Key == "." ? prefab : prefab.transform.Find(entry.Key).gameObject;
+				foreach (string component in entry.Value)
+				{
+					string[] parts = component.Split(':');
+					Type componentType = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(parts[0])).FirstOrDefault(t => t != null);
+					if (componentType == null)
+					{
+						Debug.LogError("Prefab " + path + ": no component " + parts[0]);
+						continue;
+					}
+					Component added = child.AddComponent(componentType);
+					foreach (string setting in parts.Skip(1))
+					{
+						string[] field = setting.Split('=');
+						System.Reflection.FieldInfo info = componentType.GetField(field[0]);
+						info.SetValue(added, info.FieldType == typeof(GameObject)
+							? (field[1] == "." ? prefab : prefab.transform.Find(field[1]).gameObject) : (object)field[1]);
+					}
+				}
+			}
 		}
 
 		public static void UnloadAsset(Object asset)
