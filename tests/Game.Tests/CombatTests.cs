@@ -15,27 +15,6 @@ namespace Game.Tests
 	// recorded deploy, the battle, and the events of the record played back on the replay's clock.
 	public class CombatTests : ConfigTest
 	{
-		// The templates and strings as the boot batch reads them from the server stand-in.
-		void InitTemplatesFromTheServer()
-		{
-			using (GameServer.Server server = GameServer.Server.Start(UnityEngine.Resources.Folder, Path.Combine(m_dataDir, "players"), 0))
-			{
-				Environment.SetEnvironmentVariable("GAME_URL_MAP", HostProgram.UrlMap(server.Url));
-				bool done = false;
-				Batch batch = new Batch("init");
-				batch.onComplete = ms => done = true;
-				batch.AddJob(new InitTemplates());
-				batch.AddJob(new InitConfig());
-				batch.AddJob(new InitLocalizer());
-				batch.AddJob(new InitManifest());
-				batch.AddJob(new InitEnvironments());
-				batch.AddJob(new InitProcessManager());
-				batch.AddJob(new InitVerifyNetworkReachability());
-				batch.Start();
-				Assert.True(RunUntil(() => done, 400));
-			}
-		}
-
 		GameObject m_mech;
 		GameObject m_guard;
 		readonly List<string> m_seen = new List<string>();

@@ -16,28 +16,6 @@ namespace Game.Tests
 	{
 		const UserSerialization.ELocation Home = UserSerialization.ELocation.Home;
 
-		// The boot batch up to InitTemplates (added in the reverse of their order), its config and strings
-		// from the server stand-in.
-		void InitTemplatesFromTheServer()
-		{
-			using (GameServer.Server server = GameServer.Server.Start(UnityEngine.Resources.Folder, Path.Combine(m_dataDir, "players"), 0))
-			{
-				Environment.SetEnvironmentVariable("GAME_URL_MAP", HostProgram.UrlMap(server.Url));
-				bool done = false;
-				Batch batch = new Batch("init");
-				batch.onComplete = ms => done = true;
-				batch.AddJob(new InitTemplates());
-				batch.AddJob(new InitConfig());
-				batch.AddJob(new InitLocalizer());
-				batch.AddJob(new InitManifest());
-				batch.AddJob(new InitEnvironments());
-				batch.AddJob(new InitProcessManager());
-				batch.AddJob(new InitVerifyNetworkReachability());
-				batch.Start();
-				Assert.True(RunUntil(() => done, 400));
-			}
-		}
-
 		[Fact]
 		public void InitTemplatesReadsTheConfigIntoTheTemplatesThatTheGameHandsOut()
 		{
