@@ -80,6 +80,31 @@ public static class HostProgram
 		{ "Instance", new[] { "WorldInstance" } },
 	};
 
+	// The fight: its camera, which looks down on the ground at an angle ("euler=X,Y,Z": the object's
+	// rotation).
+	static readonly Dictionary<string, string[]> CombatScene = new Dictionary<string, string[]>
+	{
+		{ "UI Root/HUD/Label Tips", new[] { "UILabel" } },
+		{ "UI Root/HUD/Mechs", new string[0] },
+		{ "UI Root/HUD/Mechs/UI Table", new[] { "UITable" } },
+		{ "UI Root/HUD/Mechs/UI Table/Mech", new[] { "UIButton" } },
+		{ "UI Root/HUD/Mechs/UI Table/Mech/Sprite Mech", new[] { "UITexture" } },
+		{ "UI Root/HUD/Mechs/UI Table/Mech/Sprite Checked", new[] { "UISprite" } },
+		{ "UI Root/HUD/Mechs/UI Table/Mech/Label Level", new[] { "UILabel" } },
+		{ "UI Root/HUD/Mechs/UI Table/Mech/FX_Disabled", new string[0] },
+		{ "UI Root/HUD/Abilities", new string[0] },
+		{ "UI Root/HUD/Abilities/UI Grid", new[] { "UIGrid" } },
+		{ "UI Root/HUD/Abilities/UI Grid/Ability", new string[0] },
+		{ "UI Root/HUD/Abilities/UI Grid/Ability/RadialTimer", new[] { "UISprite" } },
+		{ "UI Root/HUD/Abilities/UI Grid/Ability/Sprite Icon", new[] { "UISprite", "UIButton" } },
+		{ "UI Root/HUD/Abilities/UI Grid/Ability/Sprite Checked", new[] { "UISprite" } },
+		{ "UI Root/HUD/Abilities/UI Grid/Ability/ChargeUp", new[] { "UIPlayTween" } },
+		{ "UI Root/HUD/Abilities/UI Grid/Ability/Sprite Dead", new[] { "UISprite" } },
+		{ "UI Root/HUD/Abilities/UI Grid/Ability/Sprite Stunned", new[] { "UISprite" } },
+		{ "Main Camera", new[] { "tag=MainCamera", "euler=60,45,0", "UnityEngine.Camera" } },
+		{ "Instance", new[] { "CombatInstance" } },
+	};
+
 	// Scene name -> objects -> the behaviours on them that nothing in the code creates or adds ("tag=T":
 	// the object's tag).
 	static readonly Dictionary<string, Dictionary<string, string[]>> Scenes = new Dictionary<string, Dictionary<string, string[]>>
@@ -88,7 +113,7 @@ public static class HostProgram
 		{ "TitleScene", new Dictionary<string, string[]> { { "Instance", new[] { "TitleInstance" } } } },
 		{ "WorldScene", WorldScene },
 		{ "MetaScene2", new Dictionary<string, string[]> { { "Instance", new[] { "MetaMapInstance" } }, { "MetaMapManager", new[] { "MetaMapManager" } } } },
-		{ "CombatScene", new Dictionary<string, string[]> { { "Instance", new[] { "CombatInstance" } } } },
+		{ "CombatScene", CombatScene },
 	};
 
 	public static int Main()
@@ -153,6 +178,12 @@ public static class HostProgram
 					go.tag = typeName.Substring(4);
 					continue;
 				}
+				if (typeName.StartsWith("euler="))
+				{
+					float[] angles = typeName.Substring(6).Split(',').Select(a => float.Parse(a, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+					go.transform.rotation = Quaternion.Euler(angles[0], angles[1], angles[2]);
+					continue;
+				}
 				// "Type:field=value": the component with one of its fields set, as the scene file sets it.
 				string[] parts = typeName.Split(':', '=');
 				Type type = typeof(UILabel).Assembly.GetType(parts[0]) ?? typeof(GameObject).Assembly.GetType(parts[0]);
@@ -199,6 +230,11 @@ public static class HostProgram
 				else if (command == "click")
 				{
 					UICamera.Click(target);
+				}
+				else if (target.GetComponentInParent<UIRoot>() == null && Camera.main != null)
+				{
+					// An object of the world, not of the UI: a touch on the screen where the main camera shows it.
+					Input.Tap(Camera.main.WorldToScreenPoint(target.transform.position));
 				}
 				else
 				{

@@ -1,3 +1,4 @@
+using Engine;
 using UnityEngine;
 using world;
 
@@ -11,6 +12,7 @@ public class CombatInstance : MonoBehaviour
 	private static AIProcess s_aiProcess;
 	private static Engine.LayerManager s_layerManager;
 	private combat.phase.Phase m_phase;
+	private combat.MechSelection m_mechSelection;
 
 	/// <summary>
 	/// Whether a combat scene is running.
@@ -138,6 +140,7 @@ public class CombatInstance : MonoBehaviour
 
 	protected virtual void Awake()
 	{
+		utils.NGUIUtils.Awake();
 		s_instance = this;
 		s_eventQueue = new combat.EventQueue();
 		s_aiProcess = new AIProcess();
@@ -146,13 +149,83 @@ public class CombatInstance : MonoBehaviour
 		combat.CombatDispatcher.instance.OnEnd += onEnd;
 	}
 
+	/// <summary>
+	/// The scene's managers, as WorldInstance sets up the home base's, and the fight's record;
+	/// then the target's base: the replay's own in a replay, else the target user's as the server
+	/// keeps it. The phases start from Init once that base is built and the scene has loaded.
+	/// </summary>
 	protected virtual void Start()
 	{
+		GPUSkinManager.Initialize();
+
+		WorldDispatcher.Init();
+		WorldGrid.Init();
+		WorldInput.Init();
+		WallManager.Init(UserSerialization.ELocation.Away);
+		rendering.TerrainGridTexture.Init();
+		BeamManager.Init();
+		pathing.PathManager.Init();
+
+		utils.NGUIUtils.SceneInit();
+		utils.UnityUtils.SceneInit();
+		utils.TimeUtils.Reset();
+		// The HUD's slot of each of the player's mechs, as the mechs join the fight.
+		m_mechSelection = new combat.MechSelection();
+
+		combat.CombatState.create();
+		ObjectManager.instance.combatInit();
+		settings.Tutorial.combatInit();
+
+		if (combat.CombatState.Mode == combat.CombatState.EMode.Replay)
+		{
+			UserSerialization.setUser(combat.CombatState.Replay.Blob, UserSerialization.ELocation.Away);
+			createTargetWorld();
+		}
+		else
+		{
+			net.ResponsePromise promise = rpc.User.read(combat.CombatState.TargetUserId);
+			promise.onSuccess = (object data) =>
+			{
+				UserSerialization.load(data, UserSerialization.ELocation.Away);
+				createTargetWorld();
+			};
+		}
+	}
+
+	private void createTargetWorld()
+	{
+		UserSerialization.ELocation location = UserSerialization.ELocation.Away;
+		metaMap.MetaData.load(UserSerialization.GetMetaBlob(location), location);
+		Player.load(UserSerialization.GetPlayerBlob(location), location);
+
+		Creator.create(combat.CombatState.TargetUserId, location, new Creator.OnEvent(onTargetWorldCreated), UserSerialization.GetWorldBlob(location), this);
+	}
+
+	private void onTargetWorldCreated(object worldBlob)
+	{
+		WorldSerializer.load(worldBlob, UserSerialization.ELocation.Away, false);
+		WorldCamera.Init();
+
+		loading.AsyncSceneLoader.OnLoadComplete += onLoadComplete;
+		loading.AsyncSceneLoader.OnSceneCreated.Invoke();
+	}
+
+	private void onLoadComplete()
+	{
+		loading.AsyncSceneLoader.OnLoadComplete -= onLoadComplete;
+		loading.AsyncSceneLoader.loadComplete(net.CYTATEC.instance.getUserId());
+
 		setPhase(new combat.phase.Init());
 	}
 
 	protected virtual void Update()
 	{
+		if (m_phase == null)
+		{
+			return;
+		}
+		// The units' places as the AI thread reads them this frame.
+		ObjectManager.instance.store();
 		s_aiProcess.update(Time.deltaTime);
 		s_eventQueue.execute();
 		m_phase.update(Time.deltaTime, this);
@@ -166,6 +239,13 @@ public class CombatInstance : MonoBehaviour
 			m_phase.dispose();
 			m_phase = null;
 		}
+		if (m_mechSelection != null)
+		{
+			m_mechSelection.dispose();
+			m_mechSelection = null;
+		}
+		// The fight's units go before the thread that runs their states.
+		ObjectManager.instance.deinit();
 		s_layerManager.dispose();
 		if (s_aiProcess != null)
 		{
@@ -174,6 +254,21 @@ public class CombatInstance : MonoBehaviour
 		}
 		// Events left over from this fight are not run in the next.
 		s_eventQueue = new combat.EventQueue();
+
+		utils.NGUIUtils.Dispose();
+		utils.UnityUtils.SceneDispose();
+		WallManager.Dispose();
+		WorldInput.Dispose();
+		if (WorldCamera.instance != null)
+		{
+			WorldCamera.Dispose();
+		}
+		pathing.PathManager.Dispose();
+		WorldGrid.Dispose();
+		BeamManager.Dispose();
+		WorldDispatcher.Dispose();
+		rendering.TerrainGridTexture.Dispose();
+		combat.CombatState.destroy();
 		if (s_instance == this)
 		{
 			s_instance = null;

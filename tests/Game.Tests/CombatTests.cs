@@ -33,11 +33,18 @@ namespace Game.Tests
 		void OnEnded(bool quit, bool timer) { Note("end quit=" + quit); }
 		void OnCompleted() { Note("complete"); }
 
-		// A unit of a side, standing in the object manager as the units' own start puts it.
+		// A unit of a side, standing in the object manager as the units' own start puts it; the player's
+		// also carries the mech it is for the HUD (a PlayerAI that does not run).
 		static GameObject Unit(string name, bool player)
 		{
 			GameObject obj = new GameObject(name);
 			obj.AddComponent<UnitAI>();
+			if (player)
+			{
+				PlayerAI ai = obj.AddComponent<PlayerAI>();
+				ai.enabled = false;
+				ai.Mech = new Mech { Id = "1", Template = settings.MechTemplate.getTemplate("mech01_01") };
+			}
 			ObjectManager.instance.register(obj.GetInstanceID(), obj);
 			if (player)
 			{
@@ -51,35 +58,46 @@ namespace Game.Tests
 			return obj;
 		}
 
-		// The players, a mech of the player's and a guard of the defender's as the game has set them up
-		// when the phases begin; then the scene's Instance, which starts the phases with Init.
+		// The player, a mech of the player's and a guard of the defender's as the game has set them up
+		// when the phases begin; then the scene's Instance, which sets up the scene and the target's base,
+		// and starts the phases with Init once they stand.
 		void StartCombat(CombatState.EMode mode)
 		{
 			Player.load(null, UserSerialization.ELocation.Home).TutorialData.complete(1, false);
-			Player.load(null, UserSerialization.ELocation.Away);
-			CombatState.create();
 			CombatState.Mode = mode;
 			m_mech = Unit("mech", true);
 			m_guard = Unit("guard", false);
 			new GameObject("Instance").AddComponent<CombatInstance>();
+			// The mech joins the fight once the scene has started, as its start tells the HUD.
+			EngineHost.RunFrames(1);
+			CombatDispatcher.instance.OnCharacterAdded(m_mech);
 		}
 
-		// The combat scene as its files hold it: the UI and the cameras, the managers of the world.
+		// The combat scene as its files hold it: the UI with the HUD's slot of a mech, and the camera.
 		static void CombatScene()
 		{
-			CoreRulesScene.BuildUi();
-			NGUIUtils.Awake();
-			NGUIUtils.SceneInit();
+			GameObject ui = CoreRulesScene.BuildUi();
+			GameObject mechs = new GameObject("Mechs");
+			mechs.transform.parent = ui.transform.Find("HUD");
+			GameObject table = new GameObject("UI Table");
+			table.transform.parent = mechs.transform;
+			table.AddComponent<UITable>();
+			GameObject slot = new GameObject("Mech");
+			slot.transform.parent = table.transform;
+			slot.AddComponent<UIButton>();
+			foreach (string part in new[] { "Sprite Mech", "Sprite Checked", "Label Level", "FX_Disabled" })
+			{
+				GameObject child = new GameObject(part);
+				child.transform.parent = slot.transform;
+			}
+			slot.transform.Find("Sprite Mech").gameObject.AddComponent<UITexture>();
+			slot.transform.Find("Label Level").gameObject.AddComponent<UILabel>();
 			GameObject camera = new GameObject("Main Camera");
 			camera.tag = "MainCamera";
 			camera.AddComponent<Camera>();
 			// The scene's camera looks down on the ground at an angle.
 			camera.transform.rotation = Quaternion.Euler(60f, 45f, 0f);
-			WorldInput.Init();
 			Engine.audio.AudioManager.Init();
-			WorldGrid.Init();
-			pathing.PathManager.Init();
-			WorldCamera.Init();
 			// The drop pods' bundle, downloaded before the fight as the game has it by then.
 			if (!assets.AssetBundles.Instance.isBundleLoaded("structures"))
 			{
@@ -87,13 +105,15 @@ namespace Game.Tests
 			}
 		}
 
+		// The scene goes, and the fight's units and record with it.
 		void EndCombat()
 		{
-			ObjectManager.instance.unregisterPlayerUnit(m_mech);
-			ObjectManager.instance.unregisterEnemyUnit(m_guard);
-			ObjectManager.instance.deinit();
+			GameObject instance = GameObject.Find("Instance");
+			if (instance != null)
+			{
+				UnityEngine.Object.DestroyImmediate(instance);
+			}
 			GroupControl.instance.hide();
-			CombatState.destroy();
 		}
 
 		void Watch(bool on)
@@ -139,7 +159,7 @@ namespace Game.Tests
 				float[] recorded = { 0f, 0f, 1f, 2f, 4f, 4f };
 				for (int i = 0; i < recorded.Length; i++)
 				{
-					Assert.InRange(m_times[i], recorded[i], recorded[i] + EngineHost.FrameStep + 0.001f);
+					Assert.True(m_times[i] >= recorded[i] && m_times[i] <= recorded[i] + EngineHost.FrameStep + 0.001f, i + ": " + string.Join(",", m_times));
 				}
 				// A replay that is over goes back to the base.
 				Assert.Contains("'" + LoadSceneInstance.WORLD_SCENE + "'", log);
@@ -157,8 +177,17 @@ namespace Game.Tests
 		public void ALiveBattleRecordsItsDeployCameraAndQuitAndItsReplayPlaysThemBackAtTheSameTimes()
 		{
 			CaptureOutput(InitTemplatesFromTheServer);
-			// A fight that skips the flyby, as the tutorial's first fights do.
+			// A fight that skips the flyby, as the tutorial's first fights do, against the base of a player
+			// that the server stand-in keeps.
 			CombatState.TutorialTarget = new settings.Tutorial.InitialTarget { DisableFlyby = true };
+			GameServer.Server server = GameServer.Server.Start(UnityEngine.Resources.Folder, Path.Combine(m_dataDir, "players"), 0);
+			Environment.SetEnvironmentVariable("GAME_URL_MAP", HostProgram.UrlMap(server.Url));
+			bool signedIn = false;
+			net.CYTATEC.reset();
+			net.CYTATEC.instance.OnInitSuccess = data => signedIn = true;
+			net.CYTATEC.instance.init();
+			Assert.True(RunUntil(() => signedIn, 400));
+			CombatState.TargetUserId = net.CYTATEC.instance.getUserId();
 			CombatScene();
 			Watch(true);
 			try
@@ -187,7 +216,6 @@ namespace Game.Tests
 
 				// The record, played back from its start in a new combat scene.
 				Replay replay = CombatState.Replay;
-				UnityEngine.Object.DestroyImmediate(GameObject.Find("Instance"));
 				EndCombat();
 				m_seen.Clear();
 				m_times.Clear();
@@ -210,6 +238,8 @@ namespace Game.Tests
 			{
 				Watch(false);
 				EndCombat();
+				server.Dispose();
+				net.CYTATEC.reset();
 				CombatState.TutorialTarget = null;
 				CombatState.Replay = null;
 				CombatState.Mode = CombatState.EMode.Live;

@@ -697,6 +697,13 @@ namespace UnityEngine
 			return new Vector3(0.5f + p.x / (p.z * t * aspect) * 0.5f, 0.5f + p.y / (p.z * t) * 0.5f, p.z);
 		}
 
+		// The inverse of ScreenPointToRay: pixels on the screen, z the distance in front of the camera.
+		public Vector3 WorldToScreenPoint(Vector3 position)
+		{
+			Vector3 v = WorldToViewportPoint(position);
+			return new Vector3(Screen.width * (rect.x + v.x * rect.width), Screen.height * (rect.y + v.y * rect.height), v.z);
+		}
+
 		public Ray ScreenPointToRay(Vector3 position)
 		{
 			float w = Screen.width * rect.width;

@@ -15,6 +15,8 @@ namespace UnityEngine
 
 		static readonly List<GameObject> s_objects = new List<GameObject>();
 		static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
+		// The objects whose components are being told of their destruction.
+		static readonly HashSet<GameObject> s_destroying = new HashSet<GameObject>();
 		static readonly List<KeyValuePair<Object, float>> s_destroyQueue = new List<KeyValuePair<Object, float>>();
 		static readonly Dictionary<string, Action> s_scenes = new Dictionary<string, Action>();
 		static readonly Dictionary<string, MethodInfo> s_methods = new Dictionary<string, MethodInfo>();
@@ -190,6 +192,7 @@ namespace UnityEngine
 			LastException = null;
 			Resources.ClearCache();
 			Time.Reset();
+			Input.Reset();
 		}
 
 		static bool Eligible(MonoBehaviour mb)
@@ -358,20 +361,31 @@ namespace UnityEngine
 			GameObject go = obj as GameObject;
 			if (go != null)
 			{
+				if (s_destroying.Contains(go))
+				{
+					return;
+				}
 				List<GameObject> all = new List<GameObject>();
 				Subtree(go, all);
+				s_destroying.UnionWith(all);
 				foreach (GameObject g in all)
 				{
 					bool active = g.activeInHierarchy;
 					foreach (Component c in g.m_components.ToArray())
 					{
-						DestroyComponent(c, active);
+						DestroyComponent(c, active, false);
 					}
 				}
+				// As in Unity, an object's components still find each other in their OnDestroy: all go at once.
 				foreach (GameObject g in all)
 				{
+					foreach (Component c in g.m_components)
+					{
+						c.m_destroyed = true;
+					}
 					g.m_destroyed = true;
 					s_objects.Remove(g);
+					s_destroying.Remove(g);
 				}
 				if (go.transform.m_parent != null)
 				{
@@ -382,14 +396,14 @@ namespace UnityEngine
 			Component component = obj as Component;
 			if (component != null && !(component is Transform))
 			{
-				DestroyComponent(component, component.m_gameObject.activeInHierarchy);
+				DestroyComponent(component, component.m_gameObject.activeInHierarchy, true);
 				component.m_gameObject.m_components.Remove(component);
 				return;
 			}
 			obj.m_destroyed = true;
 		}
 
-		static void DestroyComponent(Component c, bool active)
+		static void DestroyComponent(Component c, bool active, bool mark)
 		{
 			MonoBehaviour mb = c as MonoBehaviour;
 			if (mb != null && !mb.m_destroyed)
@@ -406,7 +420,10 @@ namespace UnityEngine
 				mb.m_invokes.Clear();
 				s_behaviours.Remove(mb);
 			}
-			c.m_destroyed = true;
+			if (mark)
+			{
+				c.m_destroyed = true;
+			}
 		}
 
 		// ---- placeholders ----

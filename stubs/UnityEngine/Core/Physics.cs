@@ -165,9 +165,34 @@ namespace UnityEngine
 		Menu = 319
 	}
 
-	// A device with neither touch screen, mouse nor keys: the host's clicks reach NGUI through UICamera.
+	// A device with neither touch screen nor keys: the host's clicks reach NGUI through UICamera, and
+	// each holds the mouse's button down through the next frame, let go the frame after (Tap).
 	public static class Input
 	{
+		static int s_heldFrame = -1;
+		static int s_touchFrame = -1;
+		static Vector3 s_position;
+
+		// The host's tap: the button is down in the next frame and up in the one after.
+		public static void Tap()
+		{
+			s_heldFrame = Time.frameCount + 1;
+		}
+
+		// The host's tap on the world: a finger on the screen at that point through the next frame, lifted
+		// the frame after.
+		public static void Tap(Vector3 screenPosition)
+		{
+			s_position = screenPosition;
+			s_touchFrame = Time.frameCount + 1;
+		}
+
+		internal static void Reset()
+		{
+			s_heldFrame = -1;
+			s_touchFrame = -1;
+		}
+
 		public static bool GetKeyDown(KeyCode key)
 		{
 			return false;
@@ -180,12 +205,12 @@ namespace UnityEngine
 
 		public static int touchCount
 		{
-			get { return 0; }
+			get { return Time.frameCount == s_touchFrame ? 1 : 0; }
 		}
 
 		public static Touch[] touches
 		{
-			get { return new Touch[0]; }
+			get { return Time.frameCount == s_touchFrame ? new[] { new Touch { position = new Vector2(s_position.x, s_position.y), phase = TouchPhase.Began } } : new Touch[0]; }
 		}
 
 		public static Vector3 mousePosition
@@ -195,17 +220,17 @@ namespace UnityEngine
 
 		public static bool GetMouseButton(int button)
 		{
-			return false;
+			return button == 0 && Time.frameCount == s_heldFrame;
 		}
 
 		public static bool GetMouseButtonDown(int button)
 		{
-			return false;
+			return button == 0 && Time.frameCount == s_heldFrame;
 		}
 
 		public static bool GetMouseButtonUp(int button)
 		{
-			return false;
+			return button == 0 && Time.frameCount == s_heldFrame + 1;
 		}
 
 		public static float GetAxis(string axisName)
