@@ -18,7 +18,7 @@ public static class HostProgram
 	{
 		{ "UI Root", new[] { "UIRoot" } },
 		{ "UI Root/UICamera", new[] { "UnityEngine.Camera", "UICamera" } },
-		{ "UI Root/HUD", new string[0] },
+		{ "UI Root/HUD", new[] { "UIPanel" } },
 		{ "UI Root/Windows", new string[0] },
 	};
 
@@ -85,6 +85,8 @@ public static class HostProgram
 	static readonly Dictionary<string, string[]> CombatScene = new Dictionary<string, string[]>
 	{
 		{ "UI Root/HUD/Label Tips", new[] { "UILabel" } },
+		{ "UI Root/HUD/Timer", new[] { "CombatTimer" } },
+		{ "UI Root/HUD/Timer/Label", new[] { "UILabel" } },
 		{ "UI Root/HUD/Mechs", new string[0] },
 		{ "UI Root/HUD/Mechs/UI Table", new[] { "UITable" } },
 		{ "UI Root/HUD/Mechs/UI Table/Mech", new[] { "UIButton" } },
@@ -101,7 +103,7 @@ public static class HostProgram
 		{ "UI Root/HUD/Abilities/UI Grid/Ability/ChargeUp", new[] { "UIPlayTween" } },
 		{ "UI Root/HUD/Abilities/UI Grid/Ability/Sprite Dead", new[] { "UISprite" } },
 		{ "UI Root/HUD/Abilities/UI Grid/Ability/Sprite Stunned", new[] { "UISprite" } },
-		{ "Main Camera", new[] { "tag=MainCamera", "euler=60,45,0", "UnityEngine.Camera" } },
+		{ "Main Camera", new[] { "tag=MainCamera", "euler=60,45,0", "UnityEngine.Camera", "DecalRenderer" } },
 		{ "Instance", new[] { "CombatInstance" } },
 	};
 

@@ -103,9 +103,10 @@ public class CombatInstance : MonoBehaviour
 		pause.gameObject.SetActive(world.tutorial.TutorialManager.allowCombatExit());
 	}
 
+	// A fight the player quits, or whose time runs out before either side has fallen, is lost.
 	private void onEnd(bool playerQuit, bool timerExpired)
 	{
-		if (playerQuit && !(m_phase is combat.phase.Complete))
+		if ((playerQuit || timerExpired) && !(m_phase is combat.phase.Complete))
 		{
 			complete(false);
 		}
