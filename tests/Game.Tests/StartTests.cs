@@ -104,6 +104,46 @@ namespace Game.Tests
 			Assert.Equal(startingBase, Structures());
 		}
 
+		// A new player attacks from the home base: the tutorial's first battle against the target's base,
+		// the rig deployed by a tap on the deploy zone, the fight until its time is up (made short), the
+		// end screen and the reward screen, then the same home base again.
+		[Fact]
+		public void TheAttackButtonTakesANewPlayerThroughTheTutorialBattleAndBackToTheSameHomeBase()
+		{
+			string[] startingBase = { "dock01", "extractor01", "hangar01", "MainHull", "turret02_01" };
+			Boot(HomeBaseShown);
+			float seconds = settings.Settings.CombatTimerSeconds;
+			settings.Settings.CombatTimerSeconds = 5f;
+			try
+			{
+				StringWriter commands = new StringWriter();
+				string log = CaptureOutput(() =>
+				{
+					// The attack button answers once the base has loaded.
+					Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<WorldInstance>().enabled, 400));
+					HostProgram.Execute("click Button Attack", commands);
+					Assert.True(RunUntil(() => Array.Exists(UnityEngine.Object.FindObjectsOfType(typeof(GameObject)), o => o.name == "DeployZone(Clone)"), 400));
+					Assert.Equal("CombatScene", Application.loadedLevelName);
+					HostProgram.Execute("press DeployZone(Clone)", commands);
+					Assert.True(RunUntil(() => Label("Label Title") == "Defeat", 3000));
+					Assert.True(RunUntil(() => Label("TitleLabel") == "Defeat", 400));
+					HostProgram.Execute("click TapToContinueLabel", commands);
+					EngineHost.RunFrames(5);
+					HostProgram.Execute("click TapToContinueLabel", commands);
+					Assert.True(RunUntil(() => HomeBaseShown(null), 400));
+				});
+				Assert.Equal("", commands.ToString());
+				Assert.DoesNotContain("Exception", log);
+				Assert.Equal(startingBase, Structures());
+				// The battle was lost, so it is still the first one to win.
+				Assert.Equal(0, settings.Tutorial.currentIndex(Player.getPlayer(UserSerialization.ELocation.Home).InitialTargets));
+			}
+			finally
+			{
+				settings.Settings.CombatTimerSeconds = seconds;
+			}
+		}
+
 		[Fact]
 		public void InitUserShowsTheFatalWhenTheServerAnswersTheReadOfThePlayerWithAnError()
 		{
