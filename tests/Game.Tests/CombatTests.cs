@@ -65,6 +65,9 @@ namespace Game.Tests
 		{
 			Player.load(null, UserSerialization.ELocation.Home).TutorialData.complete(1, false);
 			CombatState.Mode = mode;
+			// The mech stands in the fight already, so none is left for the phases to make.
+			CombatState.Mechs = new List<Mech>();
+			CombatState.ReinforcementState = new List<bool>();
 			m_mech = Unit("mech", true);
 			m_guard = Unit("guard", false);
 			new GameObject("Instance").AddComponent<CombatInstance>();
@@ -108,6 +111,8 @@ namespace Game.Tests
 		// The scene goes, and the fight's units and record with it.
 		void EndCombat()
 		{
+			ObjectManager.instance.unregisterPlayerUnit(m_mech);
+			ObjectManager.instance.unregisterEnemyUnit(m_guard);
 			GameObject instance = GameObject.Find("Instance");
 			if (instance != null)
 			{
@@ -193,7 +198,7 @@ namespace Game.Tests
 			try
 			{
 				StartCombat(CombatState.EMode.Live);
-				EngineHost.RunFrames(60);
+				Assert.True(RunUntil(() => CombatState.PhaseState == CombatState.EPhaseState.Deploy, 400));
 				// The player taps the deploy zone where it shows on the screen, fights for three seconds
 				// and quits.
 				Rect zone = settings.TerrainTileTemplate.GetMechDeployRects(Player.getPlayer(UserSerialization.ELocation.Away).MapIndex)[0];

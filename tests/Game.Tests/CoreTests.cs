@@ -51,6 +51,7 @@ namespace Game.Tests
 		{
 			CaptureOutput(InitTemplatesFromTheServer);
 			WallManager.Init(Home);
+			WorldDispatcher.Init();
 			try
 			{
 				Player player = Player.load(null, Home);
@@ -61,15 +62,13 @@ namespace Game.Tests
 				{
 					built.Add(UnitFactory.CreateHomeStructure(start.Template, Engine.ObjectManager.instance.nextId(),
 						new Vector3(start.Postion.x, 0, start.Postion.y), Quaternion.Euler(0, start.Rotation, 0)));
-					// As HomeStructureModule (not in the build yet) does when the structure starts and ends.
-					Engine.ObjectManager.instance.registerPlayerUnit(built[built.Count - 1]);
 				}
+				// Each structure's HomeStructureModule makes it the player's when it starts.
+				EngineHost.RunFrames(1);
 
 				UserSerialization.save();
 				// The server keeps the blob as JSON and hands it back under "data".
 				string stored = MiniJSON.Json.Serialize(UserSerialization.GetBlob(Home));
-				built.ForEach(Engine.ObjectManager.instance.unregisterPlayerUnit);
-				Engine.ObjectManager.instance.deinit();
 				EngineHost.Reset();
 				UserSerialization.reset();
 
@@ -91,7 +90,9 @@ namespace Game.Tests
 			}
 			finally
 			{
+				EngineHost.Reset();
 				Engine.ObjectManager.instance.deinit();
+				WorldDispatcher.Dispose();
 				WallManager.Dispose();
 			}
 		}

@@ -130,7 +130,7 @@ namespace Game.Tests
 					HostProgram.Execute("click TapToContinueLabel", commands);
 					EngineHost.RunFrames(5);
 					HostProgram.Execute("click TapToContinueLabel", commands);
-					Assert.True(RunUntil(() => HomeBaseShown(null), 400));
+					Assert.True(RunUntil(() => HomeBaseShown(null) && UnityEngine.Object.FindObjectOfType<WorldInstance>().enabled, 400));
 				});
 				Assert.Equal("", commands.ToString());
 				Assert.DoesNotContain("Exception", log);
