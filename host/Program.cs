@@ -85,6 +85,18 @@ public static class HostProgram
 	static readonly Dictionary<string, string[]> CombatScene = new Dictionary<string, string[]>
 	{
 		{ "UI Root/HUD/Label Tips", new[] { "UILabel" } },
+		{ "UI Root/HUD/Button Attack", new[] { "UIButton" } },
+		{ "UI Root/HUD/Button Attack/Label", new[] { "UILabel" } },
+		{ "UI Root/HUD/Button Attack/Label Cost", new[] { "UILabel" } },
+		{ "UI Root/HUD/Button Attack/2 Resource", new[] { "UISprite" } },
+		{ "UI Root/HUD/Button Return", new[] { "UIButton" } },
+		{ "UI Root/HUD/Button Return/Label", new[] { "UILabel" } },
+		{ "UI Root/HUD/Button Return/Sprite Icon", new[] { "UISprite" } },
+		{ "UI Root/HUD/Button Pause", new[] { "UIButton" } },
+		{ "UI Root/HUD/Button Quit", new[] { "UIButton" } },
+		{ "UI Root/HUD/Resources", new string[0] },
+		{ "UI Root/HUD/Label PlayerPhazon", new[] { "UILabel" } },
+		{ "UI Root/HUD/Label PlayerCredits", new[] { "UILabel" } },
 		{ "UI Root/HUD/Timer", new[] { "CombatTimer" } },
 		{ "UI Root/HUD/Timer/Label", new[] { "UILabel" } },
 		{ "UI Root/HUD/Mechs", new string[0] },
