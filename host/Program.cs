@@ -25,21 +25,23 @@ public static class HostProgram
 	// The home base: its HUD's widgets, which the code looks up by name.
 	static readonly Dictionary<string, string[]> WorldScene = new Dictionary<string, string[]>
 	{
+		{ "UI Root/ItemCamera", new[] { "UnityEngine.Camera" } },
+		{ "UI Root/ItemCamera Foreground", new[] { "UnityEngine.Camera" } },
 		{ "UI Root/Windows/Tips", new string[0] },
 		{ "UI Root/HUD/Label Tips", new[] { "UILabel" } },
 		{ "UI Root/HUD/Popup List", new string[0] },
 		{ "UI Root/HUD/Popup List/Grid", new[] { "UIGrid" } },
-		{ "UI Root/HUD/Popup List/0 Main", new string[0] },
+		{ "UI Root/HUD/Popup List/0 Main", new[] { "UIButton", "UIButtonMessage:functionName=OnShop" } },
 		{ "UI Root/HUD/Popup List/0 Main/Badge", new string[0] },
 		{ "UI Root/HUD/Popup List/0 Main/Label", new[] { "UILabel" } },
-		{ "UI Root/HUD/Popup List/2 Log", new string[0] },
+		{ "UI Root/HUD/Popup List/2 Log", new[] { "UIButton", "UIButtonMessage:functionName=OnLog" } },
 		{ "UI Root/HUD/Popup List/2 Log/Badge", new string[0] },
 		{ "UI Root/HUD/Popup List/2 Log/Label", new[] { "UILabel" } },
 		{ "UI Root/HUD/Popup List/Button Attack", new[] { "UIButton", "UIButtonMessage:functionName=OnAttack" } },
 		{ "UI Root/HUD/Popup List/Button Attack/Badge", new string[0] },
 		{ "UI Root/HUD/Popup List/Button Attack/Sprite Icon", new[] { "UISprite" } },
 		{ "UI Root/HUD/Popup List/Button Attack/Label", new[] { "UILabel" } },
-		{ "UI Root/HUD/Button Shop", new[] { "UIButton" } },
+		{ "UI Root/HUD/Button Shop", new[] { "UIButton", "UIButtonMessage:functionName=OnShop:target=Instance" } },
 		{ "UI Root/HUD/Button Shop/Badge", new string[0] },
 		{ "UI Root/HUD/Button Settings", new[] { "UIButton" } },
 		{ "UI Root/HUD/CommandRank Button", new[] { "UIButton" } },
@@ -138,10 +140,13 @@ public static class HostProgram
 
 	static void Build(Dictionary<string, string[]> objects, TextWriter output)
 	{
+		List<Action> links = new List<Action>();
+		Dictionary<string, GameObject> built = new Dictionary<string, GameObject>();
 		foreach (KeyValuePair<string, string[]> entry in Ui.Concat(objects))
 		{
 			int slash = entry.Key.LastIndexOf('/');
 			GameObject go = new GameObject(entry.Key.Substring(slash + 1));
+			built[entry.Key] = go;
 			if (slash >= 0)
 			{
 				go.transform.parent = GameObject.Find(entry.Key.Substring(0, slash)).transform;
@@ -162,11 +167,26 @@ public static class HostProgram
 					continue;
 				}
 				Component component = go.AddComponent(type);
-				if (parts.Length == 3)
+				for (int i = 1; i + 1 < parts.Length; i += 2)
 				{
-					type.GetField(parts[1]).SetValue(component, parts[2]);
+					System.Reflection.FieldInfo field = type.GetField(parts[i]);
+					string value = parts[i + 1];
+					// A GameObject field names an object of this scene by its path in the table, set once the
+					// whole scene stands.
+					if (field.FieldType == typeof(GameObject))
+					{
+						links.Add(() => field.SetValue(component, built[value]));
+					}
+					else
+					{
+						field.SetValue(component, value);
+					}
 				}
 			}
+		}
+		foreach (Action link in links)
+		{
+			link();
 		}
 	}
 

@@ -141,6 +141,7 @@ public class UICamera : MonoBehaviour
 		}
 		if (press)
 		{
+			Input.Tap();
 			Notify(go, "OnPress", true);
 			selectedObject = go;
 		}

@@ -190,6 +190,7 @@ namespace UnityEngine
 			LastException = null;
 			Resources.ClearCache();
 			Time.Reset();
+			Input.Reset();
 		}
 
 		static bool Eligible(MonoBehaviour mb)

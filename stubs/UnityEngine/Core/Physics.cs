@@ -165,9 +165,23 @@ namespace UnityEngine
 		Menu = 319
 	}
 
-	// A device with neither touch screen, mouse nor keys: the host's clicks reach NGUI through UICamera.
+	// A device with neither touch screen nor keys: the host's clicks reach NGUI through UICamera, and
+	// each holds the mouse's button down through the next frame, let go the frame after (Tap).
 	public static class Input
 	{
+		static int s_heldFrame = -1;
+
+		// The host's tap: the button is down in the next frame and up in the one after.
+		public static void Tap()
+		{
+			s_heldFrame = Time.frameCount + 1;
+		}
+
+		internal static void Reset()
+		{
+			s_heldFrame = -1;
+		}
+
 		public static bool GetKeyDown(KeyCode key)
 		{
 			return false;
@@ -195,17 +209,17 @@ namespace UnityEngine
 
 		public static bool GetMouseButton(int button)
 		{
-			return false;
+			return button == 0 && Time.frameCount == s_heldFrame;
 		}
 
 		public static bool GetMouseButtonDown(int button)
 		{
-			return false;
+			return button == 0 && Time.frameCount == s_heldFrame;
 		}
 
 		public static bool GetMouseButtonUp(int button)
 		{
-			return false;
+			return button == 0 && Time.frameCount == s_heldFrame + 1;
 		}
 
 		public static float GetAxis(string axisName)
