@@ -57,6 +57,10 @@ public class InboxController : MonoBehaviour
 		}
 		messages.Sort((a, b) => stamp(b).CompareTo(stamp(a)));
 
+		Transform grid = UnityUtils.getTransform(gameObject, "Grid");
+		GameObject rowTemplate = UnityUtils.getTransform(grid.gameObject, "Row").gameObject;
+		rowTemplate.SetActive(false);
+
 		Transform empty = UnityUtils.getTransform(gameObject, "Label Empty");
 		empty.gameObject.SetActive(messages.Count == 0);
 		if (messages.Count == 0)
@@ -64,10 +68,6 @@ public class InboxController : MonoBehaviour
 			NGUIUtils.setLabel(gameObject, "Label Empty", Localizer.lookup("ui", "inbox_empty"));
 			return;
 		}
-
-		Transform grid = UnityUtils.getTransform(gameObject, "Grid");
-		GameObject rowTemplate = UnityUtils.getTransform(grid.gameObject, "Row").gameObject;
-		rowTemplate.SetActive(false);
 		long now = TimeUtils.getServerTime();
 		int index = 0;
 		foreach (Dictionary<string, object> message in messages)
