@@ -93,6 +93,13 @@ namespace GameServer
 					body = Gzip(Read("Configuration/config.json"));
 					type = "application/gzip";
 				}
+				else if (Regex.IsMatch(path, @"^/macro/assets/[^/]+/[^/]+\.unity3d$"))
+				{
+					// An asset bundle: its art is not in the repository, so a blank one (the client's
+					// stand-in makes its assets placeholders).
+					body = new byte[0];
+					type = "application/octet-stream";
+				}
 			}
 			else if (context.Request.HttpMethod == "POST" && path == "/")
 			{
