@@ -58,7 +58,7 @@ public static class HostProgram
 		{ "UI Root/HUD/Label Demo", new[] { "UILabel" } },
 		{ "UI Root/HUD/1 Chat", new[] { "UIButton" } },
 		{ "UI Root/HUD/1 Chat/Badge", new string[0] },
-		{ "UI Root/HUD/Objective", new string[0] },
+		{ "UI Root/HUD/Objective", new[] { "UIButton" } },
 		{ "UI Root/HUD/Objective/Label Name", new[] { "UILabel" } },
 		{ "UI Root/HUD/Objective/Label Desc", new[] { "UILabel" } },
 		{ "UI Root/HUD/Phazon", new string[0] },
