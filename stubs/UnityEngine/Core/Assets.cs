@@ -760,9 +760,20 @@ namespace UnityEngine
 			get { return m_states.Exists(s => s.enabled); }
 		}
 
+		// On a placeholder (art not in the repository) a clip that the code names is a blank one, as if
+		// the prefab had it.
 		public AnimationState this[string name]
 		{
-			get { return m_states.Find(s => s.name == name); }
+			get
+			{
+				AnimationState state = m_states.Find(s => s.name == name);
+				if (state == null && gameObject.m_placeholder)
+				{
+					AddClip(new AnimationClip { name = name }, name);
+					state = m_states.Find(s => s.name == name);
+				}
+				return state;
+			}
 		}
 
 		public void AddClip(AnimationClip clip, string newName)

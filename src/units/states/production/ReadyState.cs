@@ -30,7 +30,10 @@ namespace units.states.production
 		}
 
 		public override void exit(Statemachine.EExitState exitState) {
-			WorldDispatcher.instance.onObjectCollect -= onCollect;
+			// At the scene's end the world's dispatcher may be gone first, as the modules allow.
+			if (WorldDispatcher.instance != null) {
+				WorldDispatcher.instance.onObjectCollect -= onCollect;
+			}
 			base.exit(exitState);
 		}
 
