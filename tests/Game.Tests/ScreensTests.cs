@@ -87,4 +87,74 @@ namespace Game.Tests
 			}
 		}
 	}
+	// An info window (a structure's upgrade, for one) with the purchase and bribe buttons side by side.
+	public class InfoWindowTests : EngineTest
+	{
+		sealed class TwinButtonsWindow : Engine.InfoController
+		{
+			public int Purchases;
+			public int Bribes;
+
+			protected override bool ShowTwinButton
+			{
+				get { return true; }
+			}
+
+			protected override void OnPurchaseClick()
+			{
+				Purchases++;
+			}
+
+			protected override void OnBribeClick()
+			{
+				Bribes++;
+			}
+		}
+
+		static GameObject Child(GameObject parent, string path, params Type[] components)
+		{
+			GameObject go = parent;
+			foreach (string name in path.Split('/'))
+			{
+				Transform child = go.transform.Find(name);
+				if (child == null)
+				{
+					child = new GameObject(name).transform;
+					child.parent = go.transform;
+				}
+				go = child.gameObject;
+			}
+			foreach (Type type in components)
+			{
+				go.AddComponent(type);
+			}
+			return go;
+		}
+
+		[Fact]
+		public void APurchaseOrBribeTapReachesTheWindowsHandler()
+		{
+			EngineHost.RegisterScene("Scene", () => CoreRulesScene.BuildUi());
+			EngineHost.LoadScene("Scene");
+			NGUIUtils.SceneInit();
+			world.Player.load(null, world.UserSerialization.ELocation.Home);
+			GameObject window = Child(GameObject.Find("Windows"), "Info");
+			foreach (string label in new[] { "Label Title", "Label Desc", "Label Info", "2 Buttons/Button Purchase/Label Header", "2 Buttons/Button Bribe/Label Header", "2 Buttons/Button Bribe/Label", "2 Buttons/Button Bribe/Label Timer" })
+			{
+				Child(window, label, typeof(UILabel));
+			}
+			Child(window, "Button Close", typeof(UIButton));
+			// The window's single purchase button, hidden while the twin buttons show.
+			Child(window, "Button Purchase", typeof(UIButton));
+			GameObject purchase = Child(window, "2 Buttons/Button Purchase", typeof(UIButton));
+			GameObject bribe = Child(window, "2 Buttons/Button Bribe", typeof(UIButton));
+			TwinButtonsWindow controller = window.AddComponent<TwinButtonsWindow>();
+			EngineHost.RunFrames(2);
+
+			Assert.True(UICamera.Click(purchase));
+			Assert.True(UICamera.Click(bribe));
+			Assert.Equal(1, controller.Purchases);
+			Assert.Equal(1, controller.Bribes);
+		}
+	}
 }
