@@ -76,6 +76,7 @@ public static class HostProgram
 		{ "UI Root/HUD/AnchorTopRight/Promo/Label", new[] { "UILabel" } },
 		{ "UI Root/HUD/AnchorTopRight/Promo/Pane", new string[0] },
 		{ "UI Root/HUD/AnchorTopRight/Promo/Quad", new string[0] },
+		{ "UI Root/ItemCamera", new[] { "UnityEngine.Camera" } },
 		{ "Main Camera", new[] { "tag=MainCamera", "UnityEngine.Camera" } },
 		{ "Instance", new[] { "WorldInstance" } },
 	};

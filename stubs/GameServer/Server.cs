@@ -93,6 +93,13 @@ namespace GameServer
 					body = Gzip(Read("Configuration/config.json"));
 					type = "application/gzip";
 				}
+				else if (Regex.IsMatch(path, @"^/macro/assets/android/[^/]+\.unity3d$"))
+				{
+					// The asset bundles (art) are not in the repository: a bundle is blank, and the
+					// Unity stand-in's AssetBundle answers each name asked of it with a placeholder.
+					body = new byte[0];
+					type = "application/octet-stream";
+				}
 			}
 			else if (context.Request.HttpMethod == "POST" && path == "/")
 			{
