@@ -111,6 +111,8 @@ namespace Game.Tests
 			try
 			{
 				utils.ConfigManager.Assets = new Dictionary<string, object> { { "fx", 3 }, { "ftue", 7 } };
+				// No bundle loaded yet: a start run by an earlier test has loaded the config's bundles.
+				assets.AssetBundles.Instance = (assets.AssetBundles)Activator.CreateInstance(typeof(assets.AssetBundles), true);
 				List<UnityEngine.Object> loaded = new List<UnityEngine.Object>();
 				ResourceLoader.OnAssetLoaded<Material> onMaterial = (asset, userData) => loaded.Add(asset);
 				ResourceLoader.OnAssetLoaded<GameObject> onPrefab = (asset, userData) => loaded.Add(asset);
