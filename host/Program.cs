@@ -71,6 +71,7 @@ public static class HostProgram
 		{ "UI Root/HUD/XP/Slider", new[] { "UISlider" } },
 		{ "UI Root/HUD/PowerCells", new string[0] },
 		{ "UI Root/HUD/PowerCells/Label", new[] { "UILabel" } },
+		{ "UI Root/HUD/PowerCells/Sprite", new[] { "UISprite" } },
 		{ "UI Root/HUD/AnchorTopRight", new string[0] },
 		{ "UI Root/HUD/AnchorTopRight/Promo", new string[0] },
 		{ "UI Root/HUD/AnchorTopRight/Promo/Label", new[] { "UILabel" } },
