@@ -37,7 +37,7 @@ namespace ui.mechbay
 		/// </summary>
 		public static ComponentOptions CreateComponentOptions(Mech mech, ComponentTemplate template)
 		{
-			GameObject panel = NGUIUtils.Create("UI/Combat/ComponentOptions", NGUIUtils.ANCHOR_DYNAMIC);
+			GameObject panel = NGUIUtils.Create("UI/Combat/ComponentOptions", NGUIUtils.ANCHOR_WINDOWS);
 			ComponentOptions options = panel.AddComponent<ComponentOptions>();
 			options.Mech = mech;
 			options.Template = template;
