@@ -78,6 +78,7 @@ public static class HostProgram
 		{ "UI Root/HUD/AnchorTopRight/Promo/Pane", new string[0] },
 		{ "UI Root/HUD/AnchorTopRight/Promo/Quad", new string[0] },
 		{ "UI Root/ItemCamera", new[] { "UnityEngine.Camera" } },
+		{ "UI Root/ItemCamera Foreground", new[] { "UnityEngine.Camera" } },
 		{ "Main Camera", new[] { "tag=MainCamera", "UnityEngine.Camera" } },
 		{ "Instance", new[] { "WorldInstance" } },
 	};

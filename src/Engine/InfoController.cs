@@ -198,7 +198,7 @@ public class InfoController : MonoBehaviour {
 				}
 				if(bribe != null) {
 					updateBribeButton(bribe.gameObject);
-					NGUIUtils.setClick(bribe.gameObject, OnBribeClick, false);
+					NGUIUtils.setClick(bribe.gameObject, OnBribeClick, true);
 				}
 			}
 		}
@@ -209,7 +209,7 @@ public class InfoController : MonoBehaviour {
 		readTextColor(button);
 		NGUIUtils.setLabel(button, "Label Header", PurchaseButtonLabel, PurchaseButtonLabelColor);
 		updatePurchaseButton(button);
-		NGUIUtils.setClick(button, OnPurchaseClick, false);
+		NGUIUtils.setClick(button, OnPurchaseClick, true);
 	}
 
 	private GameObject setActive(string name, bool active) {

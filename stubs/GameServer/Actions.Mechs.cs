@@ -75,7 +75,8 @@ namespace GameServer
 		}
 
 		// The mech's next template (its upgrade chain in config "upgrades") is bought for its Cost
-		// and RequiredXP tier points; the upgrade runs from the time sent.
+		// and RequiredXP tier points, its credits waived when it asks tier points (as the client's
+		// MechTemplate.Cost); the upgrade runs from the time sent.
 		object StartMechUpgrade(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
 			Dictionary<string, object> mech = Mech(player, args["mech_id"].ToString());
@@ -83,7 +84,12 @@ namespace GameServer
 			Dictionary<string, object> blob = Blob(player, "player");
 			long points = (blob.ContainsKey("p") ? Convert.ToInt64(blob["p"]) : 0) - Convert.ToInt64(next != null ? Field(next, "RequiredXP") ?? 0L : 0L);
 			long[] resources = Resources(player);
-			if (next == null || mech.ContainsKey("ut") || points < 0 || !Spend(resources, Numbers(Field(next, "Cost"))))
+			long[] cost = next != null ? Numbers(Field(next, "Cost")) : null;
+			if (cost != null && cost.Length > 1 && Convert.ToInt64(Field(next, "RequiredXP") ?? 0L) != 0)
+			{
+				cost[1] = 0;
+			}
+			if (next == null || mech.ContainsKey("ut") || points < 0 || !Spend(resources, cost))
 			{
 				return false;
 			}

@@ -202,11 +202,11 @@ namespace Game.Tests
 			LogIn();
 			long now = TimeUtils.getServerTime();
 			Assert.Equal("500,500,50", string.Join(",", (IEnumerable<object>)((Dictionary<string, object>)Reply(rpc.Mechs.buy("mech01_01", false, null)))["r"]));
-			// the next template asks 1500 credits and 200 tier points
+			// the next template asks 200 tier points, and its 1500 credits are waived for them
 			Assert.Equal(rpc.Mechs.ERROR_FAILURE, Failure(rpc.Mechs.startUpgrade("1", null, -1, now, null)));
 			Assert.Equal(true, Reply(rpc.User.update_from_inbox(null, now, new[] { 500, 2000, 500 }, 300, null, 0)));
 			Dictionary<string, object> started = (Dictionary<string, object>)Reply(rpc.Mechs.startUpgrade("1", null, -1, now, null));
-			Assert.Equal("500,500,500", string.Join(",", (IEnumerable<object>)started["r"]));
+			Assert.Equal("500,2000,500", string.Join(",", (IEnumerable<object>)started["r"]));
 			Assert.Equal("100", started["p"].ToString());
 			Dictionary<string, object> ended = (Dictionary<string, object>)Reply(rpc.Mechs.completeUpgrade("1", null, now, true));
 
