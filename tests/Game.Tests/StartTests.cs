@@ -127,5 +127,37 @@ namespace Game.Tests
 			Assert.False(LoadingInstance.isInitComplete());
 			Assert.Equal("TitleScene", Application.loadedLevelName);
 		}
+
+		// A tap on the hangar opens the mech bay, whose grid offers the hangar slot to buy, then its
+		// market a mech for the slot; the server keeps both, and closing goes back to the base.
+		[Fact]
+		public void TheHangarOpensTheMechBayWhereAHangarSlotThenAMechAreBought()
+		{
+			Boot(HomeBaseShown);
+			Func<string, bool> run = line => HostProgram.Execute(line, TextWriter.Null);
+			run("click Hangar01(Clone)");
+			EngineHost.RunFrames(20);
+			world.ui.mechbay.MechBayController bay = world.ui.mechbay.MechBayController.Instance;
+			Assert.IsType<world.ui.mechbay.HangarSlot>(bay.MechGrid.currentSlot());
+			run("click Hangar(Clone)/Hangar/Button Buy");
+			run("wait 1");
+			run("click Empty/Button Market");
+			run("wait 1");
+			run("click Market/Scroll View/Grid/Panel");
+			run("click AlertItem(Clone)/2Buttons/Button02");
+			run("wait 2");
+			Assert.Equal("mech01_01", bay.MechGrid.getAt(0).Template.Id);
+			Assert.Equal(200, Player.getPlayer(UserSerialization.ELocation.Home).getResource(1));
+			run("click Nav Bar/Button Close");
+			run("wait 1");
+			Assert.Null(world.ui.mechbay.MechBayController.Instance);
+
+			string file = Path.Combine(m_players, CYTATEC.instance.getUserId() + ".json");
+			Dictionary<string, object> stored = (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(file));
+			Dictionary<string, object> player = (Dictionary<string, object>)((Dictionary<string, object>)stored["data"])["player"];
+			Assert.Equal("1", ((Dictionary<string, object>)player["i"])["hangar01"].ToString());
+			Dictionary<string, object> mech = (Dictionary<string, object>)((Dictionary<string, object>)((Dictionary<string, object>)player["md"])["m"])["1"];
+			Assert.Equal("mech01_01", mech["t"]);
+		}
 	}
 }
