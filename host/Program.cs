@@ -114,6 +114,11 @@ public static class HostProgram
 				break;
 			}
 		}
+		// As Unity does on quitting, every object hears OnApplicationQuit before the scene goes.
+		foreach (GameObject go in Roots().ToArray())
+		{
+			go.BroadcastMessage("OnApplicationQuit", SendMessageOptions.DontRequireReceiver);
+		}
 		EngineHost.Reset();
 		if (server != null)
 		{
