@@ -42,4 +42,10 @@ public abstract class UIRect : MonoBehaviour
 		leftAnchor.relative = bottomAnchor.relative = 0f;
 		rightAnchor.relative = topAnchor.relative = 1f;
 	}
+
+	// The message that lays the rect out by its anchors; the stand-in keeps the anchors and lays
+	// nothing out (as UIPanel.ResetAnchors).
+	protected virtual void OnAnchor()
+	{
+	}
 }
