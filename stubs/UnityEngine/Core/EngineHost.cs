@@ -361,16 +361,22 @@ namespace UnityEngine
 			{
 				List<GameObject> all = new List<GameObject>();
 				Subtree(go, all);
+				// As in Unity, the components of the objects going are all still there while each one's
+				// OnDestroy runs; they are gone after.
 				foreach (GameObject g in all)
 				{
 					bool active = g.activeInHierarchy;
 					foreach (Component c in g.m_components.ToArray())
 					{
-						DestroyComponent(c, active);
+						DestroyComponent(c, active, false);
 					}
 				}
 				foreach (GameObject g in all)
 				{
+					foreach (Component c in g.m_components)
+					{
+						c.m_destroyed = true;
+					}
 					g.m_destroyed = true;
 					s_objects.Remove(g);
 				}
@@ -390,7 +396,7 @@ namespace UnityEngine
 			obj.m_destroyed = true;
 		}
 
-		static void DestroyComponent(Component c, bool active)
+		static void DestroyComponent(Component c, bool active, bool mark = true)
 		{
 			MonoBehaviour mb = c as MonoBehaviour;
 			if (mb != null && !mb.m_destroyed)
@@ -407,7 +413,7 @@ namespace UnityEngine
 				mb.m_invokes.Clear();
 				s_behaviours.Remove(mb);
 			}
-			c.m_destroyed = true;
+			c.m_destroyed |= mark;
 		}
 
 		// ---- placeholders ----
