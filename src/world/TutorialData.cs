@@ -80,8 +80,9 @@ public class TutorialData
 	}
 
 	/// <summary>
-	/// Marks the step done, which also takes it off the pending list; saveNow writes the player to
-	/// the local cache at once.
+	/// Marks the step done, which also takes it off the pending list, and tells the server the
+	/// tutorial's progress with the player's state (as the world does after the inbox); saveNow
+	/// writes the player to the local cache at once.
 	/// </summary>
 	public void complete(int id, bool saveNow)
 	{
@@ -90,6 +91,9 @@ public class TutorialData
 		{
 			m_done.Add(id);
 		}
+
+		Player player = Player.getPlayer(UserSerialization.ELocation.Home);
+		rpc.User.update_from_inbox(null, utils.TimeUtils.getServerTime(), player.resources(), player.Tier.Points, save(), player.Rating);
 
 		if (saveNow)
 		{
