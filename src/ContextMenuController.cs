@@ -325,7 +325,7 @@ public class ContextMenuController : MonoBehaviour
 		}
 		if (action == ACTION_MOVE && m_target != null)
 		{
-			LayerManager.Current.addLayer(new ObjectPlaced(m_target, m_target.transform.position, Vector2.zero));
+			LayerManager.Current.addLayer(new ObjectPlaced(m_target, m_target.transform.position, Vector2.zero, true));
 			return false;
 		}
 		if (action == ACTION_SELL && m_target != null && m_template != null)

@@ -1,12 +1,15 @@
+using System.Collections.Generic;
+
 using Engine;
 using UnityEngine;
 
 namespace world
 {
     /// <summary>
-    /// The layer after a structure has been bought and put down: the player may drag it to another
-    /// place on the ground before letting go, which places it there. offset is where on the
-    /// structure the pointer holds it (in ground units).
+    /// The layer after a structure has been put down: the player may drag it to another place on
+    /// the ground before letting go, which places it there. offset is where on the structure the
+    /// pointer holds it (in ground units). A structure new from the build menu is bought as it is
+    /// placed; one already owned (bought) is only moved.
     /// </summary>
     public class ObjectPlaced : Layer
     {
@@ -16,9 +19,11 @@ namespace world
         private Vector2 m_offset;
         private Plane m_groundPlane;
         private int m_id;
+        private bool m_bought;
 
-        public ObjectPlaced(GameObject obj, Vector3 position, Vector2 offset)
+        public ObjectPlaced(GameObject obj, Vector3 position, Vector2 offset, bool bought = false)
         {
+            m_bought = bought;
             m_object = obj;
             m_start = position;
             m_position = position;
@@ -83,9 +88,44 @@ namespace world
             {
                 WorldDispatcher.instance.OnObjectPlace(m_id);
             }
+            if (!m_bought)
+            {
+                buy();
+            }
 
             WorldInstance.LayerManager.removeLayer(this);
             WorldInstance.LayerManager.addLayer(new combat.Idle());
+        }
+
+        /// <summary>
+        /// The structure is bought from the build menu with its place in the world as the server's
+        /// data: its entry as WorldSerializer saves it (game id, "x,y,z,yaw" and what its components
+        /// add). The cap was checked when it was chosen from the menu; now it counts itself. A
+        /// structure that cannot be paid for is taken away again.
+        /// </summary>
+        private void buy()
+        {
+            Vector3 pos = m_object.transform.position;
+            Dictionary<string, object> data = new Dictionary<string, object>() {
+                {"i", ObjectManager.instance.getGameId(m_id)},
+                {"p", System.FormattableString.Invariant($"{pos.x},{pos.y},{pos.z},{(int)m_object.transform.rotation.eulerAngles.y}")}
+            };
+            m_object.SendMessage("Serialize", data, SendMessageOptions.DontRequireReceiver);
+
+            StoredDataModule stored = m_object.GetComponent<StoredDataModule>();
+            Player.getPlayer(UserSerialization.ELocation.Home).buy(stored.getTemplate(), true, onBuyComplete, m_object, false, data, Player.LOCATION_BUILD_MENU);
+        }
+
+        private static void onBuyComplete(Player.EBuyResult result, string itemId, object data)
+        {
+            if (result == Player.EBuyResult.Success)
+            {
+                UserSerialization.save();
+            }
+            else
+            {
+                ObjectManager.instance.destroy((GameObject)data, false);
+            }
         }
     }
 }

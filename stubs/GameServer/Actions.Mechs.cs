@@ -82,7 +82,7 @@ namespace GameServer
 			Dictionary<string, object> mech = Mech(player, args["mech_id"].ToString());
 			string next = NextOf(mech["t"].ToString());
 			Dictionary<string, object> blob = Blob(player, "player");
-			long points = (blob.ContainsKey("p") ? Convert.ToInt64(blob["p"]) : 0) - Convert.ToInt64(next != null ? Field(next, "RequiredXP") ?? 0L : 0L);
+			long points = Points(blob) - Convert.ToInt64(next != null ? Field(next, "RequiredXP") ?? 0L : 0L);
 			long[] resources = Resources(player);
 			long[] cost = next != null ? Numbers(Field(next, "Cost")) : null;
 			if (cost != null && cost.Length > 1 && Convert.ToInt64(Field(next, "RequiredXP") ?? 0L) != 0)
@@ -94,7 +94,7 @@ namespace GameServer
 				return false;
 			}
 			mech["ut"] = args["time"];
-			blob["p"] = points;
+			SetPoints(blob, points);
 			Dictionary<string, object> answer = Keep(player, resources);
 			answer["p"] = points;
 			return answer;

@@ -143,7 +143,7 @@ namespace GameServer
 			Dictionary<string, object> unlock = (Dictionary<string, object>)((Dictionary<string, object>)m_config["metaMap"])["SmugglerUnlock"];
 			Dictionary<string, object> blob = Blob(player, "player");
 			long[] resources = Resources(player);
-			long points = blob.ContainsKey("p") ? Convert.ToInt64(blob["p"]) : 0;
+			long points = Points(blob);
 			if ((bool)args["p"])
 			{
 				points -= Convert.ToInt64(unlock["BattlePointsCost"]);
@@ -161,7 +161,7 @@ namespace GameServer
 			{
 				inventory[item.ToString()] = (inventory.ContainsKey(item.ToString()) ? Convert.ToInt64(inventory[item.ToString()]) : 0) + 1;
 			}
-			blob["p"] = points;
+			SetPoints(blob, points);
 			SetSector(player, args);
 			Dictionary<string, object> answer = Keep(player, resources);
 			answer["p"] = points;

@@ -154,10 +154,11 @@ namespace GameServer
 		object UpdateFromInbox(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
 			Dictionary<string, object> blob = Blob(player, "player");
-			foreach (string key in new[] { "r", "p", "t", "rt" })
+			foreach (string key in new[] { "r", "t", "rt" })
 			{
 				blob[key] = args[key];
 			}
+			SetPoints(blob, Convert.ToInt64(args["p"]));
 			return true;
 		}
 
@@ -185,14 +186,15 @@ namespace GameServer
 		// An item of the config bought: a component with RequiredXP costs tier points, a store
 		// product (ProductId) needs the store's receipt and gives its Amounts, any other costs its
 		// Cost in resources (and gives its Amounts, when it has them). A boost runs for its Duration (on from the end of
-		// the same boost, while that runs); a wall goes to the inventory by its BundleSize. The
+		// the same boost, while that runs); a wall goes to the inventory by its BundleSize; a structure
+		// placed from the build menu goes into the home base. The
 		// answer holds the resources and tier points left; false when the player cannot pay.
 		object Buy(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
 			string id = args["id"].ToString();
 			Dictionary<string, object> blob = Blob(player, "player");
 			long[] resources = Resources(player);
-			long points = blob.ContainsKey("p") ? Convert.ToInt64(blob["p"]) : 0;
+			long points = Points(blob);
 			if (Template(id) == null)
 			{
 				return false;
@@ -233,8 +235,24 @@ namespace GameServer
 				long bundle = Convert.ToInt64(Field(id, "BundleSize") ?? 0L);
 				inventory[id] = (inventory.ContainsKey(id) ? Convert.ToInt64(inventory[id]) : 0) + (bundle != 0 ? bundle : 1);
 			}
+			// A structure bought from the build menu is put in the home base where the client placed
+			// it: "d" is its entry of the world as WorldSerializer saves it (game id, position, state),
+			// its template named by its index in the world's names ("t").
+			if (args.ContainsKey("d") && ((Dictionary<string, object>)m_config["objects"]).ContainsKey(id))
+			{
+				Dictionary<string, object> world = Blob(player, "world");
+				Dictionary<string, object> structure = (Dictionary<string, object>)args["d"];
+				List<object> names = (List<object>)world["t"];
+				if (!names.Contains(id))
+				{
+					names.Add(id);
+				}
+				structure["t"] = (long)names.IndexOf(id);
+				((List<object>)world["o"]).Add(structure);
+				world["i"] = Math.Max(Convert.ToInt64(world["i"]), Convert.ToInt64(structure["i"]));
+			}
 			blob["r"] = new List<long>(resources);
-			blob["p"] = points;
+			SetPoints(blob, points);
 			return new Dictionary<string, object> { { "r", resources }, { "p", points } };
 		}
 
@@ -264,7 +282,7 @@ namespace GameServer
 				resources[i] += amounts[i];
 			}
 			blob["r"] = new List<long>(resources);
-			return new Dictionary<string, object> { { "r", resources }, { "p", blob.ContainsKey("p") ? blob["p"] : 0L } };
+			return new Dictionary<string, object> { { "r", resources }, { "p", Points(blob) } };
 		}
 
 		// Resources bought with influence, priced as Settings.getPremiumAmountForResources.
@@ -750,6 +768,24 @@ namespace GameServer
 				resources[i] -= cost[i];
 			}
 			return true;
+		}
+
+		// The tier points: "p" of the tier ("tr"), where the client's TierData reads them.
+		static long Points(Dictionary<string, object> blob)
+		{
+			Dictionary<string, object> tier = Part(blob, "tr");
+			return tier.ContainsKey("p") ? Convert.ToInt64(tier["p"]) : 0;
+		}
+
+		// Keeps the tier points. The player's own "p" (Player.Points, 0 for the client from the first
+		// start on) is what tells Player.init a player who has played from a new one: it is kept too.
+		static void SetPoints(Dictionary<string, object> blob, long points)
+		{
+			Part(blob, "tr")["p"] = points;
+			if (!blob.ContainsKey("p"))
+			{
+				blob["p"] = 0L;
+			}
 		}
 
 		static long[] Resources(Dictionary<string, object> player)

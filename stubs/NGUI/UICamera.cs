@@ -141,7 +141,7 @@ public class UICamera : MonoBehaviour
 		}
 		if (press)
 		{
-			Input.Tap();
+			Input.Tap(go.GetComponentInParent<UIRoot>() == null);
 			Notify(go, "OnPress", true);
 			selectedObject = go;
 		}

@@ -90,7 +90,7 @@ namespace Game.Tests
 			Assert.Equal(walls, (List<object>)world["w"]);
 			Dictionary<string, object> player = (Dictionary<string, object>)UserSerialization.GetPlayerBlob(UserSerialization.ELocation.Home);
 			Assert.Equal("400,900,40", string.Join(",", (List<object>)player["r"]));
-			Assert.Equal("12", player["p"].ToString());
+			Assert.Equal("12", ((Dictionary<string, object>)player["tr"])["p"].ToString());
 			Assert.Null(FatalHeader());
 		}
 

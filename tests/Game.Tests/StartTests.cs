@@ -159,5 +159,32 @@ namespace Game.Tests
 			Dictionary<string, object> mech = (Dictionary<string, object>)((Dictionary<string, object>)((Dictionary<string, object>)player["md"])["m"])["1"];
 			Assert.Equal("mech01_01", mech["t"]);
 		}
+
+		// A new player's turret from the build menu, placed with a tap on the ground: it is bought as
+		// it is placed, and on the next start the base holds it, the credits are what was paid and the
+		// tutorial's build menu text (done) does not come back.
+		[Fact]
+		public void ATurretPlacedFromTheBuildMenuIsBoughtAndStandsInTheBaseOnTheNextStart()
+		{
+			Boot(HomeBaseShown);
+			string text = utils.Localizer.lookup("tutorial:buildMenuUnlocked");
+			Func<bool> shown = () => Array.Exists(UnityEngine.Object.FindObjectsOfType(typeof(UILabel)), label => ((UILabel)label).text == text);
+			Assert.True(RunUntil(shown, 1000));
+			foreach (string line in new[] { "click Tutorial(Clone)/Text Box", "click HUD/Button Shop", "click TabBar/Table/Tab(Clone)",
+				"click ContentView Phone/Table/Item/Image Button", "click Main Camera" })
+			{
+				HostProgram.Execute(line, TextWriter.Null);
+				EngineHost.RunFrames(5);
+			}
+			Assert.Equal("750", Label("Label PlayerCredits"));
+
+			string[] built = { "dock01", "extractor01", "hangar01", "MainHull", "turret02_01", "turret02_01" };
+			Assert.Equal(built, Structures());
+			Boot(log => Application.loadedLevelName == "WorldScene" && !TitleInstance.isActive() && Label("Label PlayerCredits") != null);
+			EngineHost.RunFrames(200);
+			Assert.Equal("750", Label("Label PlayerCredits"));
+			Assert.Equal(built, Structures());
+			Assert.False(shown());
+		}
 	}
 }

@@ -43,7 +43,7 @@ namespace world.wall
 				// Walls fill one grid cell, so the press picks the wall up if it falls in its cell.
 				if ((int)hit.x == (int)wallPos.x && (int)hit.z == (int)wallPos.z)
 				{
-					LayerManager.Current.addLayer(new ObjectPlaced(m_wall, wallPos, new Vector2(hit.x - wallPos.x, hit.z - wallPos.z)));
+					LayerManager.Current.addLayer(new ObjectPlaced(m_wall, wallPos, new Vector2(hit.x - wallPos.x, hit.z - wallPos.z), true));
 					return;
 				}
 			}

@@ -166,20 +166,25 @@ namespace UnityEngine
 	}
 
 	// A device with neither touch screen nor keys: the host's clicks reach NGUI through UICamera, and
-	// each holds the mouse's button down through the next frame, let go the frame after (Tap).
+	// each holds the mouse's button down through the next frame, let go the frame after (Tap). A
+	// click on the screen outside the UI is a touch in that frame as well.
 	public static class Input
 	{
 		static int s_heldFrame = -1;
+		static int s_touchFrame = -1;
 
-		// The host's tap: the button is down in the next frame and up in the one after.
-		public static void Tap()
+		// The host's tap: the button is down in the next frame and up in the one after. A tap on the
+		// screen (not on a UI widget, which NGUI takes) is also one touch there, at the pointer.
+		public static void Tap(bool screen = false)
 		{
 			s_heldFrame = Time.frameCount + 1;
+			s_touchFrame = screen ? s_heldFrame : -1;
 		}
 
 		internal static void Reset()
 		{
 			s_heldFrame = -1;
+			s_touchFrame = -1;
 		}
 
 		public static bool GetKeyDown(KeyCode key)
@@ -194,12 +199,12 @@ namespace UnityEngine
 
 		public static int touchCount
 		{
-			get { return 0; }
+			get { return Time.frameCount == s_touchFrame ? 1 : 0; }
 		}
 
 		public static Touch[] touches
 		{
-			get { return new Touch[0]; }
+			get { return touchCount == 1 ? new Touch[] { new Touch { position = mousePosition, phase = TouchPhase.Began } } : new Touch[0]; }
 		}
 
 		public static Vector3 mousePosition
