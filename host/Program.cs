@@ -80,6 +80,26 @@ public static class HostProgram
 		{ "Instance", new[] { "WorldInstance" } },
 	};
 
+	// The meta map: the map's behaviours, its camera, the terrain cameras and the navigation planet with
+	// its overlay, which the code looks up by name.
+	static readonly Dictionary<string, string[]> MetaScene = new Dictionary<string, string[]>
+	{
+		{ "UI Root/NavigationOverlay", new[] { "UIPanel", "TweenAlpha" } },
+		{ "UI Root/NavigationOverlay/Widget", new[] { "UIWidget" } },
+		{ "UI Root/NavigationOverlay/LabelCoordinate", new[] { "UILabel" } },
+		{ "UI Root/NavigationOverlay/LabelZoom", new[] { "UILabel" } },
+		{ "UI Root/NavigationScreen", new[] { "UISprite" } },
+		{ "Main Camera", new[] { "tag=MainCamera", "UnityEngine.Camera", "metaMap.MetaCamera" } },
+		{ "NavigationCamera", new[] { "UnityEngine.Camera" } },
+		{ "TemperateRoot", new string[0] },
+		{ "TerrainRoot", new string[0] },
+		{ "TerrainRoot/TerrainCamera", new[] { "UnityEngine.Camera" } },
+		{ "NavigationRoot", new[] { "MetamapNavigationBehaviour" } },
+		{ "NavigationRoot/NavigationPlanet", new[] { "UnityEngine.MeshRenderer" } },
+		{ "Instance", new[] { "MetaMapInstance" } },
+		{ "MetaMapManager", new[] { "MetaMapManager", "metaMap.zone.MetaMapZoneManager" } },
+	};
+
 	// Scene name -> objects -> the behaviours on them that nothing in the code creates or adds ("tag=T":
 	// the object's tag).
 	static readonly Dictionary<string, Dictionary<string, string[]>> Scenes = new Dictionary<string, Dictionary<string, string[]>>
@@ -87,7 +107,7 @@ public static class HostProgram
 		{ FirstScene, new Dictionary<string, string[]> { { "Instance", new[] { "LoadingInstance", "loading.IntroController" } } } },
 		{ "TitleScene", new Dictionary<string, string[]> { { "Instance", new[] { "TitleInstance" } } } },
 		{ "WorldScene", WorldScene },
-		{ "MetaScene2", new Dictionary<string, string[]> { { "Instance", new[] { "MetaMapInstance" } }, { "MetaMapManager", new[] { "MetaMapManager" } } } },
+		{ "MetaScene2", MetaScene },
 		{ "CombatScene", new Dictionary<string, string[]> { { "Instance", new[] { "CombatInstance" } } } },
 	};
 

@@ -71,6 +71,8 @@ namespace metaMap
 		private void Awake()
 		{
 			Instance = this;
+			// The camera hears every touch, to find the sector under it.
+			UICamera.genericEventHandler = gameObject;
 		}
 
 		private void OnDestroy()
@@ -78,6 +80,46 @@ namespace metaMap
 			if (Instance == this)
 			{
 				Instance = null;
+			}
+			if (UICamera.genericEventHandler == gameObject)
+			{
+				UICamera.genericEventHandler = null;
+			}
+		}
+
+		/// <summary>
+		/// The sector touched (the object under the touch or one of its parents holds its SectorAI);
+		/// null when the touch is not on a sector.
+		/// </summary>
+		private static GameObject touchedSector()
+		{
+			GameObject touched = UICamera.hoveredObject;
+			SectorAI sector = touched != null ? touched.GetComponentInParent<SectorAI>() : null;
+			return sector != null ? sector.gameObject : null;
+		}
+
+		// A touch going down or up on a sector selects it, then lets it go.
+		private void OnPress(bool pressed)
+		{
+			GameObject sector = touchedSector();
+			if (sector == null)
+			{
+				return;
+			}
+			MetaMapDispatcher.onSectorEvent touch = pressed ? MetaMapDispatcher.Instance.OnSectorTouchDown : MetaMapDispatcher.Instance.OnSectorTouchUp;
+			if (touch != null)
+			{
+				touch(sector);
+			}
+		}
+
+		// A tap on a sector tells its state machine.
+		private void OnClick()
+		{
+			GameObject sector = touchedSector();
+			if (sector != null && enabled)
+			{
+				sector.SendMessage(SectorAI.CLICKED);
 			}
 		}
 	}

@@ -8,6 +8,10 @@ public class UICamera : MonoBehaviour
 	public static Camera currentCamera;
 	public static UICamera current;
 
+	// As in NGUI: the object that gets a copy of every event, and the object last touched.
+	public static GameObject genericEventHandler;
+	public static GameObject hoveredObject;
+
 	static readonly List<UICamera> s_list = new List<UICamera>();
 	static GameObject s_selection;
 	static int s_notifying;
@@ -56,6 +60,10 @@ public class UICamera : MonoBehaviour
 		try
 		{
 			go.SendMessage(funcName, obj, SendMessageOptions.DontRequireReceiver);
+			if (genericEventHandler != null && genericEventHandler != go)
+			{
+				genericEventHandler.SendMessage(funcName, obj, SendMessageOptions.DontRequireReceiver);
+			}
 		}
 		finally
 		{
@@ -134,6 +142,7 @@ public class UICamera : MonoBehaviour
 		{
 			return false;
 		}
+		hoveredObject = go;
 		current = CameraFor(go);
 		if (current != null)
 		{

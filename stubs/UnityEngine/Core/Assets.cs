@@ -216,9 +216,10 @@ namespace UnityEngine
 			this.shader = shader;
 		}
 
-		// For blank placeholders (Resources, asset bundles).
+		// For blank placeholders (Resources, asset bundles): a material always has a shader, here a blank one.
 		Material()
 		{
+			shader = new Shader();
 		}
 
 		public void SetFloat(string propertyName, float value)
@@ -453,7 +454,7 @@ namespace UnityEngine
 			{
 				if (m_material == null)
 				{
-					m_material = new Material((Shader)null) { name = name };
+					m_material = new Material(new Shader()) { name = name };
 				}
 				return m_material;
 			}
