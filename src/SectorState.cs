@@ -467,6 +467,23 @@ public class SectorState : State
 	}
 
 	/// <summary>
+	/// Takes the names of the enemies on the map as the server has them now (rpc.Meta.update_players),
+	/// once a sector found one.
+	/// </summary>
+	protected void updatePlayers()
+	{
+		ResponsePromise promise = rpc.Meta.update_players();
+		promise.onSuccess = delegate(object reply)
+		{
+			foreach (KeyValuePair<string, object> player in (Dictionary<string, object>)reply)
+			{
+				metaData().setPlayer(int.Parse(player.Key), (Dictionary<string, object>)player.Value);
+			}
+		};
+		notify(promise);
+	}
+
+	/// <summary>
 	/// A call whose answer the state does not wait for.
 	/// </summary>
 	protected void notify(ResponsePromise promise)

@@ -26,6 +26,7 @@ namespace metaMap
 			send(rpc.Meta.find_arena_enemy(m_sectorId, next(Success), time), delegate(object reply)
 			{
 				next(Success, time, 0, readReply(reply, "eid", -1));
+				updatePlayers();
 				return true;
 			});
 		}

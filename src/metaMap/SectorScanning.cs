@@ -48,6 +48,7 @@ namespace metaMap
 					return false;
 				}
 				next(Success, currentTime, 0, enemyId);
+				updatePlayers();
 				return true;
 			});
 			return false;

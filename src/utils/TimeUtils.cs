@@ -5,15 +5,17 @@ namespace utils
 	public class TimeUtils
 	{
 		static long m_worldTimeStart = -1;
-		static long m_serverOffset = 0;
+		static long m_serverStart = -1;
+		static float m_serverStartRealtime;
 
 		/// <summary>
 		/// Sets the server's time (seconds since 1970, UTC) as the session starts; getServerTime
-		/// follows it from then on.
+		/// follows it from then on with the device's clock.
 		/// </summary>
 		public static void Init(long serverTime)
 		{
-			m_serverOffset = serverTime - DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+			m_serverStart = serverTime;
+			m_serverStartRealtime = UnityEngine.Time.realtimeSinceStartup;
 		}
 
 		/// <summary>
@@ -89,7 +91,11 @@ namespace utils
 		/// </summary>
 		public static long getServerTime()
 		{
-			return DateTimeOffset.UtcNow.ToUnixTimeSeconds() + m_serverOffset;
+			if (m_serverStart < 0)
+			{
+				return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+			}
+			return m_serverStart + (long)(UnityEngine.Time.realtimeSinceStartup - m_serverStartRealtime);
 		}
 	}
 }
