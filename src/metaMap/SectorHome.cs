@@ -28,7 +28,16 @@ namespace metaMap
 		{
 			SectorOptions options = createOptions(text("sectorHome_body"));
 			options.ButtonLabels[0] = text("sectorHome_visit");
-			options.OnButton1 = MetaMapDispatcher.leave;
+			options.OnButton1 = goHome;
+		}
+
+		/// <summary>
+		/// The player leaves the map for the home base.
+		/// </summary>
+		private static void goHome()
+		{
+			MetaMapDispatcher.leave();
+			world.LoadSceneInstance.LoadScene(world.LoadSceneInstance.ESceneType.World);
 		}
 	}
 }

@@ -204,6 +204,7 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		internal bool m_awoken;
+		internal bool m_destroying;
 		internal bool m_started;
 		internal List<InvokeEntry> m_invokes = new List<InvokeEntry>();
 		internal List<Coroutine> m_coroutines = new List<Coroutine>();

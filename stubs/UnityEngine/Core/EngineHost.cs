@@ -360,13 +360,24 @@ namespace UnityEngine
 			{
 				List<GameObject> all = new List<GameObject>();
 				Subtree(go, all);
+				// As in Unity, every component of the object is told before any of them is gone, so an
+				// OnDestroy still finds the others on its object.
+				List<KeyValuePair<Component, bool>> components = new List<KeyValuePair<Component, bool>>();
 				foreach (GameObject g in all)
 				{
 					bool active = g.activeInHierarchy;
 					foreach (Component c in g.m_components.ToArray())
 					{
-						DestroyComponent(c, active);
+						components.Add(new KeyValuePair<Component, bool>(c, active));
 					}
+				}
+				foreach (KeyValuePair<Component, bool> c in components)
+				{
+					DestroyComponent(c.Key, c.Value, false);
+				}
+				foreach (KeyValuePair<Component, bool> c in components)
+				{
+					c.Key.m_destroyed = true;
 				}
 				foreach (GameObject g in all)
 				{
@@ -389,11 +400,12 @@ namespace UnityEngine
 			obj.m_destroyed = true;
 		}
 
-		static void DestroyComponent(Component c, bool active)
+		static void DestroyComponent(Component c, bool active, bool now = true)
 		{
 			MonoBehaviour mb = c as MonoBehaviour;
-			if (mb != null && !mb.m_destroyed)
+			if (mb != null && !mb.m_destroyed && !mb.m_destroying)
 			{
+				mb.m_destroying = true;
 				if (active && mb.m_enabled && mb.m_awoken)
 				{
 					Call(mb, "OnDisable", null, true);
@@ -406,7 +418,10 @@ namespace UnityEngine
 				mb.m_invokes.Clear();
 				s_behaviours.Remove(mb);
 			}
-			c.m_destroyed = true;
+			if (now)
+			{
+				c.m_destroyed = true;
+			}
 		}
 
 		// ---- placeholders ----
