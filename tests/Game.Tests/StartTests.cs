@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using metaMap;
 using net;
 using UnityEngine;
 using world;
@@ -66,6 +67,19 @@ namespace Game.Tests
 			return null;
 		}
 
+		// The text of the label of that name under the object of the given name.
+		static string Label(string name, string parent)
+		{
+			foreach (UILabel label in UnityEngine.Object.FindObjectsOfType(typeof(UILabel)))
+			{
+				if (label.name == name && label.transform.parent != null && label.transform.parent.name == parent)
+				{
+					return label.text;
+				}
+			}
+			return null;
+		}
+
 		static bool HomeBaseShown(string log)
 		{
 			return Application.loadedLevelName == "WorldScene" && !TitleInstance.isActive() && Label("Label PlayerCredits") == "1,000";
@@ -102,6 +116,39 @@ namespace Game.Tests
 			Assert.Equal(uid, CYTATEC.instance.getUserId());
 			Assert.Single(Directory.GetFiles(m_players));
 			Assert.Equal(startingBase, Structures());
+		}
+
+		[Fact]
+		public void APlayerWithNoTutorialBattleLeftGoesToTheMetaMapScansASectorThereAndComesBackHome()
+		{
+			Boot(HomeBaseShown);
+			// The tutorial's battles are won: their bits are cleared in the player's state.
+			string file = Path.Combine(m_players, CYTATEC.instance.getUserId() + ".json");
+			Dictionary<string, object> player = (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(file));
+			((Dictionary<string, object>)((Dictionary<string, object>)player["data"])["player"])[Player.PLAYER_INITIAL_TARGETS] = 0;
+			File.WriteAllText(file, MiniJSON.Json.Serialize(player));
+			Boot(HomeBaseShown);
+			Assert.Equal(0, Player.getPlayer(UserSerialization.ELocation.Home).InitialTargets);
+
+			StringWriter output = new StringWriter();
+			HostProgram.Execute("click Button Attack", output);
+			Assert.True(RunUntil(() => Application.loadedLevelName == "MetaScene2" && HostProgram.FindByPath("Sectors/Sector X:11 Y:7") != null, 600));
+
+			// The unscanned sector's menu sends the scan to the server.
+			HostProgram.Execute("click Sectors/Sector X:11 Y:7", output);
+			EngineHost.RunFrames(3);
+			Assert.Equal("Scan", Label("Label", "Button 1"));
+			HostProgram.Execute("click SectorContextMenu(Clone)/Table/Button 1", output);
+			Assert.True(RunUntil(() => File.ReadAllText(file).Contains("\"65539\":\"" + SectorAI.STATE_SCANNING + ","), 300));
+
+			// The home sector's menu leads back to the home base, with its structures.
+			HostProgram.Execute("click Sectors/Sector X:10 Y:6", output);
+			EngineHost.RunFrames(3);
+			HostProgram.Execute("click SectorContextMenu(Clone)/Table/Button 1", output);
+			Assert.True(RunUntil(() => Application.loadedLevelName == "WorldScene" && Label("Label PlayerCredits") == "1,000", 600));
+			EngineHost.RunFrames(5);
+			Assert.Equal(new[] { "dock01", "extractor01", "hangar01", "MainHull", "turret02_01" }, Structures());
+			Assert.Equal("", output.ToString());
 		}
 
 		[Fact]
