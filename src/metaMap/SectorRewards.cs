@@ -70,7 +70,8 @@ namespace metaMap
 			{
 				// The menu lays out buttons with a cost first.
 				options.ButtonLabels[0] = text("sectorRewards_upgrade");
-				options.ButtonCosts[0] = MetaMap.getOperationLevel(m_sectorId, level + 1).UpgradeCost;
+				// The current level's UpgradeCost is the price of the next level.
+				options.ButtonCosts[0] = MetaMap.getOperationLevel(m_sectorId, level).UpgradeCost;
 				options.OnButton1 = startUpgrade;
 				options.ButtonLabels[1] = text("sectorRewards_start");
 				options.OnButton2 = startOperation;

@@ -114,14 +114,14 @@ namespace GameServer
 			return new Dictionary<string, object> { { "d", duration } };
 		}
 
-		// The upgrade of the sector's operation to its next level starts for that level's
-		// UpgradeCost; false at the last level.
+		// The upgrade of the sector's operation to its next level starts for the current level's
+		// UpgradeCost (levels count from 1); false at the last level.
 		object StartOperationUpgrade(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
 			List<object> levels = OperationLevels(args["id"].ToString());
 			int level = OperationLevel(player, args["id"].ToString());
 			long[] resources = Resources(player);
-			if (level >= levels.Count || !Spend(resources, Numbers(((Dictionary<string, object>)levels[level])["UpgradeCost"])))
+			if (level >= levels.Count || !Spend(resources, Numbers(((Dictionary<string, object>)levels[level - 1])["UpgradeCost"])))
 			{
 				return false;
 			}

@@ -36,6 +36,7 @@ namespace Game.Tests
 	{
 		const int ARENA_SECTOR = 65542;
 		const int OTHER_SECTOR = 65541;
+		const int OPERATION_SECTOR = 65540;
 
 		GameServer.Server m_server;
 
@@ -89,10 +90,44 @@ namespace Game.Tests
 				{ ARENA_SECTOR.ToString(), SectorAI.STATE_ARENA_WIN_COOLDOWN + "," + start + ",3" },
 				{ OTHER_SECTOR.ToString(), SectorAI.STATE_ARENA_WIN_COOLDOWN + "," + start + ",3600" },
 			};
-			MetaData.load(new Dictionary<string, object> { { "s", states } }, UserSerialization.ELocation.Home);
+			LoadMetaMap(states);
 
-			// The meta map scene as its file holds it; the map is built once MetaMapManager has its
-			// prefabs, and each sector's machine starts in the state the meta data holds.
+			Assert.False(MetaMapInstance.Instance.Paused());
+			Assert.Equal(SectorAI.STATE_ARENA_WIN_COOLDOWN + "," + start + ",3", SectorState(ARENA_SECTOR));
+
+			CaptureOutput(() => RunForSeconds(() => !SectorState(ARENA_SECTOR).StartsWith(SectorAI.STATE_ARENA_WIN_COOLDOWN + ","), 5));
+
+			string[] moved = SectorState(ARENA_SECTOR).Split(',');
+			Assert.Equal(SectorAI.STATE_ARENA_WIN_PENDING_ARENA, moved[0]);
+			Assert.True(long.Parse(moved[1]) >= start + 3);
+			Assert.Equal(SectorAI.STATE_ARENA_WIN_COOLDOWN + "," + start + ",3600", SectorState(OTHER_SECTOR));
+			Assert.Null(EngineHost.LastException);
+		}
+
+		[Fact]
+		public void AnOperationsUpgradeIsPricedAtItsCurrentLevelsUpgradeCost()
+		{
+			LoadConfig();
+			MetaMap.Init(ConfigManager.config);
+			bool ready = false;
+			ProcessManager.Init(data => ready = true);
+			Assert.True(RunUntil(() => ready, 5));
+			LoadMetaMap(new Dictionary<string, object> { { OPERATION_SECTOR.ToString(), SectorAI.STATE_REWARDS } });
+
+			// A tap on the sector opens its menu: the upgrade from level 1 costs level 1's UpgradeCost.
+			Assert.Equal(1, MetaData.getMetaData(UserSerialization.ELocation.Home).getSectorLevel(OPERATION_SECTOR));
+			MetaMapManager.Instance.sectorObject(OPERATION_SECTOR).SendMessage(SectorAI.CLICKED);
+			SectorOptions options = (SectorOptions)UnityEngine.Object.FindObjectOfType(typeof(SectorOptions));
+			Assert.Equal(MetaMap.getOperationLevel(OPERATION_SECTOR, 1).UpgradeCost, options.ButtonCosts[0]);
+			Assert.NotEqual(MetaMap.getOperationLevel(OPERATION_SECTOR, 2).UpgradeCost, options.ButtonCosts[0]);
+		}
+
+		// The meta map scene as its file holds it, with the sectors in the given states; the map is
+		// built once MetaMapManager has its prefabs, and each sector's machine starts in the state the
+		// meta data holds.
+		void LoadMetaMap(Dictionary<string, object> states)
+		{
+			MetaData.load(new Dictionary<string, object> { { "s", states } }, UserSerialization.ELocation.Home);
 			EngineHost.RegisterScene("MetaScene2", () =>
 			{
 				CoreRulesScene.BuildUi();
@@ -108,17 +143,6 @@ namespace Game.Tests
 				new GameObject("MetaMapManager").AddComponent<MetaMapManager>();
 			});
 			CaptureOutput(() => { EngineHost.LoadScene("MetaScene2"); EngineHost.RunFrames(10); });
-
-			Assert.False(MetaMapInstance.Instance.Paused());
-			Assert.Equal(SectorAI.STATE_ARENA_WIN_COOLDOWN + "," + start + ",3", SectorState(ARENA_SECTOR));
-
-			CaptureOutput(() => RunForSeconds(() => !SectorState(ARENA_SECTOR).StartsWith(SectorAI.STATE_ARENA_WIN_COOLDOWN + ","), 5));
-
-			string[] moved = SectorState(ARENA_SECTOR).Split(',');
-			Assert.Equal(SectorAI.STATE_ARENA_WIN_PENDING_ARENA, moved[0]);
-			Assert.True(long.Parse(moved[1]) >= start + 3);
-			Assert.Equal(SectorAI.STATE_ARENA_WIN_COOLDOWN + "," + start + ",3600", SectorState(OTHER_SECTOR));
-			Assert.Null(EngineHost.LastException);
 		}
 
 		[Fact]

@@ -149,7 +149,9 @@ namespace Game.Tests
 			unlock["p"] = false;
 			Dictionary<string, object> unlocked = (Dictionary<string, object>)Reply(rpc.Meta.pending_unlock_black_market(unlock, null, 0));
 			Assert.Equal("500,500,50", string.Join(",", (IEnumerable<object>)unlocked["r"]));
-			// the mine's next level costs 1000 credits
+			// the mine's next level costs its current level's 500 credits: paid once, then refused
+			Dictionary<string, object> upgrade = (Dictionary<string, object>)Reply(rpc.Meta.start_operation_upgrade(65540, now, null));
+			Assert.Equal("500,0,50", string.Join(",", (IEnumerable<object>)upgrade["r"]));
 			Assert.Equal(rpc.Meta.ERROR_FAILURE, Failure(rpc.Meta.start_operation_upgrade(65540, now, null)));
 
 			Dictionary<string, object> sectors = (Dictionary<string, object>)Saved("meta")["s"];
@@ -157,7 +159,7 @@ namespace Game.Tests
 			Assert.Equal("bmp", sectors["65541"]);
 			Assert.False(sectors.ContainsKey("65540"));
 			Dictionary<string, object> player = Saved("player");
-			Assert.Equal("500,500,50", string.Join(",", (List<object>)player["r"]));
+			Assert.Equal("500,0,50", string.Join(",", (List<object>)player["r"]));
 			Assert.Equal("1", ((Dictionary<string, object>)player["i"])["shield01"].ToString());
 			Assert.Null(FatalHeader());
 		}
