@@ -6,8 +6,8 @@ using utils;
 namespace metaMap
 {
 	/// <summary>
-	/// Completes the operation's upgrade on the server (rpc.Meta.operation_upgrade); the rewards,
-	/// at the new level, follow.
+	/// Completes the operation's upgrade on the server (rpc.Meta.operation_upgrade) and raises the
+	/// sector's level in the meta data; the rewards, at the new level, follow.
 	/// </summary>
 	public class SectorPendingOperationUpgrade : SectorState
 	{
@@ -22,7 +22,13 @@ namespace metaMap
 
 		protected override void request()
 		{
-			send(rpc.Meta.operation_upgrade(m_sectorId, next(Success), now(), null));
+			send(rpc.Meta.operation_upgrade(m_sectorId, next(Success), now(), null), delegate(object reply)
+			{
+				// The operation runs at its next level from now on.
+				int level = metaData().getSectorLevel(m_sectorId) + 1;
+				metaData().setSectorLevel(m_sectorId, System.Math.Min(level, MetaMap.getOperationLevelCount(m_sectorId)));
+				return true;
+			});
 		}
 	}
 }

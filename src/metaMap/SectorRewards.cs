@@ -72,7 +72,7 @@ namespace metaMap
 				options.ButtonLabels[0] = text("sectorRewards_upgrade");
 				// The current level's UpgradeCost is the price of the next level.
 				options.ButtonCosts[0] = MetaMap.getOperationLevel(m_sectorId, level).UpgradeCost;
-				options.OnButton1 = startUpgrade;
+				options.OnButton1 = showUpgrade;
 				options.ButtonLabels[1] = text("sectorRewards_start");
 				options.OnButton2 = startOperation;
 			}
@@ -92,6 +92,14 @@ namespace metaMap
 				long duration = (long)MetaMap.getOperationLevel(m_sectorId, metaData().getSectorLevel(m_sectorId)).Duration;
 				send(rpc.Meta.start_operation(m_sectorId, next(m_choice, time, duration, -1), time, null));
 			}
+		}
+
+		/// <summary>
+		/// The upgrade's window: it takes the price and then starts the upgrade.
+		/// </summary>
+		private void showUpgrade()
+		{
+			UpgradeOperationController.Create(m_sectorId, startUpgrade);
 		}
 
 		private void startUpgrade()

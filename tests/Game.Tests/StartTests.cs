@@ -80,6 +80,12 @@ namespace Game.Tests
 			return null;
 		}
 
+		static bool Sleep()
+		{
+			System.Threading.Thread.Sleep(5);
+			return true;
+		}
+
 		static bool HomeBaseShown(string log)
 		{
 			return Application.loadedLevelName == "WorldScene" && !TitleInstance.isActive() && Label("Label PlayerCredits") == "1,000";
@@ -119,13 +125,16 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void APlayerWithNoTutorialBattleLeftGoesToTheMetaMapScansASectorThereAndComesBackHome()
+		public void APlayerWithNoTutorialBattleLeftGoesToTheMetaMapScansASectorUpgradesAnOperationAndComesBackHome()
 		{
 			Boot(HomeBaseShown);
 			// The tutorial's battles are won: their bits are cleared in the player's state.
 			string file = Path.Combine(m_players, CYTATEC.instance.getUserId() + ".json");
 			Dictionary<string, object> player = (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(file));
 			((Dictionary<string, object>)((Dictionary<string, object>)player["data"])["player"])[Player.PLAYER_INITIAL_TARGETS] = 0;
+			// The first zone's enemy sectors are claimed, but for the unscanned one.
+			Dictionary<string, object> claimed = new Dictionary<string, object> { { "65538", "c" }, { "65543", "c" }, { "65544", "c" } };
+			((Dictionary<string, object>)player["data"])["meta"] = new Dictionary<string, object> { { "s", claimed } };
 			File.WriteAllText(file, MiniJSON.Json.Serialize(player));
 			Boot(HomeBaseShown);
 			Assert.Equal(0, Player.getPlayer(UserSerialization.ELocation.Home).InitialTargets);
@@ -139,13 +148,28 @@ namespace Game.Tests
 			EngineHost.RunFrames(3);
 			Assert.Equal("Scan", Label("Label", "Button 1"));
 			HostProgram.Execute("click SectorContextMenu(Clone)/Table/Button 1", output);
-			Assert.True(RunUntil(() => File.ReadAllText(file).Contains("\"65539\":\"" + SectorAI.STATE_SCANNING + ","), 300));
+			Assert.True(RunUntil(() => Sleep() && MetaData.getMetaData(UserSerialization.ELocation.Home).getSectorState(65539).StartsWith(SectorAI.STATE_SCANNING + ","), 1000));
+			Assert.Contains("\"65539\":\"" + SectorAI.STATE_SCANNING + ",", File.ReadAllText(file));
+
+			// The mine's upgrade window takes its price once the whole zone is held (the scanned sector
+			// claimed too); once the upgrade's time is up the mine runs at its next level.
+			MetaData.getMetaData(UserSerialization.ELocation.Home).setSectorState(65539, SectorAI.STATE_CLAIMED);
+			HostProgram.Execute("click Sectors/Sector X:9 Y:6", output);
+			EngineHost.RunFrames(3);
+			HostProgram.Execute("click SectorContextMenu(Clone)/Table/Button 1", output);
+			EngineHost.RunFrames(3);
+			HostProgram.Execute("click InfoVertical(Clone)/Button Purchase 2", output);
+			// The server's answers come in real time, the upgrade's ten minutes by frames.
+			Assert.True(RunUntil(() => Sleep() && File.ReadAllText(file).Contains("\"r\":[500,500,50]"), 1000));
+			RunUntil(() => false, 12100);
+			Assert.True(RunUntil(() => Sleep() && MetaData.getMetaData(UserSerialization.ELocation.Home).getSectorLevel(65540) == 2, 1000));
+			Assert.Contains("\"65540\":2", File.ReadAllText(file));
 
 			// The home sector's menu leads back to the home base, with its structures.
 			HostProgram.Execute("click Sectors/Sector X:10 Y:6", output);
 			EngineHost.RunFrames(3);
 			HostProgram.Execute("click SectorContextMenu(Clone)/Table/Button 1", output);
-			Assert.True(RunUntil(() => Application.loadedLevelName == "WorldScene" && Label("Label PlayerCredits") == "1,000", 600));
+			Assert.True(RunUntil(() => Application.loadedLevelName == "WorldScene" && Label("Label PlayerCredits") == "500", 600));
 			EngineHost.RunFrames(5);
 			Assert.Equal(new[] { "dock01", "extractor01", "hangar01", "MainHull", "turret02_01" }, Structures());
 			Assert.Equal("", output.ToString());
