@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using metaMap;
 using net;
 using UnityEngine;
 using world;
@@ -66,6 +67,25 @@ namespace Game.Tests
 			return null;
 		}
 
+		// The text of the label of that name under the object of the given name.
+		static string Label(string name, string parent)
+		{
+			foreach (UILabel label in UnityEngine.Object.FindObjectsOfType(typeof(UILabel)))
+			{
+				if (label.name == name && label.transform.parent != null && label.transform.parent.name == parent)
+				{
+					return label.text;
+				}
+			}
+			return null;
+		}
+
+		static bool Sleep()
+		{
+			System.Threading.Thread.Sleep(5);
+			return true;
+		}
+
 		static bool HomeBaseShown(string log)
 		{
 			return Application.loadedLevelName == "WorldScene" && !TitleInstance.isActive() && Label("Label PlayerCredits") == "1,000";
@@ -102,6 +122,57 @@ namespace Game.Tests
 			Assert.Equal(uid, CYTATEC.instance.getUserId());
 			Assert.Single(Directory.GetFiles(m_players));
 			Assert.Equal(startingBase, Structures());
+		}
+
+		[Fact]
+		public void APlayerWithNoTutorialBattleLeftGoesToTheMetaMapScansASectorUpgradesAnOperationAndComesBackHome()
+		{
+			Boot(HomeBaseShown);
+			// The tutorial's battles are won: their bits are cleared in the player's state.
+			string file = Path.Combine(m_players, CYTATEC.instance.getUserId() + ".json");
+			Dictionary<string, object> player = (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(file));
+			((Dictionary<string, object>)((Dictionary<string, object>)player["data"])["player"])[Player.PLAYER_INITIAL_TARGETS] = 0;
+			// The first zone's enemy sectors are claimed, but for the unscanned one.
+			Dictionary<string, object> claimed = new Dictionary<string, object> { { "65538", "c" }, { "65543", "c" }, { "65544", "c" } };
+			((Dictionary<string, object>)player["data"])["meta"] = new Dictionary<string, object> { { "s", claimed } };
+			File.WriteAllText(file, MiniJSON.Json.Serialize(player));
+			Boot(HomeBaseShown);
+			Assert.Equal(0, Player.getPlayer(UserSerialization.ELocation.Home).InitialTargets);
+
+			StringWriter output = new StringWriter();
+			HostProgram.Execute("click Button Attack", output);
+			Assert.True(RunUntil(() => Application.loadedLevelName == "MetaScene2" && HostProgram.FindByPath("Sectors/Sector X:11 Y:7") != null, 600));
+
+			// The unscanned sector's menu sends the scan to the server.
+			HostProgram.Execute("click Sectors/Sector X:11 Y:7", output);
+			EngineHost.RunFrames(3);
+			Assert.Equal("Scan", Label("Label", "Button 1"));
+			HostProgram.Execute("click SectorContextMenu(Clone)/Table/Button 1", output);
+			Assert.True(RunUntil(() => Sleep() && MetaData.getMetaData(UserSerialization.ELocation.Home).getSectorState(65539).StartsWith(SectorAI.STATE_SCANNING + ","), 1000));
+			Assert.Contains("\"65539\":\"" + SectorAI.STATE_SCANNING + ",", File.ReadAllText(file));
+
+			// The mine's upgrade window takes its price once the whole zone is held (the scanned sector
+			// claimed too); once the upgrade's time is up the mine runs at its next level.
+			MetaData.getMetaData(UserSerialization.ELocation.Home).setSectorState(65539, SectorAI.STATE_CLAIMED);
+			HostProgram.Execute("click Sectors/Sector X:9 Y:6", output);
+			EngineHost.RunFrames(3);
+			HostProgram.Execute("click SectorContextMenu(Clone)/Table/Button 1", output);
+			EngineHost.RunFrames(3);
+			HostProgram.Execute("click InfoVertical(Clone)/Button Purchase 2", output);
+			// The server's answers come in real time, the upgrade's ten minutes by frames.
+			Assert.True(RunUntil(() => Sleep() && File.ReadAllText(file).Contains("\"r\":[500,500,50]"), 1000));
+			RunUntil(() => false, 12100);
+			Assert.True(RunUntil(() => Sleep() && MetaData.getMetaData(UserSerialization.ELocation.Home).getSectorLevel(65540) == 2, 1000));
+			Assert.Contains("\"65540\":2", File.ReadAllText(file));
+
+			// The home sector's menu leads back to the home base, with its structures.
+			HostProgram.Execute("click Sectors/Sector X:10 Y:6", output);
+			EngineHost.RunFrames(3);
+			HostProgram.Execute("click SectorContextMenu(Clone)/Table/Button 1", output);
+			Assert.True(RunUntil(() => Application.loadedLevelName == "WorldScene" && Label("Label PlayerCredits") == "500", 600));
+			EngineHost.RunFrames(5);
+			Assert.Equal(new[] { "dock01", "extractor01", "hangar01", "MainHull", "turret02_01" }, Structures());
+			Assert.Equal("", output.ToString());
 		}
 
 		[Fact]
