@@ -25,21 +25,23 @@ public static class HostProgram
 	// The home base: its HUD's widgets, which the code looks up by name.
 	static readonly Dictionary<string, string[]> WorldScene = new Dictionary<string, string[]>
 	{
+		{ "UI Root/ItemCamera", new[] { "UnityEngine.Camera" } },
+		{ "UI Root/ItemCamera Foreground", new[] { "UnityEngine.Camera" } },
 		{ "UI Root/Windows/Tips", new string[0] },
 		{ "UI Root/HUD/Label Tips", new[] { "UILabel" } },
 		{ "UI Root/HUD/Popup List", new string[0] },
 		{ "UI Root/HUD/Popup List/Grid", new[] { "UIGrid" } },
-		{ "UI Root/HUD/Popup List/0 Main", new string[0] },
+		{ "UI Root/HUD/Popup List/0 Main", new[] { "UIButton", "UIButtonMessage:functionName=OnShop" } },
 		{ "UI Root/HUD/Popup List/0 Main/Badge", new string[0] },
 		{ "UI Root/HUD/Popup List/0 Main/Label", new[] { "UILabel" } },
-		{ "UI Root/HUD/Popup List/2 Log", new string[0] },
+		{ "UI Root/HUD/Popup List/2 Log", new[] { "UIButton", "UIButtonMessage:functionName=OnLog" } },
 		{ "UI Root/HUD/Popup List/2 Log/Badge", new string[0] },
 		{ "UI Root/HUD/Popup List/2 Log/Label", new[] { "UILabel" } },
 		{ "UI Root/HUD/Popup List/Button Attack", new[] { "UIButton", "UIButtonMessage:functionName=OnAttack" } },
 		{ "UI Root/HUD/Popup List/Button Attack/Badge", new string[0] },
 		{ "UI Root/HUD/Popup List/Button Attack/Sprite Icon", new[] { "UISprite" } },
 		{ "UI Root/HUD/Popup List/Button Attack/Label", new[] { "UILabel" } },
-		{ "UI Root/HUD/Button Shop", new[] { "UIButton" } },
+		{ "UI Root/HUD/Button Shop", new[] { "UIButton", "UIButtonMessage:functionName=OnShop:target=Instance" } },
 		{ "UI Root/HUD/Button Shop/Badge", new string[0] },
 		{ "UI Root/HUD/Button Settings", new[] { "UIButton" } },
 		{ "UI Root/HUD/CommandRank Button", new[] { "UIButton" } },
@@ -56,7 +58,7 @@ public static class HostProgram
 		{ "UI Root/HUD/Label Demo", new[] { "UILabel" } },
 		{ "UI Root/HUD/1 Chat", new[] { "UIButton" } },
 		{ "UI Root/HUD/1 Chat/Badge", new string[0] },
-		{ "UI Root/HUD/Objective", new string[0] },
+		{ "UI Root/HUD/Objective", new[] { "UIButton" } },
 		{ "UI Root/HUD/Objective/Label Name", new[] { "UILabel" } },
 		{ "UI Root/HUD/Objective/Label Desc", new[] { "UILabel" } },
 		{ "UI Root/HUD/Phazon", new string[0] },
@@ -71,6 +73,7 @@ public static class HostProgram
 		{ "UI Root/HUD/XP/Slider", new[] { "UISlider" } },
 		{ "UI Root/HUD/PowerCells", new string[0] },
 		{ "UI Root/HUD/PowerCells/Label", new[] { "UILabel" } },
+		{ "UI Root/HUD/PowerCells/Sprite", new[] { "UISprite" } },
 		{ "UI Root/HUD/AnchorTopRight", new string[0] },
 		{ "UI Root/HUD/AnchorTopRight/Promo", new string[0] },
 		{ "UI Root/HUD/AnchorTopRight/Promo/Label", new[] { "UILabel" } },
@@ -78,6 +81,26 @@ public static class HostProgram
 		{ "UI Root/HUD/AnchorTopRight/Promo/Quad", new string[0] },
 		{ "Main Camera", new[] { "tag=MainCamera", "UnityEngine.Camera" } },
 		{ "Instance", new[] { "WorldInstance" } },
+	};
+
+	// The meta map: the map's behaviours, its camera, the terrain cameras and the navigation planet with
+	// its overlay, which the code looks up by name.
+	static readonly Dictionary<string, string[]> MetaScene = new Dictionary<string, string[]>
+	{
+		{ "UI Root/NavigationOverlay", new[] { "UIPanel", "TweenAlpha" } },
+		{ "UI Root/NavigationOverlay/Widget", new[] { "UIWidget" } },
+		{ "UI Root/NavigationOverlay/LabelCoordinate", new[] { "UILabel" } },
+		{ "UI Root/NavigationOverlay/LabelZoom", new[] { "UILabel" } },
+		{ "UI Root/NavigationScreen", new[] { "UISprite" } },
+		{ "Main Camera", new[] { "tag=MainCamera", "UnityEngine.Camera", "metaMap.MetaCamera" } },
+		{ "NavigationCamera", new[] { "UnityEngine.Camera" } },
+		{ "TemperateRoot", new string[0] },
+		{ "TerrainRoot", new string[0] },
+		{ "TerrainRoot/TerrainCamera", new[] { "UnityEngine.Camera" } },
+		{ "NavigationRoot", new[] { "MetamapNavigationBehaviour" } },
+		{ "NavigationRoot/NavigationPlanet", new[] { "UnityEngine.MeshRenderer" } },
+		{ "Instance", new[] { "MetaMapInstance" } },
+		{ "MetaMapManager", new[] { "MetaMapManager", "metaMap.zone.MetaMapZoneManager" } },
 	};
 
 	// The fight: its camera, which looks down on the ground at an angle ("euler=X,Y,Z": the object's
@@ -126,7 +149,7 @@ public static class HostProgram
 		{ FirstScene, new Dictionary<string, string[]> { { "Instance", new[] { "LoadingInstance", "loading.IntroController" } } } },
 		{ "TitleScene", new Dictionary<string, string[]> { { "Instance", new[] { "TitleInstance" } } } },
 		{ "WorldScene", WorldScene },
-		{ "MetaScene2", new Dictionary<string, string[]> { { "Instance", new[] { "MetaMapInstance" } }, { "MetaMapManager", new[] { "MetaMapManager" } } } },
+		{ "MetaScene2", MetaScene },
 		{ "CombatScene", CombatScene },
 	};
 
@@ -149,6 +172,11 @@ public static class HostProgram
 			{
 				break;
 			}
+		}
+		// As Unity does on quitting, every object hears OnApplicationQuit before the scene goes.
+		foreach (GameObject go in Roots().ToArray())
+		{
+			go.BroadcastMessage("OnApplicationQuit", SendMessageOptions.DontRequireReceiver);
 		}
 		EngineHost.Reset();
 		if (server != null)
@@ -177,10 +205,13 @@ public static class HostProgram
 
 	static void Build(Dictionary<string, string[]> objects, TextWriter output)
 	{
+		List<Action> links = new List<Action>();
+		Dictionary<string, GameObject> built = new Dictionary<string, GameObject>();
 		foreach (KeyValuePair<string, string[]> entry in Ui.Concat(objects))
 		{
 			int slash = entry.Key.LastIndexOf('/');
 			GameObject go = new GameObject(entry.Key.Substring(slash + 1));
+			built[entry.Key] = go;
 			if (slash >= 0)
 			{
 				go.transform.parent = GameObject.Find(entry.Key.Substring(0, slash)).transform;
@@ -207,11 +238,26 @@ public static class HostProgram
 					continue;
 				}
 				Component component = go.AddComponent(type);
-				if (parts.Length == 3)
+				for (int i = 1; i + 1 < parts.Length; i += 2)
 				{
-					type.GetField(parts[1]).SetValue(component, parts[2]);
+					System.Reflection.FieldInfo field = type.GetField(parts[i]);
+					string value = parts[i + 1];
+					// A GameObject field names an object of this scene by its path in the table, set once the
+					// whole scene stands.
+					if (field.FieldType == typeof(GameObject))
+					{
+						links.Add(() => field.SetValue(component, built[value]));
+					}
+					else
+					{
+						field.SetValue(component, value);
+					}
 				}
 			}
+		}
+		foreach (Action link in links)
+		{
+			link();
 		}
 	}
 
@@ -245,13 +291,13 @@ public static class HostProgram
 				{
 					UICamera.Click(target);
 				}
-				else if (target.GetComponentInParent<UIRoot>() == null && Camera.main != null)
-				{
-					// An object of the world, not of the UI: a touch on the screen where the main camera shows it.
-					Input.Tap(Camera.main.WorldToScreenPoint(target.transform.position));
-				}
 				else
 				{
+					if (target.GetComponentInParent<UIRoot>() == null && Camera.main != null)
+					{
+						// An object of the world, not of the UI: the touch is where the main camera shows it.
+						Input.Tap(Camera.main.WorldToScreenPoint(target.transform.position));
+					}
 					UICamera.Press(target);
 				}
 				break;

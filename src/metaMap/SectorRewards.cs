@@ -70,8 +70,9 @@ namespace metaMap
 			{
 				// The menu lays out buttons with a cost first.
 				options.ButtonLabels[0] = text("sectorRewards_upgrade");
-				options.ButtonCosts[0] = MetaMap.getOperationLevel(m_sectorId, level + 1).UpgradeCost;
-				options.OnButton1 = startUpgrade;
+				// The current level's UpgradeCost is the price of the next level.
+				options.ButtonCosts[0] = MetaMap.getOperationLevel(m_sectorId, level).UpgradeCost;
+				options.OnButton1 = showUpgrade;
 				options.ButtonLabels[1] = text("sectorRewards_start");
 				options.OnButton2 = startOperation;
 			}
@@ -91,6 +92,14 @@ namespace metaMap
 				long duration = (long)MetaMap.getOperationLevel(m_sectorId, metaData().getSectorLevel(m_sectorId)).Duration;
 				send(rpc.Meta.start_operation(m_sectorId, next(m_choice, time, duration, -1), time, null));
 			}
+		}
+
+		/// <summary>
+		/// The upgrade's window: it takes the price and then starts the upgrade.
+		/// </summary>
+		private void showUpgrade()
+		{
+			UpgradeOperationController.Create(m_sectorId, startUpgrade);
 		}
 
 		private void startUpgrade()

@@ -114,14 +114,14 @@ namespace GameServer
 			return new Dictionary<string, object> { { "d", duration } };
 		}
 
-		// The upgrade of the sector's operation to its next level starts for that level's
-		// UpgradeCost; false at the last level.
+		// The upgrade of the sector's operation to its next level starts for the current level's
+		// UpgradeCost (levels count from 1); false at the last level.
 		object StartOperationUpgrade(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
 			List<object> levels = OperationLevels(args["id"].ToString());
 			int level = OperationLevel(player, args["id"].ToString());
 			long[] resources = Resources(player);
-			if (level >= levels.Count || !Spend(resources, Numbers(((Dictionary<string, object>)levels[level])["UpgradeCost"])))
+			if (level >= levels.Count || !Spend(resources, Numbers(((Dictionary<string, object>)levels[level - 1])["UpgradeCost"])))
 			{
 				return false;
 			}
@@ -143,7 +143,7 @@ namespace GameServer
 			Dictionary<string, object> unlock = (Dictionary<string, object>)((Dictionary<string, object>)m_config["metaMap"])["SmugglerUnlock"];
 			Dictionary<string, object> blob = Blob(player, "player");
 			long[] resources = Resources(player);
-			long points = blob.ContainsKey("p") ? Convert.ToInt64(blob["p"]) : 0;
+			long points = Points(blob);
 			if ((bool)args["p"])
 			{
 				points -= Convert.ToInt64(unlock["BattlePointsCost"]);
@@ -161,7 +161,7 @@ namespace GameServer
 			{
 				inventory[item.ToString()] = (inventory.ContainsKey(item.ToString()) ? Convert.ToInt64(inventory[item.ToString()]) : 0) + 1;
 			}
-			blob["p"] = points;
+			SetPoints(blob, points);
 			SetSector(player, args);
 			Dictionary<string, object> answer = Keep(player, resources);
 			answer["p"] = points;

@@ -93,10 +93,10 @@ namespace GameServer
 					body = Gzip(Read("Configuration/config.json"));
 					type = "application/gzip";
 				}
-				else if (Regex.IsMatch(path, @"^/macro/assets/android/[^/]+\.unity3d$"))
+				else if (Regex.IsMatch(path, @"^/macro/assets/[^/]+/[^/]+\.unity3d$"))
 				{
-					// The asset bundles (art) are not in the repository: a bundle is blank, and the
-					// Unity stand-in's AssetBundle answers each name asked of it with a placeholder.
+					// An asset bundle: its art is not in the repository, so a blank one (the client's
+					// stand-in makes its assets placeholders).
 					body = new byte[0];
 					type = "application/octet-stream";
 				}

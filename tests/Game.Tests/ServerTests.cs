@@ -90,7 +90,7 @@ namespace Game.Tests
 			Assert.Equal(walls, (List<object>)world["w"]);
 			Dictionary<string, object> player = (Dictionary<string, object>)UserSerialization.GetPlayerBlob(UserSerialization.ELocation.Home);
 			Assert.Equal("400,900,40", string.Join(",", (List<object>)player["r"]));
-			Assert.Equal("12", player["p"].ToString());
+			Assert.Equal("12", ((Dictionary<string, object>)player["tr"])["p"].ToString());
 			Assert.Null(FatalHeader());
 		}
 
@@ -149,7 +149,9 @@ namespace Game.Tests
 			unlock["p"] = false;
 			Dictionary<string, object> unlocked = (Dictionary<string, object>)Reply(rpc.Meta.pending_unlock_black_market(unlock, null, 0));
 			Assert.Equal("500,500,50", string.Join(",", (IEnumerable<object>)unlocked["r"]));
-			// the mine's next level costs 1000 credits
+			// the mine's next level costs its current level's 500 credits: paid once, then refused
+			Dictionary<string, object> upgrade = (Dictionary<string, object>)Reply(rpc.Meta.start_operation_upgrade(65540, now, null));
+			Assert.Equal("500,0,50", string.Join(",", (IEnumerable<object>)upgrade["r"]));
 			Assert.Equal(rpc.Meta.ERROR_FAILURE, Failure(rpc.Meta.start_operation_upgrade(65540, now, null)));
 
 			Dictionary<string, object> sectors = (Dictionary<string, object>)Saved("meta")["s"];
@@ -157,7 +159,7 @@ namespace Game.Tests
 			Assert.Equal("bmp", sectors["65541"]);
 			Assert.False(sectors.ContainsKey("65540"));
 			Dictionary<string, object> player = Saved("player");
-			Assert.Equal("500,500,50", string.Join(",", (List<object>)player["r"]));
+			Assert.Equal("500,0,50", string.Join(",", (List<object>)player["r"]));
 			Assert.Equal("1", ((Dictionary<string, object>)player["i"])["shield01"].ToString());
 			Assert.Null(FatalHeader());
 		}
@@ -202,11 +204,11 @@ namespace Game.Tests
 			LogIn();
 			long now = TimeUtils.getServerTime();
 			Assert.Equal("500,500,50", string.Join(",", (IEnumerable<object>)((Dictionary<string, object>)Reply(rpc.Mechs.buy("mech01_01", false, null)))["r"]));
-			// the next template asks 1500 credits and 200 tier points
+			// the next template asks 200 tier points, and its 1500 credits are waived for them
 			Assert.Equal(rpc.Mechs.ERROR_FAILURE, Failure(rpc.Mechs.startUpgrade("1", null, -1, now, null)));
 			Assert.Equal(true, Reply(rpc.User.update_from_inbox(null, now, new[] { 500, 2000, 500 }, 300, null, 0)));
 			Dictionary<string, object> started = (Dictionary<string, object>)Reply(rpc.Mechs.startUpgrade("1", null, -1, now, null));
-			Assert.Equal("500,500,500", string.Join(",", (IEnumerable<object>)started["r"]));
+			Assert.Equal("500,2000,500", string.Join(",", (IEnumerable<object>)started["r"]));
 			Assert.Equal("100", started["p"].ToString());
 			Dictionary<string, object> ended = (Dictionary<string, object>)Reply(rpc.Mechs.completeUpgrade("1", null, now, true));
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using metaMap;
 using net;
 using UnityEngine;
 using world;
@@ -66,6 +67,25 @@ namespace Game.Tests
 			return null;
 		}
 
+		// The text of the label of that name under the object of the given name.
+		static string Label(string name, string parent)
+		{
+			foreach (UILabel label in UnityEngine.Object.FindObjectsOfType(typeof(UILabel)))
+			{
+				if (label.name == name && label.transform.parent != null && label.transform.parent.name == parent)
+				{
+					return label.text;
+				}
+			}
+			return null;
+		}
+
+		static bool Sleep()
+		{
+			System.Threading.Thread.Sleep(5);
+			return true;
+		}
+
 		static bool HomeBaseShown(string log)
 		{
 			return Application.loadedLevelName == "WorldScene" && !TitleInstance.isActive() && Label("Label PlayerCredits") == "1,000";
@@ -104,14 +124,21 @@ namespace Game.Tests
 			Assert.Equal(startingBase, Structures());
 		}
 
-		// A new player attacks from the home base: the tutorial's first battle against the target's base,
-		// the rig deployed by a tap on the deploy zone, the fight until its time is up (made short), the
-		// end screen and the reward screen, then the same home base again.
+		// A new player with its first rig from the hangar attacks from the home base: the tutorial's first
+		// battle against the target's base, the rig deployed by a tap on the deploy zone, the fight until
+		// its time is up (made short), the end screen and the reward screen, then the same home base again.
 		[Fact]
 		public void TheAttackButtonTakesANewPlayerThroughTheTutorialBattleAndBackToTheSameHomeBase()
 		{
 			string[] startingBase = { "dock01", "extractor01", "hangar01", "MainHull", "turret02_01" };
 			Boot(HomeBaseShown);
+			foreach (string line in new[] { "click Hangar01(Clone)", "wait 1", "click Hangar(Clone)/Hangar/Button Buy", "wait 1",
+				"click Empty/Button Market", "wait 1", "click Market/Scroll View/Grid/Panel", "click AlertItem(Clone)/2Buttons/Button02",
+				"wait 2", "click Nav Bar/Button Close", "wait 1" })
+			{
+				HostProgram.Execute(line, TextWriter.Null);
+			}
+			Assert.Single(Player.getPlayer(UserSerialization.ELocation.Home).getAvailableMechs(false, false));
 			float seconds = settings.Settings.CombatTimerSeconds;
 			settings.Settings.CombatTimerSeconds = 5f;
 			try
@@ -130,7 +157,9 @@ namespace Game.Tests
 					HostProgram.Execute("click TapToContinueLabel", commands);
 					EngineHost.RunFrames(5);
 					HostProgram.Execute("click TapToContinueLabel", commands);
-					Assert.True(RunUntil(() => HomeBaseShown(null) && UnityEngine.Object.FindObjectOfType<WorldInstance>().enabled, 400));
+					// The base has loaded again: its HUD shows the credits left after the rig was bought.
+					Assert.True(RunUntil(() => Application.loadedLevelName == "WorldScene" && Label("Label PlayerCredits") == "200"
+						&& UnityEngine.Object.FindObjectOfType<WorldInstance>().enabled, 400));
 				});
 				Assert.Equal("", commands.ToString());
 				Assert.DoesNotContain("Exception", log);
@@ -142,6 +171,57 @@ namespace Game.Tests
 			{
 				settings.Settings.CombatTimerSeconds = seconds;
 			}
+		}
+
+		[Fact]
+		public void APlayerWithNoTutorialBattleLeftGoesToTheMetaMapScansASectorUpgradesAnOperationAndComesBackHome()
+		{
+			Boot(HomeBaseShown);
+			// The tutorial's battles are won: their bits are cleared in the player's state.
+			string file = Path.Combine(m_players, CYTATEC.instance.getUserId() + ".json");
+			Dictionary<string, object> player = (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(file));
+			((Dictionary<string, object>)((Dictionary<string, object>)player["data"])["player"])[Player.PLAYER_INITIAL_TARGETS] = 0;
+			// The first zone's enemy sectors are claimed, but for the unscanned one.
+			Dictionary<string, object> claimed = new Dictionary<string, object> { { "65538", "c" }, { "65543", "c" }, { "65544", "c" } };
+			((Dictionary<string, object>)player["data"])["meta"] = new Dictionary<string, object> { { "s", claimed } };
+			File.WriteAllText(file, MiniJSON.Json.Serialize(player));
+			Boot(HomeBaseShown);
+			Assert.Equal(0, Player.getPlayer(UserSerialization.ELocation.Home).InitialTargets);
+
+			StringWriter output = new StringWriter();
+			HostProgram.Execute("click Button Attack", output);
+			Assert.True(RunUntil(() => Application.loadedLevelName == "MetaScene2" && HostProgram.FindByPath("Sectors/Sector X:11 Y:7") != null, 600));
+
+			// The unscanned sector's menu sends the scan to the server.
+			HostProgram.Execute("click Sectors/Sector X:11 Y:7", output);
+			EngineHost.RunFrames(3);
+			Assert.Equal("Scan", Label("Label", "Button 1"));
+			HostProgram.Execute("click SectorContextMenu(Clone)/Table/Button 1", output);
+			Assert.True(RunUntil(() => Sleep() && MetaData.getMetaData(UserSerialization.ELocation.Home).getSectorState(65539).StartsWith(SectorAI.STATE_SCANNING + ","), 1000));
+			Assert.Contains("\"65539\":\"" + SectorAI.STATE_SCANNING + ",", File.ReadAllText(file));
+
+			// The mine's upgrade window takes its price once the whole zone is held (the scanned sector
+			// claimed too); once the upgrade's time is up the mine runs at its next level.
+			MetaData.getMetaData(UserSerialization.ELocation.Home).setSectorState(65539, SectorAI.STATE_CLAIMED);
+			HostProgram.Execute("click Sectors/Sector X:9 Y:6", output);
+			EngineHost.RunFrames(3);
+			HostProgram.Execute("click SectorContextMenu(Clone)/Table/Button 1", output);
+			EngineHost.RunFrames(3);
+			HostProgram.Execute("click InfoVertical(Clone)/Button Purchase 2", output);
+			// The server's answers come in real time, the upgrade's ten minutes by frames.
+			Assert.True(RunUntil(() => Sleep() && File.ReadAllText(file).Contains("\"r\":[500,500,50]"), 1000));
+			RunUntil(() => false, 12100);
+			Assert.True(RunUntil(() => Sleep() && MetaData.getMetaData(UserSerialization.ELocation.Home).getSectorLevel(65540) == 2, 1000));
+			Assert.Contains("\"65540\":2", File.ReadAllText(file));
+
+			// The home sector's menu leads back to the home base, with its structures.
+			HostProgram.Execute("click Sectors/Sector X:10 Y:6", output);
+			EngineHost.RunFrames(3);
+			HostProgram.Execute("click SectorContextMenu(Clone)/Table/Button 1", output);
+			Assert.True(RunUntil(() => Application.loadedLevelName == "WorldScene" && Label("Label PlayerCredits") == "500", 600));
+			EngineHost.RunFrames(5);
+			Assert.Equal(new[] { "dock01", "extractor01", "hangar01", "MainHull", "turret02_01" }, Structures());
+			Assert.Equal("", output.ToString());
 		}
 
 		[Fact]
@@ -166,6 +246,65 @@ namespace Game.Tests
 			EngineHost.RunFrames(40);
 			Assert.False(LoadingInstance.isInitComplete());
 			Assert.Equal("TitleScene", Application.loadedLevelName);
+		}
+
+		// A tap on the hangar opens the mech bay, whose grid offers the hangar slot to buy, then its
+		// market a mech for the slot; the server keeps both, and closing goes back to the base.
+		[Fact]
+		public void TheHangarOpensTheMechBayWhereAHangarSlotThenAMechAreBought()
+		{
+			Boot(HomeBaseShown);
+			Func<string, bool> run = line => HostProgram.Execute(line, TextWriter.Null);
+			run("click Hangar01(Clone)");
+			EngineHost.RunFrames(20);
+			world.ui.mechbay.MechBayController bay = world.ui.mechbay.MechBayController.Instance;
+			Assert.IsType<world.ui.mechbay.HangarSlot>(bay.MechGrid.currentSlot());
+			run("click Hangar(Clone)/Hangar/Button Buy");
+			run("wait 1");
+			run("click Empty/Button Market");
+			run("wait 1");
+			run("click Market/Scroll View/Grid/Panel");
+			run("click AlertItem(Clone)/2Buttons/Button02");
+			run("wait 2");
+			Assert.Equal("mech01_01", bay.MechGrid.getAt(0).Template.Id);
+			Assert.Equal(200, Player.getPlayer(UserSerialization.ELocation.Home).getResource(1));
+			run("click Nav Bar/Button Close");
+			run("wait 1");
+			Assert.Null(world.ui.mechbay.MechBayController.Instance);
+
+			string file = Path.Combine(m_players, CYTATEC.instance.getUserId() + ".json");
+			Dictionary<string, object> stored = (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(file));
+			Dictionary<string, object> player = (Dictionary<string, object>)((Dictionary<string, object>)stored["data"])["player"];
+			Assert.Equal("1", ((Dictionary<string, object>)player["i"])["hangar01"].ToString());
+			Dictionary<string, object> mech = (Dictionary<string, object>)((Dictionary<string, object>)((Dictionary<string, object>)player["md"])["m"])["1"];
+			Assert.Equal("mech01_01", mech["t"]);
+		}
+
+		// A new player's turret from the build menu, placed with a tap on the ground: it is bought as
+		// it is placed, and on the next start the base holds it, the credits are what was paid and the
+		// tutorial's build menu text (done) does not come back.
+		[Fact]
+		public void ATurretPlacedFromTheBuildMenuIsBoughtAndStandsInTheBaseOnTheNextStart()
+		{
+			Boot(HomeBaseShown);
+			string text = utils.Localizer.lookup("tutorial:buildMenuUnlocked");
+			Func<bool> shown = () => Array.Exists(UnityEngine.Object.FindObjectsOfType(typeof(UILabel)), label => ((UILabel)label).text == text);
+			Assert.True(RunUntil(shown, 1000));
+			foreach (string line in new[] { "click Tutorial(Clone)/Text Box", "click HUD/Button Shop", "click TabBar/Table/Tab(Clone)",
+				"click ContentView Phone/Table/Item/Image Button", "click Main Camera" })
+			{
+				HostProgram.Execute(line, TextWriter.Null);
+				EngineHost.RunFrames(5);
+			}
+			Assert.Equal("750", Label("Label PlayerCredits"));
+
+			string[] built = { "dock01", "extractor01", "hangar01", "MainHull", "turret02_01", "turret02_01" };
+			Assert.Equal(built, Structures());
+			Boot(log => Application.loadedLevelName == "WorldScene" && !TitleInstance.isActive() && Label("Label PlayerCredits") != null);
+			EngineHost.RunFrames(200);
+			Assert.Equal("750", Label("Label PlayerCredits"));
+			Assert.Equal(built, Structures());
+			Assert.False(shown());
 		}
 	}
 }

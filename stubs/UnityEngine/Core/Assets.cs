@@ -216,9 +216,10 @@ namespace UnityEngine
 			this.shader = shader;
 		}
 
-		// For blank placeholders (Resources, asset bundles).
+		// For blank placeholders (Resources, asset bundles): a blank shader, as every material has one.
 		Material()
 		{
+			shader = new Shader { name = string.Empty };
 		}
 
 		public void SetFloat(string propertyName, float value)
@@ -453,7 +454,7 @@ namespace UnityEngine
 			{
 				if (m_material == null)
 				{
-					m_material = new Material((Shader)null) { name = name };
+					m_material = new Material(new Shader { name = string.Empty }) { name = name };
 				}
 				return m_material;
 			}
@@ -766,9 +767,20 @@ namespace UnityEngine
 			get { return m_states.Exists(s => s.enabled); }
 		}
 
+		// On a placeholder (art not in the repository) a clip that the code names is a blank one, as if
+		// the prefab had it.
 		public AnimationState this[string name]
 		{
-			get { return m_states.Find(s => s.name == name); }
+			get
+			{
+				AnimationState state = m_states.Find(s => s.name == name);
+				if (state == null && gameObject.m_placeholder)
+				{
+					AddClip(new AnimationClip { name = name }, name);
+					state = m_states.Find(s => s.name == name);
+				}
+				return state;
+			}
 		}
 
 		public void AddClip(AnimationClip clip, string newName)

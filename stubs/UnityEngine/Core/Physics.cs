@@ -166,25 +166,27 @@ namespace UnityEngine
 	}
 
 	// A device with neither touch screen nor keys: the host's clicks reach NGUI through UICamera, and
-	// each holds the mouse's button down through the next frame, let go the frame after (Tap).
+	// each holds the mouse's button down through the next frame, let go the frame after (Tap). A
+	// click on the screen outside the UI is a touch in that frame as well.
 	public static class Input
 	{
 		static int s_heldFrame = -1;
 		static int s_touchFrame = -1;
 		static Vector3 s_position;
 
-		// The host's tap: the button is down in the next frame and up in the one after.
-		public static void Tap()
+		// The host's tap: the button is down in the next frame and up in the one after. A tap on the
+		// screen (not on a UI widget, which NGUI takes) is also one touch there, at the pointer.
+		public static void Tap(bool screen = false)
 		{
 			s_heldFrame = Time.frameCount + 1;
+			s_touchFrame = screen ? s_heldFrame : -1;
 		}
 
-		// The host's tap on the world: a finger on the screen at that point through the next frame, lifted
-		// the frame after.
+		// The host's tap on the screen at that point, where the pointer stays.
 		public static void Tap(Vector3 screenPosition)
 		{
 			s_position = screenPosition;
-			s_touchFrame = Time.frameCount + 1;
+			Tap(true);
 		}
 
 		internal static void Reset()
@@ -210,12 +212,12 @@ namespace UnityEngine
 
 		public static Touch[] touches
 		{
-			get { return Time.frameCount == s_touchFrame ? new[] { new Touch { position = new Vector2(s_position.x, s_position.y), phase = TouchPhase.Began } } : new Touch[0]; }
+			get { return touchCount == 1 ? new Touch[] { new Touch { position = mousePosition, phase = TouchPhase.Began } } : new Touch[0]; }
 		}
 
 		public static Vector3 mousePosition
 		{
-			get { return Vector3.zero; }
+			get { return s_position; }
 		}
 
 		public static bool GetMouseButton(int button)
