@@ -187,6 +187,7 @@ public class CombatInstance : MonoBehaviour
 			net.ResponsePromise promise = rpc.User.read(combat.CombatState.TargetUserId);
 			promise.onSuccess = (object data) =>
 			{
+				combat.CombatState.TargetUserName = settings.SettingsReader.getPossibleString((System.Collections.Generic.Dictionary<string, object>)data, "name");
 				UserSerialization.load(data, UserSerialization.ELocation.Away);
 				createTargetWorld();
 			};
