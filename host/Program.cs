@@ -18,7 +18,7 @@ public static class HostProgram
 	{
 		{ "UI Root", new[] { "UIRoot" } },
 		{ "UI Root/UICamera", new[] { "UnityEngine.Camera", "UICamera" } },
-		{ "UI Root/HUD", new string[0] },
+		{ "UI Root/HUD", new[] { "UIPanel" } },
 		{ "UI Root/Windows", new string[0] },
 	};
 
@@ -103,6 +103,45 @@ public static class HostProgram
 		{ "MetaMapManager", new[] { "MetaMapManager", "metaMap.zone.MetaMapZoneManager" } },
 	};
 
+	// The fight: its camera, which looks down on the ground at an angle ("euler=X,Y,Z": the object's
+	// rotation).
+	static readonly Dictionary<string, string[]> CombatScene = new Dictionary<string, string[]>
+	{
+		{ "UI Root/HUD/Label Tips", new[] { "UILabel" } },
+		{ "UI Root/HUD/Button Attack", new[] { "UIButton" } },
+		{ "UI Root/HUD/Button Attack/Label", new[] { "UILabel" } },
+		{ "UI Root/HUD/Button Attack/Label Cost", new[] { "UILabel" } },
+		{ "UI Root/HUD/Button Attack/2 Resource", new[] { "UISprite" } },
+		{ "UI Root/HUD/Button Return", new[] { "UIButton" } },
+		{ "UI Root/HUD/Button Return/Label", new[] { "UILabel" } },
+		{ "UI Root/HUD/Button Return/Sprite Icon", new[] { "UISprite" } },
+		{ "UI Root/HUD/Button Pause", new[] { "UIButton" } },
+		{ "UI Root/HUD/Button Quit", new[] { "UIButton" } },
+		{ "UI Root/HUD/Resources", new string[0] },
+		{ "UI Root/HUD/Label PlayerPhazon", new[] { "UILabel" } },
+		{ "UI Root/HUD/Label PlayerCredits", new[] { "UILabel" } },
+		{ "UI Root/HUD/Timer", new[] { "CombatTimer" } },
+		{ "UI Root/HUD/Timer/Label", new[] { "UILabel" } },
+		{ "UI Root/HUD/Mechs", new string[0] },
+		{ "UI Root/HUD/Mechs/UI Table", new[] { "UITable" } },
+		{ "UI Root/HUD/Mechs/UI Table/Mech", new[] { "UIButton" } },
+		{ "UI Root/HUD/Mechs/UI Table/Mech/Sprite Mech", new[] { "UITexture" } },
+		{ "UI Root/HUD/Mechs/UI Table/Mech/Sprite Checked", new[] { "UISprite" } },
+		{ "UI Root/HUD/Mechs/UI Table/Mech/Label Level", new[] { "UILabel" } },
+		{ "UI Root/HUD/Mechs/UI Table/Mech/FX_Disabled", new string[0] },
+		{ "UI Root/HUD/Abilities", new string[0] },
+		{ "UI Root/HUD/Abilities/UI Grid", new[] { "UIGrid" } },
+		{ "UI Root/HUD/Abilities/UI Grid/Ability", new string[0] },
+		{ "UI Root/HUD/Abilities/UI Grid/Ability/RadialTimer", new[] { "UISprite" } },
+		{ "UI Root/HUD/Abilities/UI Grid/Ability/Sprite Icon", new[] { "UISprite", "UIButton" } },
+		{ "UI Root/HUD/Abilities/UI Grid/Ability/Sprite Checked", new[] { "UISprite" } },
+		{ "UI Root/HUD/Abilities/UI Grid/Ability/ChargeUp", new[] { "UIPlayTween" } },
+		{ "UI Root/HUD/Abilities/UI Grid/Ability/Sprite Dead", new[] { "UISprite" } },
+		{ "UI Root/HUD/Abilities/UI Grid/Ability/Sprite Stunned", new[] { "UISprite" } },
+		{ "Main Camera", new[] { "tag=MainCamera", "euler=60,45,0", "UnityEngine.Camera", "DecalRenderer" } },
+		{ "Instance", new[] { "CombatInstance" } },
+	};
+
 	// Scene name -> objects -> the behaviours on them that nothing in the code creates or adds ("tag=T":
 	// the object's tag).
 	static readonly Dictionary<string, Dictionary<string, string[]>> Scenes = new Dictionary<string, Dictionary<string, string[]>>
@@ -111,7 +150,7 @@ public static class HostProgram
 		{ "TitleScene", new Dictionary<string, string[]> { { "Instance", new[] { "TitleInstance" } } } },
 		{ "WorldScene", WorldScene },
 		{ "MetaScene2", MetaScene },
-		{ "CombatScene", new Dictionary<string, string[]> { { "Instance", new[] { "CombatInstance" } } } },
+		{ "CombatScene", CombatScene },
 	};
 
 	public static int Main()
@@ -184,6 +223,12 @@ public static class HostProgram
 					go.tag = typeName.Substring(4);
 					continue;
 				}
+				if (typeName.StartsWith("euler="))
+				{
+					float[] angles = typeName.Substring(6).Split(',').Select(a => float.Parse(a, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+					go.transform.rotation = Quaternion.Euler(angles[0], angles[1], angles[2]);
+					continue;
+				}
 				// "Type:field=value": the component with one of its fields set, as the scene file sets it.
 				string[] parts = typeName.Split(':', '=');
 				Type type = typeof(UILabel).Assembly.GetType(parts[0]) ?? typeof(GameObject).Assembly.GetType(parts[0]);
@@ -248,6 +293,11 @@ public static class HostProgram
 				}
 				else
 				{
+					if (target.GetComponentInParent<UIRoot>() == null && Camera.main != null)
+					{
+						// An object of the world, not of the UI: the touch is where the main camera shows it.
+						Input.Tap(Camera.main.WorldToScreenPoint(target.transform.position));
+					}
 					UICamera.Press(target);
 				}
 				break;

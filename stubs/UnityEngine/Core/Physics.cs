@@ -172,6 +172,7 @@ namespace UnityEngine
 	{
 		static int s_heldFrame = -1;
 		static int s_touchFrame = -1;
+		static Vector3 s_position;
 
 		// The host's tap: the button is down in the next frame and up in the one after. A tap on the
 		// screen (not on a UI widget, which NGUI takes) is also one touch there, at the pointer.
@@ -179,6 +180,13 @@ namespace UnityEngine
 		{
 			s_heldFrame = Time.frameCount + 1;
 			s_touchFrame = screen ? s_heldFrame : -1;
+		}
+
+		// The host's tap on the screen at that point, where the pointer stays.
+		public static void Tap(Vector3 screenPosition)
+		{
+			s_position = screenPosition;
+			Tap(true);
 		}
 
 		internal static void Reset()
@@ -209,7 +217,7 @@ namespace UnityEngine
 
 		public static Vector3 mousePosition
 		{
-			get { return Vector3.zero; }
+			get { return s_position; }
 		}
 
 		public static bool GetMouseButton(int button)
