@@ -2,7 +2,8 @@
 // players folder (<id>.json): id, name, password, dates, linked platform ids, and "data", the blob
 // that UserSerialization.load reads ({player, world, meta}). A new player's data is a copy of
 // StartingPlayer.json beside the stand-in (the config's startingObjects as the home base, and the
-// starting resources and rating, the config's RatingStartingAmount). Records that players share (alliances, zone wars, transfer codes) are kept
+// starting resources and rating, the config's RatingStartingAmount, and "it", a bit for each of the
+// config's tutorial InitialTargets not yet won). Records that players share (alliances, zone wars, transfer codes) are kept
 // one file each in a folder of their kind under the players folder (<kind>/<id>.json).
 using System;
 using System.Collections.Generic;
