@@ -234,7 +234,7 @@ namespace GameServer
 		// The resources kept as the player's, answered as {r}.
 		static Dictionary<string, object> Keep(Dictionary<string, object> player, long[] resources)
 		{
-			Blob(player, "player")["r"] = new List<long>(resources);
+			SetResources(Blob(player, "player"), resources);
 			return new Dictionary<string, object> { { "r", resources } };
 		}
 

@@ -144,7 +144,7 @@ namespace GameServer
 			{
 				throw new Refused(ERROR_FAILURE);
 			}
-			Blob(player, "player")["r"] = new List<long>(resources);
+			SetResources(Blob(player, "player"), resources);
 			player["name"] = name;
 			return new Dictionary<string, object> { { "name", name }, { "r", resources } };
 		}
@@ -251,7 +251,7 @@ namespace GameServer
 				((List<object>)world["o"]).Add(structure);
 				world["i"] = Math.Max(Convert.ToInt64(world["i"]), Convert.ToInt64(structure["i"]));
 			}
-			blob["r"] = new List<long>(resources);
+			SetResources(blob, resources);
 			SetPoints(blob, points);
 			return new Dictionary<string, object> { { "r", resources }, { "p", points } };
 		}
@@ -281,7 +281,7 @@ namespace GameServer
 			{
 				resources[i] += amounts[i];
 			}
-			blob["r"] = new List<long>(resources);
+			SetResources(blob, resources);
 			return new Dictionary<string, object> { { "r", resources }, { "p", Points(blob) } };
 		}
 
@@ -300,7 +300,7 @@ namespace GameServer
 			{
 				resources[i] += wanted[i];
 			}
-			Blob(player, "player")["r"] = new List<long>(resources);
+			SetResources(Blob(player, "player"), resources);
 			return new Dictionary<string, object> { { "r", resources } };
 		}
 
@@ -338,7 +338,7 @@ namespace GameServer
 				names.Add(next);
 			}
 			structure["t"] = (long)names.IndexOf(next);
-			Blob(player, "player")["r"] = new List<long>(resources);
+			SetResources(Blob(player, "player"), resources);
 			return new Dictionary<string, object> { { "r", resources } };
 		}
 
@@ -381,7 +381,7 @@ namespace GameServer
 				resources[i] += reward[i];
 			}
 			objectives[id] = "collect";
-			Blob(player, "player")["r"] = new List<long>(resources);
+			SetResources(Blob(player, "player"), resources);
 			return new Dictionary<string, object> { { "r", resources } };
 		}
 
@@ -464,7 +464,7 @@ namespace GameServer
 			}
 			Part(Part(blob, "md"), "m")[id.ToString()] = new Dictionary<string, object> { { "t", template }, { "d", 0.0 }, { "l", loadout } };
 			blob["id"] = id;
-			blob["r"] = new List<long>(resources);
+			SetResources(blob, resources);
 			return new Dictionary<string, object> { { "r", resources } };
 		}
 
@@ -531,7 +531,7 @@ namespace GameServer
 			}
 			Dictionary<string, object> blob = Blob(player, "player");
 			blob["mi"] = args["mi"];
-			blob["r"] = new List<long>(resources);
+			SetResources(blob, resources);
 			return new Dictionary<string, object> { { "r", resources } };
 		}
 
@@ -548,7 +548,7 @@ namespace GameServer
 				return false;
 			}
 			blob["cr"] = rank;
-			blob["r"] = new List<long>(resources);
+			SetResources(blob, resources);
 			return new Dictionary<string, object> { { "r", resources } };
 		}
 
@@ -563,7 +563,7 @@ namespace GameServer
 			{
 				return false;
 			}
-			Blob(player, "player")["r"] = new List<long>(resources);
+			SetResources(Blob(player, "player"), resources);
 			return new Dictionary<string, object> { { "r", resources } };
 		}
 
@@ -653,7 +653,7 @@ namespace GameServer
 			{
 				resources[i] += rewards[i];
 			}
-			Blob(player, "player")["r"] = new List<long>(resources);
+			SetResources(Blob(player, "player"), resources);
 			return new Dictionary<string, object> { { "r", resources } };
 		}
 
@@ -782,6 +782,21 @@ namespace GameServer
 		static void SetPoints(Dictionary<string, object> blob, long points)
 		{
 			Part(blob, "tr")["p"] = points;
+			MarkExisting(blob);
+		}
+
+		// The player's resources as the server keeps them; the client reads them back from here.
+		static void SetResources(Dictionary<string, object> blob, long[] resources)
+		{
+			blob["r"] = new List<long>(resources);
+			MarkExisting(blob);
+		}
+
+		// The client takes a player blob without the points key "p" for a brand-new player, whose
+		// resources are the config's starting ones: once the server keeps the player's state, the
+		// key is there.
+		static void MarkExisting(Dictionary<string, object> blob)
+		{
 			if (!blob.ContainsKey("p"))
 			{
 				blob["p"] = 0L;
