@@ -1,7 +1,7 @@
 // Stand-in for the game's server: the "alliance" service (rpc/Alliance.cs). An alliance is a shared
 // record ("alliances") in the form world.alliance.Alliance.init reads: _id, tag, name,
 // description, owner, invitational_level, insignia, locale, ratingrequirement, members /
-// invites / applications (uid -> {rank, time, info {name, cr, rt}}), rankrights, nummembers,
+// invites / applications (uid -> {rank, time, lastseen, info {name, cr, rt}}), rankrights, nummembers,
 // maxnummembers, rating. A member's player blob names the alliance ("ally"). A request the
 // alliance's rules refuse answers the code that Alliance's own checks give for it (204 already a
 // member, 205 not allowed to join, 209 rating too low, 210 full, 221 already in an alliance).
@@ -383,7 +383,8 @@ namespace GameServer
 			}
 		}
 
-		// The members' info as they are now, their number and rating (the sum of theirs).
+		// The members' info as they are now (last seen when their player was last saved), their
+		// number and rating (the sum of theirs).
 		Dictionary<string, object> Refresh(Dictionary<string, object> alliance)
 		{
 			long rating = 0;
@@ -393,6 +394,7 @@ namespace GameServer
 				if (member != null)
 				{
 					((Dictionary<string, object>)m.Value)["info"] = Info(member);
+					((Dictionary<string, object>)m.Value)["lastseen"] = member["date_modified"];
 				}
 				rating += Convert.ToInt64(((Dictionary<string, object>)((Dictionary<string, object>)m.Value)["info"])["rt"]);
 			}

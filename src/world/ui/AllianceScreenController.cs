@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UI;
+using net;
 using utils;
 using world.alliance;
 
@@ -9,7 +11,8 @@ namespace world.ui
 	/// The alliance screen. It shows the alliance named by ViewAllianceId (set when an alliance is
 	/// asked to be displayed), or the player's own when none is named: its name, tag, rating,
 	/// members and description, read from the server. A player without an alliance sees the
-	/// invitation to join one. restart reads the alliance again after a change. Closing the screen
+	/// invitation to join one. Under it, the pages of that alliance (see showPages), each chosen by
+	/// its tab. restart reads the alliance again after a change. Closing the screen
 	/// tells the dispatcher the alliance screens are hidden and calls the handler given to Create.
 	/// </summary>
 	public class AllianceScreenController : MonoBehaviour
@@ -26,6 +29,13 @@ namespace world.ui
 		private OnEvent m_onClosed;
 		private GameObject m_blurredBackground;
 		private bool m_closed = false;
+		private List<string> m_pageNames = new List<string>();
+		private List<BaseScreen> m_pages = new List<BaseScreen>();
+
+		/// <summary>
+		/// The pages there are, each behind its tab "Tab " + name under "Tabs".
+		/// </summary>
+		private static readonly string[] PAGES = { "Join", "Create", "Profile", "Edit", "Invite", "Search" };
 
 		public static bool Opened
 		{
@@ -50,6 +60,8 @@ namespace world.ui
 			blur.Depth = 0;
 
 			NGUIUtils.setClick(gameObject, "Button Close", close);
+			UIDispatcher.Instance.OnLoading += onLoading;
+			onLoading(false);
 			restart();
 		}
 
@@ -94,6 +106,7 @@ namespace world.ui
 			Transform none = UnityUtils.getTransform(gameObject, "No Alliance");
 			info.gameObject.SetActive(alliance != null);
 			none.gameObject.SetActive(alliance == null);
+			showPages(alliance);
 			if (alliance == null)
 			{
 				NGUIUtils.setLabel(gameObject, "Label Title", Localizer.lookup("ui", "alliance_header"));
@@ -114,6 +127,93 @@ namespace world.ui
 			}
 		}
 
+		/// <summary>
+		/// The pages under "Pages" for the alliance shown, the first one shown: for a player
+		/// without an alliance, joining one, founding one and searching them; for the player's
+		/// own, its members (and leaving it), its settings and inviting where the player's rank
+		/// has the right, and searching; for another alliance, its members.
+		/// </summary>
+		private void showPages(Alliance alliance)
+		{
+			disposePages();
+			Transform parent = UnityUtils.getTransform(gameObject, "Pages");
+			int uid = CYTATEC.instance.getUserId();
+			if (alliance == null)
+			{
+				addPage("Join", new Join(parent, this));
+				addPage("Create", new Create(parent, this));
+				addPage("Search", new SearchOthers(parent, this));
+			}
+			else if (alliance.Info.Id != Player.getPlayer(UserSerialization.ELocation.Home).Alliance)
+			{
+				addPage("Profile", new View(parent, alliance, this));
+			}
+			else
+			{
+				addPage("Profile", new Profile(parent, alliance, this));
+				if (alliance.memberHasRight(uid, AllianceRight.RIGHT_MODIFY))
+				{
+					addPage("Edit", new Edit(parent, this));
+				}
+				if (alliance.memberHasRight(uid, AllianceRight.RIGHT_INVITE))
+				{
+					addPage("Invite", new InviteDirect(parent, this));
+				}
+				addPage("Search", new SearchOthers(parent, this));
+			}
+
+			Transform tabs = UnityUtils.getTransform(gameObject, "Tabs");
+			foreach (string name in PAGES)
+			{
+				Transform tab = UnityUtils.getTransform(tabs.gameObject, "Tab " + name);
+				int index = m_pageNames.IndexOf(name);
+				tab.gameObject.SetActive(index >= 0);
+				if (index >= 0)
+				{
+					BaseScreen page = m_pages[index];
+					NGUIUtils.setClick(tab.gameObject, delegate { select(page); });
+				}
+			}
+			select(m_pages[0]);
+		}
+
+		private void addPage(string name, BaseScreen page)
+		{
+			m_pageNames.Add(name);
+			m_pages.Add(page);
+		}
+
+		private void select(BaseScreen page)
+		{
+			foreach (BaseScreen other in m_pages)
+			{
+				if (other != page)
+				{
+					other.activate(false);
+				}
+			}
+			page.activate(true);
+		}
+
+		private void disposePages()
+		{
+			foreach (BaseScreen page in m_pages)
+			{
+				page.dispose();
+			}
+			m_pages.Clear();
+			m_pageNames.Clear();
+		}
+
+		/// <summary>
+		/// The pages tell the dispatcher while they wait for the server: the screen shows its
+		/// "Loading" object meanwhile.
+		/// </summary>
+		private void onLoading(object loading)
+		{
+			UnityUtils.getTransform(gameObject, "Loading").gameObject.SetActive((bool)loading);
+		}
+
 		private void close()
 		{
 			if (m_closed)
@@ -122,6 +222,7 @@ namespace world.ui
 			}
 			m_closed = true;
 			s_opened = false;
+			disposePages();
 			ViewAllianceId = null;
 			BlurredBackBufferDeferred.Dispose(m_blurredBackground);
 			m_blurredBackground = null;
@@ -135,6 +236,7 @@ namespace world.ui
 
 		private void OnDestroy()
 		{
+			UIDispatcher.Instance.OnLoading -= onLoading;
 			if (!m_closed)
 			{
 				s_opened = false;
