@@ -4,7 +4,8 @@
 // invites / applications (uid -> {rank, time, lastseen, info {name, cr, rt}}), rankrights, nummembers,
 // maxnummembers, rating. A member's player blob names the alliance ("ally"). A request the
 // alliance's rules refuse answers the code that Alliance's own checks give for it (204 already a
-// member, 205 not allowed to join, 209 rating too low, 210 full, 221 already in an alliance).
+// member, 205 not allowed to join, 209 rating too low, 210 full, 221 already in an alliance; 220
+// no player of the name invited, as JoinFlowHelper reads it).
 using System;
 using System.Collections.Generic;
 
@@ -18,6 +19,7 @@ namespace GameServer
 		const int ERROR_RATING = 209;
 		const int ERROR_FULL = 210;
 		const int ERROR_IN_ALLIANCE = 221;
+		const int ERROR_UNKNOWN_NAME = 220;
 
 		static readonly string[] RANKS = { "none", "member", "vice_leader", "leader" };
 		static readonly Dictionary<string, object> RANK_RIGHTS = new Dictionary<string, object>
@@ -213,12 +215,19 @@ namespace GameServer
 			return true;
 		}
 
-		// A player invited by a member with the right to invite.
+		// A player invited, by id or (id 0) by name, by a member with the right to invite. A name
+		// no player has is refused with the code the client reads as an unknown player.
 		object Invite(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
 			Dictionary<string, object> alliance = Alliance(args["id"].ToString());
-			Dictionary<string, object> invited = User(player, Convert.ToInt32(args["uid"]));
-			if (Part(alliance, "members").ContainsKey(args["uid"].ToString()))
+			Dictionary<string, object> invited = Convert.ToInt32(args["uid"]) != 0 ? User(player, Convert.ToInt32(args["uid"]))
+				: m_players.All().Find(p => p["name"].ToString() == args["name"] as string);
+			if (invited == null)
+			{
+				throw new Refused(ERROR_UNKNOWN_NAME);
+			}
+			string uid = invited["id"].ToString();
+			if (Part(alliance, "members").ContainsKey(uid))
 			{
 				throw new Refused(ERROR_ALREADY_MEMBER);
 			}
@@ -228,7 +237,7 @@ namespace GameServer
 			}
 			Dictionary<string, object> entry = Entry(invited, null);
 			entry["message"] = args["message"];
-			Part(alliance, "invites")[args["uid"].ToString()] = entry;
+			Part(alliance, "invites")[uid] = entry;
 			SaveAlliance(alliance);
 			return true;
 		}
