@@ -68,11 +68,7 @@ namespace rpc
 		/// </summary>
 		public static ResponsePromise join(string allianceId, int memberId)
 		{
-			Dictionary<string, object> data = new Dictionary<string, object>();
-			data["id"] = allianceId;
-			data["uid"] = memberId;
-
-			return call("join", data);
+			return callMember("join", allianceId, memberId);
 		}
 
 		public static ResponsePromise apply(string allianceId, string message)
@@ -86,11 +82,7 @@ namespace rpc
 
 		public static ResponsePromise declineApplication(string allianceId, int memberId)
 		{
-			Dictionary<string, object> data = new Dictionary<string, object>();
-			data["id"] = allianceId;
-			data["uid"] = memberId;
-
-			return call("decline_application", data);
+			return callMember("decline_application", allianceId, memberId);
 		}
 
 		/// <summary>
@@ -98,20 +90,12 @@ namespace rpc
 		/// </summary>
 		public static ResponsePromise remove(string allianceId, int memberId)
 		{
-			Dictionary<string, object> data = new Dictionary<string, object>();
-			data["id"] = allianceId;
-			data["uid"] = memberId;
-
-			return call("remove", data);
+			return callMember("remove", allianceId, memberId);
 		}
 
 		public static ResponsePromise removeInvite(string allianceId, int invitedUserId)
 		{
-			Dictionary<string, object> data = new Dictionary<string, object>();
-			data["id"] = allianceId;
-			data["uid"] = invitedUserId;
-
-			return call("remove_invite", data);
+			return callMember("remove_invite", allianceId, invitedUserId);
 		}
 
 		public static ResponsePromise invite(string allianceId, string message, int memberId, string memberName)
@@ -177,6 +161,18 @@ namespace rpc
 		}
 
 		#region Helpers
+
+		/// <summary>
+		/// An action on one member of the alliance: {id, uid}.
+		/// </summary>
+		static ResponsePromise callMember(string action, string allianceId, int memberId)
+		{
+			Dictionary<string, object> data = new Dictionary<string, object>();
+			data["id"] = allianceId;
+			data["uid"] = memberId;
+
+			return call(action, data);
+		}
 
 		/// <summary>
 		/// A false reply fails with ERROR_ALLIANCE_FAILURE. Any other reply goes straight to onSuccess.

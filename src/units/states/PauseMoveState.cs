@@ -16,7 +16,7 @@ namespace units.states {
 
     private Statemachine m_stateMachine;
     private PlayerAI m_ai;
-    private int m_id;
+    protected int m_id;
     private float m_timeout;
     private bool m_done;
 
@@ -39,9 +39,16 @@ namespace units.states {
     public override State.EResult update( float time ) {
       m_timeout -= time;
       if ( m_done || m_timeout <= 0f ) {
-        return EResult.ESuccess;
+        return finished();
       }
       return EResult.EContinue;
+    }
+
+    /// <summary>
+    /// Where the mech goes once the ability is done: back to moving.
+    /// </summary>
+    protected virtual State.EResult finished() {
+      return EResult.ESuccess;
     }
 
     public override void exit( Statemachine.EExitState exitState ) {
