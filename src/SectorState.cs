@@ -258,13 +258,16 @@ public class SectorState : State
 	}
 
 	/// <summary>
-	/// Selects the sector and opens its menu with the sector's name as header.
+	/// Selects the sector and opens its menu with the sector's name and its zone's as header.
 	/// </summary>
 	protected SectorOptions createOptions(string body)
 	{
 		showSelection();
 		SectorOptions options = SectorOptions.CreateSectorOptions(m_sectorId);
 		options.Header = MetaMap.getSectorName(m_sectorId);
+		// Above the sector's name, the zone it lies in.
+		MetaMap.Zone zone = MetaMap.getZone(m_sectorId);
+		options.SectorName = zone != null && zone.Name != null ? Localizer.lookup(zone.Name, null) : string.Empty;
 		options.Body = body;
 		return options;
 	}
@@ -284,6 +287,11 @@ public class SectorState : State
 	protected static long now()
 	{
 		return TimeUtils.getServerTime();
+	}
+
+	protected static world.Player player()
+	{
+		return world.Player.getPlayer(world.UserSerialization.ELocation.Home);
 	}
 
 	protected static MetaData metaData()

@@ -7,9 +7,11 @@ using utils;
 namespace metaMap
 {
 	/// <summary>
-	/// The black market before the player unlocked it. Its menu offers the unlock for
-	/// MetaMap.SmuggerUnlockCost or for MetaMap.SmuggerUnlockPoints battle points; the payment goes
-	/// to the server (rpc.Meta.pending_unlock_black_market) and the pending unlock follows.
+	/// The black market before the player unlocked it. Its menu opens the smuggler's popup, which
+	/// offers the unlock for MetaMap.SmuggerUnlockCost or for MetaMap.SmuggerUnlockPoints battle
+	/// points and takes them from the player; the payment goes to the server with the player's
+	/// resources and points after it (rpc.Meta.pending_unlock_black_market) and the pending unlock
+	/// follows.
 	/// </summary>
 	public class SectorBlackMarketLocked : SectorState
 	{
@@ -36,32 +38,29 @@ namespace metaMap
 		{
 			SectorOptions options = createOptions(text("blackMarket_unlockDesc"));
 			options.SubHeader = text("blackMarket_unlockHeader");
-			options.ButtonLabels[0] = text("blackMarket_button2Header");
-			options.ButtonCosts[0] = MetaMap.SmuggerUnlockCost;
-			options.OnButton1 = unlockWithResources;
-			options.ButtonLabels[1] = text("blackMarket_button1Header");
-			options.ButtonXP[1] = MetaMap.SmuggerUnlockPoints;
-			options.OnButton2 = unlockWithPoints;
+			options.ButtonLabels[0] = text("blackMarket_unlockConfirmHeader");
+			options.OnButton1 = openUnlock;
 		}
 
-		private void unlockWithResources()
+		// The smuggler's popup takes the payment on the player's side (or sends the player to buy
+		// what is missing) and grants the unlock's items.
+		private void openUnlock()
 		{
-			unlock(false);
+			SmugglerPopupController.Create(m_sectorId, onUnlock);
 		}
 
-		private void unlockWithPoints()
+		private void onUnlock(bool success, bool points)
 		{
-			unlock(true);
-		}
-
-		private void unlock(bool points)
-		{
+			if (!success)
+			{
+				return;
+			}
 			Dictionary<string, object> data = new Dictionary<string, object>();
 			data["id"] = m_sectorId;
 			data["state"] = next(Success);
 			data["ts"] = now();
 			data["p"] = points;
-			send(rpc.Meta.pending_unlock_black_market(data, null, 0));
+			send(rpc.Meta.pending_unlock_black_market(data, player().resources(), points ? player().Tier.Points : 0));
 		}
 	}
 }

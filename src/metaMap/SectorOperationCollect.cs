@@ -43,7 +43,25 @@ namespace metaMap
 		{
 			long time = now();
 			long cooldown = sector().Cooldown;
-			send(rpc.Meta.operation_collect(m_sectorId, next(Success, time, cooldown, -1), MetaMap.getOperationReward(m_sectorId), time, null));
+			int[] reward = MetaMap.getOperationReward(m_sectorId);
+			// The player's resources with the reward, as the server counts them once it gave it; the
+			// reward is the player's once the server answers.
+			int[] resources = player().resources();
+			for (int i = 0; reward != null && i < reward.Length && i < resources.Length; ++i)
+			{
+				resources[i] += reward[i];
+			}
+			send(rpc.Meta.operation_collect(m_sectorId, next(Success, time, cooldown, -1), reward, time, resources), delegate(object reply)
+			{
+				for (int i = 0; reward != null && i < reward.Length; ++i)
+				{
+					if (reward[i] != 0)
+					{
+						player().updateResources(i, reward[i], world.Player.EUpdateResourcesContext.MetaOperationReward);
+					}
+				}
+				return true;
+			});
 		}
 	}
 }

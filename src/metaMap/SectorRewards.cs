@@ -109,7 +109,7 @@ namespace metaMap
 				m_choice = m_upgrade;
 				long time = now();
 				next(m_choice, time, (long)MetaMap.getOperationUpgradeDuration(m_sectorId), -1);
-				send(rpc.Meta.start_operation_upgrade(m_sectorId, time, null));
+				send(rpc.Meta.start_operation_upgrade(m_sectorId, time, player().resources()));
 			}
 		}
 	}
