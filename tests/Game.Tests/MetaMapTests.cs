@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using metaMap;
+using net;
+using UnityEngine;
+using world;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The meta map's jobs from the start, for a player past the tutorial's battles.
+	public partial class StartTests
+	{
+		// A player past the tutorial's battles, with the given state in its server file, on the meta map;
+		// the player's file.
+		string EnterMetaMap(Action<Dictionary<string, object>> edit)
+		{
+			Boot(HomeBaseShown);
+			string file = Path.Combine(m_players, CYTATEC.instance.getUserId() + ".json");
+			Dictionary<string, object> player = (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(file));
+			Dictionary<string, object> data = (Dictionary<string, object>)player["data"];
+			((Dictionary<string, object>)data["player"])[Player.PLAYER_INITIAL_TARGETS] = 0;
+			edit(data);
+			File.WriteAllText(file, MiniJSON.Json.Serialize(player));
+			Boot(log => Application.loadedLevelName == "WorldScene" && !TitleInstance.isActive() && Label("Label PlayerCredits") != null);
+			HostProgram.Execute("click Button Attack", new StringWriter());
+			Assert.True(RunUntil(() => Application.loadedLevelName == "MetaScene2" && HostProgram.FindByPath("Sectors/Sector X:9 Y:6") != null, 600));
+			return file;
+		}
+
+		static void Run(params string[] lines)
+		{
+			foreach (string line in lines)
+			{
+				HostProgram.Execute(line, new StringWriter());
+			}
+		}
+
+		[Fact]
+		public void CollectingAnOperationGivesItsRewardOnTheClientAsOnTheServer()
+		{
+			string file = EnterMetaMap(data => data["meta"] = new Dictionary<string, object> { { "s", new Dictionary<string, object> { { "65540", SectorAI.STATE_OPERATION_COLLECT } } } });
+			Run("click Sectors/Sector X:9 Y:6", "frames 3");
+			Assert.Equal("Home Zone", Label("Label Sector"));
+			Assert.Equal("Collect", Label("Label", "Button 1"));
+			Run("click SectorContextMenu(Clone)/Table/Button 1");
+			Assert.True(RunUntil(() => Sleep() && File.ReadAllText(file).Contains("\"r\":[500,1200,50]"), 1000));
+			Assert.True(RunUntil(() => Sleep() && Player.getPlayer(UserSerialization.ELocation.Home).getResource(Player.RESOURCE_CREDITS) == 1200, 1000));
+		}
+
+		[Fact]
+		public void TheBlackMarketIsRefusedForWantOfMoneyThenUnlockedWithTheResourcesTakenOnBothSides()
+		{
+			string file = EnterMetaMap(data =>
+			{
+				Dictionary<string, object> blob = (Dictionary<string, object>)data["player"];
+				blob[Player.PLAYER_RESOURCES] = new List<object> { 500L, 300L, 50L };
+				blob[Player.PLAYER_POINTS] = 0L;
+			});
+			Run("click Sectors/Sector X:10 Y:7", "frames 3", "click SectorContextMenu(Clone)/Table/Button 1", "frames 3",
+				"click BlackMarket_Popup(Clone)/Buttons/Button 2", "wait 1");
+			// Too little money: the offer to buy what is missing, and nothing goes to the server.
+			Assert.Equal("Not enough Credits", Label("Label Header", "Purchase(Clone)"));
+			Run("click Purchase(Clone)/Button Close", "frames 3");
+			Assert.Equal(300, Player.getPlayer(UserSerialization.ELocation.Home).getResource(Player.RESOURCE_CREDITS));
+
+			Player.getPlayer(UserSerialization.ELocation.Home).updateResources(Player.RESOURCE_CREDITS, 300, Player.EUpdateResourcesContext.Cheat);
+			File.WriteAllText(file, File.ReadAllText(file).Replace("[500,300,50]", "[500,600,50]"));
+			Run("click BlackMarket_Popup(Clone)/Buttons/Button 2", "wait 3", "click AlertItem(Clone)/2Buttons/Button02");
+			Assert.True(RunUntil(() => Sleep() && MetaData.getMetaData(UserSerialization.ELocation.Home).getSectorState(65541) == SectorAI.STATE_BLACK_MARKET, 1000));
+			string saved = File.ReadAllText(file);
+			Assert.Contains("\"r\":[500,100,50]", saved);
+			Assert.Contains("\"shield01\":1", saved);
+			Assert.Equal(100, Player.getPlayer(UserSerialization.ELocation.Home).getResource(Player.RESOURCE_CREDITS));
+		}
+	}
+}
