@@ -303,6 +303,9 @@ public static class HostProgram
 					UICamera.Press(target);
 				}
 				break;
+			case "drag":
+				Drag(arg, output);
+				break;
 			case "type":
 				TypeText(arg, output);
 				break;
@@ -335,10 +338,39 @@ public static class HostProgram
 			case "quit":
 				return false;
 			default:
-				output.WriteLine("unknown command: " + command + " (frames N, wait S, click PATH, press PATH, type PATH TEXT, labels [PATH], tree [PATH], scene, quit)");
+				output.WriteLine("unknown command: " + command + " (frames N, wait S, click PATH, press PATH, drag X,Y X,Y [X,Y X,Y], type PATH TEXT, labels [PATH], tree [PATH], scene, quit)");
 				break;
 		}
 		return true;
+	}
+
+	// "drag X,Y X,Y": a finger touches the screen at the first point, moves over DragSteps frames and lifts
+	// at the second; a second pair of points is a second finger (a pinch). The frames run.
+	const int DragSteps = 10;
+
+	static void Drag(string arg, TextWriter output)
+	{
+		string[] points = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+		if (points.Length != 2 && points.Length != 4)
+		{
+			output.WriteLine("drag takes two points (one finger) or four (two fingers): X,Y X,Y [X,Y X,Y]");
+			return;
+		}
+		Vector2[] from = new Vector2[points.Length / 2];
+		Vector2[] to = new Vector2[points.Length / 2];
+		for (int i = 0; i < from.Length; i++)
+		{
+			from[i] = Point(points[2 * i]);
+			to[i] = Point(points[2 * i + 1]);
+		}
+		Input.Drag(from, to, DragSteps);
+		EngineHost.RunFrames(DragSteps + 1);
+	}
+
+	static Vector2 Point(string text)
+	{
+		float[] xy = text.Split(',').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+		return new Vector2(xy[0], xy[1]);
 	}
 
 	// "type PATH TEXT": the path is the longest leading part of the words that names an active object.

@@ -113,10 +113,7 @@ public class MetaMapInstance : MonoBehaviour
 				GameObject sectorObject = MetaMapManager.Instance.sectorObject(sector.Id);
 				if (sectorObject != null && MetaCamera.Instance != null)
 				{
-					Transform camera = MetaCamera.Instance.transform;
-					float distance = camera.position.magnitude;
-					camera.position = sectorObject.transform.position.normalized * distance;
-					camera.LookAt(Vector3.zero);
+					MetaCamera.Instance.lookAt(sectorObject.transform.position, MetaCamera.Instance.CurrentZoom);
 				}
 				break;
 			}

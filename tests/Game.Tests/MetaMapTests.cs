@@ -38,6 +38,25 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheMapIsDraggedAndPinchedAndItsNavigationFollowsTheCamera()
+		{
+			EnterMetaMap(data => { });
+			Run("frames 2");
+			Assert.Equal("W 180° 00' 00\"\nN 0° 00' 00\"", Label("LabelCoordinate"));
+			// A finger dragged to the right turns the planet with it.
+			Run("drag 640,360 840,400");
+			Assert.StartsWith("W 172° 00' 00\"", Label("LabelCoordinate"));
+			// Two fingers coming together move the camera out, to the zone's view, where a sector is
+			// not picked; a tap on one brings the camera down over it and opens its menu.
+			Run("drag 440,360 540,360 840,360 740,360");
+			Assert.StartsWith("3399.7 km", Label("LabelZoom"));
+			Assert.True(MetaCamera.Instance.CurrentZoom > MetaCamera.SECTOR_DETAIL_THRESHOLD);
+			Run("click Sectors/Sector X:9 Y:6", "frames 3");
+			Assert.StartsWith("512 km", Label("LabelZoom"));
+			Assert.Equal("Credit Mine", Label("Label Name"));
+		}
+
+		[Fact]
 		public void CollectingAnOperationGivesItsRewardOnTheClientAsOnTheServer()
 		{
 			string file = EnterMetaMap(data => data["meta"] = new Dictionary<string, object> { { "s", new Dictionary<string, object> { { "65540", SectorAI.STATE_OPERATION_COLLECT } } } });

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: layers, box and capsule colliders with a ray test against boxes,
-// input on a device without touch or mouse, quality levels and the social platform's signed-out user.
+// input on a device without keys (the host's taps and drags), quality levels and the social
+// platform's signed-out user.
 using System;
 using System.Collections.Generic;
 using UnityEngine.SocialPlatforms;
@@ -167,7 +168,8 @@ namespace UnityEngine
 
 	// A device with neither touch screen nor keys: the host's clicks reach NGUI through UICamera, and
 	// each holds the mouse's button down through the next frame, let go the frame after (Tap). A
-	// click on the screen outside the UI is a touch in that frame as well.
+	// click on the screen outside the UI is a touch in that frame as well; a drag is one finger or
+	// two moving over a few frames (Drag).
 	public static class Input
 	{
 		static int s_heldFrame = -1;
@@ -189,10 +191,45 @@ namespace UnityEngine
 			Tap(true);
 		}
 
+		// The host's drag: fingers that touch the screen at their start in the next frame, move a step
+		// a frame and lift at their end after the given steps, as a finger does (two for a pinch).
+		public static void Drag(Vector2[] from, Vector2[] to, int steps)
+		{
+			s_dragFrom = from;
+			s_dragTo = to;
+			s_dragSteps = Math.Max(1, steps);
+			s_dragFrame = Time.frameCount + 1;
+		}
+
+		static int s_dragFrame = -1;
+		static int s_dragSteps;
+		static Vector2[] s_dragFrom;
+		static Vector2[] s_dragTo;
+
+		// The fingers of the drag in this frame; null when no drag is under way.
+		static Touch[] DragTouches()
+		{
+			int step = Time.frameCount - s_dragFrame;
+			if (s_dragFrame < 0 || step < 0 || step > s_dragSteps)
+			{
+				return null;
+			}
+			Touch[] fingers = new Touch[s_dragFrom.Length];
+			for (int i = 0; i < fingers.Length; i++)
+			{
+				Vector2 position = Vector2.Lerp(s_dragFrom[i], s_dragTo[i], (float)step / s_dragSteps);
+				Vector2 previous = Vector2.Lerp(s_dragFrom[i], s_dragTo[i], (float)Math.Max(0, step - 1) / s_dragSteps);
+				TouchPhase phase = step == 0 ? TouchPhase.Began : step == s_dragSteps ? TouchPhase.Ended : TouchPhase.Moved;
+				fingers[i] = new Touch { fingerId = i, position = position, deltaPosition = position - previous, phase = phase };
+			}
+			return fingers;
+		}
+
 		internal static void Reset()
 		{
 			s_heldFrame = -1;
 			s_touchFrame = -1;
+			s_dragFrame = -1;
 		}
 
 		public static bool GetKeyDown(KeyCode key)
@@ -207,22 +244,36 @@ namespace UnityEngine
 
 		public static int touchCount
 		{
-			get { return Time.frameCount == s_touchFrame ? 1 : 0; }
+			get { return touches.Length; }
 		}
 
 		public static Touch[] touches
 		{
-			get { return touchCount == 1 ? new Touch[] { new Touch { position = mousePosition, phase = TouchPhase.Began } } : new Touch[0]; }
+			get
+			{
+				Touch[] drag = DragTouches();
+				if (drag != null)
+				{
+					return drag;
+				}
+				return Time.frameCount == s_touchFrame ? new Touch[] { new Touch { position = mousePosition, phase = TouchPhase.Began } } : new Touch[0];
+			}
 		}
 
+		// The pointer: where the last tap was, or the first finger of a drag.
 		public static Vector3 mousePosition
 		{
-			get { return s_position; }
+			get
+			{
+				Touch[] drag = DragTouches();
+				return drag != null ? new Vector3(drag[0].position.x, drag[0].position.y, 0f) : s_position;
+			}
 		}
 
 		public static bool GetMouseButton(int button)
 		{
-			return button == 0 && Time.frameCount == s_heldFrame;
+			Touch[] drag = DragTouches();
+			return button == 0 && (Time.frameCount == s_heldFrame || (drag != null && drag[0].phase != TouchPhase.Ended));
 		}
 
 		public static bool GetMouseButtonDown(int button)
