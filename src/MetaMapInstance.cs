@@ -87,6 +87,7 @@ public class MetaMapInstance : MonoBehaviour
 		}
 
 		turnToStartingZone(metaData);
+		MetaMapDispatcher.statusUpdated();
 
 		// The map is built: the meta scene has loaded.
 		if (UI.UIDispatcher.Instance != null && UI.UIDispatcher.Instance.OnMetaSceneLoaded != null)

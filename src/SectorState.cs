@@ -476,7 +476,7 @@ public class SectorState : State
 
 	/// <summary>
 	/// Takes the names of the enemies on the map as the server has them now (rpc.Meta.update_players),
-	/// once a sector found one.
+	/// once a sector found one; the map then hears that the status is fresh.
 	/// </summary>
 	protected void updatePlayers()
 	{
@@ -487,6 +487,7 @@ public class SectorState : State
 			{
 				metaData().setPlayer(int.Parse(player.Key), (Dictionary<string, object>)player.Value);
 			}
+			MetaMapDispatcher.statusUpdated();
 		};
 		notify(promise);
 	}

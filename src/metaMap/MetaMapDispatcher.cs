@@ -73,6 +73,18 @@ namespace metaMap
 		}
 
 		/// <summary>
+		/// Tells the map's listeners that the player's meta status is fresh from the server (the map
+		/// was built from it, or the enemies on it were read again).
+		/// </summary>
+		public static void statusUpdated()
+		{
+			if (Instance.OnStatusUpdated != null)
+			{
+				Instance.OnStatusUpdated();
+			}
+		}
+
+		/// <summary>
 		/// Shows the selected sector's options again (a popup over them closed).
 		/// </summary>
 		public static void sectorOptions()

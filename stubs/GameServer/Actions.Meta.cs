@@ -26,7 +26,7 @@ namespace GameServer
 			m_actions["meta/cooldown"] = SectorCooldown;
 			m_actions["meta/threat_loss"] = ThreatLoss;
 			m_actions["meta/scan_complete"] = ScanComplete;
-			m_actions["meta/find_arena_enemy"] = (p, a) => Found(p, a, Opponent(p, -1));
+			m_actions["meta/find_arena_enemy"] = FindArenaEnemy;
 			m_actions["meta/find_enemy"] = (p, a) => new Dictionary<string, object> { { "eid", Opponent(p, Convert.ToInt32(a["eid"])) } };
 			m_actions["meta/start_black_market_search"] = StartBlackMarketSearch;
 			m_actions["meta/start_operation_upgrade"] = StartOperationUpgrade;
@@ -84,6 +84,16 @@ namespace GameServer
 				Part(meta, "p")[enemy.ToString()] = new Dictionary<string, object> { { "n", m_players.Load(enemy)["name"] } };
 			}
 			return new Dictionary<string, object> { { "eid", enemy } };
+		}
+
+		// The arena's next opponent: another than the one it held (whose time ran out), when there is one.
+		object FindArenaEnemy(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			Dictionary<string, object> sectors = Part(Blob(player, "meta"), "s");
+			string id = args["id"].ToString();
+			string[] fields = sectors.ContainsKey(id) ? sectors[id].ToString().Split(',') : new string[0];
+			int enemy = Opponent(player, fields.Length > 3 ? Convert.ToInt32(fields[3]) : -1);
+			return Found(player, args, enemy >= 0 ? enemy : Opponent(player, -1));
 		}
 
 		// Another player for the player to fight: the one of the nearest rating, leaving out the

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using metaMap;
 using net;
+using utils;
 using UnityEngine;
 using world;
 using Xunit;
@@ -27,6 +28,15 @@ namespace Game.Tests
 			HostProgram.Execute("click Button Attack", new StringWriter());
 			Assert.True(RunUntil(() => Application.loadedLevelName == "MetaScene2" && HostProgram.FindByPath("Sectors/Sector X:9 Y:6") != null, 600));
 			return file;
+		}
+
+		// Other players on the server, to be found as enemies.
+		void AddPlayers(params int[] ids)
+		{
+			foreach (int id in ids)
+			{
+				File.WriteAllText(Path.Combine(m_players, id + ".json"), "{\"id\":" + id + ",\"name\":\"Commander " + id + "\",\"data\":{\"player\":{\"rt\":1000}}}");
+			}
 		}
 
 		static void Run(params string[] lines)
@@ -54,6 +64,20 @@ namespace Game.Tests
 			Run("click Sectors/Sector X:9 Y:6", "frames 3");
 			Assert.StartsWith("512 km", Label("LabelZoom"));
 			Assert.Equal("Credit Mine", Label("Label Name"));
+		}
+
+		[Fact]
+		public void AnArenaEnemyWhoseTimeRanOutIsReplacedOnceTheMapHasItsStatus()
+		{
+			string file = EnterMetaMap(data =>
+			{
+				long started = TimeUtils.getServerTime() - settings.MetaMap.ArenaTimeoutSeconds - 60;
+				AddPlayers(900, 901);
+				data["meta"] = new Dictionary<string, object> { { "s", new Dictionary<string, object> { { "65542", SectorAI.STATE_ARENA + "," + started + ",0,900" } } } };
+			});
+			Assert.True(RunUntil(() => Sleep() && File.ReadAllText(file).Contains(",0,901\""), 1000));
+			Run("wait 2", "click Sectors/Sector X:9 Y:7", "frames 3");
+			Assert.Equal("Commander 901", Label("Label", "Subheader"));
 		}
 
 		[Fact]
