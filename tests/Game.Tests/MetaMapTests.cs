@@ -81,6 +81,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheRigChallengeFindsItsOpponentOpensWithItAndStartsTheFight()
+		{
+			EnterMetaMap(data =>
+			{
+				AddPlayers(900);
+				((Dictionary<string, object>)data["player"])["cr"] = 2;
+			});
+			Assert.True(RunUntil(() => Sleep() && MetaData.getMetaData(UserSerialization.ELocation.Home).getSectorState(65544).EndsWith(",0,900"), 1000));
+			Run("wait 2", "click Sectors/Sector X:11 Y:5", "frames 3");
+			Assert.Equal("Commander 900", Label("Label Header", "RigChallengePopup(Clone)"));
+			Run("click RigChallengePopup(Clone)/Button");
+			Assert.True(RunUntil(() => Application.loadedLevelName == "CombatScene", 600));
+			Assert.Equal(900, combat.CombatState.TargetUserId);
+			Assert.Equal(65544, combat.CombatState.MetaSectorId);
+		}
+
+		[Fact]
 		public void CollectingAnOperationGivesItsRewardOnTheClientAsOnTheServer()
 		{
 			string file = EnterMetaMap(data => data["meta"] = new Dictionary<string, object> { { "s", new Dictionary<string, object> { { "65540", SectorAI.STATE_OPERATION_COLLECT } } } });
