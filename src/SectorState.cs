@@ -319,11 +319,19 @@ public class SectorState : State
 	/// </summary>
 	protected void store(string state)
 	{
-		metaData().setSectorState(m_sectorId, state);
+		store(m_sectorId, state);
+	}
+
+	/// <summary>
+	/// Keeps another sector's state, which the server moved on with this sector's call.
+	/// </summary>
+	protected static void store(int sectorId, string state)
+	{
+		metaData().setSectorState(sectorId, state);
 
 		if (MetaMapDispatcher.Instance.OnSectorUpdated != null)
 		{
-			MetaMapDispatcher.Instance.OnSectorUpdated(m_sectorId);
+			MetaMapDispatcher.Instance.OnSectorUpdated(sectorId);
 		}
 	}
 

@@ -8,7 +8,8 @@ namespace metaMap
 {
 	/// <summary>
 	/// The black market visits this sector for the time its fields give; its goods are sold in the
-	/// store meanwhile. When the visit is over the market closes.
+	/// store (SmugglerStoreController), which its menu opens, meanwhile. When the visit is over the
+	/// market closes.
 	/// </summary>
 	public class SectorBlackMarketTarget : SectorTimed
 	{
@@ -25,6 +26,13 @@ namespace metaMap
 		{
 			SectorOptions options = createTimedOptions();
 			options.SubHeader = text("blackMarket_title");
+			options.ButtonLabels[0] = text("blackMarket_store");
+			options.OnButton1 = openStore;
+		}
+
+		private void openStore()
+		{
+			SmugglerStoreController.Create(m_sectorId, Timer.StartTime, getMatureTime(), MetaMapDispatcher.sectorOptions);
 		}
 	}
 }

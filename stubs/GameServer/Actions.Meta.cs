@@ -15,7 +15,7 @@ namespace GameServer
 		void AddMeta()
 		{
 			// the sector moves to the state sent; the pending_* calls forward the caller's {id, state, ...}
-			foreach (string action in new[] { "black_market_close", "black_market_search_complete", "black_market_return_complete",
+			foreach (string action in new[] { "black_market_close", "black_market_return_complete",
 				"black_market_cooldown_complete", "unlock_black_market", "pending_arena", "pending_black_market_cooldown_complete",
 				"pending_win", "pending_unlock", "pending_claim", "pending_arena_unlock", "pending_enemy_to_unscanned", "pending_loss",
 				"pending_operation", "pending_revenge_attack", "pending_revenge_attack_complete", "pending_threat", "pending_invasion",
@@ -29,6 +29,7 @@ namespace GameServer
 			m_actions["meta/find_arena_enemy"] = FindArenaEnemy;
 			m_actions["meta/find_enemy"] = (p, a) => new Dictionary<string, object> { { "eid", Opponent(p, Convert.ToInt32(a["eid"])) } };
 			m_actions["meta/start_black_market_search"] = StartBlackMarketSearch;
+			m_actions["meta/black_market_search_complete"] = BlackMarketSearchComplete;
 			m_actions["meta/start_operation_upgrade"] = StartOperationUpgrade;
 			m_actions["meta/operation_upgrade"] = OperationUpgrade;
 			m_actions["meta/pending_unlock_black_market"] = UnlockBlackMarket;
@@ -122,6 +123,42 @@ namespace GameServer
 			long duration = sector.ContainsKey("ScanTime") ? Convert.ToInt64(sector["ScanTime"]) : 0;
 			Part(Blob(player, "meta"), "s")[args["id"].ToString()] = args["state"] + "," + args["ts"] + "," + duration + ",-1";
 			return new Dictionary<string, object> { { "d", duration } };
+		}
+
+		// The smuggler's search found a place to sell: the first sector out of the player's hands ("n",
+		// "npc"), which the market visits for the black market's Cooldown with three
+		// of the config's components that cost something; the visited sector's stock is new. The answer
+		// names the sector "t", its state "s" and the goods "i"; none when there is no such sector.
+		object BlackMarketSearchComplete(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			SetSector(player, args);
+			Dictionary<string, object> meta = Blob(player, "meta");
+			Dictionary<string, object> stored = Part(meta, "s");
+			Dictionary<string, string> visits = new Dictionary<string, string> { { "n", "bmnpt" }, { "npc", "bmnpcpt" } };
+			Dictionary<string, object> sectors = (Dictionary<string, object>)((Dictionary<string, object>)m_config["metaMap"])["Sectors"];
+			foreach (KeyValuePair<string, object> sector in sectors)
+			{
+				string state = (stored.ContainsKey(sector.Key) ? stored[sector.Key] : ((Dictionary<string, object>)sector.Value)["State"]).ToString();
+				if (!visits.ContainsKey(state))
+				{
+					continue;
+				}
+				Dictionary<string, object> market = Sector(args["id"].ToString());
+				string visit = visits[state] + "," + args["ts"] + "," + (market.ContainsKey("Cooldown") ? market["Cooldown"] : 0);
+				List<object> goods = new List<object>();
+				foreach (KeyValuePair<string, object> component in (Dictionary<string, object>)m_config["components"])
+				{
+					if (goods.Count < 3 && Array.Exists(Numbers(((Dictionary<string, object>)component.Value).GetValueOrDefault("Cost")), n => n != 0))
+					{
+						goods.Add(component.Key);
+					}
+				}
+				stored[sector.Key] = visit;
+				Part(meta, "bm")[sector.Key] = goods;
+				Part(meta, "pu").Remove(sector.Key);
+				return new Dictionary<string, object> { { "t", Convert.ToInt64(sector.Key) }, { "s", visit }, { "i", goods } };
+			}
+			return new Dictionary<string, object>();
 		}
 
 		// The upgrade of the sector's operation to its next level starts for the current level's
