@@ -790,21 +790,30 @@ namespace world
 				{
 					continue;
 				}
+				completeUpgrade(id, now, false);
+			}
+		}
 
-				string next = UpgradeMatrix.getNext(data[TEMPLATE].ToString());
-				if (next != null)
-				{
-					data[TEMPLATE] = next;
-				}
-				data.Remove(UPGRADE_TIME);
-				data[UPGRADE_PENDING] = true;
+		/// <summary>
+		/// The mech becomes its next template, with the level-up screen pending; skip tells the
+		/// server that the upgrade was finished early, for the influence already taken on this side.
+		/// </summary>
+		public void completeUpgrade(string mechId, long now, bool skip)
+		{
+			Dictionary<string, object> data = getData(mechId);
+			string next = UpgradeMatrix.getNext(data[TEMPLATE].ToString());
+			if (next != null)
+			{
+				data[TEMPLATE] = next;
+			}
+			data.Remove(UPGRADE_TIME);
+			data[UPGRADE_PENDING] = true;
 
-				rpc.Mechs.completeUpgrade(id, m_player.resources(), now, false);
+			rpc.Mechs.completeUpgrade(mechId, m_player.resources(), now, skip);
 
-				if (UIDispatcher.Instance != null && UIDispatcher.Instance.OnMechUpgradeComplete != null)
-				{
-					UIDispatcher.Instance.OnMechUpgradeComplete(id);
-				}
+			if (UIDispatcher.Instance != null && UIDispatcher.Instance.OnMechUpgradeComplete != null)
+			{
+				UIDispatcher.Instance.OnMechUpgradeComplete(getMech(mechId));
 			}
 		}
 

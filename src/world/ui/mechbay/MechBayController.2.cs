@@ -406,7 +406,7 @@ namespace world.ui.mechbay
 		}
 
 		/// <summary>
-		/// Repair, boost and power-cell timers tick every frame. The bay is told when a repair
+		/// Repair, boost, power-cell, upgrade and research timers tick every frame. The bay is told when a repair
 		/// finishes or the grid settles on a different slot.
 		/// </summary>
 		protected virtual void Update()
@@ -420,6 +420,8 @@ namespace world.ui.mechbay
 
             player.Boosts.updateTimers();
 			player.MechData.updatePowerCellTimers();
+			player.MechData.updateUpgradeTimers();
+			player.Research.updateTimers();
 			
 			if (m_mechGrid.update(deltaTime)) {
 				m_currentBay.slotUpdated();

@@ -161,11 +161,8 @@ namespace world.ui.mechbay
 					long now = TimeUtils.getServerTime();
 					foreach (Mech mech in query.Mechs)
 					{
-						// The upgrade is made to have started a full upgrade time ago, so it is due.
-						MechTemplate next = MechTemplate.getTemplate(UpgradeMatrix.getNext(mech.Template.Id));
-						player.MechData.setUpgradeTime(mech.Id, now - next.UpgradeTime);
+						player.MechData.completeUpgrade(mech.Id, now, true);
 					}
-					player.MechData.updateUpgradeTimers();
 				}
 				complete(query, true);
 			}
