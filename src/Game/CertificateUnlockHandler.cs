@@ -65,18 +65,54 @@ namespace Game
 			return template != null && template.Id == Certificate.Template;
 		}
 
+		/// <summary>
+		/// An available certificate is offered for its RequiredXP; the others tell what they are.
+		/// </summary>
 		protected override void clicked()
 		{
 			string key = m_owned ? "tierscreen_certificateOwned" : m_available ? "tierscreen_certificateAvailable" : "tierscreen_certificateLocked";
 			ComponentTemplate template = Template;
 			string name = template != null ? template.Name : Certificate.CertType;
 
-			PopupLayer popup = new PopupLayer(Localizer.lookup("notices", key, Localizer.sub("value", name)), PopupLayer.EType.Ok);
+			bool buy = m_available && !m_owned;
+			PopupLayer popup = new PopupLayer(Localizer.lookup("notices", key, Localizer.sub("value", name)), buy ? PopupLayer.EType.YesNo : PopupLayer.EType.Ok, buy ? onBuyQuery : (PopupLayer.onResult)null, null);
 			popup.Header = name;
 			popup.Icon = "ic_Certificate";
 			popup.Target = world.ui.mechbay.ResearchBay.getTarget();
 			popup.AdditionalCameras.Add(NGUIUtils.UiCam);
 			LayerManager.Current.addLayer(popup);
+		}
+
+		/// <summary>
+		/// Pays the certificate's battle points, gives it to the mech, tells the server, and shows
+		/// what it unlocks.
+		/// </summary>
+		private void onBuyQuery(PopupLayer.EResult result, object data)
+		{
+			if (result != PopupLayer.EResult.Yes)
+			{
+				return;
+			}
+			Player player = Player.getPlayer(UserSerialization.ELocation.Home);
+			if (player.Tier.Points < Certificate.RequiredXP)
+			{
+				CostUtils.showNotEnoughBattlePointsPopup();
+				return;
+			}
+			player.Tier.Points -= Certificate.RequiredXP;
+
+			if (UI.UIDispatcher.Instance.OnUpdatePlayerUI != null)
+			{
+				UI.UIDispatcher.Instance.OnUpdatePlayerUI();
+			}
+			player.MechData.addCertificate(Mech.Id, Certificate.CertType);
+			rpc.Mechs.buyCertificate(Mech.Id, Certificate.CertType, player.Tier.Points);
+			Engine.audio.AudioManager.Instance.queue("researchPurchase", 0);
+			CertificateLevelupController.Create(Certificate.CertType, null, Mech);
+			if (UI.UIDispatcher.Instance.OnRefreshTierPage != null)
+			{
+				UI.UIDispatcher.Instance.OnRefreshTierPage(m_page);
+			}
 		}
 	}
 }

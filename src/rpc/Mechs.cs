@@ -108,6 +108,25 @@ public class Mechs {
 		return call("complete_upgrade", clientResources, -1, args);
 	}
 
+	public static net.ResponsePromise upgradeSlot(string mechId, int slot, int level, int[] clientResources, int clientPoints)
+	{
+		Dictionary<string, object> args = new Dictionary<string, object> {
+			{ "mech_id", mechId },
+			{ "slot", slot },
+			{ "level", level }
+		};
+		return call("upgrade_slot", clientResources, clientPoints, args);
+	}
+
+	public static net.ResponsePromise buyCertificate(string mechId, string certType, int clientPoints)
+	{
+		Dictionary<string, object> args = new Dictionary<string, object> {
+			{ "mech_id", mechId },
+			{ "cert", certType }
+		};
+		return call("buy_certificate", null, clientPoints, args);
+	}
+
 	public static net.ResponsePromise clearUpgradePending(string mechId)
 	{
 		Dictionary<string, object> args = new Dictionary<string, object> {

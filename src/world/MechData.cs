@@ -417,6 +417,16 @@ namespace world
 			return false;
 		}
 
+		public void addCertificate(string mechId, string certType)
+		{
+			Dictionary<string, object> data = getData(mechId);
+			if (!data.ContainsKey(CERTIFICATES))
+			{
+				data[CERTIFICATES] = new List<object>();
+			}
+			((List<object>)data[CERTIFICATES]).Add(certType);
+		}
+
 		/// <summary>
 		/// The first mech that can take the component: not locked out by certificates, and whose
 		/// slot level, raised by level, reaches the component's required slot level.

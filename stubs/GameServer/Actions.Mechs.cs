@@ -19,6 +19,57 @@ namespace GameServer
 			m_actions["mechs/complete_upgrade"] = CompleteMechUpgrade;
 			m_actions["mechs/clear_upgrade_pending"] = (p, a) => { Mech(p, a["mech_id"].ToString()).Remove("up"); return true; };
 			m_actions["mechs/use_power_cell"] = UsePowerCell;
+			m_actions["mechs/upgrade_slot"] = UpgradeSlot;
+			m_actions["mechs/buy_certificate"] = BuyCertificate;
+		}
+
+		// The mech's loadout slot ("s": type index -> level) rises to the level researched, for that
+		// level's Cost and RequiredXP tier points (config "tree"."LoadoutSlots", the first level
+		// researched being 2).
+		object UpgradeSlot(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			Dictionary<string, object> mech = Mech(player, args["mech_id"].ToString());
+			int level = Convert.ToInt32(args["level"]);
+			string type = COMPONENT_TYPES[Convert.ToInt32(args["slot"])];
+			Dictionary<string, object> slot = ((List<object>)((Dictionary<string, object>)m_config["tree"])["LoadoutSlots"]).ConvertAll(s => (Dictionary<string, object>)s).Find(s => s["Name"].ToString() == type);
+			List<object> levels = slot != null ? (List<object>)slot["Levels"] : new List<object>();
+			if (level - 2 < 0 || level - 2 >= levels.Count)
+			{
+				return false;
+			}
+			Dictionary<string, object> next = (Dictionary<string, object>)levels[level - 2];
+			Dictionary<string, object> blob = Blob(player, "player");
+			long points = Points(blob) - Convert.ToInt64(next.ContainsKey("RequiredXP") ? next["RequiredXP"] : 0L);
+			long[] resources = Resources(player);
+			if (points < 0 || !Spend(resources, next.ContainsKey("Cost") ? Numbers(next["Cost"]) : new long[0]))
+			{
+				return false;
+			}
+			Part(mech, "s")[args["slot"].ToString()] = level;
+			SetPoints(blob, points);
+			Dictionary<string, object> answer = Keep(player, resources);
+			answer["p"] = points;
+			return answer;
+		}
+
+		// The mech takes the certificate (config "tree"."Certificates", by CertType) for its
+		// RequiredXP tier points.
+		object BuyCertificate(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			Dictionary<string, object> mech = Mech(player, args["mech_id"].ToString());
+			string type = args["cert"].ToString();
+			Dictionary<string, object> cert = ((List<object>)((Dictionary<string, object>)m_config["tree"])["Certificates"]).ConvertAll(c => (Dictionary<string, object>)c).FindLast(c => type.Equals(c["CertType"]));
+			List<object> owned = mech.ContainsKey("c") ? (List<object>)mech["c"] : new List<object>();
+			Dictionary<string, object> blob = Blob(player, "player");
+			long points = Points(blob) - Convert.ToInt64(cert != null && cert.ContainsKey("RequiredXP") ? cert["RequiredXP"] : 0L);
+			if (cert == null || owned.Contains(type) || points < 0)
+			{
+				return false;
+			}
+			owned.Add(type);
+			mech["c"] = owned;
+			SetPoints(blob, points);
+			return new Dictionary<string, object> { { "p", points } };
 		}
 
 		// The repair starts for what the mech's template asks for its damage (free when a repair

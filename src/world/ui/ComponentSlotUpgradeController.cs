@@ -117,7 +117,13 @@ namespace world.ui
 			}
 			player.Tier.Points -= RequiredXP;
 
+			if (UI.UIDispatcher.Instance.OnUpdatePlayerUI != null)
+			{
+				UI.UIDispatcher.Instance.OnUpdatePlayerUI();
+			}
+
 			player.Research.completeUpgrade(Slot, Mech.Id, LevelIndex, false);
+			rpc.Mechs.upgradeSlot(Mech.Id, Player.getComponentTypeIndex(Slot.Name), LevelIndex + 2, player.resources(), player.Tier.Points);
 			player.Research.informAboutComponentSlotUpgrade(Slot, LevelIndex);
 			Engine.audio.AudioManager.Instance.queue("researchPurchase", 0);
 
