@@ -228,8 +228,8 @@ namespace GameServer
 				long end = boosts.ContainsKey(id) ? Math.Max(now, Convert.ToInt64(boosts[id])) : now;
 				boosts[id] = end + Convert.ToInt64(Field(id, "Duration"));
 			}
-			// Walls are kept by the bundle, and a hangar slot (the settings' "hangars") by the item.
-			if ((Field(id, "Tab") as string) == "Wall" || ((List<object>)((Dictionary<string, object>)m_config["settings"])["hangars"]).Contains(id))
+			// Walls are kept by the bundle, and a hangar slot (the settings' "hangars") or a part by the item.
+			if ((Field(id, "Tab") as string) == "Wall" || ((List<object>)((Dictionary<string, object>)m_config["settings"])["hangars"]).Contains(id) || ((Dictionary<string, object>)m_config["components"]).ContainsKey(id))
 			{
 				Dictionary<string, object> inventory = Part(blob, "i");
 				long bundle = Convert.ToInt64(Field(id, "BundleSize") ?? 0L);
