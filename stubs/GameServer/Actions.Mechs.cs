@@ -72,20 +72,22 @@ namespace GameServer
 			return new Dictionary<string, object> { { "p", points } };
 		}
 
-		// The repair starts for what the mech's template asks for its damage (free when a repair
-		// drone does it, "auto") and lasts the template's RepairTime.
+		// The repair starts for what the mech's template asks for its damage, or for influence when
+		// the client paid that ("cc", a plasma repair, priced as skipping the repair), free when a
+		// repair drone does it ("auto"), and lasts the template's RepairTime.
 		object StartRepair(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
 			Dictionary<string, object> mech = Mech(player, args["mech_id"].ToString());
 			long[] resources = Resources(player);
 			bool auto = (bool)args["auto"];
-			if (mech.ContainsKey("re") || (!auto && !Spend(resources, RepairCost(mech))))
+			long[] cost = args.ContainsKey("cc") && Numbers(args["cc"])[RESOURCE_INFLUENCE] != 0 ? RepairBribe(player, mech, resources.Length) : RepairCost(mech);
+			if (mech.ContainsKey("re") || (!auto && !Spend(resources, cost)))
 			{
 				return false;
 			}
 			long start = Convert.ToInt64(args["time"]);
 			mech["rs"] = start;
-			mech["re"] = start + Convert.ToInt64(Field(mech["t"].ToString(), "RepairTime") ?? 0L);
+			mech["re"] = start + (long)Math.Ceiling(RepairSeconds(player, mech));
 			mech["ra"] = auto;
 			if (Convert.ToInt32(args["id"]) != 0)
 			{
@@ -114,8 +116,7 @@ namespace GameServer
 			long[] price = new long[resources.Length];
 			foreach (Dictionary<string, object> mech in mechs)
 			{
-				int seconds = (int)Math.Ceiling(Convert.ToDouble(Field(mech["t"].ToString(), "RepairTime") ?? 0L) * DamageShare(mech));
-				price[RESOURCE_INFLUENCE] += Bribe(seconds, Floats(m_settings["RepairConversion"]));
+				price[RESOURCE_INFLUENCE] += RepairBribe(player, mech, resources.Length)[RESOURCE_INFLUENCE];
 			}
 			if (!Spend(resources, price))
 			{
@@ -206,6 +207,31 @@ namespace GameServer
 			charging.Add(start + Convert.ToInt64(Field(mech["t"].ToString(), "PowerCellRechargeTime") ?? 0L));
 			mech["pc"] = charging;
 			return true;
+		}
+
+		// The influence that a mech's repair costs to skip: the wait of its repair time times its
+		// share of damage, priced on settings.RepairConversion (as CostUtils does).
+		long[] RepairBribe(Dictionary<string, object> player, Dictionary<string, object> mech, int count)
+		{
+			long[] price = new long[count];
+			int seconds = (int)Math.Ceiling(RepairSeconds(player, mech) * DamageShare(mech));
+			price[RESOURCE_INFLUENCE] = Bribe(seconds, Floats(m_settings["RepairConversion"]));
+			return price;
+		}
+
+		// The mech's repair time as Mech.repairTime has it: the tutorial's RepairTimeOverrideSeconds
+		// until the player has done its RepairTimeOverrideStage (config "tutorial"; the player's
+		// tutorial "t"."d"), else the template's RepairTime.
+		double RepairSeconds(Dictionary<string, object> player, Dictionary<string, object> mech)
+		{
+			Dictionary<string, object> tutorial = (Dictionary<string, object>)m_config["tutorial"];
+			long stage = Convert.ToInt64(tutorial.ContainsKey("RepairTimeOverrideStage") ? tutorial["RepairTimeOverrideStage"] : 0L);
+			Dictionary<string, object> done = Part(Blob(player, "player"), "t");
+			if (stage != 0 && !(done.ContainsKey("d") && ((List<object>)done["d"]).Exists(id => Convert.ToInt64(id) == stage)))
+			{
+				return Convert.ToDouble(tutorial["RepairTimeOverrideSeconds"]);
+			}
+			return Convert.ToDouble(Field(mech["t"].ToString(), "RepairTime") ?? 0L);
 		}
 
 		// The mech of that id; an unknown one is refused.

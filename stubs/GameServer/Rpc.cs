@@ -188,6 +188,8 @@ namespace GameServer
 				// player ever paid in the store
 				{ "time", Players.Now() },
 				{ "payer", player.ContainsKey("payer") },
+				// the server's settings: power cells are on unless the setting GAME_POWER_CELLS is 0
+				{ "POWER_CELLS", Environment.GetEnvironmentVariable("GAME_POWER_CELLS") != "0" },
 			};
 			foreach (string link in new[] { "gcid", "gpgs_id" })
 			{

@@ -103,12 +103,28 @@ namespace world.ui.mechbay
 			}
 		}
 
+		/// <summary>
+		/// The line-up's bay hears the bribe and offers it; the home bay, which does not, repairs
+		/// here.
+		/// </summary>
 		private void onRepairClicked()
 		{
 			if (UI.UIDispatcher.Instance.OnWidescreenStartMechBribe != null)
 			{
 				UI.UIDispatcher.Instance.OnWidescreenStartMechBribe(Mech);
 			}
+			else
+			{
+				repair();
+			}
+		}
+
+		/// <summary>
+		/// A damaged mech gets the repair screen.
+		/// </summary>
+		protected virtual void repair()
+		{
+			RepairMechController.Create(Mech);
 		}
 	}
 }

@@ -11,6 +11,19 @@ namespace world.ui.mechbay
 			get { return "Repairing"; }
 		}
 
+		/// <summary>
+		/// A running repair is finished now for influence.
+		/// </summary>
+		protected override void repair()
+		{
+			RepairUtils.bribeRepairs(new System.Collections.Generic.List<Mech> { Mech }, "notices:pvploadout_bribeRepairsHeader", "notices:pvploadout_mechRepairing", onGetBribeCost, null);
+		}
+
+		private int[] onGetBribeCost()
+		{
+			return utils.CostUtils.createCosts(utils.CostUtils.getRepairCost(Mech, utils.Bits.createBits((int)settings.ApplicationSettings.EBribeGroupMemberships.Partial)));
+		}
+
 		protected override bool Healed
 		{
 			get
