@@ -46,10 +46,7 @@ namespace GameServer
 				return false;
 			}
 			Part(mech, "s")[args["slot"].ToString()] = level;
-			SetPoints(blob, points);
-			Dictionary<string, object> answer = Keep(player, resources);
-			answer["p"] = points;
-			return answer;
+			return Keep(player, blob, resources, points);
 		}
 
 		// The mech takes the certificate (config "tree"."Certificates", by CertType) for its
@@ -146,10 +143,7 @@ namespace GameServer
 				return false;
 			}
 			mech["ut"] = args["time"];
-			SetPoints(blob, points);
-			Dictionary<string, object> answer = Keep(player, resources);
-			answer["p"] = points;
-			return answer;
+			return Keep(player, blob, resources, points);
 		}
 
 		// The upgrade ends: the mech becomes its next template, with the level-up screen pending.
@@ -207,6 +201,15 @@ namespace GameServer
 			charging.Add(start + Convert.ToInt64(Field(mech["t"].ToString(), "PowerCellRechargeTime") ?? 0L));
 			mech["pc"] = charging;
 			return true;
+		}
+
+		// Keeps the resources and the tier points, and answers both.
+		static Dictionary<string, object> Keep(Dictionary<string, object> player, Dictionary<string, object> blob, long[] resources, long points)
+		{
+			SetPoints(blob, points);
+			Dictionary<string, object> answer = Keep(player, resources);
+			answer["p"] = points;
+			return answer;
 		}
 
 		// The influence that a mech's repair costs to skip: the wait of its repair time times its
