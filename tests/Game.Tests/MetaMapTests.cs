@@ -98,6 +98,30 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheSmugglersSearchComesBackWithGoodsWhoseStoreSellsOne()
+		{
+			string file = EnterMetaMap(data =>
+			{
+				// A player with a rig, whose smuggler has been out for longer than his search takes.
+				Dictionary<string, object> blob = (Dictionary<string, object>)data["player"];
+				blob[Player.PLAYER_POINTS] = 0L;
+				blob[Player.PLAYER_MECH_ID] = 1L;
+				blob[Player.PLAYER_MECH_DATA] = MiniJSON.Json.Deserialize("{\"m\":{\"1\":{\"t\":\"mech01_01\",\"d\":0,\"l\":{\"1\":\"laser01\"}}}}");
+				long sent = TimeUtils.getServerTime() - 200;
+				data["meta"] = new Dictionary<string, object> { { "s", new Dictionary<string, object> { { "65541", SectorAI.STATE_BLACK_MARKET_SEARCH + "," + sent + ",120,-1" } } } };
+			});
+			Assert.True(RunUntil(() => Sleep() && MetaData.getMetaData(UserSerialization.ELocation.Home).getSectorState(131073).StartsWith(SectorAI.STATE_BLACK_MARKET_NONE_PENDING_TARGET + ","), 1000));
+			Assert.Contains("\"bm\":{\"131073\":[\"laser01\",\"laser02\",\"missile01\"]}", File.ReadAllText(file));
+			Run("wait 2", "click Sectors/Sector X:13 Y:6", "frames 3", "click SectorContextMenu(Clone)/Table/Button 1", "frames 5");
+			Assert.Equal("[FFFFFF]Laser[-]", Label("Label Item", "Card"));
+			Run("click BlackMarket_Store(Clone)/Scroll View/Table/Card", "wait 2", "click WeaponConfirmationPopup(Clone)/Button Buy");
+			Assert.True(RunUntil(() => Sleep() && File.ReadAllText(file).Contains("\"pu\":{\"131073\":[\"laser01\"]}"), 1000));
+			Assert.Contains("\"r\":[500,600,50]", File.ReadAllText(file));
+			Assert.Equal(600, Player.getPlayer(UserSerialization.ELocation.Home).getResource(Player.RESOURCE_CREDITS));
+			Assert.Equal("Sold Out", Label("Label", "Button Soldout"));
+		}
+
+		[Fact]
 		public void CollectingAnOperationGivesItsRewardOnTheClientAsOnTheServer()
 		{
 			string file = EnterMetaMap(data => data["meta"] = new Dictionary<string, object> { { "s", new Dictionary<string, object> { { "65540", SectorAI.STATE_OPERATION_COLLECT } } } });
