@@ -48,13 +48,38 @@ namespace metaMap
 		{
 			SectorOptions options = createTimedOptions();
 			options.ButtonLabels[0] = text("sectorCooldown_bribe");
-			options.ButtonCosts[0] = MetaMap.getAttackCost(world.Player.getPlayer(world.UserSerialization.ELocation.Home).CommandRank);
-			options.OnButton1 = bribe;
+			options.ButtonCosts[0] = MetaMap.getAttackCost(player().CommandRank);
+			options.OnButton1 = payBribe;
+		}
+
+		// The player pays the attack's cost to end the cooldown; with too little, the missing
+		// resources are offered first.
+		private void payBribe()
+		{
+			int[] cost = MetaMap.getAttackCost(player().CommandRank);
+			world.Player.EBuyResult result = player().spend(cost, world.Player.EUpdateResourcesContext.MetaBribeCooldownTimer);
+			if (result == world.Player.EBuyResult.Success)
+			{
+				bribe();
+			}
+			else if (result == world.Player.EBuyResult.NoCash)
+			{
+				world.ui.PurchaseResourcesController.Create(cost, "notices:meta_cooldownNoCash", onPurchasedResources);
+			}
+		}
+
+		private void onPurchasedResources(world.ui.PurchaseResourcesController.EResult result, object data)
+		{
+			if (result == world.ui.PurchaseResourcesController.EResult.Success)
+			{
+				payBribe();
+			}
 		}
 
 		protected override bool complete(long currentTime, bool bribe)
 		{
-			send(rpc.Meta.cooldown(m_sectorId, next(Success, currentTime, 0, m_enemyId), currentTime, bribe, null));
+			// A bribe was paid on the player's side already: the server takes the same.
+			send(rpc.Meta.cooldown(m_sectorId, next(Success, currentTime, 0, m_enemyId), currentTime, bribe, bribe ? player().resources() : null));
 			return false;
 		}
 	}
