@@ -24,7 +24,7 @@ namespace GameServer
 
 		public Dictionary<string, object> Create(string password)
 		{
-			int id = 1;
+			int id = 10000;
 			foreach (string file in Directory.GetFiles(m_folder, "*.json"))
 			{
 				int used;
