@@ -42,6 +42,9 @@ namespace GameServer
 		readonly Dictionary<string, Session> m_sessions = new Dictionary<string, Session>();
 		readonly Dictionary<int, string> m_latest = new Dictionary<int, string>();
 
+		// the port of the chat stand-in, which the session names
+		public int ChatPort;
+
 		public Rpc(Players players, Actions actions)
 		{
 			m_players = players;
@@ -188,6 +191,10 @@ namespace GameServer
 				// player ever paid in the store
 				{ "time", Players.Now() },
 				{ "payer", player.ContainsKey("payer") },
+				// the chat's server, where the player signs in with the id and this token
+				{ "xmppdomain", Chat.DOMAIN },
+				{ "xmpphostname", "127.0.0.1" },
+				{ "xmppport", ChatPort },
 			};
 			foreach (string link in new[] { "gcid", "gpgs_id" })
 			{
@@ -202,6 +209,14 @@ namespace GameServer
 				session["new"] = true;
 			}
 			return session;
+		}
+
+		// The player of a game session (the latest one of that player), 0 for none.
+		public int SessionUser(string token)
+		{
+			Session session;
+			string latest;
+			return token != null && m_sessions.TryGetValue(token, out session) && m_latest.TryGetValue(session.Uid, out latest) && latest == token ? session.Uid : 0;
 		}
 
 		static Dictionary<string, object> Result(object result)

@@ -16,6 +16,7 @@ namespace GameServer
 		readonly HttpListener m_listener = new HttpListener();
 		readonly string m_resources;
 		readonly Rpc m_rpc;
+		readonly Chat m_chat;
 
 		public string Url { get; }
 
@@ -26,6 +27,8 @@ namespace GameServer
 			Players players = new Players(playersFolder, Path.Combine(Path.GetDirectoryName(typeof(Server).Assembly.Location), "StartingPlayer.json"));
 			object config = Json.Parse(File.ReadAllText(Path.Combine(resourcesFolder, "Configuration/config.json")));
 			m_rpc = new Rpc(players, new Actions(players, (System.Collections.Generic.Dictionary<string, object>)config));
+			m_chat = new Chat(players, m_rpc);
+			m_rpc.ChatPort = m_chat.Port;
 			Url = "http://127.0.0.1:" + port + "/";
 			m_listener.Prefixes.Add(Url);
 		}
@@ -110,7 +113,11 @@ namespace GameServer
 					request = input.ToArray();
 				}
 				string signature;
-				string reply = m_rpc.Answer(request, context.Request.Headers["Content-Encoding"] == "gzip", context.Request.Headers["X-CYTATEC"], out signature);
+				string reply;
+				lock (m_rpc)
+				{
+					reply = m_rpc.Answer(request, context.Request.Headers["Content-Encoding"] == "gzip", context.Request.Headers["X-CYTATEC"], out signature);
+				}
 				context.Response.AddHeader("X-CYTATEC", signature);
 				body = System.Text.Encoding.UTF8.GetBytes(reply);
 			}
@@ -151,6 +158,7 @@ namespace GameServer
 		public void Dispose()
 		{
 			m_listener.Close();
+			m_chat.Dispose();
 		}
 	}
 }
