@@ -395,14 +395,22 @@ public static class HostProgram
 		}
 	}
 
-	// The first active object whose hierarchy path ends with the given path.
+	// The first active object whose hierarchy path ends with the given path (PATH#N: the Nth, where
+	// several have that path).
 	public static GameObject FindByPath(string path)
 	{
-		path = path.Trim('/');
+		int nth;
+		int hash = path.LastIndexOf('#');
+		if (hash < 0 || !int.TryParse(path.Substring(hash + 1), out nth))
+		{
+			nth = 1;
+			hash = path.Length;
+		}
+		path = path.Substring(0, hash).Trim('/');
 		foreach (GameObject go in Under(""))
 		{
 			string full = PathOf(go.transform);
-			if (full == path || full.EndsWith("/" + path, StringComparison.Ordinal))
+			if ((full == path || full.EndsWith("/" + path, StringComparison.Ordinal)) && --nth == 0)
 			{
 				return go;
 			}

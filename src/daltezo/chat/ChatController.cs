@@ -164,10 +164,7 @@ namespace daltezo.chat
 					buddies.Add(buddy);
 				}
 				m_buddyManager.GetBuddyList().UpdateBuddies(buddies);
-				if (OnBuddyListDelegate != null)
-				{
-					OnBuddyListDelegate(m_buddyManager.GetBuddyList());
-				}
+				onBuddyListChanged();
 			}
 			else if (stanza.Name == CLIENT + "presence" && nick != null)
 			{
@@ -247,11 +244,20 @@ namespace daltezo.chat
 			return true;
 		}
 
+		private void onBuddyListChanged()
+		{
+			if (OnBuddyListDelegate != null)
+			{
+				OnBuddyListDelegate(m_buddyManager.GetBuddyList());
+			}
+		}
+
 		/// <summary>
-		/// Stores a roster entry with its groups on the server.
+		/// Stores a roster entry with its groups on the server, and tells of the change.
 		/// </summary>
 		private void storeBuddy(BuddyEntry buddy)
 		{
+			onBuddyListChanged();
 			if (m_serviceState != EServiceState.CONNECTED)
 			{
 				return;
