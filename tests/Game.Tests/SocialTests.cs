@@ -1,0 +1,249 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using daltezo.chat;
+using net;
+using utils;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The chat: ChatController against the chat stand-in that the server stand-in starts, each player
+	// signed in with the chat's keys of its session, as InitCYTATEC reads them.
+	public class ChatTests : ConfigTest, IDisposable
+	{
+		GameServer.Server m_server;
+
+		public ChatTests()
+		{
+			m_server = GameServer.Server.Start(UnityEngine.Resources.Folder, Path.Combine(m_dataDir, "players"), 0);
+			Environment.SetEnvironmentVariable("GAME_URL_MAP", HostProgram.UrlMap(m_server.Url));
+			bool ready = false;
+			Engine.ProcessManager.Init(pm => ready = true);
+			Assert.True(RunUntil(() => ready, 10));
+		}
+
+		public new void Dispose()
+		{
+			m_server.Dispose();
+			CYTATEC.reset();
+			ChatController.Instance.ChatConfig = new ChatConfig();
+			base.Dispose();
+		}
+
+		// A new player logs in as the start does, and a chat of its own takes the session's config.
+		static ChatController NewPlayer()
+		{
+			PlayerPrefs.DeleteAll();
+			CYTATEC.reset();
+			ChatController.Instance.ChatConfig = new ChatConfig();
+			new InitCYTATEC().Perform();
+			Assert.True(RunUntil(() => ChatController.Instance.ChatConfig.hasServer(), 200));
+			return new ChatController { ChatConfig = ChatController.Instance.ChatConfig };
+		}
+
+		static bool Run(Func<bool> condition, params ChatController[] chats)
+		{
+			return RunUntil(() =>
+			{
+				System.Threading.Thread.Sleep(5);
+				foreach (ChatController chat in chats)
+				{
+					chat.update();
+				}
+				return condition();
+			}, 400);
+		}
+
+		static List<string> Texts(ChatController chat, string room)
+		{
+			return chat.GetRoom(room).Messages.ConvertAll(m => m.PlayerName + ": " + m.Text);
+		}
+
+		[Fact]
+		public void TwoPlayersInTheGlobalRoomExchangeMessagesAndAnEmptyOneIsNotSent()
+		{
+			ChatController first = NewPlayer();
+			ChatController second = NewPlayer();
+			first.Connect();
+			second.Connect();
+			string global = first.GetGlobalChatroomName();
+			Assert.True(Run(() => first.GetRoom(global).Joined && second.GetRoom(global).Joined, first, second));
+			Assert.Equal(EServiceState.CONNECTED, first.ServiceState);
+
+			Assert.False(first.SendMessage(global, " "));
+			Assert.True(first.SendMessage(global, "hello"));
+			Assert.True(Run(() => second.GetRoom(global).Messages.Count == 1, first, second));
+			Assert.True(second.SendMessage(global, "hi"));
+			Assert.True(Run(() => first.GetRoom(global).Messages.Count == 2 && second.GetRoom(global).Messages.Count == 2, first, second));
+
+			string[] expected = { "Commander 10000: hello", "Commander 10001: hi" };
+			Assert.Equal(expected, Texts(first, global));
+			Assert.Equal(expected, Texts(second, global));
+			ChatMessage hi = first.GetRoom(global).Messages[1];
+			Assert.Equal(10001, hi.PlayerId);
+			Assert.Equal(first.GetJid("10001"), hi.Jid);
+			Assert.Equal(2, first.ChatMessageManager.getUnreadCount(global));
+			// no alliance, no alliance room; a room of another's alliance is refused
+			Assert.Null(first.GetAllianceChatroomName());
+			first.JoinRoom("nosuch@" + first.ChatConfig.ChatServiceName);
+			Assert.False(Run(() => first.GetRoom("nosuch@" + first.ChatConfig.ChatServiceName).Joined, first));
+		}
+
+		[Fact]
+		public void AMutedPlayersMessagesAreNotShownTheMuteIsKeptOnTheServerAndLiftedByUnmute()
+		{
+			ChatController first = NewPlayer();
+			ChatController second = NewPlayer();
+			first.Connect();
+			second.Connect();
+			string global = first.GetGlobalChatroomName();
+			Assert.True(Run(() => first.GetRoom(global).Joined && second.GetRoom(global).Joined, first, second));
+
+			string jid = first.GetJid("10001");
+			first.MuteChatParticipant(jid, "Commander 10001");
+			Assert.True(first.IsMuted(jid));
+			second.SendMessage(global, "muted");
+			first.SendMessage(global, "mine");
+			Assert.True(Run(() => second.GetRoom(global).Messages.Count == 2 && first.GetRoom(global).Messages.Count == 1, first, second));
+			Assert.Equal(new[] { "Commander 10000: mine" }, Texts(first, global));
+
+			// the next connection reads the mute back from the roster's "blocked" group
+			ChatController again = new ChatController { ChatConfig = first.ChatConfig };
+			again.Connect();
+			Assert.True(Run(() => again.IsMuted(jid), again));
+			Assert.Equal("Commander 10001", again.GetBuddyManager().GetBuddyList().GetBuddy(jid).Name);
+
+			again.UnmuteChatParticipant(jid, "Commander 10001");
+			Assert.True(Run(() => again.GetRoom(global).Joined, again, second));
+			second.SendMessage(global, "heard");
+			Assert.True(Run(() => again.GetRoom(global).Messages.Count == 1, again, second));
+			Assert.Equal(new[] { "Commander 10001: heard" }, Texts(again, global));
+			ChatController third = new ChatController { ChatConfig = first.ChatConfig };
+			third.Connect();
+			Assert.True(Run(() => third.ServiceState == EServiceState.CONNECTED && third.GetBuddyManager().GetBuddyList().Count == 1, third));
+			Assert.False(third.IsMuted(jid));
+		}
+
+		[Fact]
+		public void AChatWithoutTheSessionsTokenIsRefused()
+		{
+			ChatController first = NewPlayer();
+			first.ChatConfig.Password = "not the token";
+			first.Connect();
+			Assert.True(Run(() => first.ServiceState == EServiceState.UNAVAILABLE, first));
+		}
+	}
+
+	// The player card, opened on a fellow member of the viewer's alliance: the rank buttons that the
+	// viewer's rank and rights give, on the card's shape.
+	public class PlayerCardTests : ConfigTest, IDisposable
+	{
+		GameServer.Server m_server;
+
+		public PlayerCardTests()
+		{
+			m_server = GameServer.Server.Start(UnityEngine.Resources.Folder, Path.Combine(m_dataDir, "players"), 0);
+			Environment.SetEnvironmentVariable("GAME_URL_MAP", HostProgram.UrlMap(m_server.Url));
+			bool ready = false;
+			Engine.ProcessManager.Init(pm => ready = true);
+			Assert.True(RunUntil(() => ready, 10));
+			EngineHost.RegisterScene("Scene", () => CoreRulesScene.BuildUi());
+			EngineHost.LoadScene("Scene");
+			NGUIUtils.SceneInit();
+		}
+
+		public new void Dispose()
+		{
+			m_server.Dispose();
+			CYTATEC.reset();
+			base.Dispose();
+		}
+
+		static object Reply(ResponsePromise promise)
+		{
+			object reply = null;
+			promise.onSuccess = data => reply = data;
+			Assert.True(RunUntil(() => reply != null, 200));
+			return reply;
+		}
+
+		// Logs in as that player (a new one for 0), with its home base's alliance read as the start
+		// reads it.
+		static int LogIn(int uid, string allianceId)
+		{
+			Dictionary<string, object> session = null;
+			if (uid == 0)
+			{
+				PlayerPrefs.DeleteKey(CYTATEC.PREF_USER_ID);
+			}
+			else
+			{
+				PlayerPrefs.SetInt(CYTATEC.PREF_USER_ID, uid);
+			}
+			CYTATEC.reset();
+			CYTATEC.instance.OnInitSuccess = data => session = data;
+			CYTATEC.instance.init();
+			Assert.True(RunUntil(() => session != null, 200));
+			world.Player.load(new Dictionary<string, object>(), world.UserSerialization.ELocation.Home).Alliance = allianceId;
+			bool read = allianceId == null;
+			world.alliance.Alliance.readPlayerAlliance(result => read = true);
+			Assert.True(RunUntil(() => read, 200));
+			return CYTATEC.instance.getUserId();
+		}
+
+		static string[] Card(int target, string allianceId)
+		{
+			// the card open before goes (a second tap on its player only closes it)
+			UI.UIDispatcher.playerCardClose();
+			UI.PlayerCardController.Create(null, new UI.PlayerInfo { PlayerId = target, AllianceId = allianceId, PlayerName = "Commander " + target },
+				UI.PlayerCardController.AnchorPosition.Left, UI.PlayerCardController.ArrowPosition.Left);
+			EngineHost.RunFrames(2);
+			List<string> buttons = new List<string>();
+			foreach (Transform row in GameObject.Find("Alliance Context Menu(Clone)").transform.Find("Table"))
+			{
+				UILabel label = row.GetComponentInChildren<UILabel>();
+				if (label != null)
+				{
+					buttons.Add(label.text);
+				}
+			}
+			return buttons.ToArray();
+		}
+
+		static string[] Buttons(params string[] keys)
+		{
+			return Array.ConvertAll(keys, key => Localizer.lookup("ui", "playercard_" + key));
+		}
+
+		[Fact]
+		public void TheLeaderPromotesDemotesAndKicksAViceLeaderKicksOnlyThoseBelowAndAMemberNeither()
+		{
+			Assert.True(Loaded());
+			int leader = LogIn(0, null);
+			string alliance = world.alliance.Alliance.load(Reply(rpc.Alliance.create("IRN", "Iron", null))).Info.Id;
+			int vice = LogIn(0, null);
+			Reply(rpc.Alliance.join(alliance, vice));
+			int member = LogIn(0, null);
+			Reply(rpc.Alliance.join(alliance, member));
+			int outsider = LogIn(0, null);
+			LogIn(leader, alliance);
+			bool promoted = false;
+			world.alliance.Alliance.PlayerAlliance.promotemember(vice, result => promoted = result.isOK());
+			Assert.True(RunUntil(() => promoted, 200));
+
+			LogIn(leader, alliance);
+			Assert.Equal(Buttons("visit", "test_defence", "ping", "promote", "demote", "kick"), Card(vice, alliance));
+			Assert.Equal(Buttons("visit", "test_defence", "ping", "promote", "kick"), Card(member, alliance));
+			LogIn(vice, alliance);
+			Assert.Equal(Buttons("visit", "test_defence", "ping", "kick"), Card(member, alliance));
+			Assert.Equal(Buttons("visit", "test_defence", "ping"), Card(leader, alliance));
+			LogIn(member, alliance);
+			Assert.Equal(Buttons("visit", "test_defence", "ping"), Card(vice, alliance));
+			// a player of no alliance: the leader invites it
+			LogIn(leader, alliance);
+			Assert.Equal(Buttons("visit", "invite"), Card(outsider, null));
+		}
+	}
+}
