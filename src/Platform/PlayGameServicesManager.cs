@@ -41,13 +41,18 @@ namespace Platform
 
 		/// <summary>
 		/// Signs in. At start-up (not interactive) a device without a signed-in player goes on
-		/// without the services; when the player asked to sign in, that is a failure.
+		/// without the services; when the player asked, the plug-in signs in, and a sign-in that
+		/// fails is a failure.
 		/// </summary>
 		public static void init(Callback onInitComplete, OnError onInitFailed, bool interactive)
 		{
+			if (!loggedIn && interactive)
+			{
+				Prime31.PlayGameServices.authenticate();
+			}
 			if (loggedIn)
 			{
-				s_id = UnityEngine.PlayerPrefs.GetString(PREF_GPGS_ID, s_id);
+				s_id = Prime31.PlayGameServices.getLocalPlayerInfo().playerId;
 				onInitComplete();
 			}
 			else if (interactive && onInitFailed != null)
@@ -65,14 +70,15 @@ namespace Platform
 		/// </summary>
 		public static void signOut()
 		{
+			Prime31.PlayGameServices.signOut();
 			s_id = null;
 			s_friendIdToGameIdMap.Clear();
 			s_linkPromptShown = false;
 		}
 
 		/// <summary>
-		/// Reads the signed-in player's friends; onLoaded runs once they are read. Signed out
-		/// there are none to read.
+		/// Reads the signed-in player's friends and looks up the game users behind them;
+		/// onLoaded runs once they are read. Signed out there are none to read.
 		/// </summary>
 		public static void loadFriends(Callback onLoaded)
 		{
@@ -80,10 +86,21 @@ namespace Platform
 			{
 				return;
 			}
-			if (onLoaded != null)
+			List<string> ids = Prime31.PlayGameServices.getFriends().ConvertAll(f => f.playerId);
+			ResponsePromise promise = rpc.User.lookup(null, ids.ToArray());
+			promise.onSuccess = delegate(object data)
 			{
-				onLoaded();
-			}
+				Dictionary<string, object> found = data as Dictionary<string, object>;
+				Dictionary<string, object> users = found != null && found.ContainsKey(PREF_GPGS_ID) ? found[PREF_GPGS_ID] as Dictionary<string, object> : null;
+				foreach (string friendId in ids)
+				{
+					s_friendIdToGameIdMap[friendId] = users != null && users.ContainsKey(friendId) ? settings.SettingsReader.getPossibleString((Dictionary<string, object>)users[friendId], "game_uid") : null;
+				}
+				if (onLoaded != null)
+				{
+					onLoaded();
+				}
+			};
 		}
 
 		public static void setOverwritePromptUser(string promptUid, string promptName)

@@ -64,6 +64,11 @@ namespace rpc
 			{
 				args.Add(Platform.GameCenterManager.PREF_GAME_CENTER_ID, gameCenterId);
 			}
+			string playGameServicesId = Platform.PlayGameServicesManager.id;
+			if (!string.IsNullOrEmpty(playGameServicesId))
+			{
+				args.Add(Platform.PlayGameServicesManager.PREF_GPGS_ID, playGameServicesId);
+			}
 			
 			return call("link", args);
 		}

@@ -567,28 +567,35 @@ namespace GameServer
 			return new Dictionary<string, object> { { "r", resources } };
 		}
 
-		// Links the Game Center id sent ("gc_id") to the player, kept as "gcid" (which the session
-		// answer names). A player linked to another id answers {gc_id}; an id that another player
-		// holds answers that player's {name}; otherwise true.
+		// Links the platform id sent (Game Center "gc_id", kept as "gcid", which the session answer
+		// names; Play Games "gpgs_id") to the player. A player linked to another id answers
+		// {gc_id}/{gpgs_id}; an id that another player holds answers that player's {name}, and the
+		// player's next sessions name that player (gpgs_prompt_*); otherwise true.
 		object Link(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
-			if (!args.ContainsKey("gc_id"))
+			string kind = args.ContainsKey("gc_id") ? "gc_id" : "gpgs_id";
+			if (!args.ContainsKey(kind))
 			{
 				return false;
 			}
-			string id = args["gc_id"].ToString();
-			if (player.ContainsKey("gcid") && player["gcid"].ToString() != id)
+			string key = kind == "gc_id" ? "gcid" : kind;
+			string id = args[kind].ToString();
+			if (player.ContainsKey(key) && player[key].ToString() != id)
 			{
-				return new Dictionary<string, object> { { "gc_id", player["gcid"] } };
+				return new Dictionary<string, object> { { kind, player[key] } };
 			}
 			foreach (Dictionary<string, object> other in m_players.All())
 			{
-				if (other.ContainsKey("gcid") && other["gcid"].ToString() == id && other["id"].ToString() != player["id"].ToString())
+				if (other.ContainsKey(key) && other[key].ToString() == id && other["id"].ToString() != player["id"].ToString())
 				{
+					if (kind == "gpgs_id")
+					{
+						player["gpgs_prompt"] = new Dictionary<string, object> { { "id", other["id"] }, { "name", other["name"] } };
+					}
 					return new Dictionary<string, object> { { "name", other["name"] } };
 				}
 			}
-			player["gcid"] = id;
+			player[key] = id;
 			return true;
 		}
 

@@ -196,6 +196,15 @@ namespace GameServer
 					session[link] = player[link];
 				}
 			}
+			// a Play Games account that another player holds, met when this player linked it
+			if (player.ContainsKey("gpgs_prompt"))
+			{
+				Dictionary<string, object> prompt = (Dictionary<string, object>)player["gpgs_prompt"];
+				session["gpgs_prompt_id"] = prompt["id"].ToString();
+				session["gpgs_prompt_name"] = prompt["name"];
+			}
+			// the server's settings: the rating prompt is on
+			session["ENABLE_RATE_GAME"] = true;
 			// a player with no platform account linked is not registered yet
 			if (!session.ContainsKey("gcid") && !session.ContainsKey("gpgs_id"))
 			{
