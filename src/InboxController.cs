@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UI;
 using utils;
+using world;
 using world.alliance;
 
 /// <summary>
@@ -85,12 +86,65 @@ public class InboxController : MonoBehaviour
 			{
 				NGUIUtils.setLabel(row, "Label Time", TimeUtils.format(now - stamp(message)));
 			}
+			world.ui.InboxItemHandler handler = createHandler(type, message, row);
+			if (handler != null)
+			{
+				handler.updateData(row.transform);
+			}
 			++index;
 		}
 		UIGrid uiGrid = grid.GetComponent<UIGrid>();
 		if (uiGrid != null)
 		{
 			uiGrid.Reposition();
+		}
+	}
+
+	/// <summary>
+	/// The row's handler by the message's type: an invasion (its replay and the attacker's card),
+	/// a player's message (delete), a challenge (the challenger's card); other types keep the
+	/// plain row.
+	/// </summary>
+	private world.ui.InboxItemHandler createHandler(string type, Dictionary<string, object> message, GameObject row)
+	{
+		switch (type)
+		{
+		case UserSerialization.TRANSACTION_INVASION:
+			return new world.ui.InvasionInboxItemHandler(message);
+		case UserSerialization.TRANSACTION_MESSAGE:
+		case UserSerialization.TRANSACTION_CLIENT_MESSAGE:
+			world.ui.MessageInboxItemHandler handler = new world.ui.MessageInboxItemHandler(message, m_notifs);
+			handler.OnMessageDeleted = delegate { Destroy(row); };
+			return handler;
+		case UserSerialization.TRANSACTION_CHALLENGE:
+			return new ChallengeItemHandler(message);
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// A challenge: the challenger ("i", "n", "cr" of its data) on the log's rung, whose tap
+	/// opens the challenger's card.
+	/// </summary>
+	private class ChallengeItemHandler : world.ui.PlayerCardInboxItemHandler
+	{
+		public ChallengeItemHandler(object messageData) : base(messageData, world.ui.InboxTopic.Attack)
+		{
+		}
+
+		public override void updateData(Transform container)
+		{
+			base.updateData(container);
+			showChildsByTopic(world.ui.InboxTopic.Attack);
+			NGUIUtils.setLabel(m_activeTransform.gameObject, "Label PlayerName", m_playerName);
+			NGUIUtils.setLabel(m_activeTransform.gameObject, "Label Level", m_commandRank.ToString());
+			NGUIUtils.setLabel(m_activeTransform.gameObject, "Label RewardName", m_ago);
+			m_button01.gameObject.SetActive(false);
+			m_button02.gameObject.SetActive(false);
+			m_button03.gameObject.SetActive(false);
+			NGUIUtils.setClick(m_activeTransform.gameObject, "Button04", onPlayerShowPlayerCard);
+			NGUIUtils.setLabel(m_activeTransform.gameObject, "Button04", Localizer.lookup("ui", "inbox_playerCard"));
+			setAlliance(m_allianceName, null);
 		}
 	}
 

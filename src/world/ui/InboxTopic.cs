@@ -10,6 +10,7 @@ namespace world.ui
 		Attack,
 		Reward,
 		Alliance,
-		All
+		// the log's rung, which an invasion's row shows too
+		All = Invasion
 	}
 }
