@@ -118,8 +118,9 @@ namespace utils
 		}
 
 		/// <summary>
-		/// Selects the player's structure of that template (or of its upgrade chain) in the base,
-		/// asking for the view named by menu; false when the base has none.
+		/// Points at the player's structure of that template (or of its upgrade chain) in the base:
+		/// selects it (OnObjectSelected's data: selecting) and opens its menu as a tap does, which
+		/// offers the action named by menu; false when the base has none.
 		/// </summary>
 		public static bool showObject(ObjectTemplate template, string menu)
 		{
@@ -132,7 +133,8 @@ namespace utils
 			{
 				return false;
 			}
-			world.WorldDispatcher.instance.OnObjectSelected(obj.GetInstanceID(), menu);
+			world.WorldDispatcher.instance.OnObjectSelected(obj.GetInstanceID(), true);
+			obj.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 			return true;
 		}
 	}

@@ -9,8 +9,8 @@ namespace world
 	/// <summary>
 	/// The player's objectives, kept in the player blob under "ob" (Player.PLAYER_OBJECTIVES) as
 	/// objective id -> state: ObjectivesTemplate.TRACKING_INPROGRESS once it has triggered,
-	/// TRACKING_DONE once its task is done (its reward then waits to be collected). The home
-	/// world checks them every second.
+	/// TRACKING_DONE once its task is done (its reward then waits to be collected),
+	/// TRACKING_COLLECT once collected. The home world checks them every second.
 	/// </summary>
 	public class ObjectivesData
 	{
@@ -53,13 +53,48 @@ namespace world
 					{
 						m_states[id] = ObjectivesTemplate.TRACKING_INPROGRESS;
 						rpc.Objectives.in_progress(id, true, now);
+						updated();
 					}
 				}
 				else if (m_states[id].ToString() == ObjectivesTemplate.TRACKING_INPROGRESS && template.complete(m_player))
 				{
 					m_states[id] = ObjectivesTemplate.TRACKING_DONE;
 					rpc.Objectives.done(id, now);
+					updated();
 				}
+			}
+		}
+
+		/// <summary>
+		/// The objective's state, null before it has triggered.
+		/// </summary>
+		public string getState(ObjectivesTemplate template)
+		{
+			object state;
+			return m_states.TryGetValue(template.Id.ToString(), out state) ? state.ToString() : null;
+		}
+
+		/// <summary>
+		/// Collects a done objective's reward: paid to the player (giveRewards), then on the server,
+		/// which compares the resources; its state becomes TRACKING_COLLECT.
+		/// </summary>
+		public void collect(ObjectivesTemplate template)
+		{
+			if (getState(template) != ObjectivesTemplate.TRACKING_DONE)
+			{
+				return;
+			}
+			m_states[template.Id.ToString()] = ObjectivesTemplate.TRACKING_COLLECT;
+			template.giveRewards();
+			rpc.Objectives.complete(template.Id.ToString(), m_player.resources());
+			updated();
+		}
+
+		private static void updated()
+		{
+			if (UI.UIDispatcher.Instance != null && UI.UIDispatcher.Instance.OnObjectivesUpdated != null)
+			{
+				UI.UIDispatcher.Instance.OnObjectivesUpdated();
 			}
 		}
 	}

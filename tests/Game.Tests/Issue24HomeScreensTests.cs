@@ -62,5 +62,29 @@ namespace Game.Tests
 			Assert.Null(Label("Label PlayerName", "RungMessage"));
 			Assert.Equal(new object[] { 2L, 3L }, ((List<object>)StoredPlayer()["inbox"]).ConvertAll(m => ((Dictionary<string, object>)m)["id"]).ToArray());
 		}
+
+		// A done objective's tap on the HUD collects its reward (giveRewards, then objectives/complete,
+		// whose resources match); the server keeps it collected, and the next start offers the next one.
+		[Fact]
+		public void ADoneObjectiveIsCollectedFromTheHudAndStaysCollectedOnTheNextStart()
+		{
+			Boot(HomeBaseShown);
+			Dictionary<string, object> stored = StoredPlayer();
+			((Dictionary<string, object>)((Dictionary<string, object>)stored["data"])["player"])["ob"] = MiniJSON.Json.Deserialize("{\"1\":\"done\"}");
+			File.WriteAllText(PlayerFile(), MiniJSON.Json.Serialize(stored));
+			Boot(HomeBaseShown);
+			Assert.Equal(utils.Localizer.lookup("ui:objectiveCollect"), Label("Label Desc", "Objective"));
+
+			HostProgram.Execute("click HUD/Objective", TextWriter.Null);
+			HostProgram.Execute("wait 2", TextWriter.Null);
+			Assert.Equal("1,200", Label("Label PlayerCredits"));
+			Assert.Equal(utils.Localizer.lookup("objectives:upgradeCommandShip"), Label("Label Name", "Objective"));
+			Dictionary<string, object> player = (Dictionary<string, object>)((Dictionary<string, object>)StoredPlayer()["data"])["player"];
+			Assert.Equal("collect", ((Dictionary<string, object>)player["ob"])["1"]);
+			Assert.Equal(1200L, Convert.ToInt64(((List<object>)player["r"])[1]));
+
+			Boot(log => Application.loadedLevelName == "WorldScene" && !TitleInstance.isActive() && Label("Label PlayerCredits") == "1,200");
+			Assert.Equal(utils.Localizer.lookup("objectives:upgradeCommandShip"), Label("Label Name", "Objective"));
+		}
 	}
 }
