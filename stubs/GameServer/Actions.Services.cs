@@ -101,7 +101,11 @@ namespace GameServer
 				{
 					Dictionary<string, object> info = Info(other);
 					info["id"] = other["id"];
-					info["a_id"] = Blob(other, "player").ContainsKey("ally") ? Blob(other, "player")["ally"] : null;
+					// no alliance, no a_id (the client reads a missing key as none)
+					if (Blob(other, "player").ContainsKey("ally"))
+					{
+						info["a_id"] = Blob(other, "player")["ally"];
+					}
 					found[other["id"].ToString()] = info;
 				}
 			}

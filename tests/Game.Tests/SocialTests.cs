@@ -246,4 +246,72 @@ namespace Game.Tests
 			Assert.Equal(Buttons("visit", "invite"), Card(outsider, null));
 		}
 	}
+
+	// The friends: the players behind the signed-in Play Games account's friends, as the alliance's
+	// friends page asks the server for them.
+	public class FriendsTests : ConfigTest, IDisposable
+	{
+		GameServer.Server m_server;
+
+		public FriendsTests()
+		{
+			m_server = GameServer.Server.Start(UnityEngine.Resources.Folder, Path.Combine(m_dataDir, "players"), 0);
+			Environment.SetEnvironmentVariable("GAME_URL_MAP", HostProgram.UrlMap(m_server.Url));
+			bool ready = false;
+			Engine.ProcessManager.Init(pm => ready = true);
+			Assert.True(RunUntil(() => ready, 10));
+		}
+
+		public new void Dispose()
+		{
+			Platform.PlayGameServicesManager.signOut();
+			Environment.SetEnvironmentVariable("GAME_PLAY_GAMES_ID", null);
+			Environment.SetEnvironmentVariable("GAME_PLAY_GAMES_FRIENDS", null);
+			m_server.Dispose();
+			CYTATEC.reset();
+			base.Dispose();
+		}
+
+		static object Reply(ResponsePromise promise)
+		{
+			object reply = null;
+			promise.onSuccess = data => reply = data;
+			Assert.True(RunUntil(() => reply != null, 200));
+			return reply;
+		}
+
+		// A new player logs in, signs in to Play Games as the account of that id and links it.
+		static int NewLinkedPlayer(string playGamesId)
+		{
+			Dictionary<string, object> session = null;
+			PlayerPrefs.DeleteKey(CYTATEC.PREF_USER_ID);
+			CYTATEC.reset();
+			CYTATEC.instance.OnInitSuccess = data => session = data;
+			CYTATEC.instance.init();
+			Assert.True(RunUntil(() => session != null, 200));
+			Platform.PlayGameServicesManager.signOut();
+			Environment.SetEnvironmentVariable("GAME_PLAY_GAMES_ID", playGamesId);
+			Platform.PlayGameServicesManager.init(() => { }, message => Assert.Fail(message), true);
+			Assert.Equal(true, Reply(rpc.User.link()));
+			return CYTATEC.instance.getUserId();
+		}
+
+		[Fact]
+		public void APlayGamesFriendWhoPlaysIsListedWithoutAnAlliance()
+		{
+			int friend = NewLinkedPlayer("gpgs-friend");
+			NewLinkedPlayer("gpgs-other");
+			Environment.SetEnvironmentVariable("GAME_PLAY_GAMES_FRIENDS", "gpgs-friend,gpgs-nobody");
+			bool loaded = false;
+			Platform.PlayGameServicesManager.loadFriends(() => loaded = true);
+			Assert.True(RunUntil(() => loaded, 200));
+
+			List<int> friends = world.ui.AllianceUtils.getFriends();
+			Assert.Equal(new[] { friend }, friends.ToArray());
+			Dictionary<string, object> match = (Dictionary<string, object>)Reply(rpc.PVP.match(friends.Count, friends.ToArray()));
+			Dictionary<string, object> found = (Dictionary<string, object>)Assert.Single(match).Value;
+			Assert.True(world.ui.AllianceUtils.isFriendValid(found));
+			Assert.Null(settings.SettingsReader.getPossibleString(found, "a_id"));
+		}
+	}
 }

@@ -15,12 +15,13 @@ namespace world.ui
 	public static class AllianceUtils
 	{
 		/// <summary>
-		/// The game ids of the player's platform friends whose game id is known.
+		/// The game ids of the player's platform friends (Game Center's and Play Games') whose game
+		/// id is known.
 		/// </summary>
 		public static List<int> getFriends()
 		{
 			List<int> friends = new List<int>();
-			foreach (string gameId in Platform.GameCenterManager.friends.Values)
+			foreach (string gameId in System.Linq.Enumerable.Concat(Platform.GameCenterManager.friends.Values, Platform.PlayGameServicesManager.friends.Values))
 			{
 				int id;
 				if (int.TryParse(gameId, out id) && !friends.Contains(id))
