@@ -57,7 +57,8 @@ public class LeaderboardsController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The reply is a list of rows, each with the player's "name" and "rating", best first.
+	/// The reply is a list of rows, each with the player's "id", "name", "rating" and alliance
+	/// ("a_id"), best first. A tap on a row opens the player's card.
 	/// </summary>
 	private void onTop(object data)
 	{
@@ -90,6 +91,13 @@ public class LeaderboardsController : MonoBehaviour
 			NGUIUtils.setLabel(item, "Label Name", row.ContainsKey("name") ? row["name"].ToString() : string.Empty);
 			int rating = row.ContainsKey("rating") ? System.Convert.ToInt32(row["rating"]) : 0;
 			NGUIUtils.setLabel(item, "Label Rating", Localizer.formatNumber(rating));
+			UI.PlayerInfo info = new UI.PlayerInfo
+			{
+				PlayerId = settings.SettingsReader.getPossibleInt(row, "id"),
+				PlayerName = settings.SettingsReader.getPossibleString(row, "name"),
+				AllianceId = settings.SettingsReader.getPossibleString(row, "a_id")
+			};
+			NGUIUtils.setClick(item, () => UI.PlayerCardController.Create(item, info, UI.PlayerCardController.AnchorPosition.Right, UI.PlayerCardController.ArrowPosition.Left));
 			++place;
 		}
 		UIGrid uiGrid = grid.GetComponent<UIGrid>();

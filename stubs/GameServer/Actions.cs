@@ -679,7 +679,8 @@ namespace GameServer
 		}
 
 		// The players of the best rating ("rt" of the player blob; settings.RatingStartingAmount
-		// for one who has none yet), best first, as many as asked: {name, rating}.
+		// for one who has none yet), best first, as many as asked: {id, name, rating, a_id (none
+		// without an alliance)}.
 		object Top(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
 			long starting = m_settings.ContainsKey("RatingStartingAmount") ? Convert.ToInt64(m_settings["RatingStartingAmount"]) : 0;
@@ -687,7 +688,11 @@ namespace GameServer
 			foreach (Dictionary<string, object> other in m_players.All())
 			{
 				Dictionary<string, object> blob = Blob(other, "player");
-				rows.Add(new Dictionary<string, object> { { "name", other["name"] }, { "rating", blob.ContainsKey("rt") ? Convert.ToInt64(blob["rt"]) : starting } });
+				rows.Add(new Dictionary<string, object> { { "id", other["id"] }, { "name", other["name"] }, { "rating", blob.ContainsKey("rt") ? Convert.ToInt64(blob["rt"]) : starting } });
+				if (blob.ContainsKey("ally"))
+				{
+					rows[rows.Count - 1]["a_id"] = blob["ally"];
+				}
 			}
 			rows.Sort((a, b) => Convert.ToInt64(b["rating"]).CompareTo(Convert.ToInt64(a["rating"])));
 			return rows.GetRange(0, Math.Min(rows.Count, Convert.ToInt32(args["count"])));
