@@ -66,6 +66,7 @@ public class ChatUIController : MonoBehaviour
 		ChatController.Instance.ChatMessageManager.OnMessageInRoom += onMessage;
 		ChatController.Instance.OnRoomStateDelegate += onMessage;
 		ChatController.Instance.OnBuddyListDelegate += onBuddyList;
+		UIDispatcher.Instance.OnPlayerCardReply += onReply;
 		updateHeader();
 	}
 
@@ -75,6 +76,7 @@ public class ChatUIController : MonoBehaviour
 		ChatController.Instance.ChatMessageManager.OnMessageInRoom -= onMessage;
 		ChatController.Instance.OnRoomStateDelegate -= onMessage;
 		ChatController.Instance.OnBuddyListDelegate -= onBuddyList;
+		UIDispatcher.Instance.OnPlayerCardReply -= onReply;
 		if (m_lobby != null)
 		{
 			m_lobby.destroy();
@@ -224,6 +226,15 @@ public class ChatUIController : MonoBehaviour
 			AllianceId = m_roomName == ChatController.Instance.GetAllianceChatroomName() ? player.Alliance : null
 		};
 		PlayerCardController.Create(row, info, PlayerCardController.AnchorPosition.Right, PlayerCardController.ArrowPosition.Left);
+	}
+
+	// the card's reply: the line to write in starts with the player's name
+	private void onReply(object playerInfo)
+	{
+		if (m_roomName != null)
+		{
+			NGUIUtils.getWidget<UIInput>(m_roomPage, "Input").value = "@" + ((PlayerInfo)playerInfo).PlayerName + " ";
+		}
 	}
 
 	private void onSend()
