@@ -11,11 +11,13 @@ namespace Game.Tests
 {
 	// The chat: ChatController against the chat stand-in that the server stand-in starts, each player
 	// signed in with the chat's keys of its session, as InitCYTATEC reads them.
-	public class ChatTests : ConfigTest, IDisposable
+	// The server stand-in (with its chat) on a free port, the client's addresses pointed at it, and
+	// players logged in through the game's own client.
+	public abstract class SocialTest : ConfigTest, IDisposable
 	{
 		GameServer.Server m_server;
 
-		public ChatTests()
+		protected SocialTest()
 		{
 			m_server = GameServer.Server.Start(UnityEngine.Resources.Folder, Path.Combine(m_dataDir, "players"), 0);
 			Environment.SetEnvironmentVariable("GAME_URL_MAP", HostProgram.UrlMap(m_server.Url));
@@ -28,6 +30,41 @@ namespace Game.Tests
 		{
 			m_server.Dispose();
 			CYTATEC.reset();
+			base.Dispose();
+		}
+
+		protected static object Reply(ResponsePromise promise)
+		{
+			object reply = null;
+			promise.onSuccess = data => reply = data;
+			Assert.True(RunUntil(() => reply != null, 200));
+			return reply;
+		}
+
+		// Logs in as that player, or as a new one for 0, as CYTATEC.init does at the start.
+		protected static int LogIn(int uid)
+		{
+			Dictionary<string, object> session = null;
+			if (uid == 0)
+			{
+				PlayerPrefs.DeleteKey(CYTATEC.PREF_USER_ID);
+			}
+			else
+			{
+				PlayerPrefs.SetInt(CYTATEC.PREF_USER_ID, uid);
+			}
+			CYTATEC.reset();
+			CYTATEC.instance.OnInitSuccess = data => session = data;
+			CYTATEC.instance.init();
+			Assert.True(RunUntil(() => session != null, 200));
+			return CYTATEC.instance.getUserId();
+		}
+	}
+
+	public class ChatTests : SocialTest, IDisposable
+	{
+		public new void Dispose()
+		{
 			ChatController.Instance.ChatConfig = new ChatConfig();
 			base.Dispose();
 		}
@@ -56,6 +93,16 @@ namespace Game.Tests
 			}, 400);
 		}
 
+		// Both connect, and join the global room as the connection does; its name.
+		static string InTheGlobalRoom(ChatController first, ChatController second)
+		{
+			first.Connect();
+			second.Connect();
+			string global = first.GetGlobalChatroomName();
+			Assert.True(Run(() => first.GetRoom(global).Joined && second.GetRoom(global).Joined, first, second));
+			return global;
+		}
+
 		static List<string> Texts(ChatController chat, string room)
 		{
 			return chat.GetRoom(room).Messages.ConvertAll(m => m.PlayerName + ": " + m.Text);
@@ -66,10 +113,7 @@ namespace Game.Tests
 		{
 			ChatController first = NewPlayer();
 			ChatController second = NewPlayer();
-			first.Connect();
-			second.Connect();
-			string global = first.GetGlobalChatroomName();
-			Assert.True(Run(() => first.GetRoom(global).Joined && second.GetRoom(global).Joined, first, second));
+			string global = InTheGlobalRoom(first, second);
 			Assert.Equal(EServiceState.CONNECTED, first.ServiceState);
 
 			Assert.False(first.SendMessage(global, " "));
@@ -96,10 +140,7 @@ namespace Game.Tests
 		{
 			ChatController first = NewPlayer();
 			ChatController second = NewPlayer();
-			first.Connect();
-			second.Connect();
-			string global = first.GetGlobalChatroomName();
-			Assert.True(Run(() => first.GetRoom(global).Joined && second.GetRoom(global).Joined, first, second));
+			string global = InTheGlobalRoom(first, second);
 
 			string jid = first.GetJid("10001");
 			first.MuteChatParticipant(jid, "Commander 10001");
@@ -138,54 +179,20 @@ namespace Game.Tests
 
 	// The player card, opened on a fellow member of the viewer's alliance: the rank buttons that the
 	// viewer's rank and rights give, on the card's shape.
-	public class PlayerCardTests : ConfigTest, IDisposable
+	public class PlayerCardTests : SocialTest
 	{
-		GameServer.Server m_server;
-
 		public PlayerCardTests()
 		{
-			m_server = GameServer.Server.Start(UnityEngine.Resources.Folder, Path.Combine(m_dataDir, "players"), 0);
-			Environment.SetEnvironmentVariable("GAME_URL_MAP", HostProgram.UrlMap(m_server.Url));
-			bool ready = false;
-			Engine.ProcessManager.Init(pm => ready = true);
-			Assert.True(RunUntil(() => ready, 10));
 			EngineHost.RegisterScene("Scene", () => CoreRulesScene.BuildUi());
 			EngineHost.LoadScene("Scene");
 			NGUIUtils.SceneInit();
-		}
-
-		public new void Dispose()
-		{
-			m_server.Dispose();
-			CYTATEC.reset();
-			base.Dispose();
-		}
-
-		static object Reply(ResponsePromise promise)
-		{
-			object reply = null;
-			promise.onSuccess = data => reply = data;
-			Assert.True(RunUntil(() => reply != null, 200));
-			return reply;
 		}
 
 		// Logs in as that player (a new one for 0), with its home base's alliance read as the start
 		// reads it.
 		static int LogIn(int uid, string allianceId)
 		{
-			Dictionary<string, object> session = null;
-			if (uid == 0)
-			{
-				PlayerPrefs.DeleteKey(CYTATEC.PREF_USER_ID);
-			}
-			else
-			{
-				PlayerPrefs.SetInt(CYTATEC.PREF_USER_ID, uid);
-			}
-			CYTATEC.reset();
-			CYTATEC.instance.OnInitSuccess = data => session = data;
-			CYTATEC.instance.init();
-			Assert.True(RunUntil(() => session != null, 200));
+			LogIn(uid);
 			world.Player.load(new Dictionary<string, object>(), world.UserSerialization.ELocation.Home).Alliance = allianceId;
 			bool read = allianceId == null;
 			world.alliance.Alliance.readPlayerAlliance(result => read = true);
@@ -249,46 +256,20 @@ namespace Game.Tests
 
 	// The friends: the players behind the signed-in Play Games account's friends, as the alliance's
 	// friends page asks the server for them.
-	public class FriendsTests : ConfigTest, IDisposable
+	public class FriendsTests : SocialTest, IDisposable
 	{
-		GameServer.Server m_server;
-
-		public FriendsTests()
-		{
-			m_server = GameServer.Server.Start(UnityEngine.Resources.Folder, Path.Combine(m_dataDir, "players"), 0);
-			Environment.SetEnvironmentVariable("GAME_URL_MAP", HostProgram.UrlMap(m_server.Url));
-			bool ready = false;
-			Engine.ProcessManager.Init(pm => ready = true);
-			Assert.True(RunUntil(() => ready, 10));
-		}
-
 		public new void Dispose()
 		{
 			Platform.PlayGameServicesManager.signOut();
 			Environment.SetEnvironmentVariable("GAME_PLAY_GAMES_ID", null);
 			Environment.SetEnvironmentVariable("GAME_PLAY_GAMES_FRIENDS", null);
-			m_server.Dispose();
-			CYTATEC.reset();
 			base.Dispose();
-		}
-
-		static object Reply(ResponsePromise promise)
-		{
-			object reply = null;
-			promise.onSuccess = data => reply = data;
-			Assert.True(RunUntil(() => reply != null, 200));
-			return reply;
 		}
 
 		// A new player logs in, signs in to Play Games as the account of that id and links it.
 		static int NewLinkedPlayer(string playGamesId)
 		{
-			Dictionary<string, object> session = null;
-			PlayerPrefs.DeleteKey(CYTATEC.PREF_USER_ID);
-			CYTATEC.reset();
-			CYTATEC.instance.OnInitSuccess = data => session = data;
-			CYTATEC.instance.init();
-			Assert.True(RunUntil(() => session != null, 200));
+			LogIn(0);
 			Platform.PlayGameServicesManager.signOut();
 			Environment.SetEnvironmentVariable("GAME_PLAY_GAMES_ID", playGamesId);
 			Platform.PlayGameServicesManager.init(() => { }, message => Assert.Fail(message), true);
