@@ -65,7 +65,9 @@ namespace Game.Tests
 	{
 		public new void Dispose()
 		{
+			// the program's chat goes back to none
 			ChatController.Instance.ChatConfig = new ChatConfig();
+			ChatController.Instance.Reconnect();
 			base.Dispose();
 		}
 
@@ -165,6 +167,33 @@ namespace Game.Tests
 			third.Connect();
 			Assert.True(Run(() => third.ServiceState == EServiceState.CONNECTED && third.GetBuddyManager().GetBuddyList().Count == 1, third));
 			Assert.False(third.IsMuted(jid));
+		}
+
+		// The HUD's chat panel opens the window: the lobby's global room, where a message is sent and
+		// shown, and an empty line is not sent.
+		[Fact]
+		public void TheChatWindowEntersTheGlobalRoomWhereWhatIsWrittenIsShown()
+		{
+			EngineHost.RegisterScene("Scene", () => CoreRulesScene.BuildUi());
+			EngineHost.LoadScene("Scene");
+			NGUIUtils.SceneInit();
+			NewPlayer();
+			world.Player.load(new Dictionary<string, object>(), world.UserSerialization.ELocation.Home).Alliance = "";
+			world.alliance.Alliance.readPlayerAlliance();
+			ChatController.Instance.Connect();
+			ChatUIController.Create();
+			string global = ChatController.Instance.GetGlobalChatroomName();
+			Assert.True(Run(() => ChatController.Instance.GetRoom(global).Joined));
+			foreach (string line in new[] { "click Button Chat", "frames 2", "click Global Room/Button Enter", "frames 2",
+				"type Room/Input hello", "click Room/Button Send" })
+			{
+				HostProgram.Execute(line, TextWriter.Null);
+			}
+			Assert.True(Run(() => HostProgram.FindByPath("Room/Scroll View/Table/Message 1") != null));
+			UILabel text = HostProgram.FindByPath("Message 1/Label Text").GetComponent<UILabel>();
+			Assert.Equal("hello", text.text);
+			Assert.Single(ChatController.Instance.GetRoom(global).Messages);
+			Assert.Null(HostProgram.FindByPath("Room/Scroll View/Table/Message 2"));
 		}
 
 		[Fact]

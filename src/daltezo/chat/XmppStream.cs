@@ -19,6 +19,7 @@ namespace daltezo.chat
 		private TcpClient m_tcp = new TcpClient();
 		private Stream m_stream;
 		private Queue<XElement> m_incoming = new Queue<XElement>();
+		private bool m_closed;
 
 		public XmppStream(string hostname, int port, string domain)
 		{
@@ -45,7 +46,10 @@ namespace daltezo.chat
 			}
 			catch (Exception e)
 			{
-				ChatLogger.Log("stream to " + hostname + ":" + port + " ended: " + e.Message);
+				if (!m_closed)
+				{
+					ChatLogger.Log("stream to " + hostname + ":" + port + " ended: " + e.Message);
+				}
 			}
 			lock (m_incoming)
 			{
@@ -139,6 +143,7 @@ namespace daltezo.chat
 
 		public void Close()
 		{
+			m_closed = true;
 			if (m_stream != null)
 			{
 				Send("</stream:stream>");
