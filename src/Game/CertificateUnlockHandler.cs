@@ -108,7 +108,14 @@ namespace Game
 			player.MechData.addCertificate(Mech.Id, Certificate.CertType);
 			rpc.Mechs.buyCertificate(Mech.Id, Certificate.CertType, player.Tier.Points);
 			Engine.audio.AudioManager.Instance.queue("researchPurchase", 0);
-			CertificateLevelupController.Create(Certificate.CertType, null, Mech);
+			CertificateLevelupController.Create(Certificate.CertType, onLevelUpClosed, Mech);
+		}
+
+		/// <summary>
+		/// Once the certificate's screen closes, the page shows it owned.
+		/// </summary>
+		private void onLevelUpClosed()
+		{
 			if (UI.UIDispatcher.Instance.OnRefreshTierPage != null)
 			{
 				UI.UIDispatcher.Instance.OnRefreshTierPage(m_page);
