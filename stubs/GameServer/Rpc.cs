@@ -195,6 +195,8 @@ namespace GameServer
 				{ "xmppdomain", Chat.DOMAIN },
 				{ "xmpphostname", "127.0.0.1" },
 				{ "xmppport", ChatPort },
+				// the server's settings: power cells are on unless the setting GAME_POWER_CELLS is 0
+				{ "POWER_CELLS", Environment.GetEnvironmentVariable("GAME_POWER_CELLS") != "0" },
 			};
 			foreach (string link in new[] { "gcid", "gpgs_id" })
 			{
