@@ -123,7 +123,7 @@ namespace GameServer
 		object Read(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
 			int id = Convert.ToInt32(args["id"]);
-			Dictionary<string, object> user = id == Convert.ToInt32(player["id"]) ? player : m_players.Load(id);
+			Dictionary<string, object> user = id == Convert.ToInt32(player["id"]) ? player : m_players.Load(id) ?? m_players.Outpost(id);
 			if (user == null)
 			{
 				throw new Refused(Rpc.ERROR_UNKNOWN_USER);
@@ -567,28 +567,35 @@ namespace GameServer
 			return new Dictionary<string, object> { { "r", resources } };
 		}
 
-		// Links the Game Center id sent ("gc_id") to the player, kept as "gcid" (which the session
-		// answer names). A player linked to another id answers {gc_id}; an id that another player
-		// holds answers that player's {name}; otherwise true.
+		// Links the platform id sent (Game Center "gc_id", kept as "gcid", which the session answer
+		// names; Play Games "gpgs_id") to the player. A player linked to another id answers
+		// {gc_id}/{gpgs_id}; an id that another player holds answers that player's {name}, and the
+		// player's next sessions name that player (gpgs_prompt_*); otherwise true.
 		object Link(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
-			if (!args.ContainsKey("gc_id"))
+			string kind = args.ContainsKey("gc_id") ? "gc_id" : "gpgs_id";
+			if (!args.ContainsKey(kind))
 			{
 				return false;
 			}
-			string id = args["gc_id"].ToString();
-			if (player.ContainsKey("gcid") && player["gcid"].ToString() != id)
+			string key = kind == "gc_id" ? "gcid" : kind;
+			string id = args[kind].ToString();
+			if (player.ContainsKey(key) && player[key].ToString() != id)
 			{
-				return new Dictionary<string, object> { { "gc_id", player["gcid"] } };
+				return new Dictionary<string, object> { { kind, player[key] } };
 			}
 			foreach (Dictionary<string, object> other in m_players.All())
 			{
-				if (other.ContainsKey("gcid") && other["gcid"].ToString() == id && other["id"].ToString() != player["id"].ToString())
+				if (other.ContainsKey(key) && other[key].ToString() == id && other["id"].ToString() != player["id"].ToString())
 				{
+					if (kind == "gpgs_id")
+					{
+						player["gpgs_prompt"] = new Dictionary<string, object> { { "id", other["id"] }, { "name", other["name"] } };
+					}
 					return new Dictionary<string, object> { { "name", other["name"] } };
 				}
 			}
-			player["gcid"] = id;
+			player[key] = id;
 			return true;
 		}
 
@@ -672,7 +679,8 @@ namespace GameServer
 		}
 
 		// The players of the best rating ("rt" of the player blob; settings.RatingStartingAmount
-		// for one who has none yet), best first, as many as asked: {name, rating}.
+		// for one who has none yet), best first, as many as asked: {id, name, rating, a_id (none
+		// without an alliance)}.
 		object Top(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
 			long starting = m_settings.ContainsKey("RatingStartingAmount") ? Convert.ToInt64(m_settings["RatingStartingAmount"]) : 0;
@@ -680,7 +688,11 @@ namespace GameServer
 			foreach (Dictionary<string, object> other in m_players.All())
 			{
 				Dictionary<string, object> blob = Blob(other, "player");
-				rows.Add(new Dictionary<string, object> { { "name", other["name"] }, { "rating", blob.ContainsKey("rt") ? Convert.ToInt64(blob["rt"]) : starting } });
+				rows.Add(new Dictionary<string, object> { { "id", other["id"] }, { "name", other["name"] }, { "rating", blob.ContainsKey("rt") ? Convert.ToInt64(blob["rt"]) : starting } });
+				if (blob.ContainsKey("ally"))
+				{
+					rows[rows.Count - 1]["a_id"] = blob["ally"];
+				}
 			}
 			rows.Sort((a, b) => Convert.ToInt64(b["rating"]).CompareTo(Convert.ToInt64(a["rating"])));
 			return rows.GetRange(0, Math.Min(rows.Count, Convert.ToInt32(args["count"])));
