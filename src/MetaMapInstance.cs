@@ -10,13 +10,15 @@ using world;
 /// Root behaviour of the meta map scene (MetaScene2). Once MetaMapManager has its stamps and base
 /// prefab in, it builds the map from the config's sectors (settings.MetaMap) and starts each
 /// sector's state machine in the state the player's meta data holds for it; it runs the scene's
-/// layers, and tells the sectors when the map is paused.
+/// layers and the HUD with the player's resources, and tells the sectors when the map is paused.
 /// </summary>
 public class MetaMapInstance : MonoBehaviour
 {
 	public static MetaMapInstance Instance = null;
 
 	private LayerManager m_layerManager;
+	// The player's resources on the map's HUD.
+	private UI.PlayerHud m_hud;
 	private bool m_built;
 	private bool m_applicationPaused;
 
@@ -33,6 +35,7 @@ public class MetaMapInstance : MonoBehaviour
 
 		useGUILayout = false;
 		m_layerManager = new LayerManager();
+		m_hud = new UI.PlayerHud(null, false, false);
 	}
 
 	/// <summary>
@@ -58,6 +61,7 @@ public class MetaMapInstance : MonoBehaviour
 		}
 
 		m_layerManager.update(Time.deltaTime);
+		m_hud.update(Time.deltaTime);
 	}
 
 	private void build()
@@ -129,6 +133,11 @@ public class MetaMapInstance : MonoBehaviour
 		{
 			m_layerManager.dispose();
 			m_layerManager = null;
+		}
+		if (m_hud != null)
+		{
+			m_hud.dispose();
+			m_hud = null;
 		}
 
 		if (Instance == this)

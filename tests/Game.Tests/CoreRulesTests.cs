@@ -49,6 +49,7 @@ namespace Game.Tests
 
 		public new void Dispose()
 		{
+			meta.SessionStatus.CommandShipLevel = -1;
 			net.CYTATEC.reset();
 			base.Dispose();
 			if (m_server != null)
@@ -128,9 +129,21 @@ namespace Game.Tests
 		void LoadMetaMap(Dictionary<string, object> states)
 		{
 			MetaData.load(new Dictionary<string, object> { { "s", states } }, UserSerialization.ELocation.Home);
+			// The player, whose resources the map's HUD shows within the caps of the base's command ship.
+			CaptureOutput(() => Player.load(null, UserSerialization.ELocation.Home));
+			Settings.Init(ConfigManager.config);
+			meta.SessionStatus.CommandShipLevel = 1;
 			EngineHost.RegisterScene("MetaScene2", () =>
 			{
-				CoreRulesScene.BuildUi();
+				// The HUD's resources.
+				Transform hud = CoreRulesScene.BuildUi().transform.Find("HUD");
+				foreach (string path in new[] { "Label PlayerPhazon", "Label PlayerCredits", "Label PlayerMerits", "XP", "Phazon", "Credits" })
+				{
+					GameObject widget = new GameObject(path);
+					widget.transform.parent = hud;
+					widget.AddComponent<UILabel>();
+					new GameObject("Slider").AddComponent<UISlider>().transform.parent = widget.transform;
+				}
 				GameObject terrain = new GameObject("TerrainRoot");
 				GameObject terrainCamera = new GameObject("Camera");
 				terrainCamera.transform.parent = terrain.transform;

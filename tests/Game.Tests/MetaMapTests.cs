@@ -130,7 +130,9 @@ namespace Game.Tests
 			Assert.Equal("Collect", Label("Label", "Button 1"));
 			Run("click SectorContextMenu(Clone)/Table/Button 1");
 			Assert.True(RunUntil(() => Sleep() && File.ReadAllText(file).Contains("\"r\":[500,1200,50]"), 1000));
-			Assert.True(RunUntil(() => Sleep() && Player.getPlayer(UserSerialization.ELocation.Home).getResource(Player.RESOURCE_CREDITS) == 1200, 1000));
+			// The map's HUD shows the reward at once.
+			Assert.True(RunUntil(() => Sleep() && Label("Label PlayerCredits") == "1,200", 1000));
+			Assert.Equal(1200, Player.getPlayer(UserSerialization.ELocation.Home).getResource(Player.RESOURCE_CREDITS));
 		}
 
 		[Fact]
