@@ -83,8 +83,8 @@ public static class HostProgram
 		{ "Instance", new[] { "WorldInstance" } },
 	};
 
-	// The meta map: the map's behaviours, its camera, the terrain cameras, the navigation planet with
-	// its overlay and the HUD's resources, which the code looks up by name.
+	// The meta map: the map's behaviours, its camera, the terrain cameras and the navigation planet with
+	// its overlay, which the code looks up by name.
 	static readonly Dictionary<string, string[]> MetaScene = new Dictionary<string, string[]>
 	{
 		{ "UI Root/ItemCamera", new[] { "UnityEngine.Camera" } },
@@ -94,16 +94,6 @@ public static class HostProgram
 		{ "UI Root/NavigationOverlay/LabelCoordinate", new[] { "UILabel" } },
 		{ "UI Root/NavigationOverlay/LabelZoom", new[] { "UILabel" } },
 		{ "UI Root/NavigationScreen", new[] { "UISprite" } },
-		{ "UI Root/HUD/Label PlayerPhazon", new[] { "UILabel" } },
-		{ "UI Root/HUD/Label PlayerCredits", new[] { "UILabel" } },
-		{ "UI Root/HUD/Label PlayerMerits", new[] { "UILabel" } },
-		{ "UI Root/HUD/XP", new string[0] },
-		{ "UI Root/HUD/XP/Label", new[] { "UILabel" } },
-		{ "UI Root/HUD/XP/Slider", new[] { "UISlider" } },
-		{ "UI Root/HUD/Phazon", new string[0] },
-		{ "UI Root/HUD/Phazon/Slider", new[] { "UISlider" } },
-		{ "UI Root/HUD/Credits", new string[0] },
-		{ "UI Root/HUD/Credits/Slider", new[] { "UISlider" } },
 		{ "Main Camera", new[] { "tag=MainCamera", "UnityEngine.Camera", "metaMap.MetaCamera" } },
 		{ "NavigationCamera", new[] { "UnityEngine.Camera" } },
 		{ "TemperateRoot", new string[0] },
@@ -161,9 +151,16 @@ public static class HostProgram
 		{ FirstScene, new Dictionary<string, string[]> { { "Instance", new[] { "LoadingInstance", "loading.IntroController" } } } },
 		{ "TitleScene", new Dictionary<string, string[]> { { "Instance", new[] { "TitleInstance" } } } },
 		{ "WorldScene", WorldScene },
-		{ "MetaScene2", MetaScene },
+		{ "MetaScene2", MetaScene.Concat(HudResources()).ToDictionary(e => e.Key, e => e.Value) },
 		{ "CombatScene", CombatScene },
 	};
+
+	// The home base's HUD widgets of the player's resources, which the meta map's HUD shows too.
+	static IEnumerable<KeyValuePair<string, string[]>> HudResources()
+	{
+		string[] widgets = { "Label PlayerPhazon", "Label PlayerCredits", "Label PlayerMerits", "XP", "Phazon", "Credits" };
+		return WorldScene.Where(e => widgets.Any(w => e.Key == "UI Root/HUD/" + w || e.Key.StartsWith("UI Root/HUD/" + w + "/")));
+	}
 
 	public static int Main()
 	{
