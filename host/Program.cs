@@ -304,6 +304,13 @@ public static class HostProgram
 			case "type":
 				TypeText(arg, output);
 				break;
+			case "slide":
+				int last = arg.LastIndexOf(' ');
+				if (last < 0 || !UICamera.Slide(FindByPath(arg.Substring(0, last)), float.Parse(arg.Substring(last + 1), System.Globalization.CultureInfo.InvariantCulture)))
+				{
+					output.WriteLine("no slider at " + arg);
+				}
+				break;
 			case "labels":
 				foreach (GameObject go in Under(arg))
 				{
@@ -333,7 +340,7 @@ public static class HostProgram
 			case "quit":
 				return false;
 			default:
-				output.WriteLine("unknown command: " + command + " (frames N, wait S, click PATH, press PATH, type PATH TEXT, labels [PATH], tree [PATH], scene, quit)");
+				output.WriteLine("unknown command: " + command + " (frames N, wait S, click PATH, press PATH, type PATH TEXT, slide PATH VALUE, labels [PATH], tree [PATH], scene, quit)");
 				break;
 		}
 		return true;

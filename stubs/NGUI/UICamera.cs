@@ -94,6 +94,20 @@ public class UICamera : MonoBehaviour
 		return true;
 	}
 
+	// A drag of the slider on the object (or under it) to the value: pressed, moved (its onChange runs),
+	// released. False when there is no slider there.
+	public static bool Slide(GameObject go, float value)
+	{
+		UISlider slider = go != null ? go.GetComponentInChildren<UISlider>() : null;
+		if (slider == null || !Touch(slider.gameObject, true))
+		{
+			return false;
+		}
+		slider.value = value;
+		Release(slider.gameObject, false);
+		return true;
+	}
+
 	// Typing on the input on the object (or under it): it takes the focus, gets the text as its value,
 	// submits it (the keyboard's Done) and loses the focus. False when there is no enabled input there.
 	public static bool Type(GameObject go, string text)

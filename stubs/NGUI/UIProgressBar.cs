@@ -1,5 +1,5 @@
 // Stand-in for the NGUI UI library: UIProgressBar and UISlider, which hold a value from 0 to 1 and call
-// their onChange list when it changes.
+// their onChange list when it changes; a slider's drag ends (onDragFinished) when it is released.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -28,4 +28,11 @@ public class UIProgressBar : UIWidgetContainer
 
 public class UISlider : UIProgressBar
 {
+	void OnPress(bool pressed)
+	{
+		if (!pressed && onDragFinished != null)
+		{
+			onDragFinished();
+		}
+	}
 }
