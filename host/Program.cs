@@ -151,6 +151,8 @@ public static class HostProgram
 		{ "WorldScene", WorldScene },
 		{ "MetaScene2", MetaScene },
 		{ "CombatScene", CombatScene },
+		// the debug animation viewer, which no scene loads
+		{ "AnimTestScene", new Dictionary<string, string[]> { { "Main Camera", new[] { "tag=MainCamera", "UnityEngine.Camera" } }, { "Instance", new[] { "debug.AnimTestInstance" } } } },
 	};
 
 	public static int Main()
@@ -201,6 +203,17 @@ public static class HostProgram
 			EngineHost.RegisterScene(scene.Key, () => Build(objects, output));
 		}
 		EngineHost.LoadScene(FirstScene);
+		// The setting GAME_START_SCENE names a scene to start in instead: the boot scene loads the game's
+		// data first, then that scene is loaded.
+		string startScene = Environment.GetEnvironmentVariable("GAME_START_SCENE");
+		if (!string.IsNullOrEmpty(startScene))
+		{
+			for (int i = 0; i < 3000 && !LoadingInstance.isInitComplete(); i++)
+			{
+				EngineHost.RunFrame();
+			}
+			EngineHost.LoadScene(startScene);
+		}
 	}
 
 	static void Build(Dictionary<string, string[]> objects, TextWriter output)
