@@ -897,8 +897,11 @@ namespace UnityEngine
 			return default(T);
 		}
 
+		// A plug-in's call is logged, as the device's log shows it (the notifications that the game
+		// schedules and cancels).
 		public void CallStatic(string methodName, params object[] args)
 		{
+			Debug.Log("[Device] " + m_className + "." + methodName + "(" + string.Join(", ", args) + ")");
 		}
 
 		public void Dispose()
