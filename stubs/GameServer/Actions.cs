@@ -123,7 +123,7 @@ namespace GameServer
 		object Read(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
 			int id = Convert.ToInt32(args["id"]);
-			Dictionary<string, object> user = id == Convert.ToInt32(player["id"]) ? player : m_players.Load(id);
+			Dictionary<string, object> user = id == Convert.ToInt32(player["id"]) ? player : m_players.Load(id) ?? m_players.Outpost(id);
 			if (user == null)
 			{
 				throw new Refused(Rpc.ERROR_UNKNOWN_USER);

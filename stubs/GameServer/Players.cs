@@ -3,7 +3,8 @@
 // that UserSerialization.load reads ({player, world, meta}). A new player's data is a copy of
 // StartingPlayer.json beside the stand-in (the config's startingObjects as the home base, and the
 // starting resources and rating, the config's RatingStartingAmount, and "it", a bit for each of the
-// config's tutorial InitialTargets not yet won). Records that players share (alliances, zone wars, transfer codes) are kept
+// config's tutorial InitialTargets not yet won); real players are numbered from 10000, the ids below
+// are bases of their own (the tutorial's targets). Records that players share (alliances, zone wars, transfer codes) are kept
 // one file each in a folder of their kind under the players folder (<kind>/<id>.json).
 using System;
 using System.Collections.Generic;
@@ -24,7 +25,7 @@ namespace GameServer
 
 		public Dictionary<string, object> Create(string password)
 		{
-			int id = 1;
+			int id = 10000;
 			foreach (string file in Directory.GetFiles(m_folder, "*.json"))
 			{
 				int used;
@@ -52,6 +53,16 @@ namespace GameServer
 		{
 			string file = Path.Combine(m_folder, id + ".json");
 			return File.Exists(file) ? (Dictionary<string, object>)Json.Parse(File.ReadAllText(file)) : null;
+		}
+
+		// The bases below the real players' ids (the tutorial's targets): each a base of its own, made
+		// from the starting data; null for a real player's id.
+		public Dictionary<string, object> Outpost(int id)
+		{
+			return id < 10000 ? new Dictionary<string, object>
+			{
+				{ "id", (long)id }, { "name", "Outpost " + id }, { "data", Json.Parse(File.ReadAllText(m_startingFile)) },
+			} : null;
 		}
 
 		public List<Dictionary<string, object>> All()

@@ -230,7 +230,7 @@ namespace Game.Tests
 			// save queued behind it goes in the same batches
 			int failure = 0;
 			object saved = null;
-			rpc.User.read(999).onFailure = code => failure = code;
+			rpc.User.read(99999).onFailure = code => failure = code;
 			rpc.World.walls(new List<object>(), new List<object>()).onSuccess = data => saved = data;
 			Assert.True(RunUntil(() => failure != 0 && saved != null, 600));
 			Assert.Equal(209, failure);
