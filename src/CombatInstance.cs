@@ -123,6 +123,10 @@ public class CombatInstance : MonoBehaviour
 		if (combat.CombatState.Mode == combat.CombatState.EMode.Live)
 		{
 			combat.CombatState.Mode = combat.CombatState.EMode.Battle;
+			if (combat.CombatState.shouldStoreState())
+			{
+				combat.CombatResult.complete(win);
+			}
 		}
 		setPhase(new combat.phase.Complete(win, win));
 	}
@@ -174,6 +178,7 @@ public class CombatInstance : MonoBehaviour
 		m_mechSelection = new combat.MechSelection();
 
 		combat.CombatState.create();
+		combat.CombatResult.begin();
 		ObjectManager.instance.combatInit();
 		settings.Tutorial.combatInit();
 
@@ -206,6 +211,10 @@ public class CombatInstance : MonoBehaviour
 	private void onTargetWorldCreated(object worldBlob)
 	{
 		WorldSerializer.load(worldBlob, UserSerialization.ELocation.Away, false);
+		if (combat.CombatState.Mode != combat.CombatState.EMode.Replay)
+		{
+			combat.CombatResult.targetLoaded();
+		}
 		WorldCamera.Init();
 
 		loading.AsyncSceneLoader.OnLoadComplete += onLoadComplete;

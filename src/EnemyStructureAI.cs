@@ -51,6 +51,14 @@ public class EnemyStructureAI : UnitAI {
     m_template.XP = template.XP;
   }
 
+  /// <summary>
+  /// The structure falls: the fight's result counts it before it goes.
+  /// </summary>
+  public override void Killed() {
+    combat.CombatResult.structureDestroyed(m_objectTemplate, Engine.ObjectManager.instance.getGameId(gameObject.GetInstanceID()));
+    base.Killed();
+  }
+
   public override UnitTemplate Template {
     get { return m_template; }
     set { m_template = value; }

@@ -121,6 +121,8 @@ namespace combat
 		/// <summary>0 is the player's home; another value is the location of the target.</summary>
 		public static int Location;
 		public static int MetaSectorId = -1;
+		/// <summary>The keys the sector fought for moves to on a win and on a loss; null outside a sector's fight.</summary>
+		public static string[] SectorResults;
 		public static bool Restarting;
 		public static bool Bot;
 

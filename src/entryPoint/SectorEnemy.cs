@@ -184,6 +184,7 @@ namespace entryPoint
 
 		protected virtual void attack()
 		{
+			CombatState.SectorResults = new string[] { base.Success, Failure };
 			MetaMapDispatcher.Instance.OnAttack(m_enemyId, m_sectorId, getType());
 		}
 

@@ -67,6 +67,8 @@ namespace metaMap
 		{
 			CombatState.TargetUserId = enemyId;
 			CombatState.MetaSectorId = sectorId;
+			CombatState.Location = sectorId;
+			CombatState.Bot = false;
 			CombatState.Type = type;
 			leave();
 			LoadSceneInstance.LoadScene(LoadSceneInstance.ESceneType.Scout);

@@ -36,5 +36,22 @@ namespace world
 
 			player.Transactions.done(transactionId);
 		}
+
+		/// <summary>
+		/// The level of the command ship in a base's world blob, as UnitFactory sets it when the base
+		/// is built; 1 when the blob names none.
+		/// </summary>
+		public static int commandShipLevel(object worldBlob)
+		{
+			Dictionary<string, object> world = worldBlob as Dictionary<string, object>;
+			foreach (object type in world != null && world.ContainsKey("t") ? (List<object>)world["t"] : new List<object>())
+			{
+				if (ObjectTemplate.getTemplate(type.ToString()) is CommandShipObjectTemplate)
+				{
+					return UpgradeMatrix.getLevel(type.ToString());
+				}
+			}
+			return 1;
+		}
 	}
 }

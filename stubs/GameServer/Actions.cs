@@ -90,6 +90,7 @@ namespace GameServer
 			AddAlliance();
 			AddMechs();
 			AddServices();
+			AddCombat();
 		}
 
 		public object Run(string call, Dictionary<string, object> player, Dictionary<string, object> args)
@@ -395,19 +396,28 @@ namespace GameServer
 			{
 				throw new Refused(Rpc.ERROR_UNKNOWN_USER);
 			}
-			List<object> inbox = target.ContainsKey("inbox") ? (List<object>)target["inbox"] : new List<object>();
-			long id = inbox.Count == 0 ? 1 : Convert.ToInt64(((Dictionary<string, object>)inbox[inbox.Count - 1])["id"]) + 1;
-			inbox.Add(new Dictionary<string, object>
-			{
-				{ "id", id }, { "type", args["type"] }, { "data", args["data"] },
-				{ "sender", player["id"] }, { "name", player["name"] }, { "stamp", Players.Now() },
-			});
-			target["inbox"] = inbox;
+			AddToInbox(target, player, args["type"], args["data"]);
 			if (target != player)
 			{
 				m_players.Save(target);
 			}
 			return true;
+		}
+
+		// A transaction from the sender left in the target's inbox, numbered after the last one.
+		static Dictionary<string, object> AddToInbox(Dictionary<string, object> target, Dictionary<string, object> sender, object type, object data)
+		{
+			List<object> inbox = target.ContainsKey("inbox") ? (List<object>)target["inbox"] : new List<object>();
+			long id = inbox.Count == 0 ? 1 : Convert.ToInt64(((Dictionary<string, object>)inbox[inbox.Count - 1])["id"]) + 1;
+			Dictionary<string, object> transaction = new Dictionary<string, object>
+			{
+				{ "id", id }, { "type", type }, { "data", data },
+				{ "sender", sender["id"] }, { "name", sender["name"] }, { "stamp", Players.Now() },
+				{ "from_user_id", sender["id"] }, { "from_user_name", sender["name"] },
+			};
+			inbox.Add(transaction);
+			target["inbox"] = inbox;
+			return transaction;
 		}
 
 		static object DestroyTransaction(Dictionary<string, object> player, Dictionary<string, object> args)

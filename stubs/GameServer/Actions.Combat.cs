@@ -1,0 +1,60 @@
+// Stand-in for the game's server: the end of a fight (combat/complete). The result, as the
+// attacker's client worked it out, is kept with the attacker; a player whose base was attacked finds
+// the invasion in its inbox, and the attacker an attack entry in its own.
+using System;
+using System.Collections.Generic;
+
+namespace GameServer
+{
+	public sealed partial class Actions
+	{
+		void AddCombat()
+		{
+			m_actions["combat/complete"] = CompleteCombat;
+		}
+
+		// The loot ("lr") goes to the attacker's resources and the merits ("mt") to its influence, the
+		// XP to its tier points; its rating moves by "rt" and "it" keeps the tutorial battles left. A
+		// player attacked gets the invasion ("inv", with the attacker's id and name) and its rating
+		// moves by the invasion's "drt". The answer is the outcome kept (w, xp, rt, m), with the
+		// attacker's resources and points.
+		object CompleteCombat(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			Dictionary<string, object> blob = Blob(player, "player");
+			long[] resources = Resources(player);
+			long[] loot = Numbers(args["lr"]);
+			for (int i = 0; i < loot.Length; ++i)
+			{
+				resources[i] += loot[i];
+			}
+			resources[RESOURCE_INFLUENCE] += Convert.ToInt64(args["mt"]);
+			SetResources(blob, resources);
+			long points = Points(blob) + Convert.ToInt64(args["xp"]);
+			SetPoints(blob, points);
+			blob["rt"] = Rating(player) + Convert.ToInt64(args["rt"]);
+			blob["it"] = args["it"];
+
+			int uid = Convert.ToInt32(args["uid"]);
+			Dictionary<string, object> target = uid == Convert.ToInt32(player["id"]) ? null : m_players.Load(uid);
+			if (target != null)
+			{
+				Dictionary<string, object> invasion = (Dictionary<string, object>)args["inv"];
+				invasion["i"] = player["id"];
+				invasion["n"] = player["name"];
+				AddToInbox(target, player, "inv", invasion)["metadata"] = "";
+				Dictionary<string, object> targetBlob = Blob(target, "player");
+				targetBlob["rt"] = Rating(target) + Convert.ToInt64(invasion["drt"]);
+				m_players.Save(target);
+				AddToInbox(player, player, "atk", new Dictionary<string, object>
+				{
+					{ "i", uid }, { "n", target["name"] }, { "cr", targetBlob.ContainsKey("cr") ? targetBlob["cr"] : 1L },
+					{ "rt", targetBlob["rt"] }, { "w", args["w"] }, { "lr", args["lr"] },
+				});
+			}
+			return new Dictionary<string, object>
+			{
+				{ "w", args["w"] }, { "xp", args["xp"] }, { "rt", args["rt"] }, { "m", args["m"] }, { "r", resources }, { "p", points },
+			};
+		}
+	}
+}
