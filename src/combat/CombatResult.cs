@@ -117,19 +117,6 @@ namespace combat
 			int ratingDelta = rating - player.Rating;
 			player.Rating = rating;
 
-			if (CombatState.TutorialTarget != null)
-			{
-				if (win)
-				{
-					Tutorial.win(CombatState.TargetUserId, CombatState.Bot, CombatState.TutorialTarget);
-				}
-				else
-				{
-					Tutorial.lose(CombatState.TutorialTarget);
-				}
-			}
-			storeSectorResult(win);
-
 			// The invasion as the defender reads it.
 			Dictionary<string, object> invasion = new Dictionary<string, object>
 			{
@@ -155,7 +142,6 @@ namespace combat
 				{ "m", awards },
 				{ "mt", (int)merit },
 				{ "lr", lost },
-				{ "it", player.InitialTargets },
 				{ "inv", invasion },
 			};
 			rpc.Combat.complete(result, player.resources(), player.Tier.Points).onSuccess = (object data) =>
@@ -173,6 +159,20 @@ namespace combat
 				CombatComplete.Complete = true;
 				player.combatEnded();
 			};
+
+			// After the call, so that what the tutorial tells the server follows the result.
+			if (CombatState.TutorialTarget != null)
+			{
+				if (win)
+				{
+					Tutorial.win(CombatState.TargetUserId, CombatState.Bot, CombatState.TutorialTarget);
+				}
+				else
+				{
+					Tutorial.lose(CombatState.TutorialTarget);
+				}
+			}
+			storeSectorResult(win);
 		}
 
 		// The sector's state moves to the key of the result (its fields kept), which the sector

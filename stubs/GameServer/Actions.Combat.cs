@@ -14,9 +14,9 @@ namespace GameServer
 		}
 
 		// The loot ("lr") goes to the attacker's resources and the merits ("mt") to its influence, the
-		// XP to its tier points; its rating moves by "rt" and "it" keeps the tutorial battles left. A
-		// player attacked gets the invasion ("inv", with the attacker's id and name) and its rating
-		// moves by the invasion's "drt". The answer is the outcome kept (w, xp, rt, m), with the
+		// XP to its tier points; its rating moves by "rt", and a tutorial target beaten is a battle less
+		// in "it". A player attacked gets the invasion ("inv", with the attacker's id and name) and its
+		// rating moves by the invasion's "drt". The answer is the outcome kept (w, xp, rt, m), with the
 		// attacker's resources and points.
 		object CompleteCombat(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
@@ -32,9 +32,14 @@ namespace GameServer
 			long points = Points(blob) + Convert.ToInt64(args["xp"]);
 			SetPoints(blob, points);
 			blob["rt"] = Rating(player) + Convert.ToInt64(args["rt"]);
-			blob["it"] = args["it"];
 
 			int uid = Convert.ToInt32(args["uid"]);
+			// a tutorial battle won: its bit of "it" is cleared
+			int battle = ((List<object>)((Dictionary<string, object>)m_config["tutorial"])["InitialTargets"]).FindIndex(t => Convert.ToInt32(((Dictionary<string, object>)t)["Target"]) == uid);
+			if ((bool)args["w"] && battle >= 0 && blob.ContainsKey("it"))
+			{
+				blob["it"] = Convert.ToInt64(blob["it"]) & ~(1L << battle);
+			}
 			Dictionary<string, object> target = uid == Convert.ToInt32(player["id"]) ? null : m_players.Load(uid);
 			if (target != null)
 			{
