@@ -139,7 +139,8 @@ namespace rpc
 		/// <summary>
 		/// Tells the server the state reached after the inbox's rewards were applied on the
 		/// client: resources, tier points, tutorial progress and rating at the given time. A null
-		/// inbox sends every dirty transaction as the server has them.
+		/// inbox sends the player's transactions as the client keeps them (the ids dealt with, the
+		/// rewards owed), with their rewards and losses.
 		/// </summary>
 		public static ResponsePromise update_from_inbox(List<object> inbox, long time, int[] resources, int points, object tutorial, int rating)
 		{
@@ -147,6 +148,14 @@ namespace rpc
 			if (inbox != null)
 			{
 				args.Add(world.Player.PLAYER_INBOX, inbox);
+			}
+			else
+			{
+				// The transactions dealt with, and what they left: the rewards and the losses shown.
+				world.Player player = world.Player.getPlayer(world.UserSerialization.ELocation.Home);
+				args.Add(world.Player.PLAYER_INBOX, player.Transactions.save());
+				args.Add(world.Player.PLAYER_REWARDS, player.Rewards.save());
+				args.Add(world.Player.PLAYER_INVASION_DATA, player.InvasionData.save());
 			}
 			args.Add("ts", time);
 			args.Add(world.Player.PLAYER_RESOURCES, resources);

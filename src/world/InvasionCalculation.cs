@@ -19,7 +19,9 @@ namespace world
 			Dictionary<string, object> invasionData = (Dictionary<string, object>)messageData["data"];
 
 			int[] lost = combat.CombatResources.getInvasionResourcesLost(player, invasionData);
-			int[] amounts = player.removeResourcesFromInvasion(transactionId.ToString(), meta.SessionStatus.CommandShipLevel, lost);
+			// While the player loads, its base is not built yet: the level is the one its world holds.
+			int level = meta.SessionStatus.CommandShipLevel >= 0 ? meta.SessionStatus.CommandShipLevel : commandShipLevel(UserSerialization.GetWorldBlob(UserSerialization.ELocation.Home));
+			int[] amounts = player.removeResourcesFromInvasion(transactionId.ToString(), level, lost);
 
 			// The inbox shows what was taken as positive amounts.
 			int[] taken = new int[amounts.Length];

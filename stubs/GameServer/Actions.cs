@@ -151,13 +151,17 @@ namespace GameServer
 		}
 
 		// The state the client reached after applying its inbox: resources, tier points, tutorial
-		// and rating, kept as they are sent.
+		// and rating, and the transactions dealt with, their rewards and losses ("in", "rw", "kid"),
+		// kept as they are sent.
 		object UpdateFromInbox(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
 			Dictionary<string, object> blob = Blob(player, "player");
-			foreach (string key in new[] { "r", "t", "rt" })
+			foreach (string key in new[] { "r", "t", "rt", "in", "rw", "kid" })
 			{
-				blob[key] = args[key];
+				if (args.ContainsKey(key))
+				{
+					blob[key] = args[key];
+				}
 			}
 			SetPoints(blob, Convert.ToInt64(args["p"]));
 			return true;
