@@ -4,7 +4,7 @@
 // StartingPlayer.json beside the stand-in (the config's startingObjects as the home base, and the
 // starting resources and rating, the config's RatingStartingAmount, and "it", a bit for each of the
 // config's tutorial InitialTargets not yet won); real players are numbered from 10000, the ids below
-// are bases of their own (the tutorial's targets). Records that players share (alliances, zone wars, transfer codes) are kept
+// are bases of their own (the tutorial's targets, from Outpost.json). Records that players share (alliances, zone wars, transfer codes) are kept
 // one file each in a folder of their kind under the players folder (<kind>/<id>.json).
 using System;
 using System.Collections.Generic;
@@ -56,12 +56,14 @@ namespace GameServer
 		}
 
 		// The bases below the real players' ids (the tutorial's targets): each a base of its own, made
-		// from the starting data; null for a real player's id.
+		// from Outpost.json beside the starting data (a command ship and its two resource structures
+		// within reach of the deploy zone); null for a real player's id.
 		public Dictionary<string, object> Outpost(int id)
 		{
 			return id < 10000 ? new Dictionary<string, object>
 			{
-				{ "id", (long)id }, { "name", "Outpost " + id }, { "data", Json.Parse(File.ReadAllText(m_startingFile)) },
+				{ "id", (long)id }, { "name", "Outpost " + id },
+				{ "data", Json.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(m_startingFile), "Outpost.json"))) },
 			} : null;
 		}
 
