@@ -229,6 +229,8 @@ public class CombatInstance : MonoBehaviour
 		// The units' places as the AI thread reads them this frame.
 		ObjectManager.instance.store();
 		s_aiProcess.update(Time.deltaTime);
+		// The AI thread's pass of this frame is done before its events run.
+		Platform.ThreadManager.WaitForIdle();
 		s_eventQueue.execute();
 		m_phase.update(Time.deltaTime, this);
 	}

@@ -7,7 +7,8 @@ namespace combat
 	/// <summary>
 	/// A press on the ground in combat, before it is known to be a tap or a drag. Released where
 	/// it was pressed, it is a tap (click); moved away, it goes on as the drag that
-	/// GroundStartLayer makes. By default a tap on one of the player's mechs selects it.
+	/// GroundStartLayer makes. By default a tap on one of the player's mechs selects it, and a tap
+	/// elsewhere sends the selected mechs there (CombatDispatcher.OnMove, for each one).
 	/// </summary>
 	public class FirstGroundDown : Layer
 	{
@@ -42,10 +43,20 @@ namespace combat
 		protected virtual void click(Vector3 pos)
 		{
 			GameObject hit = utils.GroundUtils.getObject(pos);
-			if (hit != null && ObjectManager.instance.PlayerMechs.Contains(hit) &&
-				CombatDispatcher.instance.OnCharacterSelect != null)
+			if (hit != null && ObjectManager.instance.PlayerMechs.Contains(hit))
 			{
-				CombatDispatcher.instance.OnCharacterSelect(hit.GetInstanceID());
+				if (CombatDispatcher.instance.OnCharacterSelect != null)
+				{
+					CombatDispatcher.instance.OnCharacterSelect(hit.GetInstanceID());
+				}
+			}
+			else if (CombatDispatcher.instance.OnMove != null)
+			{
+				Vector3 ground = utils.GroundUtils.getGroundPosition(pos);
+				foreach (int id in GroupControl.instance.SelectedUnits.ToArray())
+				{
+					CombatDispatcher.instance.OnMove(id, ground);
+				}
 			}
 		}
 

@@ -6,8 +6,9 @@ namespace combat
 {
 	/// <summary>
 	/// The input layer at rest, on the home base and in combat. A press on the ground hands over
-	/// to the layer that DownLayer makes (a GroundStart, which pans or ends in a new Idle); on the
-	/// home base this layer gives way to it, in combat it stays below it. Only the top layer of the
+	/// to the layer that DownLayer makes (a GroundStart, which pans or ends in a new Idle; in a
+	/// fight a FirstGroundDown); on the home base this layer gives way to it, in combat it stays
+	/// below it. Only the top layer of the
 	/// stack reacts. Selecting mechs in combat is the part in Idle.Selection.cs: it comes into the
 	/// build with the layers it makes.
 	/// </summary>
@@ -47,10 +48,15 @@ namespace combat
 		}
 
 		/// <summary>
-		/// The layer that takes over a press on the ground at pos.
+		/// The layer that takes over a press on the ground at pos: in a fight, a tap (a mech
+		/// selected, or the selected ones sent there) or a pan (FirstGroundDown).
 		/// </summary>
 		protected virtual Layer DownLayer(Vector3 pos)
 		{
+			if (CombatState.instance != null && !CombatState.ScoutMode())
+			{
+				return new FirstGroundDown(pos);
+			}
 			return new GroundStart(pos);
 		}
 
