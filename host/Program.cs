@@ -87,6 +87,8 @@ public static class HostProgram
 	// its overlay, which the code looks up by name.
 	static readonly Dictionary<string, string[]> MetaScene = new Dictionary<string, string[]>
 	{
+		{ "UI Root/ItemCamera", new[] { "UnityEngine.Camera" } },
+		{ "UI Root/ItemCamera Foreground", new[] { "UnityEngine.Camera" } },
 		{ "UI Root/NavigationOverlay", new[] { "UIPanel", "TweenAlpha" } },
 		{ "UI Root/NavigationOverlay/Widget", new[] { "UIWidget" } },
 		{ "UI Root/NavigationOverlay/LabelCoordinate", new[] { "UILabel" } },
@@ -107,6 +109,8 @@ public static class HostProgram
 	// rotation).
 	static readonly Dictionary<string, string[]> CombatScene = new Dictionary<string, string[]>
 	{
+		{ "UI Root/ItemCamera", new[] { "UnityEngine.Camera" } },
+		{ "UI Root/ItemCamera Foreground", new[] { "UnityEngine.Camera" } },
 		{ "UI Root/HUD/Label Tips", new[] { "UILabel" } },
 		{ "UI Root/HUD/Button Attack", new[] { "UIButton" } },
 		{ "UI Root/HUD/Button Attack/Label", new[] { "UILabel" } },
