@@ -283,7 +283,7 @@ namespace world.ui.mechbay
 			return index < 0 ? null : m_slots[index];
 		}
 
-		public int slotIndex(string id)
+		public virtual int slotIndex(string id)
 		{
 			for (int i = 0; i < m_slots.Count; i++)
 			{

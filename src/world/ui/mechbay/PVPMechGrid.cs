@@ -14,6 +14,9 @@ namespace world.ui.mechbay
 		/// </summary>
 		private const int ORDER_SIZE = 6;
 
+		// The Order the cards were made from.
+		private Order m_order;
+
 		public PVPMechGrid(GameObject parent) : base(parent)
 		{
 		}
@@ -21,6 +24,7 @@ namespace world.ui.mechbay
 		protected override void build()
 		{
 			MechBayController controller = MechBayController.Instance;
+			m_order = controller.Order;
 			int total = controller.totalSlots();
 			for (int i = 0; i < total; i++)
 			{
@@ -35,6 +39,19 @@ namespace world.ui.mechbay
 					addSlot(createSlot(mech), mech);
 				}
 			}
+		}
+
+		/// <summary>
+		/// A bay that forces its line-up (the first loadouts of the tutorials) makes a new Order
+		/// after the cards were made: they are made again from it before a mech is looked for.
+		/// </summary>
+		public override int slotIndex(string id)
+		{
+			if (m_order != MechBayController.Instance.Order)
+			{
+				addMissingMechs();
+			}
+			return base.slotIndex(id);
 		}
 
 		protected virtual Mech getMech(string id)
