@@ -13,6 +13,11 @@ public class CombatInstance : MonoBehaviour
 	private static Engine.LayerManager s_layerManager;
 	private combat.phase.Phase m_phase;
 	private combat.MechSelection m_mechSelection;
+	// The HUD's reserve rigs, support powers and target panel.
+	private combat.ReinforcementUI m_reinforcementUI;
+	private combat.SupportPowersUI m_supportPowersUI;
+	private combat.TargetPlayerPanel m_targetPanel;
+	private bool m_fighting;
 
 	/// <summary>
 	/// Whether a combat scene is running.
@@ -148,6 +153,33 @@ public class CombatInstance : MonoBehaviour
 		s_aiProcess.init();
 		s_layerManager = new Engine.LayerManager();
 		combat.CombatDispatcher.instance.OnEnd += onEnd;
+		combat.CombatDispatcher.instance.OnStart += onStart;
+		combat.CombatDispatcher.instance.OnCombatStart += onCombatStart;
+		combat.CombatDispatcher.instance.OnCombatComplete += onCombatComplete;
+	}
+
+	// The line-up is launched: the reserve rigs and the support powers take their places on the HUD
+	// before the rigs are made.
+	private void onStart()
+	{
+		m_reinforcementUI = new combat.ReinforcementUI(utils.UnityUtils.getTransform(CombatUI.Instance.HUD, "Reinforcements"));
+		m_reinforcementUI.init();
+		m_supportPowersUI = new combat.SupportPowersUI(utils.UnityUtils.getTransform(CombatUI.Instance.HUD, "Powers").gameObject, combat.CombatState.Mode != combat.CombatState.EMode.Replay);
+	}
+
+	private void onCombatStart()
+	{
+		m_fighting = true;
+		m_targetPanel.initForCombat();
+	}
+
+	private void onCombatComplete()
+	{
+		m_fighting = false;
+		if (m_reinforcementUI != null)
+		{
+			m_reinforcementUI.active(false);
+		}
 	}
 
 	/// <summary>
@@ -199,6 +231,12 @@ public class CombatInstance : MonoBehaviour
 		UserSerialization.ELocation location = UserSerialization.ELocation.Away;
 		metaMap.MetaData.load(UserSerialization.GetMetaBlob(location), location);
 		Player.load(UserSerialization.GetPlayerBlob(location), location);
+		Player target = Player.getPlayer(location);
+		combat.CombatState.TargetRating = target.Rating;
+		if (!combat.CombatState.Bot)
+		{
+			combat.CombatState.TargetCommandRank = target.CommandRank;
+		}
 
 		Creator.create(combat.CombatState.TargetUserId, location, new Creator.OnEvent(onTargetWorldCreated), UserSerialization.GetWorldBlob(location), this);
 	}
@@ -216,6 +254,8 @@ public class CombatInstance : MonoBehaviour
 	{
 		loading.AsyncSceneLoader.OnLoadComplete -= onLoadComplete;
 		loading.AsyncSceneLoader.loadComplete(net.CYTATEC.instance.getUserId());
+		m_targetPanel = new combat.TargetPlayerPanel();
+		m_targetPanel.init();
 
 		setPhase(new combat.phase.Init());
 	}
@@ -233,11 +273,31 @@ public class CombatInstance : MonoBehaviour
 		Platform.ThreadManager.WaitForIdle();
 		s_eventQueue.execute();
 		m_phase.update(Time.deltaTime, this);
+		if (m_supportPowersUI != null)
+		{
+			m_supportPowersUI.update(Time.deltaTime);
+		}
+		for (int i = 0; m_fighting && i < 3; i++)
+		{
+			m_targetPanel.setResources(i);
+		}
 	}
 
 	protected virtual void OnDestroy()
 	{
 		combat.CombatDispatcher.instance.OnEnd -= onEnd;
+		combat.CombatDispatcher.instance.OnStart -= onStart;
+		combat.CombatDispatcher.instance.OnCombatStart -= onCombatStart;
+		combat.CombatDispatcher.instance.OnCombatComplete -= onCombatComplete;
+		if (m_reinforcementUI != null)
+		{
+			m_reinforcementUI.dispose();
+			m_supportPowersUI.dispose();
+		}
+		if (m_targetPanel != null)
+		{
+			m_targetPanel.dispose();
+		}
 		if (m_phase != null)
 		{
 			m_phase.dispose();
