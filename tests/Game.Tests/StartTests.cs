@@ -11,7 +11,7 @@ namespace Game.Tests
 {
 	// The program's start as the host runs it: the boot scene's intro, LoadingInstance's init batch
 	// against the server stand-in, the title screen, then the home base.
-	public class StartTests : ConfigTest, IDisposable
+	public partial class StartTests : ConfigTest, IDisposable
 	{
 		readonly string m_players;
 		GameServer.Server m_server;
