@@ -19,7 +19,9 @@ namespace world
 			Dictionary<string, object> invasionData = (Dictionary<string, object>)messageData["data"];
 
 			int[] lost = combat.CombatResources.getInvasionResourcesLost(player, invasionData);
-			int[] amounts = player.removeResourcesFromInvasion(transactionId.ToString(), meta.SessionStatus.CommandShipLevel, lost);
+			// While the player loads, its base is not built yet: the level is the one its world holds.
+			int level = meta.SessionStatus.CommandShipLevel >= 0 ? meta.SessionStatus.CommandShipLevel : commandShipLevel(UserSerialization.GetWorldBlob(UserSerialization.ELocation.Home));
+			int[] amounts = player.removeResourcesFromInvasion(transactionId.ToString(), level, lost);
 
 			// The inbox shows what was taken as positive amounts.
 			int[] taken = new int[amounts.Length];
@@ -35,6 +37,23 @@ namespace world
 			player.defensiveRewards(invasionData, transactionId);
 
 			player.Transactions.done(transactionId);
+		}
+
+		/// <summary>
+		/// The level of the command ship in a base's world blob, as UnitFactory sets it when the base
+		/// is built; 1 when the blob names none.
+		/// </summary>
+		public static int commandShipLevel(object worldBlob)
+		{
+			Dictionary<string, object> world = worldBlob as Dictionary<string, object>;
+			foreach (object type in world != null && world.ContainsKey("t") ? (List<object>)world["t"] : new List<object>())
+			{
+				if (ObjectTemplate.getTemplate(type.ToString()) is CommandShipObjectTemplate)
+				{
+					return UpgradeMatrix.getLevel(type.ToString());
+				}
+			}
+			return 1;
 		}
 	}
 }

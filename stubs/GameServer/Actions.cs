@@ -90,6 +90,7 @@ namespace GameServer
 			AddAlliance();
 			AddMechs();
 			AddServices();
+			AddCombat();
 		}
 
 		public object Run(string call, Dictionary<string, object> player, Dictionary<string, object> args)
@@ -123,7 +124,7 @@ namespace GameServer
 		object Read(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
 			int id = Convert.ToInt32(args["id"]);
-			Dictionary<string, object> user = id == Convert.ToInt32(player["id"]) ? player : m_players.Load(id);
+			Dictionary<string, object> user = id == Convert.ToInt32(player["id"]) ? player : m_players.Load(id) ?? m_players.Outpost(id);
 			if (user == null)
 			{
 				throw new Refused(Rpc.ERROR_UNKNOWN_USER);
@@ -150,13 +151,17 @@ namespace GameServer
 		}
 
 		// The state the client reached after applying its inbox: resources, tier points, tutorial
-		// and rating, kept as they are sent.
+		// and rating, and the transactions dealt with, their rewards and losses ("in", "rw", "kid"),
+		// kept as they are sent.
 		object UpdateFromInbox(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
 			Dictionary<string, object> blob = Blob(player, "player");
-			foreach (string key in new[] { "r", "t", "rt" })
+			foreach (string key in new[] { "r", "t", "rt", "in", "rw", "kid" })
 			{
-				blob[key] = args[key];
+				if (args.ContainsKey(key))
+				{
+					blob[key] = args[key];
+				}
 			}
 			SetPoints(blob, Convert.ToInt64(args["p"]));
 			return true;
@@ -395,19 +400,28 @@ namespace GameServer
 			{
 				throw new Refused(Rpc.ERROR_UNKNOWN_USER);
 			}
-			List<object> inbox = target.ContainsKey("inbox") ? (List<object>)target["inbox"] : new List<object>();
-			long id = inbox.Count == 0 ? 1 : Convert.ToInt64(((Dictionary<string, object>)inbox[inbox.Count - 1])["id"]) + 1;
-			inbox.Add(new Dictionary<string, object>
-			{
-				{ "id", id }, { "type", args["type"] }, { "data", args["data"] },
-				{ "sender", player["id"] }, { "name", player["name"] }, { "stamp", Players.Now() },
-			});
-			target["inbox"] = inbox;
+			AddToInbox(target, player, args["type"], args["data"]);
 			if (target != player)
 			{
 				m_players.Save(target);
 			}
 			return true;
+		}
+
+		// A transaction from the sender left in the target's inbox, numbered after the last one.
+		static Dictionary<string, object> AddToInbox(Dictionary<string, object> target, Dictionary<string, object> sender, object type, object data)
+		{
+			List<object> inbox = target.ContainsKey("inbox") ? (List<object>)target["inbox"] : new List<object>();
+			long id = inbox.Count == 0 ? 1 : Convert.ToInt64(((Dictionary<string, object>)inbox[inbox.Count - 1])["id"]) + 1;
+			Dictionary<string, object> transaction = new Dictionary<string, object>
+			{
+				{ "id", id }, { "type", type }, { "data", data },
+				{ "sender", sender["id"] }, { "name", sender["name"] }, { "stamp", Players.Now() },
+				{ "from_user_id", sender["id"] }, { "from_user_name", sender["name"] },
+			};
+			inbox.Add(transaction);
+			target["inbox"] = inbox;
+			return transaction;
 		}
 
 		static object DestroyTransaction(Dictionary<string, object> player, Dictionary<string, object> args)
