@@ -569,6 +569,7 @@ namespace world
 		public override void defensiveRewards(Dictionary<string, object> invasionData, int transactionId)
 		{
 			MeritTemplate.awardDefenseMerit(invasionData, transactionId, this);
+			m_rewards.owe(transactionId);
 		}
 
 		/********************************************************************************/

@@ -101,6 +101,14 @@ public class TransactionData
 		return m_pending.ContainsKey(id.ToString());
 	}
 
+	/// <summary>
+	/// The reward still owed for that id, 0 when none.
+	/// </summary>
+	public int getPending(int id)
+	{
+		return hasPending(id) ? Convert.ToInt32(m_pending[id.ToString()]) : 0;
+	}
+
 	public void addPending(int id, int amount)
 	{
 		m_pending[id.ToString()] = amount;
