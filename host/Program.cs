@@ -75,7 +75,7 @@ public static class HostProgram
 		{ "UI Root/HUD/PowerCells/Label", new[] { "UILabel" } },
 		{ "UI Root/HUD/PowerCells/Sprite", new[] { "UISprite" } },
 		{ "UI Root/HUD/AnchorTopRight", new string[0] },
-		{ "UI Root/HUD/AnchorTopRight/Promo", new string[0] },
+		{ "UI Root/HUD/AnchorTopRight/Promo", new[] { "UIButton" } },
 		{ "UI Root/HUD/AnchorTopRight/Promo/Label", new[] { "UILabel" } },
 		{ "UI Root/HUD/AnchorTopRight/Promo/Pane", new string[0] },
 		{ "UI Root/HUD/AnchorTopRight/Promo/Quad", new string[0] },

@@ -77,6 +77,7 @@ namespace GameServer
 				{ "leaderboard/top", Top },
 				{ "stats/combat_log", CombatLog },
 				{ "shop/items", ShopItems },
+				{ "promo/list", (p, a) => Promotions() },
 			};
 			// the sector moves to the state sent, which the client stores in its meta data too
 			foreach (string action in new[] { "win", "arena_win", "arena_loss", "arena_unlock", "arena_cooldown_complete",
@@ -91,6 +92,12 @@ namespace GameServer
 			AddMechs();
 			AddServices();
 			AddCombat();
+		}
+
+		// The promotions that run, the config's "promotions" (the session hands them over too).
+		public List<object> Promotions()
+		{
+			return m_config.ContainsKey("promotions") ? (List<object>)m_config["promotions"] : new List<object>();
 		}
 
 		public object Run(string call, Dictionary<string, object> player, Dictionary<string, object> args)

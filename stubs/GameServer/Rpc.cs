@@ -203,8 +203,9 @@ namespace GameServer
 				session["gpgs_prompt_id"] = prompt["id"].ToString();
 				session["gpgs_prompt_name"] = prompt["name"];
 			}
-			// the server's settings: the rating prompt is on
+			// the server's settings: the rating prompt is on; the promotions that run
 			session["ENABLE_RATE_GAME"] = true;
+			session["promo"] = m_actions.Promotions();
 			// a player with no platform account linked is not registered yet
 			if (!session.ContainsKey("gcid") && !session.ContainsKey("gpgs_id"))
 			{
