@@ -21,6 +21,38 @@ namespace Game.Tests
 			return (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(PlayerFile()));
 		}
 
+		// The player's state in the server's file ("data"/"player"), changed by edit when given.
+		Dictionary<string, object> StoredState(Action<Dictionary<string, object>, Dictionary<string, object>> edit = null)
+		{
+			Dictionary<string, object> stored = StoredPlayer();
+			Dictionary<string, object> player = (Dictionary<string, object>)((Dictionary<string, object>)stored["data"])["player"];
+			if (edit != null)
+			{
+				edit(stored, player);
+				File.WriteAllText(PlayerFile(), MiniJSON.Json.Serialize(stored));
+			}
+			return player;
+		}
+
+		// A start of the player past the build menu's tutorial step, with the resources given.
+		void BootPastTheBuildMenu(string resources, int commandRank, Action<Dictionary<string, object>, Dictionary<string, object>> edit = null)
+		{
+			Boot(HomeBaseShown);
+			StoredState((stored, player) =>
+			{
+				player["t"] = MiniJSON.Json.Deserialize("{\"d\":[2,107,106,46],\"p\":[]}");
+				player["r"] = MiniJSON.Json.Deserialize(resources);
+				player["cr"] = (long)commandRank;
+				player["p"] = 0L;
+				if (edit != null)
+				{
+					edit(stored, player);
+				}
+			});
+			Boot(log => Application.loadedLevelName == "WorldScene" && !TitleInstance.isActive() && Label("Label PlayerCredits") != null);
+			EngineHost.RunFrames(30);
+		}
+
 		// The text of the label on the inbox row's rung (the row's children as the handlers find them).
 		static string RowLabel(string row, string rung, string label)
 		{
@@ -85,6 +117,71 @@ namespace Game.Tests
 
 			Boot(log => Application.loadedLevelName == "WorldScene" && !TitleInstance.isActive() && Label("Label PlayerCredits") == "1,200");
 			Assert.Equal(utils.Localizer.lookup("objectives:upgradeCommandShip"), Label("Label Name", "Objective"));
+		}
+
+		// A held defence's rewards show in the attack log at the next start; closing it pays the merits
+		// that the invasion left pending, and the server keeps them.
+		[Fact]
+		public void AHeldDefencesMeritsShowInTheAttackLogAndAreCollectedWhenItCloses()
+		{
+			long now = GameServer.Players.Now();
+			BootPastTheBuildMenu("[500,1000,50]", 1, (stored, player) => stored["inbox"] = MiniJSON.Json.Deserialize(
+				"[{\"id\":1,\"type\":\"inv\",\"data\":{\"t\":60,\"m\":2,\"cr\":1,\"k\":\"\"},\"metadata\":\"\",\"from_user_id\":10001,\"from_user_name\":\"Rook\",\"stamp\":" + now + "}]"));
+			Assert.Equal(utils.Localizer.lookup("merit:defenseHeld"), Label("Label Name", "Item"));
+			Assert.Equal("10", Label("Label Reward", "Item"));
+			HostProgram.Execute("click AttackLog(Clone)/Button Close", TextWriter.Null);
+			HostProgram.Execute("wait 2", TextWriter.Null);
+			Assert.Equal(60, Player.getPlayer(UserSerialization.ELocation.Home).getResource(Player.RESOURCE_INFLUENCE));
+			Dictionary<string, object> saved = StoredState();
+			Assert.Equal(60L, Convert.ToInt64(((List<object>)saved["r"])[2]));
+			Assert.Empty((Dictionary<string, object>)((Dictionary<string, object>)saved["in"])["p"]);
+		}
+
+		// A rank-up's Continue leads to the rating prompt (the session turns it on), and the rank's
+		// reminder is scheduled on the device.
+		[Fact]
+		public void ARankUpSchedulesItsReminderAndItsContinueShowsTheRatingPrompt()
+		{
+			BootPastTheBuildMenu("[5000,5000,500]", 2);
+			string log = CaptureOutput(() =>
+			{
+				foreach (string line in new[] { "click HUD/CommandRank Button", "frames 10", "click CommandRanks(Clone)/Button", "wait 2", "click RankUp(Clone)/Button01", "wait 3" })
+				{
+					HostProgram.Execute(line, TextWriter.Null);
+				}
+			});
+			Assert.Contains("LocalNotifications.schedule(2::0, " + utils.Localizer.lookup("notices:reminderUpgrade"), log);
+			Assert.Equal(utils.Localizer.lookup("notices:rateGame_rateHeader"), Label("Label Header", "ModalWindow_03"));
+			Assert.Equal(3L, Convert.ToInt64(StoredState()["cr"]));
+		}
+
+		// The session's promotion shows on the HUD, whose tap opens its popup.
+		[Fact]
+		public void ThePromotionOfTheSessionOpensItsPopupFromTheHud()
+		{
+			BootPastTheBuildMenu("[500,1000,50]", 1);
+			HostProgram.Execute("click AnchorTopRight/Promo", TextWriter.Null);
+			EngineHost.RunFrames(5);
+			Assert.Equal("Spring rig sale", Label("Label Title", "PromoPopup(Clone)"));
+		}
+
+		// Signing in to Play Games from the settings links the account on the server; signing out
+		// keeps the link.
+		[Fact]
+		public void SigningInToPlayGamesFromTheSettingsLinksTheAccount()
+		{
+			BootPastTheBuildMenu("[500,1000,50]", 1);
+			foreach (string line in new[] { "click HUD/Button Settings", "frames 5", "click Google/Button", "wait 2" })
+			{
+				HostProgram.Execute(line, TextWriter.Null);
+			}
+			Assert.True(Platform.PlayGameServicesManager.linked);
+			Assert.Equal("gpgs-local", StoredPlayer()["gpgs_id"]);
+			foreach (string line in new[] { "click AlertItem(Clone)/1Button/Button01", "wait 1", "click HUD/Button Settings", "frames 5", "click Google/Button", "frames 5" })
+			{
+				HostProgram.Execute(line, TextWriter.Null);
+			}
+			Assert.False(Platform.PlayGameServicesManager.loggedIn);
 		}
 	}
 }
