@@ -1,8 +1,9 @@
 // Stand-in for Prime31's Play Game Services plug-in (Prime31.PlayGameServices). No Google service is
 // reached: the device starts signed out, and signing in when the player asks signs in a local account
 // whose id a setting gives (environment variable GAME_PLAY_GAMES_ID, "gpgs-local" when unset), with
-// the friends that GAME_PLAY_GAMES_FRIENDS names (Play Games ids separated by ","). Unlocked
-// achievements and submitted scores are kept for the process and logged.
+// the friends that GAME_PLAY_GAMES_FRIENDS names (Play Games ids separated by ","). The device stays
+// signed in on the next starts until the player signs out (kept in the device's PlayerPrefs).
+// Unlocked achievements and submitted scores are kept for the process and logged.
 using System;
 using System.Collections.Generic;
 
@@ -24,6 +25,7 @@ namespace Prime31
 	{
 		// Play Games' achievement state: 0 unlocked.
 		public const int STATE_UNLOCKED = 0;
+		private const string SIGNED_IN_PREF = "prime31_gpgs_signed_in";
 
 		private static GPGPlayerInfo s_localPlayer;
 		private static List<GPGAchievementMetadata> s_achievements = new List<GPGAchievementMetadata>();
@@ -33,16 +35,22 @@ namespace Prime31
 		{
 			string id = Environment.GetEnvironmentVariable("GAME_PLAY_GAMES_ID");
 			s_localPlayer = new GPGPlayerInfo { playerId = string.IsNullOrEmpty(id) ? "gpgs-local" : id, name = "Local Player" };
+			UnityEngine.PlayerPrefs.SetInt(SIGNED_IN_PREF, 1);
 			UnityEngine.Debug.Log("Play Games: signed in as " + s_localPlayer.playerId);
 		}
 
 		public static void signOut()
 		{
 			s_localPlayer = null;
+			UnityEngine.PlayerPrefs.DeleteKey(SIGNED_IN_PREF);
 		}
 
 		public static bool isSignedIn()
 		{
+			if (s_localPlayer == null && UnityEngine.PlayerPrefs.GetInt(SIGNED_IN_PREF, 0) == 1)
+			{
+				authenticate();
+			}
 			return s_localPlayer != null;
 		}
 
