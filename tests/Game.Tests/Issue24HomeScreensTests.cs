@@ -183,5 +183,68 @@ namespace Game.Tests
 			}
 			Assert.False(Platform.PlayGameServicesManager.loggedIn);
 		}
+
+		// The objective's "show me" points at its structure: the turret's menu opens as a tap opens it.
+		[Fact]
+		public void TheObjectivesShowMeOpensTheMenuOfItsStructure()
+		{
+			Boot(HomeBaseShown);
+			HostProgram.Execute("click HUD/Objective", TextWriter.Null);
+			EngineHost.RunFrames(5);
+			Assert.True(ContextMenuController.isMenuOpen(typeof(UpgradableStructureContextMenu)));
+			Assert.Equal(settings.ObjectTemplate.getTemplate("turret02_01").Name, Label("Label Title", "ContextMenu(Clone)"));
+		}
+
+		// Rename is locked until the tutorial's name step is done; then an empty name is refused and a
+		// new one is bought for the rename's influence, kept by the server. The music's volume set on
+		// the settings' slider is kept for the next start.
+		[Fact]
+		public void RenameOpensWithTheTutorialStepAndTheVolumeIsKept()
+		{
+			Boot(HomeBaseShown);
+			HostProgram.Execute("click HUD/Button Settings", TextWriter.Null);
+			EngineHost.RunFrames(5);
+			HostProgram.Execute("click Username/Button", TextWriter.Null);
+			EngineHost.RunFrames(3);
+			Assert.Null(Label("Message", "Alert(Clone)"));
+
+			BootPastTheBuildMenu("[500,1000,300]", 1);
+			foreach (string line in new[] { "click HUD/Button Settings", "frames 5", "slide Music/Slider 0.3", "click Username/Button", "frames 3" })
+			{
+				HostProgram.Execute(line, TextWriter.Null);
+			}
+			Assert.Equal(utils.Localizer.lookup("notices:nameEntryEmptyError"), Label("Message", "Alert(Clone)"));
+			foreach (string line in new[] { "type Username/Label Name Iron Rook", "click Username/Button", "wait 1", "click AlertItem(Clone)/2Buttons/Button02", "wait 2" })
+			{
+				HostProgram.Execute(line, TextWriter.Null);
+			}
+			Assert.Equal("Iron Rook", StoredPlayer()["name"]);
+			Assert.Equal(200L, Convert.ToInt64(((List<object>)StoredState()["r"])[2]));
+
+			global.Options.MusicVolume = 1f;
+			Boot(log => Application.loadedLevelName == "WorldScene" && !TitleInstance.isActive());
+			Assert.Equal(0.3f, global.Options.MusicVolume);
+		}
+
+		// The animation viewer's scene, started by name once the boot has loaded the game's data, shows
+		// its mech and turns it.
+		[Fact]
+		public void TheAnimationViewersSceneStartsByNameAndTurnsItsMech()
+		{
+			Environment.SetEnvironmentVariable("GAME_START_SCENE", "AnimTestScene");
+			try
+			{
+				Boot(log => Application.loadedLevelName == "AnimTestScene");
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("GAME_START_SCENE", null);
+			}
+			EngineHost.RunFrames(2);
+			GameObject mech = HostProgram.FindByPath("Mech03(Clone)");
+			Quaternion before = mech.transform.rotation;
+			EngineHost.RunFrames(30);
+			Assert.NotEqual(before, mech.transform.rotation);
+		}
 	}
 }
