@@ -39,19 +39,13 @@ namespace combat
 		}
 
 		/// <summary>
-		/// The target's base is built: a player's rating and rank, and what can be looted from it: a
-		/// tutorial's or a bot's loot as the balance gives it, else the target's resources above
-		/// the share that its invasion protection keeps.
+		/// The target's base is built: what can be looted from it, a tutorial's or a bot's loot as the
+		/// balance gives it, else the target's resources above the share that its invasion
+		/// protection keeps.
 		/// </summary>
 		public static void targetLoaded()
 		{
 			Player target = Player.getPlayer(UserSerialization.ELocation.Away);
-			if (CombatState.TutorialTarget == null)
-			{
-				CombatState.TargetRating = target.Rating;
-				CombatState.TargetCommandRank = Mathf.Max(1, SettingsReader.getPossibleInt((Dictionary<string, object>)UserSerialization.GetPlayerBlob(UserSerialization.ELocation.Away), Player.PLAYER_COMMAND_RANK));
-			}
-
 			int[] available = CombatState.instance.CombatResources.AttackerLootAvailable;
 			if (CombatState.Bot)
 			{

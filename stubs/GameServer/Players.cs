@@ -57,7 +57,7 @@ namespace GameServer
 
 		// The bases below the real players' ids (the tutorial's targets): each a base of its own, made
 		// from Outpost.json beside the starting data (a command ship and its two resource structures
-		// within reach of the deploy zone); null for a real player's id.
+		// within the rig's reach of the deploy zone, a turret beyond it); null for a real player's id.
 		public Dictionary<string, object> Outpost(int id)
 		{
 			return id < 10000 ? new Dictionary<string, object>

@@ -100,7 +100,7 @@ namespace Game.Tests
 				Assert.Equal(1, CombatState.TargetUserId);
 				Assert.Equal("Victory", StartTests.Label("TitleLabel"));
 				Assert.True(CombatComplete.Complete && CombatComplete.Win);
-				Assert.Equal(80, CombatComplete.Xp);
+				Assert.Equal(70, CombatComplete.Xp);
 				Assert.Equal(0, CombatComplete.Rating);
 				Assert.Equal(5f, CombatComplete.Merit["Turrets destroyed"]);
 				Assert.Equal(3f, CombatComplete.Merit["Base crushed"]);
@@ -109,7 +109,7 @@ namespace Game.Tests
 				int[] looted = CombatState.instance.CombatResources.LootedByAttacker;
 				Assert.True(looted[0] > 0 && looted[1] > 0);
 				Assert.Equal(new object[] { 500L + looted[0], 200L + looted[1], 58L }, ((List<object>)player["r"]).ToArray());
-				Assert.Equal(80L, ((Dictionary<string, object>)player["tr"])["p"]);
+				Assert.Equal(70L, ((Dictionary<string, object>)player["tr"])["p"]);
 				Assert.Equal(2L, player["it"]);
 
 				Run("click TapToContinueLabel", "frames 5", "click TapToContinueLabel");

@@ -81,7 +81,7 @@ namespace Game.Tests
 				walls.Add("wall01," + i + ",4");
 			}
 			Assert.Equal(true, Reply(rpc.World.walls(walls, new List<object>())));
-			Assert.Equal(true, Reply(rpc.User.update_from_inbox(null, 1000, new[] { 400, 900, 40 }, 12, null, 3)));
+			Assert.Equal(true, Reply(rpc.User.update_from_inbox(new List<object>(), 1000, new[] { 400, 900, 40 }, 12, null, 3)));
 
 			LogIn();
 			Assert.Equal(uid, CYTATEC.instance.getUserId());
@@ -206,7 +206,7 @@ namespace Game.Tests
 			Assert.Equal("500,500,50", string.Join(",", (IEnumerable<object>)((Dictionary<string, object>)Reply(rpc.Mechs.buy("mech01_01", false, null)))["r"]));
 			// the next template asks 200 tier points, and its 1500 credits are waived for them
 			Assert.Equal(rpc.Mechs.ERROR_FAILURE, Failure(rpc.Mechs.startUpgrade("1", null, -1, now, null)));
-			Assert.Equal(true, Reply(rpc.User.update_from_inbox(null, now, new[] { 500, 2000, 500 }, 300, null, 0)));
+			Assert.Equal(true, Reply(rpc.User.update_from_inbox(new List<object>(), now, new[] { 500, 2000, 500 }, 300, null, 0)));
 			Dictionary<string, object> started = (Dictionary<string, object>)Reply(rpc.Mechs.startUpgrade("1", null, -1, now, null));
 			Assert.Equal("500,2000,500", string.Join(",", (IEnumerable<object>)started["r"]));
 			Assert.Equal("100", started["p"].ToString());
