@@ -240,8 +240,7 @@ public class CombatInstance : MonoBehaviour
 		combat.CombatState.TargetRating = target.Rating;
 		if (!combat.CombatState.Bot)
 		{
-			// The away player keeps no command rank: the target's is read from its blob.
-			combat.CombatState.TargetCommandRank = Mathf.Max(1, settings.SettingsReader.getPossibleInt((System.Collections.Generic.Dictionary<string, object>)UserSerialization.GetPlayerBlob(location), Player.PLAYER_COMMAND_RANK));
+			combat.CombatState.TargetCommandRank = target.CommandRank;
 		}
 
 		Creator.create(combat.CombatState.TargetUserId, location, new Creator.OnEvent(onTargetWorldCreated), UserSerialization.GetWorldBlob(location), this);
