@@ -169,6 +169,7 @@ public static class HostProgram
 		{ "UI Root/HUD/Powers/Grid/Power/Sprite Checked", new[] { "UISprite" } },
 		{ "UI Root/HUD/Powers/Grid/Power/Label Quantity", new[] { "UILabel" } },
 		{ "UI Root/HUD/Powers/Grid/Power/ChargeUp", new[] { "UIPlayTween" } },
+		{ "UI Root/HUD/Hint", new string[0] },
 		{ "UI Root/HUD/Panel", new string[0] },
 		{ "UI Root/HUD/Panel/Sprite Command Rank", new string[0] },
 		{ "UI Root/HUD/Panel/Sprite Command Rank/Label Name", new[] { "UILabel" } },

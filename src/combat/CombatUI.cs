@@ -101,6 +101,20 @@ public class CombatUI : MonoBehaviour
 		}
 	}
 
+	private void Awake()
+	{
+		UI.UIDispatcher.Instance.OnShowHud += onShowHud;
+	}
+
+	// The fight's HUD shown again (the line-up launched, the tutorial's screens closed): with the
+	// timer and the mechs' slots that the scout hid.
+	private void onShowHud()
+	{
+		gameObject.SetActive(true);
+		UnityUtils.getTransform(gameObject, "Timer").gameObject.SetActive(true);
+		UnityUtils.getTransform(gameObject, "Mechs").gameObject.SetActive(true);
+	}
+
 	private void LateUpdate()
 	{
 		if (AbilitySpriteDirty)
@@ -115,6 +129,7 @@ public class CombatUI : MonoBehaviour
 
 	private void OnDestroy()
 	{
+		UI.UIDispatcher.Instance.OnShowHud -= onShowHud;
 		if (s_instance == this)
 		{
 			s_instance = null;
