@@ -33,7 +33,7 @@ namespace Game.Tests
 
 		// A new run of the program until the condition holds (given the output so far): the engine and
 		// the client's session start empty, PlayerPrefs and the server's players stay.
-		internal static string Boot(Func<string, bool> until)
+		static string Boot(Func<string, bool> until)
 		{
 			EngineHost.Reset();
 			CYTATEC.reset();
@@ -55,7 +55,7 @@ namespace Game.Tests
 
 		// The text of the label of that name (null when there is none); GameObject.Find would make a
 		// placeholder of a missing one.
-		internal static string Label(string name)
+		static string Label(string name)
 		{
 			foreach (UILabel label in UnityEngine.Object.FindObjectsOfType(typeof(UILabel)))
 			{
@@ -80,13 +80,13 @@ namespace Game.Tests
 			return null;
 		}
 
-		internal static bool Sleep()
+		static bool Sleep()
 		{
 			System.Threading.Thread.Sleep(5);
 			return true;
 		}
 
-		internal static bool HomeBaseShown(string log)
+		static bool HomeBaseShown(string log)
 		{
 			return Application.loadedLevelName == "WorldScene" && !TitleInstance.isActive() && Label("Label PlayerCredits") == "1,000";
 		}
@@ -157,9 +157,9 @@ namespace Game.Tests
 					// The loss is stored too: the XP of what fell, no rating for a bot, the battle still to win.
 					Assert.True(combat.CombatComplete.Complete && !combat.CombatComplete.Win);
 					Assert.Equal(0, combat.CombatComplete.Rating);
-					Dictionary<string, object> saved = (Dictionary<string, object>)((Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(Path.Combine(m_players, CYTATEC.instance.getUserId() + ".json"))))["data"];
-					Assert.Equal(3L, ((Dictionary<string, object>)saved["player"])["it"]);
-					Assert.Equal((long)combat.CombatComplete.Xp, ((Dictionary<string, object>)((Dictionary<string, object>)saved["player"])["tr"])["p"]);
+					Dictionary<string, object> saved = Part(Saved(CYTATEC.instance.getUserId()), "player");
+					Assert.Equal(3L, saved["it"]);
+					Assert.Equal((long)combat.CombatComplete.Xp, ((Dictionary<string, object>)saved["tr"])["p"]);
 					HostProgram.Execute("click TapToContinueLabel", commands);
 					EngineHost.RunFrames(5);
 					HostProgram.Execute("click TapToContinueLabel", commands);

@@ -11,30 +11,12 @@ namespace Game.Tests
 {
 	// The end of a fight as the program runs it against the server stand-in: the tutorial's battle won,
 	// a player's base beaten from a sector, and that player's next start.
-	public class CombatOutcomeTests : ConfigTest, IDisposable
+	public partial class StartTests
 	{
-		readonly string m_players;
-		GameServer.Server m_server;
-
-		public CombatOutcomeTests()
-		{
-			m_players = Path.Combine(m_dataDir, "players");
-			m_server = GameServer.Server.Start(UnityEngine.Resources.Folder, m_players, 0);
-			Environment.SetEnvironmentVariable("GAME_URL_MAP", HostProgram.UrlMap(m_server.Url));
-		}
-
-		public new void Dispose()
-		{
-			m_server.Dispose();
-			CYTATEC.reset();
-			UserSerialization.reset();
-			base.Dispose();
-		}
-
 		static bool HomeBaseLoaded(string log)
 		{
 			WorldInstance world = UnityEngine.Object.FindObjectOfType<WorldInstance>();
-			return Application.loadedLevelName == "WorldScene" && world != null && world.enabled && !string.IsNullOrEmpty(StartTests.Label("Label PlayerCredits"));
+			return Application.loadedLevelName == "WorldScene" && world != null && world.enabled && !string.IsNullOrEmpty(Label("Label PlayerCredits"));
 		}
 
 		Dictionary<string, object> Saved(int uid)
@@ -80,7 +62,7 @@ namespace Game.Tests
 			{
 				structure.gameObject.SendMessage(BodyModule.DAMAGE, new BodyModule.DamageInfo(100000f, 0, 0f));
 			}
-			Assert.True(RunUntil(() => StartTests.Sleep() && !string.IsNullOrEmpty(StartTests.Label("TitleLabel")), 3000));
+			Assert.True(RunUntil(() => Sleep() && !string.IsNullOrEmpty(Label("TitleLabel")), 3000));
 		}
 
 		// A new player wins the tutorial's first battle: Victory with the XP of the base's structures and
@@ -91,14 +73,14 @@ namespace Game.Tests
 		{
 			string log = CaptureOutput(() =>
 			{
-				StartTests.Boot(StartTests.HomeBaseShown);
+				Boot(HomeBaseShown);
 				int uid = CYTATEC.instance.getUserId();
 				BuyFirstRig();
 				Assert.True(RunUntil(() => HomeBaseLoaded(null), 400));
 				Run("click Button Attack");
 				DropAndDestroyTheBase(true);
 				Assert.Equal(1, CombatState.TargetUserId);
-				Assert.Equal("Victory", StartTests.Label("TitleLabel"));
+				Assert.Equal("Victory", Label("TitleLabel"));
 				Assert.True(CombatComplete.Complete && CombatComplete.Win);
 				Assert.Equal(70, CombatComplete.Xp);
 				Assert.Equal(0, CombatComplete.Rating);
@@ -139,7 +121,7 @@ namespace Game.Tests
 		{
 			string log = CaptureOutput(() =>
 			{
-				StartTests.Boot(StartTests.HomeBaseShown);
+				Boot(HomeBaseShown);
 				int defender = CYTATEC.instance.getUserId();
 				string password = PlayerPrefs.GetString(CYTATEC.PREF_PASSWORD);
 				// The second player has played: its resources are the server's ("p" kept), above what its protection keeps.
@@ -150,7 +132,7 @@ namespace Game.Tests
 				});
 
 				PlayerPrefs.DeleteKey(CYTATEC.PREF_USER_ID);
-				StartTests.Boot(StartTests.HomeBaseShown);
+				Boot(HomeBaseShown);
 				int attacker = CYTATEC.instance.getUserId();
 				BuyFirstRig();
 				Edit(attacker, r =>
@@ -163,7 +145,7 @@ namespace Game.Tests
 						{ "s", new Dictionary<string, object> { { "65539", "e," + GameServer.Players.Now() + ",0," + defender } } },
 					};
 				});
-				StartTests.Boot(HomeBaseLoaded);
+				Boot(HomeBaseLoaded);
 				Run("click Button Attack");
 				Assert.True(RunUntil(() => Application.loadedLevelName == "MetaScene2" && HostProgram.FindByPath("Sectors/Sector X:11 Y:7") != null, 600));
 				Run("click Sectors/Sector X:11 Y:7", "frames 3", "click SectorContextMenu(Clone)/Table/Button 1");
@@ -190,20 +172,20 @@ namespace Game.Tests
 				Assert.Equal("atk", ((Dictionary<string, object>)Assert.Single((List<object>)Saved(attacker)["inbox"]))["type"]);
 
 				Run("click TapToContinueLabel", "frames 5", "click TapToContinueLabel");
-				Assert.True(RunUntil(() => StartTests.Sleep() && Application.loadedLevelName == "MetaScene2"
+				Assert.True(RunUntil(() => Sleep() && Application.loadedLevelName == "MetaScene2"
 					&& metaMap.MetaData.getMetaData(UserSerialization.ELocation.Home).getSectorState(65539).StartsWith(metaMap.SectorAI.STATE_CLAIMING + ","), 1000));
 
 				PlayerPrefs.SetInt(CYTATEC.PREF_USER_ID, defender);
 				PlayerPrefs.SetString(CYTATEC.PREF_PASSWORD, password);
 				// A new run: the command ship's level is not known before the base is built.
 				meta.SessionStatus.CommandShipLevel = -1;
-				StartTests.Boot(HomeBaseLoaded);
+				Boot(HomeBaseLoaded);
 				Player player = Player.getPlayer(UserSerialization.ELocation.Home);
 				Assert.Equal(new[] { 2500, 2500, 50 }, player.resources());
 				Assert.True(player.Transactions.isDone(Convert.ToInt32(invasion["id"])));
-				Assert.True(RunUntil(() => StartTests.Sleep() && ((List<object>)Part(Saved(defender), "player")["r"])[0].ToString() == "2500", 600));
+				Assert.True(RunUntil(() => Sleep() && ((List<object>)Part(Saved(defender), "player")["r"])[0].ToString() == "2500", 600));
 
-				StartTests.Boot(HomeBaseLoaded);
+				Boot(HomeBaseLoaded);
 				Assert.Equal(new[] { 2500, 2500, 50 }, Player.getPlayer(UserSerialization.ELocation.Home).resources());
 			});
 			Assert.DoesNotContain("Exception", log);
