@@ -63,6 +63,8 @@ namespace Game.Tests
 		// and starts the phases with Init once they stand.
 		void StartCombat(CombatState.EMode mode)
 		{
+			// The player at home, with its map, as every fight has them.
+			metaMap.MetaData.load(null, UserSerialization.ELocation.Home);
 			Player.load(null, UserSerialization.ELocation.Home).TutorialData.complete(1, false);
 			CombatState.Mode = mode;
 			// The mech stands in the fight already, so none is left for the phases to make.
