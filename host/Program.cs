@@ -75,7 +75,7 @@ public static class HostProgram
 		{ "UI Root/HUD/PowerCells/Label", new[] { "UILabel" } },
 		{ "UI Root/HUD/PowerCells/Sprite", new[] { "UISprite" } },
 		{ "UI Root/HUD/AnchorTopRight", new string[0] },
-		{ "UI Root/HUD/AnchorTopRight/Promo", new string[0] },
+		{ "UI Root/HUD/AnchorTopRight/Promo", new[] { "UIButton" } },
 		{ "UI Root/HUD/AnchorTopRight/Promo/Label", new[] { "UILabel" } },
 		{ "UI Root/HUD/AnchorTopRight/Promo/Pane", new string[0] },
 		{ "UI Root/HUD/AnchorTopRight/Promo/Quad", new string[0] },
@@ -109,6 +109,8 @@ public static class HostProgram
 	// rotation).
 	static readonly Dictionary<string, string[]> CombatScene = new Dictionary<string, string[]>
 	{
+		{ "UI Root/ItemCamera", new[] { "UnityEngine.Camera" } },
+		{ "UI Root/ItemCamera Foreground", new[] { "UnityEngine.Camera" } },
 		{ "UI Root/HUD/Label Tips", new[] { "UILabel" } },
 		{ "UI Root/HUD/Button Attack", new[] { "UIButton" } },
 		{ "UI Root/HUD/Button Attack/Label", new[] { "UILabel" } },
@@ -140,6 +142,55 @@ public static class HostProgram
 		{ "UI Root/HUD/Abilities/UI Grid/Ability/ChargeUp", new[] { "UIPlayTween" } },
 		{ "UI Root/HUD/Abilities/UI Grid/Ability/Sprite Dead", new[] { "UISprite" } },
 		{ "UI Root/HUD/Abilities/UI Grid/Ability/Sprite Stunned", new[] { "UISprite" } },
+		{ "UI Root/HUD/Reinforcements", new string[0] },
+		{ "UI Root/HUD/Reinforcements/Unit 30", new[] { "UIButton" } },
+		{ "UI Root/HUD/Reinforcements/Unit 30/Sprite Mech", new[] { "UITexture" } },
+		{ "UI Root/HUD/Reinforcements/Unit 30/Sprite Checked", new[] { "UISprite" } },
+		{ "UI Root/HUD/Reinforcements/Unit 30/Label Level", new[] { "UILabel" } },
+		{ "UI Root/HUD/Reinforcements/Unit 30/Progress Bar", new[] { "UISlider" } },
+		{ "UI Root/HUD/Reinforcements/Unit 30/ChargeUp", new[] { "UIPlayTween" } },
+		{ "UI Root/HUD/Reinforcements/Unit 20", new[] { "UIButton" } },
+		{ "UI Root/HUD/Reinforcements/Unit 20/Sprite Mech", new[] { "UITexture" } },
+		{ "UI Root/HUD/Reinforcements/Unit 20/Sprite Checked", new[] { "UISprite" } },
+		{ "UI Root/HUD/Reinforcements/Unit 20/Label Level", new[] { "UILabel" } },
+		{ "UI Root/HUD/Reinforcements/Unit 20/Progress Bar", new[] { "UISlider" } },
+		{ "UI Root/HUD/Reinforcements/Unit 20/ChargeUp", new[] { "UIPlayTween" } },
+		{ "UI Root/HUD/Reinforcements/Unit 10", new[] { "UIButton" } },
+		{ "UI Root/HUD/Reinforcements/Unit 10/Sprite Mech", new[] { "UITexture" } },
+		{ "UI Root/HUD/Reinforcements/Unit 10/Sprite Checked", new[] { "UISprite" } },
+		{ "UI Root/HUD/Reinforcements/Unit 10/Label Level", new[] { "UILabel" } },
+		{ "UI Root/HUD/Reinforcements/Unit 10/Progress Bar", new[] { "UISlider" } },
+		{ "UI Root/HUD/Reinforcements/Unit 10/ChargeUp", new[] { "UIPlayTween" } },
+		{ "UI Root/HUD/Powers", new string[0] },
+		{ "UI Root/HUD/Powers/Grid", new[] { "UIGrid" } },
+		{ "UI Root/HUD/Powers/Grid/Power", new string[0] },
+		{ "UI Root/HUD/Powers/Grid/Power/RadialTimer", new[] { "UISprite" } },
+		{ "UI Root/HUD/Powers/Grid/Power/Sprite Icon", new[] { "UISprite", "UIButton" } },
+		{ "UI Root/HUD/Powers/Grid/Power/Sprite Checked", new[] { "UISprite" } },
+		{ "UI Root/HUD/Powers/Grid/Power/Label Quantity", new[] { "UILabel" } },
+		{ "UI Root/HUD/Powers/Grid/Power/ChargeUp", new[] { "UIPlayTween" } },
+		{ "UI Root/HUD/Hint", new string[0] },
+		{ "UI Root/HUD/Panel", new string[0] },
+		{ "UI Root/HUD/Panel/Sprite Command Rank", new string[0] },
+		{ "UI Root/HUD/Panel/Sprite Command Rank/Label Name", new[] { "UILabel" } },
+		{ "UI Root/HUD/Panel/Sprite Command Rank/Label NameExpand", new[] { "UILabel" } },
+		{ "UI Root/HUD/Panel/Sprite Command Rank/Label Rank", new[] { "UILabel" } },
+		{ "UI Root/HUD/Panel/Sprite Command Rank/Label Level", new[] { "UILabel" } },
+		{ "UI Root/HUD/Panel/View Alliance", new string[0] },
+		{ "UI Root/HUD/Panel/View Alliance/Label Alliance Name", new[] { "UILabel" } },
+		{ "UI Root/HUD/Panel/View Alliance/Label Name", new[] { "UILabel" } },
+		{ "UI Root/HUD/Panel/View Alliance/Label NameExpand", new[] { "UILabel" } },
+		{ "UI Root/HUD/Panel/View Alliance/Label Rank", new[] { "UILabel" } },
+		{ "UI Root/HUD/Panel/View Alliance/Label Level", new[] { "UILabel" } },
+		{ "UI Root/HUD/Panel/Label Available", new[] { "UILabel" } },
+		{ "UI Root/HUD/Panel/Label Damage", new[] { "UILabel" } },
+		{ "UI Root/HUD/Panel/Resource", new string[0] },
+		{ "UI Root/HUD/Panel/Resource/Bar", new[] { "UIProgressBar" } },
+		{ "UI Root/HUD/Panel/Credits", new string[0] },
+		{ "UI Root/HUD/Panel/Credits/Bar", new[] { "UIProgressBar" } },
+		{ "UI Root/HUD/Panel/AvailableLoot", new string[0] },
+		{ "UI Root/HUD/Panel/AvailableLoot/Label_Resource", new[] { "UILabel" } },
+		{ "UI Root/HUD/Panel/AvailableLoot/Label_Credits", new[] { "UILabel" } },
 		{ "Main Camera", new[] { "tag=MainCamera", "euler=60,45,0", "UnityEngine.Camera", "DecalRenderer" } },
 		{ "Instance", new[] { "CombatInstance" } },
 	};
@@ -153,6 +204,8 @@ public static class HostProgram
 		{ "WorldScene", WorldScene },
 		{ "MetaScene2", MetaScene.Concat(HudResources()).ToDictionary(e => e.Key, e => e.Value) },
 		{ "CombatScene", CombatScene },
+		// the debug animation viewer, which no scene loads
+		{ "AnimTestScene", new Dictionary<string, string[]> { { "Main Camera", new[] { "tag=MainCamera", "UnityEngine.Camera" } }, { "Instance", new[] { "debug.AnimTestInstance" } } } },
 	};
 
 	// The home base's HUD widgets of the player's resources, which the meta map's HUD shows too.
@@ -210,6 +263,17 @@ public static class HostProgram
 			EngineHost.RegisterScene(scene.Key, () => Build(objects, output));
 		}
 		EngineHost.LoadScene(FirstScene);
+		// The setting GAME_START_SCENE names a scene to start in instead: the boot scene loads the game's
+		// data first, then that scene is loaded.
+		string startScene = Environment.GetEnvironmentVariable("GAME_START_SCENE");
+		if (!string.IsNullOrEmpty(startScene))
+		{
+			for (int i = 0; i < 3000 && !LoadingInstance.isInitComplete(); i++)
+			{
+				EngineHost.RunFrame();
+			}
+			EngineHost.LoadScene(startScene);
+		}
 	}
 
 	static void Build(Dictionary<string, string[]> objects, TextWriter output)
@@ -316,6 +380,13 @@ public static class HostProgram
 			case "type":
 				TypeText(arg, output);
 				break;
+			case "slide":
+				int last = arg.LastIndexOf(' ');
+				if (last < 0 || !UICamera.Slide(FindByPath(arg.Substring(0, last)), float.Parse(arg.Substring(last + 1), System.Globalization.CultureInfo.InvariantCulture)))
+				{
+					output.WriteLine("no slider at " + arg);
+				}
+				break;
 			case "labels":
 				foreach (GameObject go in Under(arg))
 				{
@@ -345,7 +416,7 @@ public static class HostProgram
 			case "quit":
 				return false;
 			default:
-				output.WriteLine("unknown command: " + command + " (frames N, wait S, click PATH, press PATH, drag X,Y X,Y [X,Y X,Y], type PATH TEXT, labels [PATH], tree [PATH], scene, quit)");
+				output.WriteLine("unknown command: " + command + " (frames N, wait S, click PATH, press PATH, drag X,Y X,Y [X,Y X,Y], type PATH TEXT, slide PATH VALUE, labels [PATH], tree [PATH], scene, quit)");
 				break;
 		}
 		return true;

@@ -77,6 +77,7 @@ namespace GameServer
 				{ "leaderboard/top", Top },
 				{ "stats/combat_log", CombatLog },
 				{ "shop/items", ShopItems },
+				{ "promo/list", (p, a) => Promotions() },
 			};
 			// the sector moves to the state sent, which the client stores in its meta data too
 			foreach (string action in new[] { "win", "arena_win", "arena_loss", "arena_unlock", "arena_cooldown_complete",
@@ -90,6 +91,13 @@ namespace GameServer
 			AddAlliance();
 			AddMechs();
 			AddServices();
+			AddCombat();
+		}
+
+		// The promotions that run, the config's "promotions" (the session hands them over too).
+		public List<object> Promotions()
+		{
+			return m_config.ContainsKey("promotions") ? (List<object>)m_config["promotions"] : new List<object>();
 		}
 
 		public object Run(string call, Dictionary<string, object> player, Dictionary<string, object> args)
@@ -150,13 +158,17 @@ namespace GameServer
 		}
 
 		// The state the client reached after applying its inbox: resources, tier points, tutorial
-		// and rating, kept as they are sent.
+		// and rating, and the transactions dealt with, their rewards and losses ("in", "rw", "kid"),
+		// kept as they are sent.
 		object UpdateFromInbox(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
 			Dictionary<string, object> blob = Blob(player, "player");
-			foreach (string key in new[] { "r", "t", "rt" })
+			foreach (string key in new[] { "r", "t", "rt", "in", "rw", "kid" })
 			{
-				blob[key] = args[key];
+				if (args.ContainsKey(key))
+				{
+					blob[key] = args[key];
+				}
 			}
 			SetPoints(blob, Convert.ToInt64(args["p"]));
 			return true;
@@ -395,19 +407,28 @@ namespace GameServer
 			{
 				throw new Refused(Rpc.ERROR_UNKNOWN_USER);
 			}
-			List<object> inbox = target.ContainsKey("inbox") ? (List<object>)target["inbox"] : new List<object>();
-			long id = inbox.Count == 0 ? 1 : Convert.ToInt64(((Dictionary<string, object>)inbox[inbox.Count - 1])["id"]) + 1;
-			inbox.Add(new Dictionary<string, object>
-			{
-				{ "id", id }, { "type", args["type"] }, { "data", args["data"] },
-				{ "sender", player["id"] }, { "name", player["name"] }, { "stamp", Players.Now() },
-			});
-			target["inbox"] = inbox;
+			AddToInbox(target, player, args["type"], args["data"]);
 			if (target != player)
 			{
 				m_players.Save(target);
 			}
 			return true;
+		}
+
+		// A transaction from the sender left in the target's inbox, numbered after the last one.
+		static Dictionary<string, object> AddToInbox(Dictionary<string, object> target, Dictionary<string, object> sender, object type, object data)
+		{
+			List<object> inbox = target.ContainsKey("inbox") ? (List<object>)target["inbox"] : new List<object>();
+			long id = inbox.Count == 0 ? 1 : Convert.ToInt64(((Dictionary<string, object>)inbox[inbox.Count - 1])["id"]) + 1;
+			Dictionary<string, object> transaction = new Dictionary<string, object>
+			{
+				{ "id", id }, { "type", type }, { "data", data },
+				{ "sender", sender["id"] }, { "name", sender["name"] }, { "stamp", Players.Now() },
+				{ "from_user_id", sender["id"] }, { "from_user_name", sender["name"] },
+			};
+			inbox.Add(transaction);
+			target["inbox"] = inbox;
+			return transaction;
 		}
 
 		static object DestroyTransaction(Dictionary<string, object> player, Dictionary<string, object> args)

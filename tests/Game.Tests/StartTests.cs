@@ -154,6 +154,12 @@ namespace Game.Tests
 					HostProgram.Execute("press DeployZone(Clone)", commands);
 					Assert.True(RunUntil(() => Label("Label Title") == "Defeat", 3000));
 					Assert.True(RunUntil(() => Label("TitleLabel") == "Defeat", 400));
+					// The loss is stored too: the XP of what fell, no rating for a bot, the battle still to win.
+					Assert.True(combat.CombatComplete.Complete && !combat.CombatComplete.Win);
+					Assert.Equal(0, combat.CombatComplete.Rating);
+					Dictionary<string, object> saved = Part(Saved(CYTATEC.instance.getUserId()), "player");
+					Assert.Equal(3L, saved["it"]);
+					Assert.Equal((long)combat.CombatComplete.Xp, ((Dictionary<string, object>)saved["tr"])["p"]);
 					HostProgram.Execute("click TapToContinueLabel", commands);
 					EngineHost.RunFrames(5);
 					HostProgram.Execute("click TapToContinueLabel", commands);
