@@ -217,6 +217,8 @@ public class CombatInstance : MonoBehaviour
 		if (combat.CombatState.Mode == combat.CombatState.EMode.Replay)
 		{
 			UserSerialization.setUser(combat.CombatState.Replay.Blob, UserSerialization.ELocation.Away);
+			// The attacker as the record kept it, whose rigs the replay makes.
+			Player.load(combat.CombatState.Replay.PlayerBlob, UserSerialization.ELocation.Home);
 			createTargetWorld();
 		}
 		else

@@ -90,8 +90,8 @@ namespace combat
 		/// <summary>
 		/// The fight ended (win: the target's base fell). The player takes the loot, the XP up to
 		/// its battle cap, the merits and the new rating; a tutorial battle is won or lost, a
-		/// sector's fight stores the key of its result; the server is told, and its answer fills
-		/// CombatComplete.
+		/// sector's fight stores the key of its result; the server is told, with the fight's
+		/// record, and its answer fills CombatComplete.
 		/// </summary>
 		public static void complete(bool win)
 		{
@@ -142,6 +142,7 @@ namespace combat
 				{ "mt", (int)merit },
 				{ "lr", lost },
 				{ "inv", invasion },
+				{ "replay", CombatState.Replay.save() },
 			};
 			rpc.Combat.complete(result, player.resources(), player.Tier.Points).onSuccess = (object data) =>
 			{

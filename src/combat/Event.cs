@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace combat
 {
 	/// <summary>
@@ -7,5 +9,14 @@ namespace combat
 	public abstract class Event
 	{
 		public abstract void execute();
+
+		/// <summary>
+		/// The event as a replay's record keeps it: its kind, then its fields (Replay.load reads them
+		/// back); null for an event that is not kept.
+		/// </summary>
+		public virtual List<object> save()
+		{
+			return null;
+		}
 	}
 }

@@ -15,8 +15,9 @@ namespace GameServer
 
 		// The loot ("lr") goes to the attacker's resources and the merits ("mt") to its influence, the
 		// XP to its tier points; its rating moves by "rt", and a tutorial target beaten is a battle less
-		// in "it". A player attacked gets the invasion ("inv", with the attacker's id and name) and its
-		// rating moves by the invasion's "drt". The answer is the outcome kept (w, xp, rt, m), with the
+		// in "it". A player attacked gets the invasion ("inv", with the attacker's id and name, and
+		// the code of the fight's record, kept with the replays, as its metadata) and its rating moves
+		// by the invasion's "drt". The answer is the outcome kept (w, xp, rt, m), with the
 		// attacker's resources and points.
 		object CompleteCombat(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
@@ -46,7 +47,10 @@ namespace GameServer
 				Dictionary<string, object> invasion = (Dictionary<string, object>)args["inv"];
 				invasion["i"] = player["id"];
 				invasion["n"] = player["name"];
-				AddToInbox(target, player, "inv", invasion)["metadata"] = "";
+				// the fight's record, kept under a code of its own that the invasion names
+				string code = Guid.NewGuid().ToString("N");
+				m_players.SaveRecord("replays", code, (Dictionary<string, object>)args["replay"]);
+				AddToInbox(target, player, "inv", invasion)["metadata"] = code;
 				Dictionary<string, object> targetBlob = Blob(target, "player");
 				targetBlob["rt"] = Rating(target) + Convert.ToInt64(invasion["drt"]);
 				m_players.Save(target);

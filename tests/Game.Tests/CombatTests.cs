@@ -243,13 +243,13 @@ namespace Game.Tests
 				Vector3 deployed = m_mech.transform.position;
 				float quit = m_times[1];
 
-				// The record, played back from its start in a new combat scene.
-				Replay replay = CombatState.Replay;
+				// The record, saved as the server keeps it and loaded back, played from its start in a new
+				// combat scene.
+				object saved = MiniJSON.Json.Deserialize(MiniJSON.Json.Serialize(CombatState.Replay.save()));
 				EndCombat();
 				m_seen.Clear();
 				m_times.Clear();
-				replay.Time = 0f;
-				CombatState.Replay = replay;
+				CombatState.Replay = Replay.load((Dictionary<string, object>)saved);
 				StartCombat(CombatState.EMode.Replay);
 				CaptureOutput(() => EngineHost.RunFrames(200));
 				// The deploy at the start, the camera's moves in the battle, the quit at its end.

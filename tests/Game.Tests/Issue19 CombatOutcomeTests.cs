@@ -170,6 +170,9 @@ namespace Game.Tests
 				Assert.Equal(true, data["rs"]);
 				Assert.Equal((long)attacker, data["i"]);
 				Assert.Equal("atk", ((Dictionary<string, object>)Assert.Single((List<object>)Saved(attacker)["inbox"]))["type"]);
+				// The fight's record is kept under the code that the invasion names, with the drop.
+				Dictionary<string, object> record = (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(Path.Combine(m_players, "replays", invasion["metadata"] + ".json")));
+				Assert.Contains((List<object>)record["e"], e => ((List<object>)e)[1].ToString() == "start");
 
 				Run("click TapToContinueLabel", "frames 5", "click TapToContinueLabel");
 				Assert.True(RunUntil(() => Sleep() && Application.loadedLevelName == "MetaScene2"
@@ -187,6 +190,11 @@ namespace Game.Tests
 
 				Boot(HomeBaseLoaded);
 				Assert.Equal(new[] { 2500, 2500, 50 }, Player.getPlayer(UserSerialization.ELocation.Home).resources());
+
+				// The invasion's replay: the attacker's rig dropped again on the second player's base.
+				combat.replay.Replay.play(invasion["metadata"].ToString(), defender, "def");
+				Assert.True(RunUntil(() => Sleep() && CombatState.Mode == CombatState.EMode.Replay && Application.loadedLevelName == "CombatScene"
+					&& CombatState.PhaseState == CombatState.EPhaseState.Active && Engine.ObjectManager.instance.PlayerMechs.Count == 1, 1000));
 			});
 			Assert.DoesNotContain("Exception", log);
 		}

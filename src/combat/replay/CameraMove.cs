@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace combat.replay
@@ -21,6 +22,11 @@ namespace combat.replay
 			{
 				CombatDispatcher.instance.OnCameraMoved(m_position);
 			}
+		}
+
+		public override List<object> save()
+		{
+			return new List<object> { "camera", m_position.x, m_position.y, m_position.z };
 		}
 	}
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace combat.replay
 {
 	/// <summary>
@@ -16,6 +18,11 @@ namespace combat.replay
 			{
 				CombatDispatcher.instance.OnEnd(true, false);
 			}
+		}
+
+		public override List<object> save()
+		{
+			return new List<object> { "quit" };
 		}
 	}
 }

@@ -112,9 +112,37 @@ namespace combat.replay
 		}
 
 		/// <summary>
+		/// The record as the server keeps it, which load reads back: the version, the mechs, the
+		/// blobs, the insignia, the stats ("s") and the events kept ("e"), each [time, kind, fields...].
+		/// </summary>
+		public Dictionary<string, object> save()
+		{
+			List<object> mechs = new List<object>();
+			for (int i = 0; i < Mechs.Count; ++i)
+			{
+				mechs.Add(new Dictionary<string, object> { { "id", Mechs[i].Id }, { "t", Mechs[i].Template.Id }, { "d", Mechs[i].Damage }, { "r", Reinforcments[i] } });
+			}
+			List<object> events = new List<object>();
+			for (int i = 0; i < m_events.Count; ++i)
+			{
+				List<object> fields = m_events[i].save();
+				if (fields != null)
+				{
+					fields.Insert(0, m_eventTimes[i]);
+					events.Add(fields);
+				}
+			}
+			return new Dictionary<string, object>
+			{
+				{ "v", Version }, { "m", mechs }, { "p", PlayerBlob }, { "b", Blob }, { "i", AttackerAllianceInsignia }, { "s", Stats }, { "e", events },
+			};
+		}
+
+		/// <summary>
 		/// A replay from the server's record: "m" the mechs (id, template, damage, reinforcement),
-		/// "p" the player blob, "b" the world blob, "i" the insignia, "v" the version. Null when
-		/// the record has no mechs or names a mech template that is not in the config.
+		/// "p" the player blob, "b" the world blob, "i" the insignia, "v" the version, "s" the stats
+		/// and "e" the events at their times. Null when the record has no mechs or names a mech
+		/// template that is not in the config.
 		/// </summary>
 		public static Replay load(Dictionary<string, object> data)
 		{
@@ -142,7 +170,33 @@ namespace combat.replay
 			replay.Blob = data.ContainsKey("b") ? data["b"] : null;
 			replay.AttackerAllianceInsignia = data.ContainsKey("i") && data["i"] != null ? data["i"].ToString() : null;
 			replay.Version = data.ContainsKey("v") ? System.Convert.ToInt32(data["v"]) : 1;
+			if (data.ContainsKey("s") && data["s"] is Dictionary<string, object>)
+			{
+				replay.Stats = (Dictionary<string, object>)data["s"];
+			}
+			foreach (object entry in data.ContainsKey("e") && data["e"] is List<object> ? (List<object>)data["e"] : new List<object>())
+			{
+				List<object> e = (List<object>)entry;
+				replay.m_eventTimes.Add(System.Convert.ToSingle(e[0]));
+				replay.m_events.Add(loadEvent(e));
+			}
 			return replay;
+		}
+
+		// An event of the record, as its save wrote it after the time: its kind, then its fields.
+		private static combat.Event loadEvent(List<object> e)
+		{
+			switch (e[1].ToString())
+			{
+				case "start":
+					return new Start(new Vector3(System.Convert.ToSingle(e[2]), System.Convert.ToSingle(e[3]), System.Convert.ToSingle(e[4])));
+				case "camera":
+					return new CameraMove(new Vector3(System.Convert.ToSingle(e[2]), System.Convert.ToSingle(e[3]), System.Convert.ToSingle(e[4])));
+				case "quit":
+					return new Quit();
+				default: // "sync"
+					return new Sync();
+			}
 		}
 
 		private static void onUnavailable()

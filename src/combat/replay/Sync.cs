@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace combat.replay
 {
 	/// <summary>
@@ -13,6 +15,11 @@ namespace combat.replay
 		public override void execute()
 		{
 			CombatInstance.EventQueue.execute();
+		}
+
+		public override List<object> save()
+		{
+			return new List<object> { "sync" };
 		}
 	}
 }
