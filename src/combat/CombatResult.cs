@@ -142,8 +142,16 @@ namespace combat
 				{ "mt", (int)merit },
 				{ "lr", lost },
 				{ "inv", invasion },
-				{ "replay", CombatState.Replay.save() },
 			};
+			// Sent once the fight's end has run its course, when the record holds its last event.
+			Engine.ProcessManager.instance.addCallback(0f, (object data) => send(result, win, player));
+		}
+
+		// The result and the fight's record go to the server, whose answer fills CombatComplete;
+		// then the tutorial's or the sector's progress.
+		private static void send(Dictionary<string, object> result, bool win, Player player)
+		{
+			result["replay"] = CombatState.Replay.save();
 			rpc.Combat.complete(result, player.resources(), player.Tier.Points).onSuccess = (object data) =>
 			{
 				Dictionary<string, object> reply = (Dictionary<string, object>)data;

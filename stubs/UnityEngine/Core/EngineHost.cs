@@ -46,6 +46,16 @@ namespace UnityEngine
 				Debug.LogError("Level '" + name + "' (-1) couldn't be loaded because it has not been added to the build settings.");
 				return;
 			}
+			if (CurrentScene == null)
+			{
+				// The app's launch: the link it is opened with (the setting GAME_OPEN_URL) is kept
+				// under "url", as the device keeps it.
+				string link = Environment.GetEnvironmentVariable("GAME_OPEN_URL");
+				if (!string.IsNullOrEmpty(link))
+				{
+					PlayerPrefs.SetString("url", link);
+				}
+			}
 			if (!additive)
 			{
 				foreach (GameObject go in s_objects.ToArray())
