@@ -90,8 +90,8 @@ namespace combat
 		/// <summary>
 		/// The fight ended (win: the target's base fell). The player takes the loot, the XP up to
 		/// its battle cap, the merits and the new rating; a tutorial battle is won or lost, a
-		/// sector's fight stores the key of its result; the server is told, and its answer fills
-		/// CombatComplete.
+		/// sector's fight stores the key of its result; the server is told, with the fight's
+		/// record, and its answer fills CombatComplete.
 		/// </summary>
 		public static void complete(bool win)
 		{
@@ -143,6 +143,15 @@ namespace combat
 				{ "lr", lost },
 				{ "inv", invasion },
 			};
+			// Sent once the fight's end has run its course, when the record holds its last event.
+			Engine.ProcessManager.instance.addCallback(0f, (object data) => send(result, win, player));
+		}
+
+		// The result and the fight's record go to the server, whose answer fills CombatComplete;
+		// then the tutorial's or the sector's progress.
+		private static void send(Dictionary<string, object> result, bool win, Player player)
+		{
+			result["replay"] = CombatState.Replay.save();
 			rpc.Combat.complete(result, player.resources(), player.Tier.Points).onSuccess = (object data) =>
 			{
 				Dictionary<string, object> reply = (Dictionary<string, object>)data;
