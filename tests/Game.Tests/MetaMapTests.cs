@@ -39,14 +39,6 @@ namespace Game.Tests
 			}
 		}
 
-		static void Run(params string[] lines)
-		{
-			foreach (string line in lines)
-			{
-				HostProgram.Execute(line, new StringWriter());
-			}
-		}
-
 		[Fact]
 		public void TheMapIsDraggedAndPinchedAndItsNavigationFollowsTheCamera()
 		{
