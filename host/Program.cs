@@ -395,14 +395,25 @@ public static class HostProgram
 		}
 	}
 
-	// The first active object whose hierarchy path ends with the given path.
+	// The first active object whose hierarchy path ends with the given path; "PATH#N" picks the
+	// N-th of them (from 1), in hierarchy order, among objects of the same name.
 	public static GameObject FindByPath(string path)
 	{
 		path = path.Trim('/');
+		int hash = path.LastIndexOf('#');
+		int nth = 1;
+		if (hash > 0 && int.TryParse(path.Substring(hash + 1), out nth))
+		{
+			path = path.Substring(0, hash);
+		}
+		else
+		{
+			nth = 1;
+		}
 		foreach (GameObject go in Under(""))
 		{
 			string full = PathOf(go.transform);
-			if (full == path || full.EndsWith("/" + path, StringComparison.Ordinal))
+			if ((full == path || full.EndsWith("/" + path, StringComparison.Ordinal)) && --nth == 0)
 			{
 				return go;
 			}

@@ -340,7 +340,8 @@ public class ContextMenuController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// A sold object gives back the share Settings.SellPercent of its cost and is removed.
+	/// A sold object gives back the share Settings.SellPercent of its cost and is removed, on the
+	/// server too.
 	/// </summary>
 	private static void onSellQuery(PopupLayer.EResult result, object data)
 	{
@@ -361,6 +362,7 @@ public class ContextMenuController : MonoBehaviour
 			}
 			Player.getPlayer(UserSerialization.ELocation.Home).refund(refund);
 		}
+		rpc.World.sell(ObjectManager.instance.getGameId(target.GetInstanceID()), Player.getPlayer(UserSerialization.ELocation.Home).resources());
 		ObjectManager.instance.destroy(target, false);
 		UserSerialization.save();
 	}

@@ -9,7 +9,7 @@ namespace world
     /// The layer after a structure has been put down: the player may drag it to another place on
     /// the ground before letting go, which places it there. offset is where on the structure the
     /// pointer holds it (in ground units). A structure new from the build menu is bought as it is
-    /// placed; one already owned (bought) is only moved.
+    /// placed; one already owned (bought) is only moved, and the server keeps its new place.
     /// </summary>
     public class ObjectPlaced : Layer
     {
@@ -92,6 +92,10 @@ namespace world
             {
                 buy();
             }
+            else
+            {
+                rpc.World.move(Engine.Patterns.Subscription.StateUtils.entry(m_object));
+            }
 
             WorldInstance.LayerManager.removeLayer(this);
             WorldInstance.LayerManager.addLayer(new combat.Idle());
@@ -99,19 +103,12 @@ namespace world
 
         /// <summary>
         /// The structure is bought from the build menu with its place in the world as the server's
-        /// data: its entry as WorldSerializer saves it (game id, "x,y,z,yaw" and what its components
-        /// add). The cap was checked when it was chosen from the menu; now it counts itself. A
+        /// data: its entry as WorldSerializer saves it (StateUtils.entry). The cap was checked when it was chosen from the menu; now it counts itself. A
         /// structure that cannot be paid for is taken away again.
         /// </summary>
         private void buy()
         {
-            Vector3 pos = m_object.transform.position;
-            Dictionary<string, object> data = new Dictionary<string, object>() {
-                {"i", ObjectManager.instance.getGameId(m_id)},
-                {"p", System.FormattableString.Invariant($"{pos.x},{pos.y},{pos.z},{(int)m_object.transform.rotation.eulerAngles.y}")}
-            };
-            m_object.SendMessage("Serialize", data, SendMessageOptions.DontRequireReceiver);
-
+            Dictionary<string, object> data = Engine.Patterns.Subscription.StateUtils.entry(m_object);
             StoredDataModule stored = m_object.GetComponent<StoredDataModule>();
             Player.getPlayer(UserSerialization.ELocation.Home).buy(stored.getTemplate(), true, onBuyComplete, m_object, false, data, Player.LOCATION_BUILD_MENU);
         }

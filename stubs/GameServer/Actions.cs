@@ -90,6 +90,7 @@ namespace GameServer
 			AddAlliance();
 			AddMechs();
 			AddServices();
+			AddWorld();
 		}
 
 		public object Run(string call, Dictionary<string, object> player, Dictionary<string, object> args)
@@ -309,16 +310,8 @@ namespace GameServer
 		// BuildTime and the premium value of its Cost (as UpgradeInfoController prices it).
 		object Upgrade(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
-			Dictionary<string, object> world = Blob(player, "world");
-			List<object> names = (List<object>)world["t"];
-			Dictionary<string, object> structure = null;
-			foreach (Dictionary<string, object> o in (List<object>)world["o"])
-			{
-				if (Convert.ToInt32(o["i"]) == Convert.ToInt32(args["id"]))
-				{
-					structure = o;
-				}
-			}
+			List<object> names = (List<object>)Blob(player, "world")["t"];
+			Dictionary<string, object> structure = Structure(player, args["id"]);
 			if (structure == null)
 			{
 				return false;
@@ -338,6 +331,9 @@ namespace GameServer
 				names.Add(next);
 			}
 			structure["t"] = (long)names.IndexOf(next);
+			// The upgrade runs from the time sent, as the client's upgrade state; an instant one
+			// stands in its machine's placed state.
+			structure["s"] = ((bool)args["instant"] ? PlacedState(next) : "upgrade") + "," + args["time"];
 			SetResources(Blob(player, "player"), resources);
 			return new Dictionary<string, object> { { "r", resources } };
 		}

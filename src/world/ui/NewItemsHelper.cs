@@ -13,11 +13,12 @@ namespace world.ui
 		/// <summary>
 		/// True when the store shows the item (a structure or a boost) to the player: it is
 		/// available to them (not a dev-only item outside the dev environment, and its store
-		/// product, if any, is sold).
+		/// product, if any, is sold), and it is what a player builds: the root of its upgrade chain
+		/// (the levels above it are reached by upgrading).
 		/// </summary>
 		public static bool isVisibleInStore(Player player, ObjectTemplate template)
 		{
-			return template != null && template.isAvailable(player);
+			return template != null && template.isAvailable(player) && UpgradeMatrix.getRoot(template.Id) == template.Id;
 		}
 
 		/// <summary>

@@ -11,7 +11,7 @@ namespace units.states.structure
 	/// template's BuildTime seconds of world time from the state's start (saved with the state),
 	/// then the state succeeds and the world hears OnBuilt. While it runs it answers OnBuilding,
 	/// and the build can be finished at once for influence (OnGetBypassCost, OnBypass), at
-	/// CostPerSecond of the time left.
+	/// CostPerSecond of the time left, which the server hears with the structure standing.
 	/// </summary>
 	public class BuildState : TemplateState
 	{
@@ -132,6 +132,7 @@ namespace units.states.structure
 			Player player = Player.getPlayer(UserSerialization.ELocation.Home);
 			if (player.spend(cost, Player.EUpdateResourcesContext.SpeedupBuild) == Player.EBuyResult.Success) {
 				m_bypassed = true;
+				rpc.World.finish(Engine.Patterns.Subscription.StateUtils.entry(Owner), cost, player.resources());
 			}
 		}
 	}

@@ -1,0 +1,108 @@
+// Stand-in for the game's server: the "world" service's changes to the home base's structures
+// (rpc/World.cs), kept in the world blob's entries as WorldSerializer saves them (game id "i",
+// template index "t", position "p", state "s").
+using System;
+using System.Collections.Generic;
+
+namespace GameServer
+{
+	public sealed partial class Actions
+	{
+		void AddWorld()
+		{
+			m_actions["world/sell"] = SellStructure;
+			m_actions["world/move"] = (p, a) => SetStructure(p, a, "p");
+			m_actions["world/collect"] = CollectStructure;
+			m_actions["world/finish"] = FinishStructure;
+		}
+
+		// A structure sold leaves the home base and gives back settings.SellPercent of its Cost.
+		object SellStructure(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			Dictionary<string, object> world = Blob(player, "world");
+			Dictionary<string, object> structure = Structure(player, args["id"]);
+			if (structure == null)
+			{
+				return false;
+			}
+			string id = ((List<object>)world["t"])[Convert.ToInt32(structure["t"])].ToString();
+			float share = m_settings.ContainsKey("SellPercent") ? Convert.ToSingle(m_settings["SellPercent"]) : 0f;
+			long[] resources = Resources(player);
+			long[] cost = Numbers(Field(id, "Cost"));
+			for (int i = 0; i < cost.Length; ++i)
+			{
+				resources[i] += (long)Math.Floor(cost[i] * share);
+			}
+			((List<object>)world["o"]).Remove(structure);
+			SetResources(Blob(player, "player"), resources);
+			return new Dictionary<string, object> { { "r", resources } };
+		}
+
+		// The resources collected from a structure ("r", none below zero) with its entry ("d") once
+		// its production starts again.
+		object CollectStructure(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			long[] amounts = Numbers(args["r"]);
+			if (Array.Exists(amounts, a => a < 0) || !(bool)SetStructure(player, args, "s"))
+			{
+				return false;
+			}
+			long[] resources = Resources(player);
+			for (int i = 0; i < amounts.Length; ++i)
+			{
+				resources[i] += amounts[i];
+			}
+			SetResources(Blob(player, "player"), resources);
+			return new Dictionary<string, object> { { "r", resources } };
+		}
+
+		// A build or an upgrade finished at once for its cost ("c"), with the structure's entry ("d")
+		// once it stands.
+		object FinishStructure(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			long[] resources = Resources(player);
+			if (Structure(player, ((Dictionary<string, object>)args["d"])["i"]) == null || !Spend(resources, Numbers(args["c"])))
+			{
+				return false;
+			}
+			SetStructure(player, args, "s");
+			SetResources(Blob(player, "player"), resources);
+			return new Dictionary<string, object> { { "r", resources } };
+		}
+
+		// Keeps the field of the entry sent ("d") in the structure of its game id; false when the
+		// home base has none.
+		static object SetStructure(Dictionary<string, object> player, Dictionary<string, object> args, string field)
+		{
+			Dictionary<string, object> entry = (Dictionary<string, object>)args["d"];
+			Dictionary<string, object> structure = Structure(player, entry["i"]);
+			if (structure == null || !entry.ContainsKey(field))
+			{
+				return false;
+			}
+			structure[field] = entry[field];
+			return true;
+		}
+
+		// The structure of that game id in the home base; null when there is none.
+		static Dictionary<string, object> Structure(Dictionary<string, object> player, object id)
+		{
+			foreach (Dictionary<string, object> o in (List<object>)Blob(player, "world")["o"])
+			{
+				if (Convert.ToInt32(o["i"]) == Convert.ToInt32(id))
+				{
+					return o;
+				}
+			}
+			return null;
+		}
+
+		// The state a structure of that template stands in once placed: its home state machine's
+		// "placed" state (config "stateMachines").
+		string PlacedState(string id)
+		{
+			Dictionary<string, object> machines = (Dictionary<string, object>)m_config["stateMachines"];
+			return ((Dictionary<string, object>)machines[Field(id, "HomeStateMachine").ToString()])["placed"].ToString();
+		}
+	}
+}
