@@ -43,6 +43,13 @@ namespace units.states.production
 			base.exit(exitState);
 		}
 
+		/// <summary>
+		/// While it grows, a tap opens the structure's menu (upgrade, move, sell, info).
+		/// </summary>
+		public override void click() {
+			ContextMenuController.Create(Owner, m_objectTemplate, typeof(UpgradableStructureContextMenu));
+		}
+
 		public override string serialize() {
 			return m_startTime.ToString();
 		}

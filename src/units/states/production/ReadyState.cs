@@ -6,7 +6,8 @@ using world;
 namespace units.states.production
 {
 	/// <summary>
-	/// A producer whose produce is ripe: a tap (or a menu's collect, StateUtils.collect) gives the
+	/// A producer whose produce is ripe, with the icon of its resources over it: a tap (or a
+	/// menu's collect, StateUtils.collect) gives the
 	/// player getResources(), and the next update succeeds, so production starts again. A tap
 	/// with nothing to collect calls unableToCollect.
 	/// </summary>
@@ -14,6 +15,7 @@ namespace units.states.production
 	{
 		private int m_id;
 		private bool m_collected;
+		private world.ui.ResourceIcon m_icon;
 
 		public ReadyState() {
 		}
@@ -22,6 +24,7 @@ namespace units.states.production
 			m_id = Owner.GetInstanceID();
 			m_collected = false;
 			WorldDispatcher.instance.onObjectCollect += onCollect;
+			m_icon = new world.ui.ResourceIcon(getResources(), Owner, 0f, click);
 			return base.enter(data);
 		}
 
@@ -34,6 +37,8 @@ namespace units.states.production
 			if (WorldDispatcher.instance != null) {
 				WorldDispatcher.instance.onObjectCollect -= onCollect;
 			}
+			m_icon.dipose();
+			m_icon = null;
 			base.exit(exitState);
 		}
 
