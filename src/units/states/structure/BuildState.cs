@@ -41,7 +41,10 @@ namespace units.states.structure
 			StateDispatcher.instance.OnBuilding += onBuilding;
 			StateDispatcher.instance.OnBypass += onBypass;
 			StateDispatcher.instance.OnGetBypassCost += onGetBypassCost;
-			fx(true);
+			// A build that ended while the game was closed puts up no scaffolding.
+			if (Remaining > 0) {
+				fx(true);
+			}
 			m_bar = new ProgressBar();
 			m_bar.init(Owner);
 			base.enter(data);
