@@ -79,7 +79,7 @@ public static class HostProgram
 		{ "UI Root/HUD/AnchorTopRight/Promo/Label", new[] { "UILabel" } },
 		{ "UI Root/HUD/AnchorTopRight/Promo/Pane", new string[0] },
 		{ "UI Root/HUD/AnchorTopRight/Promo/Quad", new string[0] },
-		{ "Main Camera", new[] { "tag=MainCamera", "UnityEngine.Camera" } },
+		{ "Main Camera", new[] { "tag=MainCamera", "euler=60,45,0", "UnityEngine.Camera" } },
 		{ "Instance", new[] { "WorldInstance" } },
 	};
 
@@ -282,6 +282,15 @@ public static class HostProgram
 				break;
 			case "click":
 			case "press":
+				// "press X,Y": a touch on the screen at that point (the world under it, not an object).
+				string[] point = arg.Split(',');
+				float px, py;
+				if (command == "press" && point.Length == 2 && float.TryParse(point[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out px)
+					&& float.TryParse(point[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out py))
+				{
+					Input.Tap(new Vector3(px, py, 0f));
+					break;
+				}
 				GameObject target = FindByPath(arg);
 				if (target == null)
 				{

@@ -17,17 +17,15 @@ public class MainHullContextMenu : ContextMenuController
 	}
 
 	/// <summary>
-	/// Opens the wall painting menu on the command ship; nothing happens while the base has none.
+	/// Opens the wall painting (its menu and the painting input) on the walls the base has; nothing
+	/// happens while it has none.
 	/// </summary>
 	public static void handleWalls()
 	{
-		GameObject mainHull = ObjectManager.instance.getObject("MainHull", true);
-		if (mainHull == null)
+		if (Player.getPlayer(UserSerialization.ELocation.Home).getAvailableWalls().Count == 0)
 		{
 			return;
 		}
-		StoredDataModule data = mainHull.GetComponent<StoredDataModule>();
-		ObjectTemplate template = ObjectTemplate.getTemplate(data.Template);
-		ContextMenuController.Create(mainHull, template, typeof(WallPaintingContextMenu));
+		world.wall.Base.CreateWallPaintingLayers();
 	}
 }

@@ -9,7 +9,8 @@ namespace world
     /// The layer after a structure has been put down: the player may drag it to another place on
     /// the ground before letting go, which places it there. offset is where on the structure the
     /// pointer holds it (in ground units). A structure new from the build menu is bought as it is
-    /// placed; one already owned (bought) is only moved, and the server keeps its new place.
+    /// placed; one already owned (bought) is only moved, and the server keeps its new place (a
+    /// wall's, with the walls).
     /// </summary>
     public class ObjectPlaced : Layer
     {
@@ -91,6 +92,10 @@ namespace world
             if (!m_bought)
             {
                 buy();
+            }
+            else if (WallManager.Instance.getWall(m_id) != null)
+            {
+                rpc.World.walls(WallManager.Instance.serializeWalls(), WallManager.Instance.serializeDestroyedWalls());
             }
             else
             {

@@ -692,6 +692,7 @@ namespace world {
 					sensor.transform.parent = m_physics.transform;
 					sensor.transform.position = position;
 					sensor.transform.rotation = Quaternion.identity;
+					world.wall.Base.listen(sensor);
 				}else{
 					int gameId = getGameId(position);
 					sensor = units.UnitFactory.CreateAwayWall(m_wallTemplates[wallId].Id, gameId, position, rotation, template);

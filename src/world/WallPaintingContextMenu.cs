@@ -193,7 +193,7 @@ namespace world
 
 		private void exitPanningMode()
 		{
-			if(WorldDispatcher.instance != null)
+			if(WorldDispatcher.instance != null && WorldDispatcher.instance.OnWallCameraMove != null)
 				WorldDispatcher.instance.OnWallCameraMove(false);
 		}
 		protected override bool handleClick(string action)

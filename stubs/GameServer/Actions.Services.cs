@@ -24,16 +24,35 @@ namespace GameServer
 		}
 
 		// The walls of that template go up to the next of its chain: the player holds one of it
-		// (which the walls take their template from), bought as a structure's upgrade is.
+		// (which the walls take their template from), bought as a structure's upgrade is, once for
+		// each bundle (BundleSize) of the walls held and placed, as ObjectTemplate.UpgradeCost
+		// prices it.
 		object UpgradeWalls(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
 			string next = NextOf(args["id"].ToString());
 			long[] resources = Resources(player);
-			if (next == null || !Spend(resources, UpgradePrice(next, (bool)args["instant"], resources.Length)))
+			if (next == null)
 			{
 				return false;
 			}
 			Dictionary<string, object> inventory = Part(Blob(player, "player"), "i");
+			string root = args["id"].ToString();
+			while (Field(root, "Base") != null)
+			{
+				root = Field(root, "Base").ToString();
+			}
+			Dictionary<string, object> world = Blob(player, "world");
+			Dictionary<string, long> placed = WallCounts(world.ContainsKey("w") ? world["w"] : null);
+			long bundles = ((inventory.ContainsKey(root) ? Convert.ToInt64(inventory[root]) : 0) + (placed.ContainsKey(root) ? placed[root] : 0)) / Math.Max(1, Convert.ToInt64(Field(next, "BundleSize") ?? 1L));
+			long[] price = UpgradePrice(next, (bool)args["instant"], resources.Length);
+			for (int i = 0; i < price.Length; ++i)
+			{
+				price[i] *= bundles;
+			}
+			if (!Spend(resources, price))
+			{
+				return false;
+			}
 			inventory[next] = (inventory.ContainsKey(next) ? Convert.ToInt64(inventory[next]) : 0) + 1;
 			return Keep(player, resources);
 		}

@@ -3,6 +3,7 @@
 // template index "t", position "p", state "s").
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace GameServer
 {
@@ -14,6 +15,55 @@ namespace GameServer
 			m_actions["world/move"] = (p, a) => SetStructure(p, a, "p");
 			m_actions["world/collect"] = CollectStructure;
 			m_actions["world/finish"] = FinishStructure;
+		}
+
+		// The walls as WallManager serializes them, standing ("w") and destroyed ("dw"): a wall of a
+		// type placed takes one of that type from the inventory ("i", keyed by the wall type's
+		// root), one taken back returns there; false when the inventory does not hold them.
+		object SaveWalls(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			Dictionary<string, object> world = Blob(player, "world");
+			Dictionary<string, long> before = WallCounts(world.ContainsKey("w") ? world["w"] : null);
+			Dictionary<string, long> after = WallCounts(args["w"]);
+			Dictionary<string, object> inventory = Part(Blob(player, "player"), "i");
+			Dictionary<string, long> held = new Dictionary<string, long>();
+			foreach (string type in new HashSet<string>(new List<string>(before.Keys).Concat(after.Keys)))
+			{
+				long count = (inventory.ContainsKey(type) ? Convert.ToInt64(inventory[type]) : 0)
+					+ (before.ContainsKey(type) ? before[type] : 0) - (after.ContainsKey(type) ? after[type] : 0);
+				if (count < 0)
+				{
+					return false;
+				}
+				held[type] = count;
+			}
+			foreach (KeyValuePair<string, long> type in held)
+			{
+				inventory[type.Key] = type.Value;
+			}
+			return SaveWorld(player, "w", args["w"], "dw", args["dw"]);
+		}
+
+		// The walls of each type in WallManager's form: {"w": {type: {"x": "2_3,5", ...}}}, where
+		// "N_X" stands for N cells of one x.
+		static Dictionary<string, long> WallCounts(object walls)
+		{
+			Dictionary<string, long> counts = new Dictionary<string, long>();
+			Dictionary<string, object> data = walls as Dictionary<string, object>;
+			if (data == null || !(data.ContainsKey("w") && data["w"] is Dictionary<string, object>))
+			{
+				return counts;
+			}
+			foreach (KeyValuePair<string, object> type in (Dictionary<string, object>)data["w"])
+			{
+				long count = 0;
+				foreach (string cells in ((Dictionary<string, object>)type.Value)["x"].ToString().Split(',', StringSplitOptions.RemoveEmptyEntries))
+				{
+					count += cells.Contains('_') ? Convert.ToInt64(cells.Split('_')[0]) : 1;
+				}
+				counts[type.Key] = count;
+			}
+			return counts;
 		}
 
 		// A structure sold leaves the home base and gives back settings.SellPercent of its Cost.

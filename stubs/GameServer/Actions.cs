@@ -46,7 +46,7 @@ namespace GameServer
 				{ "user/rename", Rename },
 				{ "user/update_from_inbox", UpdateFromInbox },
 				{ "meta/set", (p, a) => Save(p, "meta", a["data"]) },
-				{ "world/walls", (p, a) => SaveWorld(p, "w", a["w"], "dw", a["dw"]) },
+				{ "world/walls", SaveWalls },
 				{ "world/set_mech_markers", (p, a) => SaveWorld(p, "mm", a["mm"]) },
 				{ "tutorial/bubble", Bubble },
 				{ "boosts/remove", RemoveBoosts },
