@@ -113,6 +113,30 @@ public class PowersData
 	}
 
 	/// <summary>
+	/// Adds a power bought to the end of the build queue: it is built its template's BuildTime
+	/// after the power before it (or from now, when none is building).
+	/// </summary>
+	public void addPower(PowerTemplate powerTemplate)
+	{
+		long start = TimeUtils.getServerTime();
+		foreach (object power in m_powers)
+		{
+			if (state(power) != Type.COMPLETE)
+			{
+				start = Math.Max(start, matureTime(power));
+			}
+		}
+		m_powers.Add(new Dictionary<string, object>
+		{
+			{ ID, nextId() },
+			{ TEMPLATE, powerTemplate.Id },
+			{ STATE, (int)Type.QUEUED },
+			{ MATURE, start + powerTemplate.BuildTime }
+		});
+		updateTimers();
+	}
+
+	/// <summary>
 	/// Powers whose time has come are built, and the next in the queue starts building.
 	/// </summary>
 	public void updateTimers()

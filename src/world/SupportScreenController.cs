@@ -116,6 +116,8 @@ namespace world
 			if (result == Player.EBuyResult.Success)
 			{
 				StorePowerSlot slot = data as StorePowerSlot;
+				Player.getPlayer(UserSerialization.ELocation.Home).PowersData.addPower(slot.Template);
+				UserSerialization.savePlayerForCache();
 				slot.refresh(slot.Template);
 				queueChanged();
 			}

@@ -134,6 +134,26 @@ namespace GameServer
 			return true;
 		}
 
+		// A support power bought: built its BuildTime after the last one queued that is not built
+		// (or from now), in the queue's form: id "i", template "t", state "s" (0 queued), built at "m".
+		void QueuePower(Dictionary<string, object> blob, string id)
+		{
+			List<object> powers = blob.ContainsKey("pw") && blob["pw"] is List<object> ? (List<object>)blob["pw"] : new List<object>();
+			long now = Players.Now();
+			long start = now;
+			long next = 1;
+			foreach (Dictionary<string, object> power in powers)
+			{
+				next = Math.Max(next, Convert.ToInt64(power["i"]) + 1);
+				if (Convert.ToInt64(power["m"]) > now)
+				{
+					start = Math.Max(start, Convert.ToInt64(power["m"]));
+				}
+			}
+			powers.Add(new Dictionary<string, object> { { "i", next }, { "t", id }, { "s", 0L }, { "m", start + Convert.ToInt64(Field(id, "BuildTime") ?? 0L) } });
+			blob["pw"] = powers;
+		}
+
 		// The structure of that game id in the home base; null when there is none.
 		static Dictionary<string, object> Structure(Dictionary<string, object> player, object id)
 		{

@@ -229,6 +229,11 @@ namespace GameServer
 				long end = boosts.ContainsKey(id) ? Math.Max(now, Convert.ToInt64(boosts[id])) : now;
 				boosts[id] = end + Convert.ToInt64(Field(id, "Duration"));
 			}
+			// A support power joins the end of the build queue ("pw", as PowersData keeps it).
+			if (((Dictionary<string, object>)m_config["powers"]).ContainsKey(id))
+			{
+				QueuePower(blob, id);
+			}
 			// Walls are kept by the bundle, and a hangar slot (the settings' "hangars") by the item.
 			if ((Field(id, "Tab") as string) == "Wall" || ((List<object>)((Dictionary<string, object>)m_config["settings"])["hangars"]).Contains(id))
 			{
@@ -691,10 +696,10 @@ namespace GameServer
 			return true;
 		}
 
-		// The config entry of an item: objects, components, boosts or mechs.
+		// The config entry of an item: objects, components, boosts, mechs or support powers.
 		Dictionary<string, object> Template(string id)
 		{
-			foreach (string group in new[] { "objects", "components", "boosts", "playerMechs" })
+			foreach (string group in new[] { "objects", "components", "boosts", "playerMechs", "powers" })
 			{
 				Dictionary<string, object> templates = (Dictionary<string, object>)m_config[group];
 				if (templates.ContainsKey(id))
