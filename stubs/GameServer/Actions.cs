@@ -129,7 +129,17 @@ namespace GameServer
 			{
 				throw new Refused(Rpc.ERROR_UNKNOWN_USER);
 			}
-			return new Dictionary<string, object> { { "id", user["id"] }, { "name", user["name"] }, { "data", user["data"] } };
+			Dictionary<string, object> read = new Dictionary<string, object> { { "id", user["id"] }, { "name", user["name"] }, { "data", Json.Parse(Json.Write(user["data"])) } };
+			// A pending item ("pi", a free item) is handed over once: the player reads it and holds it.
+			Dictionary<string, object> blob = Blob(user, "player");
+			if (user == player && blob.ContainsKey("pi") && blob["pi"] != null)
+			{
+				Dictionary<string, object> inventory = Part(blob, "i");
+				string item = blob["pi"].ToString();
+				inventory[item] = (inventory.ContainsKey(item) ? Convert.ToInt64(inventory[item]) : 0) + 1;
+				blob.Remove("pi");
+			}
+			return read;
 		}
 
 		// A new name costs settings.RenameCost influence (100 when the config gives none); the
