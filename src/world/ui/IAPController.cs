@@ -97,7 +97,7 @@ namespace world.ui
 				NGUIUtils.setLabel(item, "Label Amount", Localizer.formatNumber(premiumAmount(offer)));
 				NGUIUtils.setLabel(item, "Label Price", Platform.PurchaseManager.getLocalizedPrice(offer.ProductId));
 				InfluenceTemplate chosen = offer;
-				NGUIUtils.setClick(item, delegate() { buy(chosen); }, false);
+				NGUIUtils.setClick(item, delegate() { buy(chosen); }, true);
 				++index;
 			}
 			UIGrid uiGrid = grid.GetComponent<UIGrid>();
