@@ -87,6 +87,8 @@ public static class HostProgram
 	// its overlay, which the code looks up by name.
 	static readonly Dictionary<string, string[]> MetaScene = new Dictionary<string, string[]>
 	{
+		{ "UI Root/ItemCamera", new[] { "UnityEngine.Camera" } },
+		{ "UI Root/ItemCamera Foreground", new[] { "UnityEngine.Camera" } },
 		{ "UI Root/NavigationOverlay", new[] { "UIPanel", "TweenAlpha" } },
 		{ "UI Root/NavigationOverlay/Widget", new[] { "UIWidget" } },
 		{ "UI Root/NavigationOverlay/LabelCoordinate", new[] { "UILabel" } },
@@ -310,6 +312,9 @@ public static class HostProgram
 					UICamera.Press(target);
 				}
 				break;
+			case "drag":
+				Drag(arg, output);
+				break;
 			case "type":
 				TypeText(arg, output);
 				break;
@@ -342,10 +347,39 @@ public static class HostProgram
 			case "quit":
 				return false;
 			default:
-				output.WriteLine("unknown command: " + command + " (frames N, wait S, click PATH, press PATH, type PATH TEXT, labels [PATH], tree [PATH], scene, quit)");
+				output.WriteLine("unknown command: " + command + " (frames N, wait S, click PATH, press PATH, drag X,Y X,Y [X,Y X,Y], type PATH TEXT, labels [PATH], tree [PATH], scene, quit)");
 				break;
 		}
 		return true;
+	}
+
+	// "drag X,Y X,Y": a finger touches the screen at the first point, moves over DragSteps frames and lifts
+	// at the second; a second pair of points is a second finger (a pinch). The frames run.
+	const int DragSteps = 10;
+
+	static void Drag(string arg, TextWriter output)
+	{
+		string[] points = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+		if (points.Length != 2 && points.Length != 4)
+		{
+			output.WriteLine("drag takes two points (one finger) or four (two fingers): X,Y X,Y [X,Y X,Y]");
+			return;
+		}
+		Vector2[] from = new Vector2[points.Length / 2];
+		Vector2[] to = new Vector2[points.Length / 2];
+		for (int i = 0; i < from.Length; i++)
+		{
+			from[i] = Point(points[2 * i]);
+			to[i] = Point(points[2 * i + 1]);
+		}
+		Input.Drag(from, to, DragSteps);
+		EngineHost.RunFrames(DragSteps + 1);
+	}
+
+	static Vector2 Point(string text)
+	{
+		float[] xy = text.Split(',').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+		return new Vector2(xy[0], xy[1]);
 	}
 
 	// "type PATH TEXT": the path is the longest leading part of the words that names an active object.
@@ -404,21 +438,18 @@ public static class HostProgram
 		}
 	}
 
-	// The first active object whose hierarchy path ends with the given path; "PATH#N" picks the
-	// N-th of them (from 1), in hierarchy order, among objects of the same name.
+	// The first active object whose hierarchy path ends with the given path (PATH#N: the Nth, where
+	// several have that path).
 	public static GameObject FindByPath(string path)
 	{
-		path = path.Trim('/');
+		int nth;
 		int hash = path.LastIndexOf('#');
-		int nth = 1;
-		if (hash > 0 && int.TryParse(path.Substring(hash + 1), out nth))
-		{
-			path = path.Substring(0, hash);
-		}
-		else
+		if (hash < 0 || !int.TryParse(path.Substring(hash + 1), out nth))
 		{
 			nth = 1;
+			hash = path.Length;
 		}
+		path = path.Substring(0, hash).Trim('/');
 		foreach (GameObject go in Under(""))
 		{
 			string full = PathOf(go.transform);

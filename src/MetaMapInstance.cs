@@ -87,6 +87,7 @@ public class MetaMapInstance : MonoBehaviour
 		}
 
 		turnToStartingZone(metaData);
+		MetaMapDispatcher.statusUpdated();
 
 		// The map is built: the meta scene has loaded.
 		if (UI.UIDispatcher.Instance != null && UI.UIDispatcher.Instance.OnMetaSceneLoaded != null)
@@ -113,10 +114,7 @@ public class MetaMapInstance : MonoBehaviour
 				GameObject sectorObject = MetaMapManager.Instance.sectorObject(sector.Id);
 				if (sectorObject != null && MetaCamera.Instance != null)
 				{
-					Transform camera = MetaCamera.Instance.transform;
-					float distance = camera.position.magnitude;
-					camera.position = sectorObject.transform.position.normalized * distance;
-					camera.LookAt(Vector3.zero);
+					MetaCamera.Instance.lookAt(sectorObject.transform.position, MetaCamera.Instance.CurrentZoom);
 				}
 				break;
 			}

@@ -258,13 +258,16 @@ public class SectorState : State
 	}
 
 	/// <summary>
-	/// Selects the sector and opens its menu with the sector's name as header.
+	/// Selects the sector and opens its menu with the sector's name and its zone's as header.
 	/// </summary>
 	protected SectorOptions createOptions(string body)
 	{
 		showSelection();
 		SectorOptions options = SectorOptions.CreateSectorOptions(m_sectorId);
 		options.Header = MetaMap.getSectorName(m_sectorId);
+		// Above the sector's name, the zone it lies in.
+		MetaMap.Zone zone = MetaMap.getZone(m_sectorId);
+		options.SectorName = zone != null && zone.Name != null ? Localizer.lookup(zone.Name, null) : string.Empty;
 		options.Body = body;
 		return options;
 	}
@@ -284,6 +287,11 @@ public class SectorState : State
 	protected static long now()
 	{
 		return TimeUtils.getServerTime();
+	}
+
+	protected static world.Player player()
+	{
+		return world.Player.getPlayer(world.UserSerialization.ELocation.Home);
 	}
 
 	protected static MetaData metaData()
@@ -311,11 +319,19 @@ public class SectorState : State
 	/// </summary>
 	protected void store(string state)
 	{
-		metaData().setSectorState(m_sectorId, state);
+		store(m_sectorId, state);
+	}
+
+	/// <summary>
+	/// Keeps another sector's state, which the server moved on with this sector's call.
+	/// </summary>
+	protected static void store(int sectorId, string state)
+	{
+		metaData().setSectorState(sectorId, state);
 
 		if (MetaMapDispatcher.Instance.OnSectorUpdated != null)
 		{
-			MetaMapDispatcher.Instance.OnSectorUpdated(m_sectorId);
+			MetaMapDispatcher.Instance.OnSectorUpdated(sectorId);
 		}
 	}
 
@@ -468,7 +484,7 @@ public class SectorState : State
 
 	/// <summary>
 	/// Takes the names of the enemies on the map as the server has them now (rpc.Meta.update_players),
-	/// once a sector found one.
+	/// once a sector found one; the map then hears that the status is fresh.
 	/// </summary>
 	protected void updatePlayers()
 	{
@@ -479,6 +495,7 @@ public class SectorState : State
 			{
 				metaData().setPlayer(int.Parse(player.Key), (Dictionary<string, object>)player.Value);
 			}
+			MetaMapDispatcher.statusUpdated();
 		};
 		notify(promise);
 	}

@@ -19,22 +19,72 @@ namespace GameServer
 			m_actions["mechs/complete_upgrade"] = CompleteMechUpgrade;
 			m_actions["mechs/clear_upgrade_pending"] = (p, a) => { Mech(p, a["mech_id"].ToString()).Remove("up"); return true; };
 			m_actions["mechs/use_power_cell"] = UsePowerCell;
+			m_actions["mechs/upgrade_slot"] = UpgradeSlot;
+			m_actions["mechs/buy_certificate"] = BuyCertificate;
 		}
 
-		// The repair starts for what the mech's template asks for its damage (free when a repair
-		// drone does it, "auto") and lasts the template's RepairTime.
+		// The mech's loadout slot ("s": type index -> level) rises to the level researched, for that
+		// level's Cost and RequiredXP tier points (config "tree"."LoadoutSlots", the first level
+		// researched being 2).
+		object UpgradeSlot(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			Dictionary<string, object> mech = Mech(player, args["mech_id"].ToString());
+			int level = Convert.ToInt32(args["level"]);
+			string type = COMPONENT_TYPES[Convert.ToInt32(args["slot"])];
+			Dictionary<string, object> slot = ((List<object>)((Dictionary<string, object>)m_config["tree"])["LoadoutSlots"]).ConvertAll(s => (Dictionary<string, object>)s).Find(s => s["Name"].ToString() == type);
+			List<object> levels = slot != null ? (List<object>)slot["Levels"] : new List<object>();
+			if (level - 2 < 0 || level - 2 >= levels.Count)
+			{
+				return false;
+			}
+			Dictionary<string, object> next = (Dictionary<string, object>)levels[level - 2];
+			Dictionary<string, object> blob = Blob(player, "player");
+			long points = Points(blob) - Convert.ToInt64(next.ContainsKey("RequiredXP") ? next["RequiredXP"] : 0L);
+			long[] resources = Resources(player);
+			if (points < 0 || !Spend(resources, next.ContainsKey("Cost") ? Numbers(next["Cost"]) : new long[0]))
+			{
+				return false;
+			}
+			Part(mech, "s")[args["slot"].ToString()] = level;
+			return Keep(player, blob, resources, points);
+		}
+
+		// The mech takes the certificate (config "tree"."Certificates", by CertType) for its
+		// RequiredXP tier points.
+		object BuyCertificate(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			Dictionary<string, object> mech = Mech(player, args["mech_id"].ToString());
+			string type = args["cert"].ToString();
+			Dictionary<string, object> cert = ((List<object>)((Dictionary<string, object>)m_config["tree"])["Certificates"]).ConvertAll(c => (Dictionary<string, object>)c).FindLast(c => type.Equals(c["CertType"]));
+			List<object> owned = mech.ContainsKey("c") ? (List<object>)mech["c"] : new List<object>();
+			Dictionary<string, object> blob = Blob(player, "player");
+			long points = Points(blob) - Convert.ToInt64(cert != null && cert.ContainsKey("RequiredXP") ? cert["RequiredXP"] : 0L);
+			if (cert == null || owned.Contains(type) || points < 0)
+			{
+				return false;
+			}
+			owned.Add(type);
+			mech["c"] = owned;
+			SetPoints(blob, points);
+			return new Dictionary<string, object> { { "p", points } };
+		}
+
+		// The repair starts for what the mech's template asks for its damage, or for influence when
+		// the client paid that ("cc", a plasma repair, priced as skipping the repair), free when a
+		// repair drone does it ("auto"), and lasts the template's RepairTime.
 		object StartRepair(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
 			Dictionary<string, object> mech = Mech(player, args["mech_id"].ToString());
 			long[] resources = Resources(player);
 			bool auto = (bool)args["auto"];
-			if (mech.ContainsKey("re") || (!auto && !Spend(resources, RepairCost(mech))))
+			long[] cost = args.ContainsKey("cc") && Numbers(args["cc"])[RESOURCE_INFLUENCE] != 0 ? RepairBribe(player, mech, resources.Length) : RepairCost(mech);
+			if (mech.ContainsKey("re") || (!auto && !Spend(resources, cost)))
 			{
 				return false;
 			}
 			long start = Convert.ToInt64(args["time"]);
 			mech["rs"] = start;
-			mech["re"] = start + Convert.ToInt64(Field(mech["t"].ToString(), "RepairTime") ?? 0L);
+			mech["re"] = start + (long)Math.Ceiling(RepairSeconds(player, mech));
 			mech["ra"] = auto;
 			if (Convert.ToInt32(args["id"]) != 0)
 			{
@@ -63,8 +113,7 @@ namespace GameServer
 			long[] price = new long[resources.Length];
 			foreach (Dictionary<string, object> mech in mechs)
 			{
-				int seconds = (int)Math.Ceiling(Convert.ToDouble(Field(mech["t"].ToString(), "RepairTime") ?? 0L) * DamageShare(mech));
-				price[RESOURCE_INFLUENCE] += Bribe(seconds, Floats(m_settings["RepairConversion"]));
+				price[RESOURCE_INFLUENCE] += RepairBribe(player, mech, resources.Length)[RESOURCE_INFLUENCE];
 			}
 			if (!Spend(resources, price))
 			{
@@ -94,10 +143,7 @@ namespace GameServer
 				return false;
 			}
 			mech["ut"] = args["time"];
-			SetPoints(blob, points);
-			Dictionary<string, object> answer = Keep(player, resources);
-			answer["p"] = points;
-			return answer;
+			return Keep(player, blob, resources, points);
 		}
 
 		// The upgrade ends: the mech becomes its next template, with the level-up screen pending.
@@ -155,6 +201,40 @@ namespace GameServer
 			charging.Add(start + Convert.ToInt64(Field(mech["t"].ToString(), "PowerCellRechargeTime") ?? 0L));
 			mech["pc"] = charging;
 			return true;
+		}
+
+		// Keeps the resources and the tier points, and answers both.
+		static Dictionary<string, object> Keep(Dictionary<string, object> player, Dictionary<string, object> blob, long[] resources, long points)
+		{
+			SetPoints(blob, points);
+			Dictionary<string, object> answer = Keep(player, resources);
+			answer["p"] = points;
+			return answer;
+		}
+
+		// The influence that a mech's repair costs to skip: the wait of its repair time times its
+		// share of damage, priced on settings.RepairConversion (as CostUtils does).
+		long[] RepairBribe(Dictionary<string, object> player, Dictionary<string, object> mech, int count)
+		{
+			long[] price = new long[count];
+			int seconds = (int)Math.Ceiling(RepairSeconds(player, mech) * DamageShare(mech));
+			price[RESOURCE_INFLUENCE] = Bribe(seconds, Floats(m_settings["RepairConversion"]));
+			return price;
+		}
+
+		// The mech's repair time as Mech.repairTime has it: the tutorial's RepairTimeOverrideSeconds
+		// until the player has done its RepairTimeOverrideStage (config "tutorial"; the player's
+		// tutorial "t"."d"), else the template's RepairTime.
+		double RepairSeconds(Dictionary<string, object> player, Dictionary<string, object> mech)
+		{
+			Dictionary<string, object> tutorial = (Dictionary<string, object>)m_config["tutorial"];
+			long stage = Convert.ToInt64(tutorial.ContainsKey("RepairTimeOverrideStage") ? tutorial["RepairTimeOverrideStage"] : 0L);
+			Dictionary<string, object> done = Part(Blob(player, "player"), "t");
+			if (stage != 0 && !(done.ContainsKey("d") && ((List<object>)done["d"]).Exists(id => Convert.ToInt64(id) == stage)))
+			{
+				return Convert.ToDouble(tutorial["RepairTimeOverrideSeconds"]);
+			}
+			return Convert.ToDouble(Field(mech["t"].ToString(), "RepairTime") ?? 0L);
 		}
 
 		// The mech of that id; an unknown one is refused.

@@ -42,6 +42,9 @@ namespace GameServer
 		readonly Dictionary<string, Session> m_sessions = new Dictionary<string, Session>();
 		readonly Dictionary<int, string> m_latest = new Dictionary<int, string>();
 
+		// the port of the chat stand-in, which the session names
+		public int ChatPort;
+
 		public Rpc(Players players, Actions actions)
 		{
 			m_players = players;
@@ -188,6 +191,12 @@ namespace GameServer
 				// player ever paid in the store
 				{ "time", Players.Now() },
 				{ "payer", player.ContainsKey("payer") },
+				// the chat's server, where the player signs in with the id and this token
+				{ "xmppdomain", Chat.DOMAIN },
+				{ "xmpphostname", "127.0.0.1" },
+				{ "xmppport", ChatPort },
+				// the server's settings: power cells are on unless the setting GAME_POWER_CELLS is 0
+				{ "POWER_CELLS", Environment.GetEnvironmentVariable("GAME_POWER_CELLS") != "0" },
 			};
 			foreach (string link in new[] { "gcid", "gpgs_id" })
 			{
@@ -196,12 +205,29 @@ namespace GameServer
 					session[link] = player[link];
 				}
 			}
+			// a Play Games account that another player holds, met when this player linked it
+			if (player.ContainsKey("gpgs_prompt"))
+			{
+				Dictionary<string, object> prompt = (Dictionary<string, object>)player["gpgs_prompt"];
+				session["gpgs_prompt_id"] = prompt["id"].ToString();
+				session["gpgs_prompt_name"] = prompt["name"];
+			}
+			// the server's settings: the rating prompt is on
+			session["ENABLE_RATE_GAME"] = true;
 			// a player with no platform account linked is not registered yet
 			if (!session.ContainsKey("gcid") && !session.ContainsKey("gpgs_id"))
 			{
 				session["new"] = true;
 			}
 			return session;
+		}
+
+		// The player of a game session (the latest one of that player), 0 for none.
+		public int SessionUser(string token)
+		{
+			Session session;
+			string latest;
+			return token != null && m_sessions.TryGetValue(token, out session) && m_latest.TryGetValue(session.Uid, out latest) && latest == token ? session.Uid : 0;
 		}
 
 		static Dictionary<string, object> Result(object result)
