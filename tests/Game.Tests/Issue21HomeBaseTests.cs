@@ -1,0 +1,140 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using net;
+using UnityEngine;
+using world;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The home base's jobs from the start: building through construction, caps, upgrades, sales,
+	// moves and collections kept by the server; walls, support powers, the screens after a rank-up,
+	// the in-app store.
+	public partial class StartTests
+	{
+		// Runs the host's commands; each must find what it clicks.
+		static void Play(params string[] lines)
+		{
+			StringWriter output = new StringWriter();
+			foreach (string line in lines)
+			{
+				HostProgram.Execute(line, output);
+			}
+			Assert.Equal("", output.ToString());
+		}
+
+		// A part of the player's stored blob (player, world).
+		Dictionary<string, object> Stored(string part)
+		{
+			return (Dictionary<string, object>)((Dictionary<string, object>)StoredPlayer()["data"])[part];
+		}
+
+		// Changes the stored player (its "data") as the server keeps it, for the next start.
+		void EditStored(Action<Dictionary<string, object>> edit)
+		{
+			Dictionary<string, object> stored = StoredPlayer();
+			Dictionary<string, object> data = (Dictionary<string, object>)stored["data"];
+			edit(data);
+			((Dictionary<string, object>)data["player"])["p"] = 0L;
+			File.WriteAllText(PlayerFile(), MiniJSON.Json.Serialize(stored));
+		}
+
+		static Dictionary<string, object> Structure(Dictionary<string, object> world, long id)
+		{
+			return ((List<object>)world["o"]).ConvertAll(o => (Dictionary<string, object>)o).Find(o => Convert.ToInt64(o["i"]) == id);
+		}
+
+		// The text of the active label at that path.
+		static string Text(string path)
+		{
+			GameObject label = HostProgram.FindByPath(path);
+			return label == null ? null : label.GetComponent<UILabel>().text;
+		}
+
+		static string StateOf(string path)
+		{
+			return HostProgram.FindByPath(path).GetComponent<units.StateMachineAI>().StateMachine.CurrentState;
+		}
+
+		static bool RichHomeBaseShown(string log)
+		{
+			return Application.loadedLevelName == "WorldScene" && !TitleInstance.isActive() && Label("Label PlayerCredits") == "5,000";
+		}
+
+		[Fact]
+		public void APlacedTurretGoesThroughItsConstructionIsFinishedAtOnceAndTheNextIsRefusedPastTheCap()
+		{
+			Boot(HomeBaseShown);
+			Play("wait 20", "click Tutorial(Clone)/Text Box", "frames 5", "click HUD/Button Shop", "frames 5", "click TabBar/Table/Tab(Clone)", "frames 5",
+				"click ContentView Phone/Table/Item/Image Button", "frames 5", "click Main Camera", "wait 2");
+			Assert.Equal("build", StateOf("Turret02_01(Clone)#2"));
+			Assert.StartsWith("build,", Structure(Stored("world"), 6)["s"].ToString());
+
+			Play("click Turret02_01(Clone)#2", "frames 5", "click ContextMenu(Clone)/Grid/ui:bypass", "wait 1", "click AlertItem(Clone)/2Buttons/Button02", "wait 1");
+			Assert.Equal("idle", StateOf("Turret02_01(Clone)#2"));
+			Assert.Equal("idle,", Structure(Stored("world"), 6)["s"]);
+			Assert.True(ClientResources()[2] < 50);
+			Assert.Equal(ClientResources(), StoredResources(Stored("player")));
+
+			Play("click HUD/Button Shop", "frames 5", "click TabBar/Table/Tab(Clone)", "frames 5");
+			Assert.Equal("2/2", Text("ContentView Phone/Table/Item/Label Cap 2"));
+			Play("click ContentView Phone/Table/Item/Image Button", "wait 1");
+			Assert.Equal(utils.Localizer.lookup("notices", "buildmenu_noCap", new Dictionary<string, string> { { "item", "Turret" }, { "cap", "Command ship" } }),
+				Text("AlertItem(Clone)/Message"));
+		}
+
+		// The command ship's upgrade is kept by the server while it runs; the turret's cap rises once the
+		// upgraded ship stands, not before.
+		[Fact]
+		public void TheCommandShipsUpgradeIsKeptWhileItRunsAndTheTurretCapRisesOnceItStands()
+		{
+			Boot(HomeBaseShown);
+			EditStored(data => ((Dictionary<string, object>)data["player"])["r"] = new List<object> { 5000L, 5000L, 500L });
+			Boot(RichHomeBaseShown);
+			Play("wait 20", "click CommandShip01(Clone)", "frames 5", "click ContextMenu(Clone)/Grid/ui:upgrade", "wait 1", "click Info(Clone)/2 Buttons/Button Purchase", "wait 2");
+			Dictionary<string, object> ship = Structure(Stored("world"), 1);
+			Assert.Equal("MainHull02", ((List<object>)Stored("world")["t"])[Convert.ToInt32(ship["t"])]);
+			Assert.StartsWith("upgrade,", ship["s"].ToString());
+			Assert.Equal(new long[] { 5000, 3000, 500 }, StoredResources(Stored("player")));
+
+			Boot(log => Application.loadedLevelName == "WorldScene" && !TitleInstance.isActive() && Label("Label PlayerCredits") == "3,000");
+			Assert.Equal("upgrade", StateOf("CommandShip02(Clone)"));
+			Play("wait 20", "click HUD/Button Shop", "frames 5", "click TabBar/Table/Tab(Clone)", "frames 5");
+			Assert.Equal("1/2", Text("ContentView Phone/Table/Item/Label Cap 2"));
+
+			EditStored(data => Structure((Dictionary<string, object>)data["world"], 1)["s"] = "idle,");
+			Boot(log => Application.loadedLevelName == "WorldScene" && !TitleInstance.isActive() && Label("Label PlayerCredits") == "3,000");
+			Play("wait 20", "click HUD/Button Shop", "frames 5", "click TabBar/Table/Tab(Clone)", "frames 5");
+			Assert.Equal("1/4", Text("ContentView Phone/Table/Item/Label Cap 2"));
+		}
+
+		// A collection, a sale (for settings.SellPercent of the cost) and a move reach the server, and
+		// the next start shows the base and the resources as they were left.
+		[Fact]
+		public void ACollectionASaleAndAMoveAreKeptByTheServerForTheNextStart()
+		{
+			Boot(HomeBaseShown);
+			Play("wait 20", "click Extractor01(Clone)", "wait 1");
+			Assert.Equal("700", Label("Label PlayerPhazon"));
+			Assert.StartsWith("mature,", Structure(Stored("world"), 3)["s"].ToString());
+			Assert.Equal(new long[] { 700, 1000, 50 }, StoredResources(Stored("player")));
+
+			Play("click Dock01(Clone)", "wait 1", "click Dock01(Clone)", "frames 5", "click ContextMenu(Clone)/Grid/ui:sell", "wait 1",
+				"click Alert(Clone)/2Buttons/Button02", "wait 1");
+			Assert.Null(Structure(Stored("world"), 4));
+			Assert.Equal(new long[] { 800, 1300, 50 }, StoredResources(Stored("player")));
+
+			Play("click Turret02_01(Clone)", "frames 5", "click ContextMenu(Clone)/Grid/ui:move", "frames 2", "drag 640,480 600,440", "wait 1");
+			string moved = Structure(Stored("world"), 5)["p"].ToString();
+			Assert.NotEqual("20,0,26,0", moved);
+
+			Boot(log => Application.loadedLevelName == "WorldScene" && !TitleInstance.isActive() && Label("Label PlayerCredits") == "1,300");
+			Assert.Equal(new[] { "extractor01", "hangar01", "MainHull", "turret02_01" }, Structures());
+			Assert.Equal("800", Label("Label PlayerPhazon"));
+			Assert.Equal("mature", StateOf("Extractor01(Clone)"));
+			Vector3 position = HostProgram.FindByPath("Turret02_01(Clone)").transform.position;
+			Assert.Equal(moved.Substring(0, moved.LastIndexOf(',')), System.FormattableString.Invariant($"{position.x},{position.y},{position.z}"));
+		}
+	}
+}
