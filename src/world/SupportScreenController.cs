@@ -118,7 +118,8 @@ namespace world
 				StorePowerSlot slot = data as StorePowerSlot;
 				Player.getPlayer(UserSerialization.ELocation.Home).PowersData.addPower(slot.Template);
 				UserSerialization.savePlayerForCache();
-				slot.refresh(slot.Template);
+				// The card is not built again here: its click, which is running, would be set anew
+				// and run again.
 				queueChanged();
 			}
 		}
