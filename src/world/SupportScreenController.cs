@@ -94,11 +94,28 @@ namespace world
 
 		/// <summary>
 		/// Buys the power of the card: it goes into the build queue. Without the resources the
-		/// purchase screen opens for what is missing.
+		/// purchase screen opens for what is missing; with every slot of the support structure's queue
+		/// (OnGetSupportQueue) taken, the queue's locked notice shows.
 		/// </summary>
 		public override void storeSlotSelected(StorePowerSlot slot)
 		{
 			Player player = Player.getPlayer(UserSerialization.ELocation.Home);
+			object slots = 0;
+			if (units.states.StateDispatcher.instance.OnGetSupportQueue != null)
+			{
+				units.states.StateDispatcher.instance.OnGetSupportQueue(0, ref slots);
+			}
+			PowersData.Status queue = new PowersData.Status();
+			player.PowersData.getStatus(queue);
+			if (queue.State.Count >= (int)slots)
+			{
+				PopupLayer popup = new PopupLayer(Localizer.lookup("notices", "supportPower_lockedQueue"), PopupLayer.EType.Ok);
+				popup.Header = Localizer.lookup("notices", "supportPower_lockedQueueHeader");
+				popup.Target = gameObject;
+				popup.AdditionalCameras.Add(NGUIUtils.UiCam);
+				LayerManager.Current.addLayer(popup);
+				return;
+			}
 			int[] cost = slot.Template.Cost();
 			Player.EBuyResult result = player.canBuy(cost);
 			if (result == Player.EBuyResult.Success)

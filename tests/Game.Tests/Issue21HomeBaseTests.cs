@@ -189,8 +189,8 @@ namespace Game.Tests
 			Assert.Equal("", ((Dictionary<string, object>)destroyed["wall01"])["x"]);
 		}
 
-		// The support centre is built, finished at once, and its screen buys a power into the queue,
-		// which the server keeps.
+		// The support centre is built, finished at once, and its screen buys powers into its queue,
+		// which the server keeps, until the queue is full.
 		[Fact]
 		public void TheSupportCentresScreenBuysAPowerIntoItsQueue()
 		{
@@ -206,7 +206,12 @@ namespace Game.Tests
 			Player.getPlayer(UserSerialization.ELocation.Home).PowersData.getStatus(status);
 			Assert.Equal(new List<int> { (int)PowersData.Type.READY }, status.State);
 			Assert.Equal(ClientResources(), StoredResources(Stored("player")));
-			Play("click SupportPowers(Clone)/Button Close", "wait 1");
+
+			// The queue holds two (the support centre's QueueSize): the third is refused.
+			Play("click SupportPowers(Clone)/Table/Card", "wait 1", "click SupportPowers(Clone)/Table/Card", "wait 1");
+			Assert.Equal(2, ((List<object>)Stored("player")["pw"]).Count);
+			Assert.Equal(utils.Localizer.lookup("notices", "supportPower_lockedQueueHeader"), Text("Alert(Clone)/Label Header"));
+			Play("click Alert(Clone)/1Button/Button01", "wait 1", "click SupportPowers(Clone)/Button Close", "wait 1");
 		}
 
 		// A rank-up's celebration leads to the level-up screen of what the rank unlocks; a pending free
