@@ -46,7 +46,7 @@ namespace GameServer
 				{ "user/rename", Rename },
 				{ "user/update_from_inbox", UpdateFromInbox },
 				{ "meta/set", (p, a) => Save(p, "meta", a["data"]) },
-				{ "world/walls", (p, a) => SaveWorld(p, "w", a["w"], "dw", a["dw"]) },
+				{ "world/walls", SaveWalls },
 				{ "world/set_mech_markers", (p, a) => SaveWorld(p, "mm", a["mm"]) },
 				{ "tutorial/bubble", Bubble },
 				{ "boosts/remove", RemoveBoosts },
@@ -92,6 +92,7 @@ namespace GameServer
 			AddMechs();
 			AddServices();
 			AddCombat();
+			AddWorld();
 		}
 
 		// The promotions that run, the config's "promotions" (the session hands them over too).
@@ -136,7 +137,17 @@ namespace GameServer
 			{
 				throw new Refused(Rpc.ERROR_UNKNOWN_USER);
 			}
-			return new Dictionary<string, object> { { "id", user["id"] }, { "name", user["name"] }, { "data", user["data"] } };
+			Dictionary<string, object> read = new Dictionary<string, object> { { "id", user["id"] }, { "name", user["name"] }, { "data", Json.Parse(Json.Write(user["data"])) } };
+			// A pending item ("pi", a free item) is handed over once: the player reads it and holds it.
+			Dictionary<string, object> blob = Blob(user, "player");
+			if (user == player && blob.ContainsKey("pi") && blob["pi"] != null)
+			{
+				Dictionary<string, object> inventory = Part(blob, "i");
+				string item = blob["pi"].ToString();
+				inventory[item] = (inventory.ContainsKey(item) ? Convert.ToInt64(inventory[item]) : 0) + 1;
+				blob.Remove("pi");
+			}
+			return read;
 		}
 
 		// A new name costs settings.RenameCost influence (100 when the config gives none); the
@@ -240,6 +251,11 @@ namespace GameServer
 				long end = boosts.ContainsKey(id) ? Math.Max(now, Convert.ToInt64(boosts[id])) : now;
 				boosts[id] = end + Convert.ToInt64(Field(id, "Duration"));
 			}
+			// A support power joins the end of the build queue ("pw", as PowersData keeps it).
+			if (((Dictionary<string, object>)m_config["powers"]).ContainsKey(id))
+			{
+				QueuePower(blob, id);
+			}
 			// Walls are kept by the bundle, and a hangar slot (the settings' "hangars") or a part by the item.
 			if ((Field(id, "Tab") as string) == "Wall" || ((List<object>)((Dictionary<string, object>)m_config["settings"])["hangars"]).Contains(id) || ((Dictionary<string, object>)m_config["components"]).ContainsKey(id))
 			{
@@ -321,16 +337,8 @@ namespace GameServer
 		// BuildTime and the premium value of its Cost (as UpgradeInfoController prices it).
 		object Upgrade(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
-			Dictionary<string, object> world = Blob(player, "world");
-			List<object> names = (List<object>)world["t"];
-			Dictionary<string, object> structure = null;
-			foreach (Dictionary<string, object> o in (List<object>)world["o"])
-			{
-				if (Convert.ToInt32(o["i"]) == Convert.ToInt32(args["id"]))
-				{
-					structure = o;
-				}
-			}
+			List<object> names = (List<object>)Blob(player, "world")["t"];
+			Dictionary<string, object> structure = Structure(player, args["id"]);
 			if (structure == null)
 			{
 				return false;
@@ -350,6 +358,9 @@ namespace GameServer
 				names.Add(next);
 			}
 			structure["t"] = (long)names.IndexOf(next);
+			// The upgrade runs from the time sent, as the client's upgrade state; an instant one
+			// stands in its machine's placed state.
+			structure["s"] = ((bool)args["instant"] ? PlacedState(next) : "upgrade") + "," + args["time"];
 			SetResources(Blob(player, "player"), resources);
 			return new Dictionary<string, object> { { "r", resources } };
 		}
@@ -728,10 +739,10 @@ namespace GameServer
 			return true;
 		}
 
-		// The config entry of an item: objects, components, boosts or mechs.
+		// The config entry of an item: objects, components, boosts, mechs or support powers.
 		Dictionary<string, object> Template(string id)
 		{
-			foreach (string group in new[] { "objects", "components", "boosts", "playerMechs" })
+			foreach (string group in new[] { "objects", "components", "boosts", "playerMechs", "powers" })
 			{
 				Dictionary<string, object> templates = (Dictionary<string, object>)m_config[group];
 				if (templates.ContainsKey(id))
