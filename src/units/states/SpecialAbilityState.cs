@@ -4,8 +4,10 @@ using combat;
 namespace units.states {
   /// <summary>
   /// The upper body of a mech while its special ability runs: it drops its target and stops
-  /// aiming, and goes back to looking for targets once the ability reports it is complete
-  /// (success) or when the ability is cancelled (failure).
+  /// aiming. The ability sent off (CombatDispatcher.OnSpecialAbilityExecute) is executed and
+  /// updated here, on the AI thread, until it is done; then it is disposed and reported complete,
+  /// and the upper body goes back to looking for targets (success). A cancelled ability, or one
+  /// that finds nothing to execute on, ends it too (failure).
   /// </summary>
   public class SpecialAbilityState : State {
     /// <summary>
@@ -17,6 +19,8 @@ namespace units.states {
     private float m_timeout;
     private bool m_done;
     private bool m_cancelled;
+    private units.SpecialAbility m_ability;
+    private bool m_executed;
 
     public SpecialAbilityState( string success, string failure )
       : base( success, failure ) {
@@ -27,6 +31,8 @@ namespace units.states {
       m_id = Owner.GetInstanceID();
       m_done = false;
       m_cancelled = false;
+      m_ability = null;
+      m_executed = false;
       m_timeout = MAX_WAIT;
       ObjectManager.Store store = ObjectManager.instance.getStore( m_id );
       if ( store != null ) {
@@ -45,6 +51,17 @@ namespace units.states {
       if ( m_cancelled ) {
         return EResult.EFailure;
       }
+      if ( m_ability != null ) {
+        if ( !m_executed ) {
+          m_executed = true;
+          if ( !m_ability.execute() ) {
+            complete();
+            return EResult.EFailure;
+          }
+        } else if ( m_ability.update( time ) ) {
+          complete();
+        }
+      }
       if ( m_done || m_timeout <= 0f ) {
         return EResult.ESuccess;
       }
@@ -52,6 +69,10 @@ namespace units.states {
     }
 
     public override void exit( Statemachine.EExitState exitState ) {
+      if ( m_ability != null ) {
+        m_ability.dispose();
+        m_ability = null;
+      }
       CombatDispatcher.instance.OnSpecialAbilityComplete -= onSpecialAbilityComplete;
       CombatDispatcher.instance.OnSpecialAbilityExecute -= onSpecialAbilityExecute;
       base.exit( exitState );
@@ -64,11 +85,28 @@ namespace units.states {
     }
 
     /// <summary>
-    /// An execute with no ability is a cancel (see AbilityActive).
+    /// The ability is done: it goes (its OnExit tells the ability's layer) and its owner's states
+    /// hear that it is complete.
+    /// </summary>
+    private void complete() {
+      m_ability.dispose();
+      m_ability = null;
+      if ( CombatDispatcher.instance.OnSpecialAbilityComplete != null ) {
+        CombatDispatcher.instance.OnSpecialAbilityComplete( m_id, null );
+      }
+    }
+
+    /// <summary>
+    /// The ability sent off, which the next update executes; an execute with no ability is a
+    /// cancel (see AbilityActive).
     /// </summary>
     private void onSpecialAbilityExecute( int id, object data ) {
-      if ( id == m_id && data == null ) {
-        m_cancelled = true;
+      if ( id == m_id ) {
+        if ( data == null ) {
+          m_cancelled = true;
+        } else {
+          m_ability = data as units.SpecialAbility;
+        }
       }
     }
   }
