@@ -18,6 +18,9 @@ public class CombatInstance : MonoBehaviour
 	private combat.SupportPowersUI m_supportPowersUI;
 	private combat.TargetPlayerPanel m_targetPanel;
 	private bool m_fighting;
+	// Whether each rig launched had no charged power cell of its own, so that one of the player's
+	// was spent on it.
+	private System.Collections.Generic.Dictionary<string, bool> m_cellFromInventory = new System.Collections.Generic.Dictionary<string, bool>();
 
 	/// <summary>
 	/// Whether a combat scene is running.
@@ -165,6 +168,35 @@ public class CombatInstance : MonoBehaviour
 		m_reinforcementUI = new combat.ReinforcementUI(utils.UnityUtils.getTransform(CombatUI.Instance.HUD, "Reinforcements"));
 		m_reinforcementUI.init();
 		m_supportPowersUI = new combat.SupportPowersUI(utils.UnityUtils.getTransform(CombatUI.Instance.HUD, "Powers").gameObject, combat.CombatState.Mode != combat.CombatState.EMode.Replay);
+		units.states.StateDispatcher.instance.OnMechKilled += onMechKilled;
+		units.states.StateDispatcher.instance.OnReinforce += onReinforce;
+		foreach (Mech mech in combat.CombatState.Mechs)
+		{
+			m_cellFromInventory[mech.Id] = Player.getPlayer(UserSerialization.ELocation.Home).MechData.numActivePowerCells(mech.Id, true) == 0;
+		}
+	}
+
+	// A reserve rig dropped in: the fight reports the power cell it used (LiveBattle, DeployedId).
+	private void onReinforce(int id, object data)
+	{
+		PlayerAI ai = ObjectManager.instance.getEntry(id).unitAi as PlayerAI;
+		combat.CombatState.instance.DeployedId = ai.Mech.Id;
+		combat.CombatState.instance.DeployedVal = m_cellFromInventory[ai.Mech.Id];
+	}
+
+	// A rig of the player's that falls makes way for the first reserve not yet called: the reserve
+	// may be dropped, and takes the fallen rig's place on the HUD (ReinforcementMapping).
+	private void onMechKilled(int id, ref object data)
+	{
+		foreach (GameObject mech in ObjectManager.instance.PlayerUnits)
+		{
+			PlayerAI ai = mech.GetComponent<PlayerAI>();
+			if (ai != null && ai.Reinforcement && !combat.CombatState.instance.ReinforcementMapping.ContainsKey(mech.GetInstanceID()))
+			{
+				combat.CombatState.instance.ReinforcementMapping[mech.GetInstanceID()] = id;
+				return;
+			}
+		}
 	}
 
 	private void onCombatStart()
@@ -291,6 +323,8 @@ public class CombatInstance : MonoBehaviour
 		combat.CombatDispatcher.instance.OnCombatComplete -= onCombatComplete;
 		if (m_reinforcementUI != null)
 		{
+			units.states.StateDispatcher.instance.OnMechKilled -= onMechKilled;
+			units.states.StateDispatcher.instance.OnReinforce -= onReinforce;
 			m_reinforcementUI.dispose();
 			m_supportPowersUI.dispose();
 		}

@@ -429,7 +429,8 @@ namespace UnityEngine
 		// The prefab's shape, where the Resources folder holds one as "PATH.prefab": its children by path
 		// and the components on each, for the code that walks a prefab's children itself. A component
 		// may set fields as the prefab sets them, a GameObject field by its path in the prefab ("." the
-		// root): {"Message": ["UILabel"], "Button01": ["UIButton", "UIButtonMessage:functionName=OnOk:target=."]}.
+		// root): {"Message": ["UILabel"], "Button01": ["UIButton", "UIButtonMessage:functionName=OnOk:target=."]};
+		// "active=false" holds the object switched off.
 		// Anything else the code looks up stays a placeholder.
 		static void Shape(GameObject prefab, string path)
 		{
@@ -443,6 +444,12 @@ namespace UnityEngine
 				GameObject child = entry.Key == "." ? prefab : prefab.transform.Find(entry.Key).gameObject;
 				foreach (string component in entry.Value)
 				{
+					// "active=false": the prefab holds the object switched off.
+					if (component == "active=false")
+					{
+						child.SetActive(false);
+						continue;
+					}
 					string[] parts = component.Split(':');
 					Type componentType = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(parts[0])).FirstOrDefault(t => t != null);
 					if (componentType == null)
