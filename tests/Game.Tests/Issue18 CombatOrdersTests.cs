@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using combat;
+using metaMap;
+using net;
 using UnityEngine;
 using world;
 using Xunit;
@@ -77,6 +79,87 @@ namespace Game.Tests
 				CombatDispatcher.instance.OnSpecialAbilityComplete -= onComplete;
 				Assert.Equal(new List<int> { mech.GetInstanceID() }, completed);
 				Assert.NotNull(HostProgram.FindByPath("DashHitFX(Clone)"));
+			});
+			Assert.Equal("", commands.ToString());
+			Assert.DoesNotContain("Exception", log);
+		}
+
+		// A player past the tutorial battles, with three rigs (two in the line-up, one almost broken, and
+		// a reserve), four hangar slots and a decoy power built, attacks a second player's base from the
+		// map: the line-up shows both groups and launches through the loadout; once the weak rig falls
+		// the HUD's reserve slot drops the reserve (whose power cell the server hears of once), and the
+		// HUD's power drops the decoy.
+		[Fact]
+		public void AFightFromTheMapLaunchesTheLineUpAndUsesAReserveRigAndASupportPowerFromTheHud()
+		{
+			Boot(HomeBaseShown);
+			int uid = CYTATEC.instance.getUserId();
+			string file = Path.Combine(m_players, uid + ".json");
+			Dictionary<string, object> record = (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(file));
+			// The enemy: a second player with the starting base.
+			Dictionary<string, object> enemy = (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(file));
+			enemy["id"] = uid + 1;
+			enemy["name"] = "Second Commander";
+			File.WriteAllText(Path.Combine(m_players, (uid + 1) + ".json"), MiniJSON.Json.Serialize(enemy));
+			Dictionary<string, object> data = (Dictionary<string, object>)record["data"];
+			Dictionary<string, object> player = (Dictionary<string, object>)data["player"];
+			player[Player.PLAYER_INITIAL_TARGETS] = 0;
+			player[Player.PLAYER_INVENTORY] = new Dictionary<string, object> { { "hangar01", 1 }, { "hangar02", 1 }, { "hangar03", 1 }, { "hangar04", 1 } };
+			Dictionary<string, object> mechs = new Dictionary<string, object>();
+			foreach (string id in new[] { "1", "2", "3" })
+			{
+				mechs[id] = new Dictionary<string, object> { { "t", "mech01_01" }, { "d", id == "1" ? 999 : 0 }, { "l", new Dictionary<string, object> { { "1", "laser01" } } } };
+			}
+			player[Player.PLAYER_MECH_DATA] = new Dictionary<string, object> { { "m", mechs }, { "o", new List<object> { "1", "2" } }, { "ro", new List<object> { "3" } } };
+			player[Player.PLAYER_TUTORIAL] = new Dictionary<string, object> { { "d", new List<object> { 40, 41, 42, 43, 44 } }, { "p", new List<object>() } };
+			player[Player.PLAYER_POWERS] = new List<object> { new Dictionary<string, object> { { "i", 1 }, { "t", "decoyRig01" }, { "s", 2 }, { "m", 0 } } };
+			// The scanned sector holds the second player.
+			data["meta"] = new Dictionary<string, object> { { "s", new Dictionary<string, object> { { "65539", SectorAI.STATE_ENEMY + "," + GameServer.Players.Now() + ",0," + (uid + 1) } } } };
+			File.WriteAllText(file, MiniJSON.Json.Serialize(record));
+			Boot(HomeBaseShown);
+
+			StringWriter commands = new StringWriter();
+			string log = CaptureOutput(() =>
+			{
+				HostProgram.Execute("click Button Attack", commands);
+				Assert.True(RunUntil(() => HostProgram.FindByPath("Sectors/Sector X:11 Y:7") != null, 600));
+				HostProgram.Execute("click Sectors/Sector X:11 Y:7", commands);
+				EngineHost.RunFrames(3);
+				HostProgram.Execute("click SectorContextMenu(Clone)/Table/Button 1", commands);
+				// The scout of the enemy's base, then the line-up: rigs 1 and 2 in the battle group, 3 in reserve.
+				Assert.True(RunUntil(() => Sleep() && Label("Label", "Button Attack") == "Attack", 1000));
+				HostProgram.Execute("click HUD/Button Attack", commands);
+				Assert.True(RunUntil(() => HostProgram.FindByPath("PVP/Button Loadout") != null, 400));
+				EngineHost.RunFrames(5);
+				foreach (string slot in new[] { "Slot 1", "Slot 2", "Slot 4" })
+				{
+					Assert.NotNull(HostProgram.FindByPath("CharacterSelect/Grid/" + slot + "/Selected"));
+				}
+				HostProgram.Execute("click PVP/Button Loadout", commands);
+				EngineHost.RunFrames(5);
+				HostProgram.Execute("click Loadout/Button Launch", commands);
+				Assert.True(RunUntil(() => HostProgram.FindByPath("DeployZone(Clone)") != null, 400));
+				HostProgram.Execute("press DeployZone(Clone)", commands);
+				EngineHost.RunFrames(20);
+				HostProgram.Execute("press DeployZone(Clone)", commands);
+				Assert.True(RunUntil(() => Engine.ObjectManager.instance.PlayerMechs.Count == 2 && HostProgram.FindByPath("DropPod3x3(Clone)") != null, 400));
+				Assert.Equal("Second Commander", Label("Label NameExpand"));
+				EngineHost.RunFrames(120);
+
+				// The weak rig falls under the turret's fire; the reserve takes its place.
+				HostProgram.Execute("press Turret02_01(Clone)", commands);
+				Assert.True(RunUntil(() => combat.CombatState.instance.ReinforcementMapping.Count == 1, 2000));
+				HostProgram.Execute("click Reinforcements/Unit 30", commands);
+				EngineHost.RunFrames(2);
+				HostProgram.Execute("press Extractor01(Clone)", commands);
+				Assert.True(RunUntil(() => Sleep() && File.ReadAllText(file).Contains("\"pc\":"), 1000));
+				Assert.Contains("\"3\":{\"t\":\"mech01_01\",\"d\":0,\"l\":{\"1\":\"laser01\"},\"pc\":", File.ReadAllText(file));
+
+				HostProgram.Execute("click Powers/Grid/Power/Sprite Icon", commands);
+				EngineHost.RunFrames(2);
+				HostProgram.Execute("press Extractor01(Clone)", commands);
+				EngineHost.RunFrames(2);
+				Assert.NotNull(HostProgram.FindByPath("DecoyRig01(Clone)"));
 			});
 			Assert.Equal("", commands.ToString());
 			Assert.DoesNotContain("Exception", log);
