@@ -39,7 +39,8 @@ namespace combat
 		}
 
 		/// <summary>
-		/// At the battle's end: every mech is let go, so no selection shows any more.
+		/// Every mech is let go, so no selection shows any more (at the battle's end, and before a
+		/// mech is selected alone).
 		/// </summary>
 		public void hide()
 		{

@@ -12,7 +12,7 @@ namespace combat
 	{
 		/// <summary>
 		/// When set, tapping the mech that is already the only one selected keeps the selection as
-		/// it is instead of selecting it again.
+		/// it is instead of selecting it again (a second tap soon after still selects every mech).
 		/// </summary>
 		protected virtual bool TestSingleSelection
 		{
@@ -26,14 +26,16 @@ namespace combat
 		{
 			if (TestSingleSelection && GroupControl.instance.SelectedUnits.Count == 1 && GroupControl.instance.isSelected((int)data))
 			{
+				LayerManager.Current.addLayer(new CharacterDoubleTap());
 				return;
 			}
 			selectCharacter(this, data);
 		}
 
 		/// <summary>
-		/// Selects the mech of id data: the layer current (null when the caller removed its own
-		/// layer already) gives way to a CharacterSelected layer, with a CharacterDoubleTap above it.
+		/// Selects the mech of id data alone: the mechs selected so far are let go, and the layer
+		/// current (null when the caller removed its own layer already) gives way to a
+		/// CharacterSelected layer, with a CharacterDoubleTap above it.
 		/// </summary>
 		public static void selectCharacter(Layer current, object data)
 		{
@@ -42,6 +44,7 @@ namespace combat
 			{
 				layers.removeLayer(current);
 			}
+			GroupControl.instance.hide();
 			layers.addLayer(new CharacterSelected((int)data));
 			layers.addLayer(new CharacterDoubleTap());
 		}

@@ -145,6 +145,17 @@ namespace Game.Tests
 				Assert.True(RunUntil(() => Engine.ObjectManager.instance.PlayerMechs.Count == 2 && HostProgram.FindByPath("DropPod3x3(Clone)") != null, 400));
 				Assert.Equal("Second Commander", Label("Label NameExpand"));
 				EngineHost.RunFrames(120);
+				// Both rigs dropped are selected; a tap on one selects it alone, a second tap soon after
+				// selects them all again.
+				Assert.Equal(2, GroupControl.instance.SelectedUnits.Count);
+				HostProgram.Execute("press Mech01(Clone)", commands);
+				EngineHost.RunFrames(20);
+				Assert.Equal(new List<int> { HostProgram.FindByPath("Mech01(Clone)").GetInstanceID() }, GroupControl.instance.SelectedUnits);
+				HostProgram.Execute("press Mech01(Clone)", commands);
+				EngineHost.RunFrames(3);
+				HostProgram.Execute("press Mech01(Clone)", commands);
+				EngineHost.RunFrames(3);
+				Assert.Equal(2, GroupControl.instance.SelectedUnits.Count);
 
 				// The weak rig falls under the turret's fire; the reserve takes its place.
 				HostProgram.Execute("press Turret02_01(Clone)", commands);
