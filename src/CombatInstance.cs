@@ -203,11 +203,13 @@ public class CombatInstance : MonoBehaviour
 	{
 		m_fighting = true;
 		m_targetPanel.initForCombat();
+		m_mechSelection.active(true);
 	}
 
 	private void onCombatComplete()
 	{
 		m_fighting = false;
+		m_mechSelection.active(false);
 		if (m_reinforcementUI != null)
 		{
 			m_reinforcementUI.active(false);
