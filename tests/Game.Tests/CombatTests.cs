@@ -141,6 +141,10 @@ namespace Game.Tests
 				UnityEngine.Object.DestroyImmediate(instance);
 			}
 			GroupControl.instance.hide();
+			// The next scene's HUD shows the mechs' table again, as its file holds it.
+			Transform mechs = GameObject.Find("HUD").transform.Find("Mechs");
+			mechs.gameObject.SetActive(true);
+			mechs.Find("UI Table").gameObject.SetActive(true);
 		}
 
 		void Watch(bool on)
