@@ -17,6 +17,7 @@ public class CombatInstance : MonoBehaviour
 	private combat.ReinforcementUI m_reinforcementUI;
 	private combat.SupportPowersUI m_supportPowersUI;
 	private combat.TargetPlayerPanel m_targetPanel;
+	private Tip m_tip;
 	private bool m_fighting;
 	// Whether each rig launched had no charged power cell of its own, so that one of the player's
 	// was spent on it.
@@ -236,8 +237,9 @@ public class CombatInstance : MonoBehaviour
 		utils.NGUIUtils.SceneInit();
 		utils.UnityUtils.SceneInit();
 		utils.TimeUtils.Reset();
-		// The HUD's slot of each of the player's mechs, as the mechs join the fight.
+		// The HUD's slot of each of the player's mechs, as the mechs join the fight, and its tips line.
 		m_mechSelection = new combat.MechSelection();
+		m_tip = new Tip(utils.UnityUtils.getTransform(CombatUI.Instance.HUD, "Label Tips").gameObject);
 
 		combat.CombatState.create();
 		ObjectManager.instance.combatInit();
@@ -333,6 +335,11 @@ public class CombatInstance : MonoBehaviour
 		if (m_targetPanel != null)
 		{
 			m_targetPanel.dispose();
+		}
+		if (m_tip != null)
+		{
+			m_tip.dispose();
+			m_tip = null;
 		}
 		if (m_phase != null)
 		{

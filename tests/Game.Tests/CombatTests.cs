@@ -95,8 +95,8 @@ namespace Game.Tests
 			}
 			slot.transform.Find("Sprite Mech").gameObject.AddComponent<UITexture>();
 			slot.transform.Find("Label Level").gameObject.AddComponent<UILabel>();
-			// The HUD's reserve rigs, support powers and target panel, which CombatInstance fills.
-			foreach (string path in new[] { "Reinforcements/Unit 30", "Reinforcements/Unit 20", "Reinforcements/Unit 10", "Powers/Grid",
+			// The HUD's reserve rigs, support powers, target panel and tips line, which CombatInstance fills.
+			foreach (string path in new[] { "Label Tips", "Reinforcements/Unit 30", "Reinforcements/Unit 20", "Reinforcements/Unit 10", "Powers/Grid",
 				"Panel/View Alliance", "Panel/Sprite Command Rank/Label Name", "Panel/Sprite Command Rank/Label NameExpand",
 				"Panel/Sprite Command Rank/Label Rank", "Panel/Sprite Command Rank/Label Level", "Panel/Label Available", "Panel/Label Damage",
 				"Panel/Resource/Bar", "Panel/Credits/Bar", "Panel/AvailableLoot/Label_Resource", "Panel/AvailableLoot/Label_Credits" })
