@@ -71,7 +71,7 @@ public static class HostProgram
 		{ "UI Root/HUD/XP", new string[0] },
 		{ "UI Root/HUD/XP/Label", new[] { "UILabel" } },
 		{ "UI Root/HUD/XP/Slider", new[] { "UISlider" } },
-		{ "UI Root/HUD/PowerCells", new[] { "UIButton" } },
+		{ "UI Root/HUD/PowerCells", new string[0] },
 		{ "UI Root/HUD/PowerCells/Label", new[] { "UILabel" } },
 		{ "UI Root/HUD/PowerCells/Sprite", new[] { "UISprite" } },
 		{ "UI Root/HUD/AnchorTopRight", new string[0] },

@@ -263,6 +263,13 @@ namespace GameServer
 				long bundle = Convert.ToInt64(Field(id, "BundleSize") ?? 0L);
 				inventory[id] = (inventory.ContainsKey(id) ? Convert.ToInt64(inventory[id]) : 0) + (bundle != 0 ? bundle : 1);
 			}
+			// A power-cell pack gives its BundleSize of the cells it holds.
+			if (((Dictionary<string, object>)m_config["powerCells"]).ContainsKey(id))
+			{
+				Dictionary<string, object> inventory = Part(blob, "i");
+				string cell = ((Dictionary<string, object>)Field(id, "PowerCells"))["Item"].ToString();
+				inventory[cell] = (inventory.ContainsKey(cell) ? Convert.ToInt64(inventory[cell]) : 0) + Convert.ToInt64(Field(id, "BundleSize"));
+			}
 			// A structure bought from the build menu is put in the home base where the client placed
 			// it: "d" is its entry of the world as WorldSerializer saves it (game id, position, state),
 			// its template named by its index in the world's names ("t").
@@ -742,7 +749,7 @@ namespace GameServer
 		// The config entry of an item: objects, components, boosts, mechs or support powers.
 		Dictionary<string, object> Template(string id)
 		{
-			foreach (string group in new[] { "objects", "components", "boosts", "playerMechs", "powers" })
+			foreach (string group in new[] { "objects", "components", "boosts", "playerMechs", "powers", "powerCells" })
 			{
 				Dictionary<string, object> templates = (Dictionary<string, object>)m_config[group];
 				if (templates.ContainsKey(id))

@@ -242,6 +242,28 @@ namespace Game.Tests
 			Play("click RankUp(Clone)/Button01", "wait 1");
 		}
 
+		// The power-cell store opens from the mech bay's power cells (it reads the mech bay): a pack bought
+		// there is kept by the server and counted on the mech bay's and the home base's HUD.
+		[Fact]
+		public void APowerCellPackBoughtFromTheMechBayIsKeptByTheServerAndCounted()
+		{
+			Boot(HomeBaseShown);
+			EditStored(data =>
+			{
+				Dictionary<string, object> player = (Dictionary<string, object>)data["player"];
+				player["r"] = new List<object> { 5000L, 5000L, 500L };
+				player["t"] = MiniJSON.Json.Deserialize("{\"d\":[2,8,17],\"p\":[]}");
+			});
+			Boot(log => HomeBaseShownWith("5,000"));
+			Play("wait 20", "click Hangar01(Clone)", "wait 2", "click Nav Bar/Resources/PowerCells", "wait 2",
+				"click RepairDrones(Clone)/Scroll View/Table/Power Cell Purchase Set 1", "wait 1", "click AlertItem(Clone)/2Buttons/Button02", "wait 2");
+			Assert.Equal(5L, Convert.ToInt64(Inventory(Stored("player"))["powerCell"]));
+			Assert.Equal(new long[] { 5000, 5000, 480 }, StoredResources(Stored("player")));
+			Assert.Equal("5", Text("Nav Bar/Resources/PowerCells/Label"));
+			Play("click Nav Bar/Button Close", "wait 2");
+			Assert.Equal("5", Text("HUD/PowerCells/Label"));
+		}
+
 		// Without the influence to finish a build, the in-app store opens from the purchase screen; its
 		// purchase answers unpaid and nothing is given.
 		[Fact]
