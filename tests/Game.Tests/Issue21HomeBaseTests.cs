@@ -230,6 +230,9 @@ namespace Game.Tests
 			Boot(log => HomeBaseShownWith("9,000"));
 			Play("wait 20", "click HUD/CommandRank Button", "wait 1", "click CommandRanks(Clone)/Button", "wait 3", "click RankUp(Clone)/Button01", "wait 3");
 			Assert.Equal("Support center", Text("LevelUp(Clone)/Grid/Item 1/Label Name"));
+			// The texts that the screen holds as keys and turns into strings.
+			Assert.Equal(utils.Localizer.lookup("ui", "levelup_continue"), Text("LevelUp(Clone)/Button01/Label"));
+			Assert.Equal(utils.Localizer.lookup("ui", "levelup_unlocked"), Text("LevelUp(Clone)/Unlocked Container/Label"));
 			Assert.Equal(2L, Convert.ToInt64(Stored("player")["cr"]));
 			Play("click LevelUp(Clone)/Button01", "wait 2");
 

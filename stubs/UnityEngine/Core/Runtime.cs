@@ -429,7 +429,8 @@ namespace UnityEngine
 		// The prefab's shape, where the Resources folder holds one as "PATH.prefab": its children by path
 		// and the components on each, for the code that walks a prefab's children itself. A component
 		// may set fields as the prefab sets them, a GameObject field by its path in the prefab ("." the
-		// root): {"Message": ["UILabel"], "Button01": ["UIButton", "UIButtonMessage:functionName=OnOk:target=."]};
+		// root), or a property (a label's text): {"Message": ["UILabel"], "Button01": ["UIButton", "UIButtonMessage:functionName=OnOk:target=."],
+		// "Button01/Label": ["UILabel:text=ui:ok"]};
 		// "active=false" holds the object switched off.
 		// Anything else the code looks up stays a placeholder.
 		static void Shape(GameObject prefab, string path)
@@ -450,7 +451,8 @@ namespace UnityEngine
 						child.SetActive(false);
 						continue;
 					}
-					string[] parts = component.Split(':');
+					// A setting's value may hold ':' (a label's "ui:key" text): a part starts only at "name=".
+					string[] parts = System.Text.RegularExpressions.Regex.Split(component, ":(?=\\w+=)");
 					Type componentType = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(parts[0])).FirstOrDefault(t => t != null);
 					if (componentType == null)
 					{
@@ -462,6 +464,11 @@ namespace UnityEngine
 					{
 						string[] field = setting.Split('=');
 						System.Reflection.FieldInfo info = componentType.GetField(field[0]);
+						if (info == null)
+						{
+							componentType.GetProperty(field[0]).SetValue(added, field[1]);
+							continue;
+						}
 						info.SetValue(added, info.FieldType == typeof(GameObject)
 							? (field[1] == "." ? prefab : prefab.transform.Find(field[1]).gameObject) : (object)field[1]);
 					}
