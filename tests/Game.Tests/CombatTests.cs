@@ -97,8 +97,8 @@ namespace Game.Tests
 			}
 			slot.transform.Find("Sprite Mech").gameObject.AddComponent<UITexture>();
 			slot.transform.Find("Label Level").gameObject.AddComponent<UILabel>();
-			// The HUD's timer, reserve rigs, support powers and target panel, which CombatInstance fills.
-			foreach (string path in new[] { "Timer", "Reinforcements/Unit 30", "Reinforcements/Unit 20", "Reinforcements/Unit 10", "Powers/Grid",
+			// The HUD's timer, reserve rigs, support powers, target panel and tips line, which CombatInstance fills.
+			foreach (string path in new[] { "Timer", "Label Tips", "Reinforcements/Unit 30", "Reinforcements/Unit 20", "Reinforcements/Unit 10", "Powers/Grid",
 				"Panel/View Alliance", "Panel/Sprite Command Rank/Label Name", "Panel/Sprite Command Rank/Label NameExpand",
 				"Panel/Sprite Command Rank/Label Rank", "Panel/Sprite Command Rank/Label Level", "Panel/Label Available", "Panel/Label Damage",
 				"Panel/Resource/Bar", "Panel/Credits/Bar", "Panel/AvailableLoot/Label_Resource", "Panel/AvailableLoot/Label_Credits" })
@@ -143,6 +143,10 @@ namespace Game.Tests
 				UnityEngine.Object.DestroyImmediate(instance);
 			}
 			GroupControl.instance.hide();
+			// The next scene's HUD shows the mechs' table again, as its file holds it.
+			Transform mechs = GameObject.Find("HUD").transform.Find("Mechs");
+			mechs.gameObject.SetActive(true);
+			mechs.Find("UI Table").gameObject.SetActive(true);
 		}
 
 		void Watch(bool on)
