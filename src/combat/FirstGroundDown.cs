@@ -8,7 +8,8 @@ namespace combat
 	/// A press on the ground in combat, before it is known to be a tap or a drag. Released where
 	/// it was pressed, it is a tap (click); moved away, it goes on as the drag that
 	/// GroundStartLayer makes. By default a tap on one of the player's mechs selects it, and a tap
-	/// elsewhere sends the selected mechs there (CombatDispatcher.OnMove, for each one).
+	/// elsewhere sends the selected mechs there (CombatDispatcher.OnMove, for each one), which the
+	/// fight's record keeps (a replay's Move).
 	/// </summary>
 	public class FirstGroundDown : Layer
 	{
@@ -56,6 +57,7 @@ namespace combat
 				foreach (int id in GroupControl.instance.SelectedUnits.ToArray())
 				{
 					CombatDispatcher.instance.OnMove(id, ground);
+					CombatState.Replay.addEvent(new combat.replay.Move(ObjectManager.instance.getMechGameId(id), ground));
 				}
 			}
 		}

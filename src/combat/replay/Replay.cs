@@ -192,6 +192,8 @@ namespace combat.replay
 					return new Start(new Vector3(System.Convert.ToSingle(e[2]), System.Convert.ToSingle(e[3]), System.Convert.ToSingle(e[4])));
 				case "camera":
 					return new CameraMove(new Vector3(System.Convert.ToSingle(e[2]), System.Convert.ToSingle(e[3]), System.Convert.ToSingle(e[4])));
+				case "move":
+					return new Move(System.Convert.ToInt32(e[2]), new Vector3(System.Convert.ToSingle(e[3]), System.Convert.ToSingle(e[4]), System.Convert.ToSingle(e[5])));
 				case "quit":
 					return new Quit();
 				default: // "sync"
