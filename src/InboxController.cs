@@ -102,8 +102,8 @@ public class InboxController : MonoBehaviour
 
 	/// <summary>
 	/// The row's handler by the message's type: an invasion (its replay and the attacker's card),
-	/// a player's message (delete), a challenge (the challenger's card); other types keep the
-	/// plain row.
+	/// a player's message (delete), a challenge (the challenger's card), a replay shared by a member
+	/// of the alliance (watch it); other types keep the plain row.
 	/// </summary>
 	private world.ui.InboxItemHandler createHandler(string type, Dictionary<string, object> message, GameObject row)
 	{
@@ -118,6 +118,8 @@ public class InboxController : MonoBehaviour
 			return handler;
 		case UserSerialization.TRANSACTION_CHALLENGE:
 			return new ChallengeItemHandler(message);
+		case UserSerialization.TRANSACTION_REPLAY:
+			return new SharedReplayItemHandler(message);
 		}
 		return null;
 	}
@@ -145,6 +147,42 @@ public class InboxController : MonoBehaviour
 			NGUIUtils.setClick(m_activeTransform.gameObject, "Button04", onPlayerShowPlayerCard);
 			NGUIUtils.setLabel(m_activeTransform.gameObject, "Button04", Localizer.lookup("ui", "inbox_playerCard"));
 			setAlliance(m_allianceName, null);
+		}
+	}
+
+	/// <summary>
+	/// A replay that a member of the alliance shared ("i", "n", "cr" of its data, the member; its
+	/// "metadata", the replay's code) on the log's rung, whose Button04 plays it.
+	/// </summary>
+	private class SharedReplayItemHandler : world.ui.PlayerCardInboxItemHandler
+	{
+		private string m_metadata;
+
+		public SharedReplayItemHandler(object messageData) : base(messageData, world.ui.InboxTopic.All)
+		{
+			m_metadata = ((Dictionary<string, object>)messageData)["metadata"].ToString();
+		}
+
+		public override void updateData(Transform container)
+		{
+			base.updateData(container);
+			showChildsByTopic(world.ui.InboxTopic.All);
+			NGUIUtils.setLabel(m_activeTransform.gameObject, "Label PlayerName", m_playerName);
+			NGUIUtils.setLabel(m_activeTransform.gameObject, "Label Level", m_commandRank.ToString());
+			NGUIUtils.setLabel(m_activeTransform.gameObject, "Label RewardName", m_ago);
+			m_button01.gameObject.SetActive(false);
+			m_button02.gameObject.SetActive(false);
+			m_button03.gameObject.SetActive(false);
+			NGUIUtils.setClick(m_activeTransform.gameObject, "Button04", onReplay);
+			NGUIUtils.setLabel(m_activeTransform.gameObject, "Button04", Localizer.lookup("ui", "inbox_replay"));
+			setAlliance(m_allianceName, null);
+		}
+
+		private void onReplay()
+		{
+			// The world is left before the replay starts, as an invasion's replay leaves it.
+			WorldDispatcher.leavingWorld();
+			combat.replay.Replay.play(m_metadata, -1, "ally");
 		}
 	}
 

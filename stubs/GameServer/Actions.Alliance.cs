@@ -292,7 +292,7 @@ namespace GameServer
 			return new Dictionary<string, object> { { "cooldown", cooldown } };
 		}
 
-		// A replay shared with the alliance, kept in its events.
+		// A replay shared with the alliance, kept in its events and left in the other members' inboxes.
 		object ShareReplay(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
 			Dictionary<string, object> alliance = Alliance(args["id"].ToString());
@@ -304,6 +304,19 @@ namespace GameServer
 			events.Add(new Dictionary<string, object> { { "uid", player["id"] }, { "name", player["name"] }, { "meta", args["meta"] }, { "message", args["message"] }, { "time", Players.Now() } });
 			alliance["events"] = events;
 			SaveAlliance(alliance);
+			// each other member finds it in its inbox: the sharer, the message and the replay's code
+			Dictionary<string, object> blob = Blob(player, "player");
+			foreach (string uid in Part(alliance, "members").Keys)
+			{
+				Dictionary<string, object> member = uid == player["id"].ToString() ? null : m_players.Load(Convert.ToInt32(uid));
+				if (member != null)
+				{
+					Dictionary<string, object> entry = AddToInbox(member, player, "replay", new Dictionary<string, object> { { "i", player["id"] }, { "n", player["name"] }, { "cr", blob.ContainsKey("cr") ? blob["cr"] : 1L } });
+					entry["metadata"] = args["meta"];
+					entry["message"] = args["message"];
+					m_players.Save(member);
+				}
+			}
 			return true;
 		}
 
