@@ -30,6 +30,7 @@ namespace Game.Tests
 		void OnDeployed(object pos) { Note("deploy " + pos); }
 		void OnBattle() { Note("battle selected=" + GroupControl.instance.isSelected(m_mech.GetInstanceID())); }
 		void OnCamera(object pos) { Note("camera"); }
+		void OnMoved(int id, Vector3 pos) { Note("move " + (id == m_mech.GetInstanceID()) + " " + pos); }
 		void OnEnded(bool quit, bool timer) { Note("end quit=" + quit); }
 		void OnCompleted() { Note("complete"); }
 
@@ -50,6 +51,8 @@ namespace Game.Tests
 			{
 				ObjectManager.instance.registerPlayerUnit(obj);
 				ObjectManager.instance.PlayerMechs.Add(obj);
+				// the first of the line-up, as the units' factory maps it
+				ObjectManager.instance.updateMechMapping(obj.GetInstanceID(), 0);
 			}
 			else
 			{
@@ -154,11 +157,11 @@ namespace Game.Tests
 			CombatDispatcher d = CombatDispatcher.instance;
 			if (on)
 			{
-				d.OnPlayerStart += OnDeployed; d.OnStart += OnBattle; d.OnCameraMoved += OnCamera; d.OnEnd += OnEnded; d.OnCombatComplete += OnCompleted;
+				d.OnPlayerStart += OnDeployed; d.OnStart += OnBattle; d.OnCameraMoved += OnCamera; d.OnMove += OnMoved; d.OnEnd += OnEnded; d.OnCombatComplete += OnCompleted;
 			}
 			else
 			{
-				d.OnPlayerStart -= OnDeployed; d.OnStart -= OnBattle; d.OnCameraMoved -= OnCamera; d.OnEnd -= OnEnded; d.OnCombatComplete -= OnCompleted;
+				d.OnPlayerStart -= OnDeployed; d.OnStart -= OnBattle; d.OnCameraMoved -= OnCamera; d.OnMove -= OnMoved; d.OnEnd -= OnEnded; d.OnCombatComplete -= OnCompleted;
 			}
 		}
 
@@ -207,7 +210,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ALiveBattleRecordsItsDeployCameraAndQuitAndItsReplayPlaysThemBackAtTheSameTimes()
+		public void ALiveBattleRecordsItsDeployCameraMoveOrderAndQuitAndItsReplayPlaysThemBackAtTheSameTimes()
 		{
 			CaptureOutput(InitTemplatesFromTheServer);
 			// A fight that skips the flyby, as the tutorial's first fights do, against the base of a player
@@ -241,11 +244,17 @@ namespace Game.Tests
 				WorldInput.instance.OnEnd(tap);
 				EngineHost.RunFrames(60);
 				Assert.Equal(CombatState.EPhaseState.Active, CombatState.PhaseState);
+				// A tap on the ground away from the selected mech sends it there.
+				Vector3 order = new Vector3(Screen.width / 2f, Screen.height / 2f + 40f, 0f);
+				string moved = "move True " + GroundUtils.getGroundPosition(order) + " Active";
+				WorldInput.instance.OnStart(order);
+				WorldInput.instance.OnEnd(order);
+				EngineHost.RunFrames(30);
 				UnityEngine.Object.FindObjectOfType<CombatInstance>().OnBackButton(null);
 				EngineHost.RunFrames(2);
-				Assert.Equal(new[] { "deploy " + tap + " Deploy", "end quit=True Active", "complete NotActive" }, m_seen);
+				Assert.Equal(new[] { "deploy " + tap + " Deploy", moved, "end quit=True Active", "complete NotActive" }, m_seen);
 				Vector3 deployed = m_mech.transform.position;
-				float quit = m_times[1];
+				float move = m_times[1], quit = m_times[2];
 
 				// The record, saved as the server keeps it and loaded back, played from its start in a new
 				// combat scene.
@@ -256,15 +265,17 @@ namespace Game.Tests
 				CombatState.Replay = Replay.load((Dictionary<string, object>)saved);
 				StartCombat(CombatState.EMode.Replay);
 				CaptureOutput(() => EngineHost.RunFrames(200));
-				// The deploy at the start, the camera's moves in the battle, the quit at its end.
+				// The deploy at the start, the camera's moves and the order in the battle, the quit at its end.
 				Assert.Equal(new[] {
-					"deploy " + deployed + " Deploy", "battle selected=True Active",
+					"deploy " + deployed + " Deploy", "battle selected=True Active", moved,
 					"end quit=True Active", "complete NotActive" }, m_seen.FindAll(e => e != "camera Active"));
 				int end = m_seen.IndexOf("end quit=True Active");
 				Assert.True(end > 2);
-				Assert.All(m_seen.GetRange(2, end - 2), e => Assert.Equal("camera Active", e));
-				// The deploy plays where the mech landed, the quit at the time the player quit.
+				Assert.All(m_seen.GetRange(2, end - 2), e => Assert.True(e == "camera Active" || e == moved));
+				// The deploy plays where the mech landed, the order to the mech of the line-up's first place
+				// (the replay's own mech) at the time it was given, the quit at the time the player quit.
 				Assert.Equal(deployed, m_mech.transform.position);
+				Assert.InRange(m_times[m_seen.IndexOf(moved)], move, move + EngineHost.FrameStep + 0.001f);
 				Assert.InRange(m_times[end], quit, quit + EngineHost.FrameStep + 0.001f);
 			}
 			finally
