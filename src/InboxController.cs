@@ -151,14 +151,15 @@ public class InboxController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// A replay that a member of the alliance shared ("i", "n", "cr" of its data, the member; its
-	/// "metadata", the replay's code) on the log's rung, whose Button04 plays it.
+	/// A replay that a member of the alliance shared, on the log's rung as a challenge's row shows its
+	/// challenger ("i", "n", "cr" of its data, the member), whose Button04 plays it (its "metadata",
+	/// the replay's code).
 	/// </summary>
-	private class SharedReplayItemHandler : world.ui.PlayerCardInboxItemHandler
+	private class SharedReplayItemHandler : ChallengeItemHandler
 	{
 		private string m_metadata;
 
-		public SharedReplayItemHandler(object messageData) : base(messageData, world.ui.InboxTopic.All)
+		public SharedReplayItemHandler(object messageData) : base(messageData)
 		{
 			m_metadata = ((Dictionary<string, object>)messageData)["metadata"].ToString();
 		}
@@ -166,16 +167,8 @@ public class InboxController : MonoBehaviour
 		public override void updateData(Transform container)
 		{
 			base.updateData(container);
-			showChildsByTopic(world.ui.InboxTopic.All);
-			NGUIUtils.setLabel(m_activeTransform.gameObject, "Label PlayerName", m_playerName);
-			NGUIUtils.setLabel(m_activeTransform.gameObject, "Label Level", m_commandRank.ToString());
-			NGUIUtils.setLabel(m_activeTransform.gameObject, "Label RewardName", m_ago);
-			m_button01.gameObject.SetActive(false);
-			m_button02.gameObject.SetActive(false);
-			m_button03.gameObject.SetActive(false);
 			NGUIUtils.setClick(m_activeTransform.gameObject, "Button04", onReplay);
 			NGUIUtils.setLabel(m_activeTransform.gameObject, "Button04", Localizer.lookup("ui", "inbox_replay"));
-			setAlliance(m_allianceName, null);
 		}
 
 		private void onReplay()
