@@ -57,7 +57,7 @@ namespace combat
 				foreach (int id in GroupControl.instance.SelectedUnits.ToArray())
 				{
 					CombatDispatcher.instance.OnMove(id, ground);
-					CombatState.Replay.addEvent(new combat.replay.Move(ObjectManager.instance.getMechGameId(id), ground));
+					CombatState.Replay.addEvent(new combat.replay.Move(id, ground));
 				}
 			}
 		}

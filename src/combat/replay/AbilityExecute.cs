@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using units;
 
 namespace combat.replay
@@ -6,18 +7,30 @@ namespace combat.replay
 	/// Recorded when a unit's special ability is cast, with the selector that picked its targets.
 	/// Played back, the unit starts the ability again (CombatDispatcher.OnSpecialAbilityStart),
 	/// gets the selector's targets and runs it (OnSpecialAbilityExecute) as the cast did.
-	/// SelectPlayerUnits tells that the selector picked units of the player's side.
+	/// SelectPlayerUnits tells that the selector picked units of the player's side. The record keeps
+	/// the unit and the targets by their game ids (the same in every run) with the targets' places;
+	/// a replay's cast from the record gets those targets.
 	/// </summary>
 	public class AbilityExecute : combat.Event
 	{
 		private int m_owner;
 		private DragSelector m_selector;
 		private bool m_selectPlayerUnits;
+		private List<AbilityTarget> m_targets;
 
 		public AbilityExecute(int owner, DragSelector selector, bool selectPlayerUnits)
 		{
 			m_owner = owner;
 			m_selector = selector;
+			m_selectPlayerUnits = selectPlayerUnits;
+			// the targets as the cast picked them, which the ability clears as it goes
+			m_targets = new List<AbilityTarget>(selector.Targets);
+		}
+
+		public AbilityExecute(int owner, List<AbilityTarget> targets, bool selectPlayerUnits)
+		{
+			m_owner = owner;
+			m_targets = targets;
 			m_selectPlayerUnits = selectPlayerUnits;
 		}
 
@@ -40,9 +53,31 @@ namespace combat.replay
 			{
 				return;
 			}
-			m_selector.updateFromDispatch();
-			ability.Targets = m_selector.Targets;
+			if (m_selector != null)
+			{
+				m_selector.updateFromDispatch();
+				ability.Targets = m_selector.Targets;
+			}
+			else
+			{
+				foreach (AbilityTarget target in m_targets)
+				{
+					target.create();
+				}
+				ability.Targets = m_targets;
+			}
 			CombatDispatcher.instance.OnSpecialAbilityExecute(m_owner, ability);
+		}
+
+		public override List<object> save()
+		{
+			Engine.ObjectManager objects = Engine.ObjectManager.instance;
+			List<object> fields = new List<object> { "ability", objects.getMechGameId(m_owner), m_selectPlayerUnits };
+			foreach (AbilityTarget target in m_targets)
+			{
+				fields.Add(new List<object> { m_selectPlayerUnits ? objects.getMechGameId(target.objId) : objects.getGameId(target.objId), target.position.x, target.position.y, target.position.z });
+			}
+			return fields;
 		}
 	}
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using units;
 using units.states;
 
@@ -19,6 +20,11 @@ namespace combat.replay
 		public override void execute()
 		{
 			StateDispatcher.setAnimation(m_owner, MechAnimController.EMode.AbilityStart, true);
+		}
+
+		public override List<object> save()
+		{
+			return new List<object> { "abilityStart", Engine.ObjectManager.instance.getMechGameId(m_owner) };
 		}
 	}
 }

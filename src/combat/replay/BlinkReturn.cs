@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace combat.replay
 {
 	/// <summary>
@@ -21,6 +23,11 @@ namespace combat.replay
 			{
 				CombatDispatcher.instance.OnReplayBlinkReturn(m_owner, m_return);
 			}
+		}
+
+		public override List<object> save()
+		{
+			return new List<object> { "blinkReturn", Engine.ObjectManager.instance.getMechGameId(m_owner), m_return };
 		}
 	}
 }

@@ -178,27 +178,72 @@ namespace combat.replay
 			{
 				List<object> e = (List<object>)entry;
 				replay.m_eventTimes.Add(System.Convert.ToSingle(e[0]));
-				replay.m_events.Add(loadEvent(e));
+				replay.m_events.Add(new Saved(e));
 			}
 			return replay;
 		}
 
-		// An event of the record, as its save wrote it after the time: its kind, then its fields.
+		/// <summary>
+		/// An event of a loaded record, as its save wrote it after the time: its kind, then its fields.
+		/// It is made into its event when it is due, once the units that it names by their game ids
+		/// stand in the replay.
+		/// </summary>
+		private class Saved : combat.Event
+		{
+			private List<object> m_fields;
+
+			public Saved(List<object> fields)
+			{
+				m_fields = fields;
+			}
+
+			public override void execute()
+			{
+				loadEvent(m_fields).execute();
+			}
+
+			public override List<object> save()
+			{
+				return m_fields.GetRange(1, m_fields.Count - 1);
+			}
+		}
+
 		private static combat.Event loadEvent(List<object> e)
 		{
+			Engine.ObjectManager objects = Engine.ObjectManager.instance;
 			switch (e[1].ToString())
 			{
 				case "start":
-					return new Start(new Vector3(System.Convert.ToSingle(e[2]), System.Convert.ToSingle(e[3]), System.Convert.ToSingle(e[4])));
+					return new Start(vector(e, 2));
 				case "camera":
-					return new CameraMove(new Vector3(System.Convert.ToSingle(e[2]), System.Convert.ToSingle(e[3]), System.Convert.ToSingle(e[4])));
+					return new CameraMove(vector(e, 2));
 				case "move":
-					return new Move(System.Convert.ToInt32(e[2]), new Vector3(System.Convert.ToSingle(e[3]), System.Convert.ToSingle(e[4]), System.Convert.ToSingle(e[5])));
+					return new Move(objects.getMechUnityId(System.Convert.ToInt32(e[2])), vector(e, 3));
+				case "abilityStart":
+					return new AbilityStart(objects.getMechUnityId(System.Convert.ToInt32(e[2])));
+				case "blinkReturn":
+					return new BlinkReturn(objects.getMechUnityId(System.Convert.ToInt32(e[2])), System.Convert.ToBoolean(e[3]));
+				case "ability":
+					bool selectPlayerUnits = System.Convert.ToBoolean(e[3]);
+					List<combat.AbilityTarget> targets = new List<combat.AbilityTarget>();
+					for (int i = 4; i < e.Count; ++i)
+					{
+						List<object> t = (List<object>)e[i];
+						int id = System.Convert.ToInt32(t[0]);
+						targets.Add(new combat.AbilityTarget { objId = selectPlayerUnits ? objects.getMechUnityId(id) : objects.getUnityId(id), position = vector(t, 1) });
+					}
+					return new AbilityExecute(objects.getMechUnityId(System.Convert.ToInt32(e[2])), targets, selectPlayerUnits);
 				case "quit":
 					return new Quit();
 				default: // "sync"
 					return new Sync();
 			}
+		}
+
+		// The three numbers of a place, from the index given.
+		private static Vector3 vector(List<object> fields, int index)
+		{
+			return new Vector3(System.Convert.ToSingle(fields[index]), System.Convert.ToSingle(fields[index + 1]), System.Convert.ToSingle(fields[index + 2]));
 		}
 
 		private static void onUnavailable()
