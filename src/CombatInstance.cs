@@ -315,6 +315,12 @@ public class CombatInstance : MonoBehaviour
 		}
 		// The units' places as the AI thread reads them this frame.
 		ObjectManager.instance.store();
+		// A replayed battle's events that are due reach the units before their pass, as the live
+		// fight's orders and crits did.
+		if (combat.CombatState.Mode == combat.CombatState.EMode.Replay && combat.CombatState.PhaseState == combat.CombatState.EPhaseState.Active)
+		{
+			combat.CombatState.Replay.execute();
+		}
 		s_aiProcess.update(Time.deltaTime);
 		// The AI thread's pass of this frame is done before its events run.
 		Platform.ThreadManager.WaitForIdle();

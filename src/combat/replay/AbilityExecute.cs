@@ -8,8 +8,8 @@ namespace combat.replay
 	/// Played back, the unit starts the ability again (CombatDispatcher.OnSpecialAbilityStart),
 	/// gets the selector's targets and runs it (OnSpecialAbilityExecute) as the cast did.
 	/// SelectPlayerUnits tells that the selector picked units of the player's side. The record keeps
-	/// the unit and the targets by their game ids (the same in every run) with the targets' places;
-	/// a replay's cast from the record gets those targets.
+	/// the unit and the targets by their game ids (Replay.unitKey, the same in every run) with the
+	/// targets' places; a replay's cast from the record gets those targets.
 	/// </summary>
 	public class AbilityExecute : combat.Event
 	{
@@ -17,14 +17,13 @@ namespace combat.replay
 		private DragSelector m_selector;
 		private bool m_selectPlayerUnits;
 		private List<AbilityTarget> m_targets;
+		// the cast as the record keeps it, while its units stand
+		private List<object> m_saved;
 
 		public AbilityExecute(int owner, DragSelector selector, bool selectPlayerUnits)
+			: this(owner, selector.Targets, selectPlayerUnits)
 		{
-			m_owner = owner;
 			m_selector = selector;
-			m_selectPlayerUnits = selectPlayerUnits;
-			// the targets as the cast picked them, which the ability clears as it goes
-			m_targets = new List<AbilityTarget>(selector.Targets);
 		}
 
 		public AbilityExecute(int owner, List<AbilityTarget> targets, bool selectPlayerUnits)
@@ -32,6 +31,11 @@ namespace combat.replay
 			m_owner = owner;
 			m_targets = targets;
 			m_selectPlayerUnits = selectPlayerUnits;
+			m_saved = new List<object> { "ability", Engine.ObjectManager.instance.getMechGameId(owner), selectPlayerUnits };
+			foreach (AbilityTarget target in targets)
+			{
+				m_saved.Add(new List<object> { Replay.unitKey(target.objId), target.position.x, target.position.y, target.position.z });
+			}
 		}
 
 		public bool SelectPlayerUnits
@@ -71,13 +75,7 @@ namespace combat.replay
 
 		public override List<object> save()
 		{
-			Engine.ObjectManager objects = Engine.ObjectManager.instance;
-			List<object> fields = new List<object> { "ability", objects.getMechGameId(m_owner), m_selectPlayerUnits };
-			foreach (AbilityTarget target in m_targets)
-			{
-				fields.Add(new List<object> { m_selectPlayerUnits ? objects.getMechGameId(target.objId) : objects.getGameId(target.objId), target.position.x, target.position.y, target.position.z });
-			}
-			return fields;
+			return new List<object>(m_saved);
 		}
 	}
 }

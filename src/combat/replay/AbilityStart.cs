@@ -11,10 +11,12 @@ namespace combat.replay
 	public class AbilityStart : combat.Event
 	{
 		private int m_owner;
+		private int m_mech;
 
 		public AbilityStart(int owner)
 		{
 			m_owner = owner;
+			m_mech = Engine.ObjectManager.instance.getMechGameId(owner);
 		}
 
 		public override void execute()
@@ -24,7 +26,7 @@ namespace combat.replay
 
 		public override List<object> save()
 		{
-			return new List<object> { "abilityStart", Engine.ObjectManager.instance.getMechGameId(m_owner) };
+			return new List<object> { "abilityStart", m_mech };
 		}
 	}
 }

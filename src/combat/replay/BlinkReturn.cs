@@ -10,11 +10,13 @@ namespace combat.replay
 	{
 		private int m_owner;
 		private bool m_return;
+		private int m_mech;
 
 		public BlinkReturn(int owner, bool returnBlink)
 		{
 			m_owner = owner;
 			m_return = returnBlink;
+			m_mech = Engine.ObjectManager.instance.getMechGameId(owner);
 		}
 
 		public override void execute()
@@ -27,7 +29,7 @@ namespace combat.replay
 
 		public override List<object> save()
 		{
-			return new List<object> { "blinkReturn", Engine.ObjectManager.instance.getMechGameId(m_owner), m_return };
+			return new List<object> { "blinkReturn", m_mech, m_return };
 		}
 	}
 }

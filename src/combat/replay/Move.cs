@@ -12,11 +12,14 @@ namespace combat.replay
 	{
 		private int m_owner;
 		private Vector3 m_position;
+		// the mech's game id, as it stands when the order is given
+		private int m_mech;
 
 		public Move(int owner, Vector3 position)
 		{
 			m_owner = owner;
 			m_position = position;
+			m_mech = Engine.ObjectManager.instance.getMechGameId(owner);
 		}
 
 		public override void execute()
@@ -29,7 +32,7 @@ namespace combat.replay
 
 		public override List<object> save()
 		{
-			return new List<object> { "move", Engine.ObjectManager.instance.getMechGameId(m_owner), m_position.x, m_position.y, m_position.z };
+			return new List<object> { "move", m_mech, m_position.x, m_position.y, m_position.z };
 		}
 	}
 }

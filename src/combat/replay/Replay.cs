@@ -224,20 +224,38 @@ namespace combat.replay
 				case "blinkReturn":
 					return new BlinkReturn(objects.getMechUnityId(System.Convert.ToInt32(e[2])), System.Convert.ToBoolean(e[3]));
 				case "ability":
-					bool selectPlayerUnits = System.Convert.ToBoolean(e[3]);
 					List<combat.AbilityTarget> targets = new List<combat.AbilityTarget>();
 					for (int i = 4; i < e.Count; ++i)
 					{
 						List<object> t = (List<object>)e[i];
-						int id = System.Convert.ToInt32(t[0]);
-						targets.Add(new combat.AbilityTarget { objId = selectPlayerUnits ? objects.getMechUnityId(id) : objects.getUnityId(id), position = vector(t, 1) });
+						targets.Add(new combat.AbilityTarget { objId = unitId(t[0].ToString()), position = vector(t, 1) });
 					}
-					return new AbilityExecute(objects.getMechUnityId(System.Convert.ToInt32(e[2])), targets, selectPlayerUnits);
+					return new AbilityExecute(objects.getMechUnityId(System.Convert.ToInt32(e[2])), targets, System.Convert.ToBoolean(e[3]));
+				case "crit":
+					return new Crit(unitId(e[2].ToString()), unitId(e[3].ToString()));
 				case "quit":
 					return new Quit();
 				default: // "sync"
 					return new Sync();
 			}
+		}
+
+		/// <summary>
+		/// A unit of the fight as a record keeps it, the same in every run: a mech by its place in the
+		/// line-up ("m" and its game id), else a structure of the base by its number there ("s" and its
+		/// game id).
+		/// </summary>
+		public static string unitKey(int id)
+		{
+			int mech = Engine.ObjectManager.instance.getMechGameId(id);
+			return mech != -1 ? "m" + mech : "s" + Engine.ObjectManager.instance.getGameId(id);
+		}
+
+		// The unit of this run that a record's key names.
+		private static int unitId(string key)
+		{
+			int id = System.Convert.ToInt32(key.Substring(1));
+			return key[0] == 'm' ? Engine.ObjectManager.instance.getMechUnityId(id) : Engine.ObjectManager.instance.getUnityId(id);
 		}
 
 		// The three numbers of a place, from the index given.
