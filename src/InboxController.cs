@@ -102,8 +102,8 @@ public class InboxController : MonoBehaviour
 
 	/// <summary>
 	/// The row's handler by the message's type: an invasion (its replay and the attacker's card),
-	/// a player's message (delete), a challenge (the challenger's card); other types keep the
-	/// plain row.
+	/// a player's message (delete), a challenge (the challenger's card), a replay shared by a member
+	/// of the alliance (watch it); other types keep the plain row.
 	/// </summary>
 	private world.ui.InboxItemHandler createHandler(string type, Dictionary<string, object> message, GameObject row)
 	{
@@ -118,6 +118,8 @@ public class InboxController : MonoBehaviour
 			return handler;
 		case UserSerialization.TRANSACTION_CHALLENGE:
 			return new ChallengeItemHandler(message);
+		case UserSerialization.TRANSACTION_REPLAY:
+			return new SharedReplayItemHandler(message);
 		}
 		return null;
 	}
@@ -145,6 +147,35 @@ public class InboxController : MonoBehaviour
 			NGUIUtils.setClick(m_activeTransform.gameObject, "Button04", onPlayerShowPlayerCard);
 			NGUIUtils.setLabel(m_activeTransform.gameObject, "Button04", Localizer.lookup("ui", "inbox_playerCard"));
 			setAlliance(m_allianceName, null);
+		}
+	}
+
+	/// <summary>
+	/// A replay that a member of the alliance shared, on the log's rung as a challenge's row shows its
+	/// challenger ("i", "n", "cr" of its data, the member), whose Button04 plays it (its "metadata",
+	/// the replay's code).
+	/// </summary>
+	private class SharedReplayItemHandler : ChallengeItemHandler
+	{
+		private string m_metadata;
+
+		public SharedReplayItemHandler(object messageData) : base(messageData)
+		{
+			m_metadata = ((Dictionary<string, object>)messageData)["metadata"].ToString();
+		}
+
+		public override void updateData(Transform container)
+		{
+			base.updateData(container);
+			NGUIUtils.setClick(m_activeTransform.gameObject, "Button04", onReplay);
+			NGUIUtils.setLabel(m_activeTransform.gameObject, "Button04", Localizer.lookup("ui", "inbox_replay"));
+		}
+
+		private void onReplay()
+		{
+			// The world is left before the replay starts, as an invasion's replay leaves it.
+			WorldDispatcher.leavingWorld();
+			combat.replay.Replay.play(m_metadata, -1, "ally");
 		}
 	}
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using units;
 using units.states;
 
@@ -10,15 +11,22 @@ namespace combat.replay
 	public class AbilityStart : combat.Event
 	{
 		private int m_owner;
+		private int m_mech;
 
 		public AbilityStart(int owner)
 		{
 			m_owner = owner;
+			m_mech = Engine.ObjectManager.instance.getMechGameId(owner);
 		}
 
 		public override void execute()
 		{
 			StateDispatcher.setAnimation(m_owner, MechAnimController.EMode.AbilityStart, true);
+		}
+
+		public override List<object> save()
+		{
+			return new List<object> { "abilityStart", m_mech };
 		}
 	}
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace combat.replay
 {
 	/// <summary>
@@ -8,11 +10,13 @@ namespace combat.replay
 	{
 		private int m_owner;
 		private bool m_return;
+		private int m_mech;
 
 		public BlinkReturn(int owner, bool returnBlink)
 		{
 			m_owner = owner;
 			m_return = returnBlink;
+			m_mech = Engine.ObjectManager.instance.getMechGameId(owner);
 		}
 
 		public override void execute()
@@ -21,6 +25,11 @@ namespace combat.replay
 			{
 				CombatDispatcher.instance.OnReplayBlinkReturn(m_owner, m_return);
 			}
+		}
+
+		public override List<object> save()
+		{
+			return new List<object> { "blinkReturn", m_mech, m_return };
 		}
 	}
 }

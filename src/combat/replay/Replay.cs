@@ -178,25 +178,90 @@ namespace combat.replay
 			{
 				List<object> e = (List<object>)entry;
 				replay.m_eventTimes.Add(System.Convert.ToSingle(e[0]));
-				replay.m_events.Add(loadEvent(e));
+				replay.m_events.Add(new Saved(e));
 			}
 			return replay;
 		}
 
-		// An event of the record, as its save wrote it after the time: its kind, then its fields.
+		/// <summary>
+		/// An event of a loaded record, as its save wrote it after the time: its kind, then its fields.
+		/// It is made into its event when it is due, once the units that it names by their game ids
+		/// stand in the replay.
+		/// </summary>
+		private class Saved : combat.Event
+		{
+			private List<object> m_fields;
+
+			public Saved(List<object> fields)
+			{
+				m_fields = fields;
+			}
+
+			public override void execute()
+			{
+				loadEvent(m_fields).execute();
+			}
+
+			public override List<object> save()
+			{
+				return m_fields.GetRange(1, m_fields.Count - 1);
+			}
+		}
+
 		private static combat.Event loadEvent(List<object> e)
 		{
+			Engine.ObjectManager objects = Engine.ObjectManager.instance;
 			switch (e[1].ToString())
 			{
 				case "start":
-					return new Start(new Vector3(System.Convert.ToSingle(e[2]), System.Convert.ToSingle(e[3]), System.Convert.ToSingle(e[4])));
+					return new Start(vector(e, 2));
 				case "camera":
-					return new CameraMove(new Vector3(System.Convert.ToSingle(e[2]), System.Convert.ToSingle(e[3]), System.Convert.ToSingle(e[4])));
+					return new CameraMove(vector(e, 2));
+				case "move":
+					return new Move(objects.getMechUnityId(System.Convert.ToInt32(e[2])), vector(e, 3));
+				case "abilityStart":
+					return new AbilityStart(objects.getMechUnityId(System.Convert.ToInt32(e[2])));
+				case "blinkReturn":
+					return new BlinkReturn(objects.getMechUnityId(System.Convert.ToInt32(e[2])), System.Convert.ToBoolean(e[3]));
+				case "ability":
+					List<combat.AbilityTarget> targets = new List<combat.AbilityTarget>();
+					for (int i = 4; i < e.Count; ++i)
+					{
+						List<object> t = (List<object>)e[i];
+						targets.Add(new combat.AbilityTarget { objId = unitId(t[0].ToString()), position = vector(t, 1) });
+					}
+					return new AbilityExecute(objects.getMechUnityId(System.Convert.ToInt32(e[2])), targets, System.Convert.ToBoolean(e[3]));
+				case "crit":
+					return new Crit(unitId(e[2].ToString()), unitId(e[3].ToString()));
 				case "quit":
 					return new Quit();
 				default: // "sync"
 					return new Sync();
 			}
+		}
+
+		/// <summary>
+		/// A unit of the fight as a record keeps it, the same in every run: a mech by its place in the
+		/// line-up ("m" and its game id), else a structure of the base by its number there ("s" and its
+		/// game id).
+		/// </summary>
+		public static string unitKey(int id)
+		{
+			int mech = Engine.ObjectManager.instance.getMechGameId(id);
+			return mech != -1 ? "m" + mech : "s" + Engine.ObjectManager.instance.getGameId(id);
+		}
+
+		// The unit of this run that a record's key names.
+		private static int unitId(string key)
+		{
+			int id = System.Convert.ToInt32(key.Substring(1));
+			return key[0] == 'm' ? Engine.ObjectManager.instance.getMechUnityId(id) : Engine.ObjectManager.instance.getUnityId(id);
+		}
+
+		// The three numbers of a place, from the index given.
+		private static Vector3 vector(List<object> fields, int index)
+		{
+			return new Vector3(System.Convert.ToSingle(fields[index]), System.Convert.ToSingle(fields[index + 1]), System.Convert.ToSingle(fields[index + 2]));
 		}
 
 		private static void onUnavailable()
