@@ -122,6 +122,8 @@ public static class HostProgram
 		{ "UI Root/HUD/Button Pause", new[] { "UIButton" } },
 		{ "UI Root/HUD/Button Quit", new[] { "UIButton" } },
 		{ "UI Root/HUD/Resources", new string[0] },
+		{ "UI Root/HUD/Resources/Phazon", new[] { "UISlider" } },
+		{ "UI Root/HUD/Resources/Credits", new[] { "UISlider" } },
 		{ "UI Root/HUD/Label PlayerPhazon", new[] { "UILabel" } },
 		{ "UI Root/HUD/Label PlayerCredits", new[] { "UILabel" } },
 		{ "UI Root/HUD/Timer", new[] { "CombatTimer" } },
