@@ -420,7 +420,8 @@ namespace world
 		/********************************************************************************/
 		/// <summary>
 		/// The component of the type on the mech: the tutorial battle's when includeTutorial and one
-		/// is being fought, else the one equipped, else (includeBase) the one its template comes with.
+		/// is being fought, else the one equipped, else (includeBase, or a mech the player does not
+		/// hold: a challenge's lent mech) the one its template comes with.
 		/// </summary>
 		public override ComponentTemplate getComponent(Mech mech, string type, bool includeBase, bool includeTutorial)
 		{
@@ -440,7 +441,7 @@ namespace world
 				return ComponentTemplate.getComponentTemplate(loadout[index].ToString());
 			}
 
-			if (includeBase && mech.Template.Loadout != null)
+			if ((includeBase || loadout == null) && mech.Template.Loadout != null)
 			{
 				return findComponent(mech.Template.Loadout, type);
 			}

@@ -851,11 +851,16 @@ namespace world
 		/********************************************************************************/
 		/// <summary>
 		/// Each mech holds Settings.MechMaxCells cells. A spent cell recharges after the ones spent
-		/// before it, so the list holds the end times of the cells still charging, in order.
+		/// before it, so the list holds the end times of the cells still charging, in order. A mech
+		/// the player does not hold (a challenge's lent mech) has all its cells.
 		/// </summary>
 		private List<object> powerCells(string mechId)
 		{
 			Dictionary<string, object> data = getData(mechId);
+			if (data == null)
+			{
+				return new List<object>();
+			}
 			if (!data.ContainsKey(POWER_CELLS))
 			{
 				data[POWER_CELLS] = new List<object>();
@@ -896,11 +901,12 @@ namespace world
 
 		/// <summary>
 		/// Takes a charged cell from the mech; its recharge starts once the cells before it are done.
+		/// A lent mech's cells are not the player's to spend.
 		/// </summary>
 		public void usePowerCell(string mechId)
 		{
 			List<object> charging = powerCells(mechId);
-			if (charging.Count >= Settings.MechMaxCells)
+			if (getData(mechId) == null || charging.Count >= Settings.MechMaxCells)
 			{
 				return;
 			}

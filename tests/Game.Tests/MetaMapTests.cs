@@ -77,7 +77,8 @@ namespace Game.Tests
 		{
 			EnterMetaMap(data =>
 			{
-				AddPlayers(900);
+				// The opponent holds a base like the player's.
+				File.WriteAllText(Path.Combine(m_players, "900.json"), "{\"id\":900,\"name\":\"Commander 900\",\"data\":{\"player\":{\"rt\":1000},\"world\":" + MiniJSON.Json.Serialize(data["world"]) + "}}");
 				((Dictionary<string, object>)data["player"])["cr"] = 2;
 			});
 			Assert.True(RunUntil(() => Sleep() && MetaData.getMetaData(UserSerialization.ELocation.Home).getSectorState(65544).EndsWith(",0,900"), 1000));
@@ -87,6 +88,24 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => Application.loadedLevelName == "CombatScene", 600));
 			Assert.Equal(900, combat.CombatState.TargetUserId);
 			Assert.Equal(65544, combat.CombatState.MetaSectorId);
+			// The scout prices the attack beside the player's resources; the line-up holds the challenge's
+			// lent rig, which fights with its template's weapon and spends none of the player's cells.
+			string log = CaptureOutput(() =>
+			{
+				Assert.True(RunUntil(() => Sleep() && Label("Label", "Button Attack") == "Attack", 1000));
+				Assert.Equal("50", Label("Label Cost", "Button Attack"));
+				Assert.Equal("1,000", Label("Label PlayerCredits"));
+				Run("click HUD/Button Attack");
+				Assert.True(RunUntil(() => HostProgram.FindByPath("PVP/Button Loadout") != null, 400));
+				Run("frames 5", "click PVP/Button Loadout");
+				Assert.True(RunUntil(() => HostProgram.FindByPath("DeployZone(Clone)") != null, 400));
+				Run("press DeployZone(Clone)");
+				Assert.True(RunUntil(() => Engine.ObjectManager.instance.PlayerMechs.Count == 1, 400));
+				PlayerAI rig = Engine.ObjectManager.instance.PlayerMechs[0].GetComponent<PlayerAI>();
+				Assert.Equal(Scripts.tutorial.ChallengePVPMechGrid.CHALLENGE_MECH_ID, rig.Mech.Id);
+				Assert.Equal("laser01", rig.Weapon.Template.Id);
+			});
+			Assert.DoesNotContain("Exception", log);
 		}
 
 		[Fact]
