@@ -22,6 +22,8 @@ public class CombatInstance : MonoBehaviour
 	// Whether each rig launched had no charged power cell of its own, so that one of the player's
 	// was spent on it.
 	private System.Collections.Generic.Dictionary<string, bool> m_cellFromInventory = new System.Collections.Generic.Dictionary<string, bool>();
+	// The rigs dropped whose power cell the fight has still to report, one a frame (LiveBattle, DeployedId).
+	private System.Collections.Generic.Queue<string> m_deployed = new System.Collections.Generic.Queue<string>();
 
 	/// <summary>
 	/// Whether a combat scene is running.
@@ -185,8 +187,7 @@ public class CombatInstance : MonoBehaviour
 	private void onReinforce(int id, object data)
 	{
 		PlayerAI ai = ObjectManager.instance.getEntry(id).unitAi as PlayerAI;
-		combat.CombatState.instance.DeployedId = ai.Mech.Id;
-		combat.CombatState.instance.DeployedVal = m_cellFromInventory[ai.Mech.Id];
+		m_deployed.Enqueue(ai.Mech.Id);
 	}
 
 	// A rig of the player's that falls makes way for the first reserve not yet called: the reserve
@@ -207,6 +208,15 @@ public class CombatInstance : MonoBehaviour
 	private void onCombatStart()
 	{
 		m_fighting = true;
+		// The first drop lands the whole battle group at once: each rig the player holds reports its cell.
+		foreach (GameObject mech in ObjectManager.instance.PlayerMechs)
+		{
+			string id = mech.GetComponent<PlayerAI>().Mech.Id;
+			if (combat.CombatState.shouldUsePowerCells() && Player.getPlayer(UserSerialization.ELocation.Home).MechData.getMech(id) != null)
+			{
+				m_deployed.Enqueue(id);
+			}
+		}
 		m_targetPanel.initForCombat();
 		m_mechSelection.active(true);
 	}
@@ -320,6 +330,11 @@ public class CombatInstance : MonoBehaviour
 		Platform.ThreadManager.WaitForIdle();
 		s_eventQueue.execute();
 		m_phase.update(Time.deltaTime, this);
+		if (m_deployed.Count > 0 && combat.CombatState.instance.DeployedId == null)
+		{
+			combat.CombatState.instance.DeployedId = m_deployed.Peek();
+			combat.CombatState.instance.DeployedVal = m_cellFromInventory[m_deployed.Dequeue()];
+		}
 		if (m_supportPowersUI != null)
 		{
 			m_supportPowersUI.update(Time.deltaTime);

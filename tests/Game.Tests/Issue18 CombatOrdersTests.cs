@@ -32,6 +32,12 @@ namespace Game.Tests
 			return Engine.ObjectManager.instance.PlayerMechs[0];
 		}
 
+		// A rig's record in the player's file that the server stand-in keeps.
+		static Dictionary<string, object> MechRecord(string file, string id)
+		{
+			return StoredMech((Dictionary<string, object>)((Dictionary<string, object>)((Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(file)))["data"])["player"], id);
+		}
+
 		// The rig dropped is the one selected: a tap on the ground elsewhere (on the enemy's turret) sends
 		// it there (CombatDispatcher.OnMove with its id), and its state machine walks it over.
 		[Fact]
@@ -145,6 +151,12 @@ namespace Game.Tests
 				Assert.True(RunUntil(() => Engine.ObjectManager.instance.PlayerMechs.Count == 2 && HostProgram.FindByPath("DropPod3x3(Clone)") != null, 400));
 				Assert.Equal("Second Commander", Label("Label NameExpand"));
 				EngineHost.RunFrames(120);
+				// The battle group's drop spends one cell of each of its rigs, reported once.
+				Assert.True(RunUntil(() => Sleep() && MechRecord(file, "2").ContainsKey("pc"), 1000));
+				foreach (string id in new[] { "1", "2" })
+				{
+					Assert.Single((List<object>)MechRecord(file, id)["pc"]);
+				}
 				// Both rigs dropped are selected; a tap on one selects it alone, a second tap soon after
 				// selects them all again.
 				Assert.Equal(2, GroupControl.instance.SelectedUnits.Count);
@@ -163,8 +175,9 @@ namespace Game.Tests
 				HostProgram.Execute("click Reinforcements/Unit 30", commands);
 				EngineHost.RunFrames(2);
 				HostProgram.Execute("press Extractor01(Clone)", commands);
-				Assert.True(RunUntil(() => Sleep() && File.ReadAllText(file).Contains("\"pc\":"), 1000));
-				Assert.Contains("\"3\":{\"t\":\"mech01_01\",\"d\":0,\"l\":{\"1\":\"laser01\"},\"pc\":", File.ReadAllText(file));
+				Assert.True(RunUntil(() => Sleep() && MechRecord(file, "3").ContainsKey("pc"), 1000));
+				Assert.Single((List<object>)MechRecord(file, "3")["pc"]);
+				Assert.Single((List<object>)MechRecord(file, "2")["pc"]);
 
 				HostProgram.Execute("click Powers/Grid/Power/Sprite Icon", commands);
 				EngineHost.RunFrames(2);
