@@ -332,8 +332,9 @@ public class CombatInstance : MonoBehaviour
 		m_phase.update(Time.deltaTime, this);
 		if (m_deployed.Count > 0 && combat.CombatState.instance.DeployedId == null)
 		{
-			combat.CombatState.instance.DeployedId = m_deployed.Peek();
-			combat.CombatState.instance.DeployedVal = m_cellFromInventory[m_deployed.Dequeue()];
+			bool inventory;
+			combat.CombatState.instance.DeployedId = m_deployed.Dequeue();
+			combat.CombatState.instance.DeployedVal = m_cellFromInventory.TryGetValue(combat.CombatState.instance.DeployedId, out inventory) && inventory;
 		}
 		if (m_supportPowersUI != null)
 		{

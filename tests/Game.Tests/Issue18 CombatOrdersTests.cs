@@ -90,6 +90,34 @@ namespace Game.Tests
 			Assert.DoesNotContain("Exception", log);
 		}
 
+		// A player of command rank 3 visits a second player's base from its card (the leaderboards' row):
+		// the scout shows the base, the attack's price beside the player's resources, and Return goes home.
+		[Fact]
+		public void AVisitFromThePlayerCardScoutsTheBaseAndReturnsHome()
+		{
+			Boot(HomeBaseShown);
+			int uid = CYTATEC.instance.getUserId();
+			string file = Path.Combine(m_players, uid + ".json");
+			Dictionary<string, object> record = (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(file));
+			File.WriteAllText(Path.Combine(m_players, (uid + 1) + ".json"), File.ReadAllText(file).Replace("\"id\":" + uid, "\"id\":" + (uid + 1)));
+			((Dictionary<string, object>)((Dictionary<string, object>)record["data"])["player"])["cr"] = 3;
+			File.WriteAllText(file, MiniJSON.Json.Serialize(record));
+			Boot(HomeBaseShown);
+
+			string log = CaptureOutput(() =>
+			{
+				Run("click HUD/Button Leaderboards", "wait 2", "click Grid/002", "wait 1", "click Alliance Context Menu(Clone)/Table/Button");
+				Assert.True(RunUntil(() => Sleep() && Label("Label", "Button Return") == "Return", 1000));
+				Assert.Equal(uid + 1, combat.CombatState.TargetUserId);
+				Assert.Equal("1,000", Label("Label PlayerCredits"));
+				Run("click HUD/Button Return");
+				Assert.True(RunUntil(() => HomeBaseShown(null), 600));
+				// The home base's calls of its start answered before the next run.
+				Run("wait 5");
+			});
+			Assert.DoesNotContain("Exception", log);
+		}
+
 		// A player past the tutorial battles, with three rigs (two in the line-up, one almost broken, and
 		// a reserve), four hangar slots and a decoy power built, attacks a second player's base from the
 		// map: the line-up shows both groups and launches through the loadout; once the weak rig falls
@@ -151,12 +179,6 @@ namespace Game.Tests
 				Assert.True(RunUntil(() => Engine.ObjectManager.instance.PlayerMechs.Count == 2 && HostProgram.FindByPath("DropPod3x3(Clone)") != null, 400));
 				Assert.Equal("Second Commander", Label("Label NameExpand"));
 				EngineHost.RunFrames(120);
-				// The battle group's drop spends one cell of each of its rigs, reported once.
-				Assert.True(RunUntil(() => Sleep() && MechRecord(file, "2").ContainsKey("pc"), 1000));
-				foreach (string id in new[] { "1", "2" })
-				{
-					Assert.Single((List<object>)MechRecord(file, id)["pc"]);
-				}
 				// Both rigs dropped are selected; a tap on one selects it alone, a second tap soon after
 				// selects them all again.
 				Assert.Equal(2, GroupControl.instance.SelectedUnits.Count);
@@ -176,8 +198,11 @@ namespace Game.Tests
 				EngineHost.RunFrames(2);
 				HostProgram.Execute("press Extractor01(Clone)", commands);
 				Assert.True(RunUntil(() => Sleep() && MechRecord(file, "3").ContainsKey("pc"), 1000));
-				Assert.Single((List<object>)MechRecord(file, "3")["pc"]);
-				Assert.Single((List<object>)MechRecord(file, "2")["pc"]);
+				// Each rig dropped, the battle group's and the reserve, spent one cell, reported once.
+				foreach (string id in new[] { "1", "2", "3" })
+				{
+					Assert.Single((List<object>)MechRecord(file, id)["pc"]);
+				}
 
 				HostProgram.Execute("click Powers/Grid/Power/Sprite Icon", commands);
 				EngineHost.RunFrames(2);
