@@ -213,8 +213,9 @@ namespace Game.Tests
 				Assert.Equal(0, pad.transform.childCount);
 				runFor(machine, 2.5f);
 				Assert.Equal("resources", machine.CurrentState);
-				// Resources available: the ship has landed on the pad.
-				Assert.Equal(1, pad.transform.childCount);
+				// Resources available: the ship has landed on the pad (beside it, the ready state's resource
+				// marker, where the marker's prefab is loaded).
+				Assert.NotNull(pad.transform.Find("TradePad_Ship(Clone)"));
 			}
 			finally
 			{
