@@ -32,6 +32,12 @@ namespace Game.Tests
 			return Engine.ObjectManager.instance.PlayerMechs[0];
 		}
 
+		// A rig's record in the player's file that the server stand-in keeps.
+		static Dictionary<string, object> MechRecord(string file, string id)
+		{
+			return StoredMech((Dictionary<string, object>)((Dictionary<string, object>)((Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(file)))["data"])["player"], id);
+		}
+
 		// The rig dropped is the one selected: a tap on the ground elsewhere (on the enemy's turret) sends
 		// it there (CombatDispatcher.OnMove with its id), and its state machine walks it over.
 		[Fact]
@@ -81,6 +87,34 @@ namespace Game.Tests
 				Assert.NotNull(HostProgram.FindByPath("DashHitFX(Clone)"));
 			});
 			Assert.Equal("", commands.ToString());
+			Assert.DoesNotContain("Exception", log);
+		}
+
+		// A player of command rank 3 visits a second player's base from its card (the leaderboards' row):
+		// the scout shows the base, the attack's price beside the player's resources, and Return goes home.
+		[Fact]
+		public void AVisitFromThePlayerCardScoutsTheBaseAndReturnsHome()
+		{
+			Boot(HomeBaseShown);
+			int uid = CYTATEC.instance.getUserId();
+			string file = Path.Combine(m_players, uid + ".json");
+			Dictionary<string, object> record = (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(file));
+			File.WriteAllText(Path.Combine(m_players, (uid + 1) + ".json"), File.ReadAllText(file).Replace("\"id\":" + uid, "\"id\":" + (uid + 1)));
+			((Dictionary<string, object>)((Dictionary<string, object>)record["data"])["player"])["cr"] = 3;
+			File.WriteAllText(file, MiniJSON.Json.Serialize(record));
+			Boot(HomeBaseShown);
+
+			string log = CaptureOutput(() =>
+			{
+				Run("click HUD/Button Leaderboards", "wait 2", "click Grid/002", "wait 1", "click Alliance Context Menu(Clone)/Table/Button");
+				Assert.True(RunUntil(() => Sleep() && Label("Label", "Button Return") == "Return", 1000));
+				Assert.Equal(uid + 1, combat.CombatState.TargetUserId);
+				Assert.Equal("1,000", Label("Label PlayerCredits"));
+				Run("click HUD/Button Return");
+				Assert.True(RunUntil(() => HomeBaseShown(null), 600));
+				// The home base's calls of its start answered before the next run.
+				Run("wait 5");
+			});
 			Assert.DoesNotContain("Exception", log);
 		}
 
@@ -163,8 +197,12 @@ namespace Game.Tests
 				HostProgram.Execute("click Reinforcements/Unit 30", commands);
 				EngineHost.RunFrames(2);
 				HostProgram.Execute("press Extractor01(Clone)", commands);
-				Assert.True(RunUntil(() => Sleep() && File.ReadAllText(file).Contains("\"pc\":"), 1000));
-				Assert.Contains("\"3\":{\"t\":\"mech01_01\",\"d\":0,\"l\":{\"1\":\"laser01\"},\"pc\":", File.ReadAllText(file));
+				Assert.True(RunUntil(() => Sleep() && MechRecord(file, "3").ContainsKey("pc"), 1000));
+				// Each rig dropped, the battle group's and the reserve, spent one cell, reported once.
+				foreach (string id in new[] { "1", "2", "3" })
+				{
+					Assert.Single((List<object>)MechRecord(file, id)["pc"]);
+				}
 
 				HostProgram.Execute("click Powers/Grid/Power/Sprite Icon", commands);
 				EngineHost.RunFrames(2);
