@@ -281,6 +281,26 @@ namespace Game.Tests
 			LogIn(leader, alliance);
 			Assert.Equal(Buttons("visit", "invite"), Card(outsider, null));
 		}
+
+		// The alliance window that a change of scene leaves (the card's test of defences) takes its pages
+		// with it: the alliance read again at the home base rebuilds none of them.
+		[Fact]
+		public void TheAllianceWindowLeftByASceneChangeIsNotRebuiltByTheNextReadOfTheAlliance()
+		{
+			Assert.True(Loaded());
+			settings.AllianceFlag.Init(ConfigManager.config);
+			int leader = LogIn(0, null);
+			string alliance = world.alliance.Alliance.load(Reply(rpc.Alliance.create("IRN", "Iron", null))).Info.Id;
+			LogIn(leader, alliance);
+			world.ui.AllianceScreenController.Create(null);
+			EngineHost.RunFrames(5);
+			Assert.NotNull(GameObject.Find("Alliance Profile(Clone)"));
+			EngineHost.LoadScene("Scene");
+			EngineHost.RunFrames(1);
+			bool read = false;
+			world.alliance.Alliance.readPlayerAlliance(result => read = true);
+			Assert.True(RunUntil(() => read, 200));
+		}
 	}
 
 	// The friends: the players behind the signed-in Play Games account's friends, as the alliance's
