@@ -75,15 +75,31 @@ public class ResearchData
 	}
 
 	/// <summary>
+	/// Starts the slot's research now; one without an UpgradeTime is complete at once.
+	/// </summary>
+	public void startUpgrade(BalanceSettings.LoadoutSlot slot, string mechId, int levelIndex)
+	{
+		if (duration(slot, levelIndex) > 0)
+		{
+			m_research[key(slot, mechId, levelIndex)] = TimeUtils.getServerTime();
+			return;
+		}
+		completeUpgrade(slot, mechId, levelIndex, false);
+	}
+
+	/// <summary>
 	/// Ends the slot's research (bribed when paid to finish early): the mech's slot rises to the
-	/// level researched (level index + 2, the unlock giving level 1). saveNow writes the player to
-	/// the local cache.
+	/// level researched (level index + 2, the unlock giving level 1), and the server is told the
+	/// research that ran has ended. saveNow writes the player to the local cache.
 	/// </summary>
 	public void completeUpgrade(BalanceSettings.LoadoutSlot slot, string mechId, int levelIndex, bool bribed, bool saveNow = false)
 	{
-		m_research.Remove(key(slot, mechId, levelIndex));
-
 		int typeIndex = Player.getComponentTypeIndex(slot.Name);
+		if (m_research.Remove(key(slot, mechId, levelIndex)))
+		{
+			rpc.Mechs.upgradeSlot(mechId, typeIndex, levelIndex + 2, m_player.resources(), m_player.Tier.Points);
+		}
+
 		if (m_player.MechData.getComponentSlotLevel(mechId, typeIndex) < levelIndex + 2)
 		{
 			m_player.MechData.setComponentSlotLevel(mechId, typeIndex, levelIndex + 2);
@@ -136,6 +152,7 @@ public class ResearchData
 				if (Convert.ToInt64(m_research[id]) + duration(slot, levelIndex) <= now)
 				{
 					completeUpgrade(slot, parts[0], levelIndex, false);
+					informAboutComponentSlotUpgrade(slot, levelIndex);
 				}
 			}
 			else if (PowerTemplate.PowerTemplates.ContainsKey(id))

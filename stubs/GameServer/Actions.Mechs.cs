@@ -25,7 +25,9 @@ namespace GameServer
 
 		// The mech's loadout slot ("s": type index -> level) rises to the level researched, for that
 		// level's Cost and RequiredXP tier points (config "tree"."LoadoutSlots", the first level
-		// researched being 2).
+		// researched being 2). A level with an UpgradeTime is researched first: it runs from now (the
+		// player's "rs", keyed as ResearchData keys it), and the slot rises when it is sent again,
+		// the time still left (a skip) costing influence on settings.RigUpgradeConversion.
 		object UpgradeSlot(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
 			Dictionary<string, object> mech = Mech(player, args["mech_id"].ToString());
@@ -39,13 +41,36 @@ namespace GameServer
 			}
 			Dictionary<string, object> next = (Dictionary<string, object>)levels[level - 2];
 			Dictionary<string, object> blob = Blob(player, "player");
+			Dictionary<string, object> research = Part(blob, "rs");
+			string key = args["mech_id"] + ":" + type + ":" + (level - 2);
+			long time = Convert.ToInt64(next.ContainsKey("UpgradeTime") ? next["UpgradeTime"] : 0L);
+			if (research.ContainsKey(key))
+			{
+				long[] owned = Resources(player);
+				long[] price = new long[owned.Length];
+				price[RESOURCE_INFLUENCE] = Bribe((int)(Convert.ToInt64(research[key]) + time - Players.Now()), Floats(m_settings["RigUpgradeConversion"]));
+				if (!Spend(owned, price))
+				{
+					return false;
+				}
+				research.Remove(key);
+				Part(mech, "s")[args["slot"].ToString()] = level;
+				return Keep(player, blob, owned, Points(blob));
+			}
 			long points = Points(blob) - Convert.ToInt64(next.ContainsKey("RequiredXP") ? next["RequiredXP"] : 0L);
 			long[] resources = Resources(player);
 			if (points < 0 || !Spend(resources, next.ContainsKey("Cost") ? Numbers(next["Cost"]) : new long[0]))
 			{
 				return false;
 			}
-			Part(mech, "s")[args["slot"].ToString()] = level;
+			if (time > 0)
+			{
+				research[key] = Players.Now();
+			}
+			else
+			{
+				Part(mech, "s")[args["slot"].ToString()] = level;
+			}
 			return Keep(player, blob, resources, points);
 		}
 

@@ -125,8 +125,9 @@ namespace Game.Tests
 			Assert.Equal("mech01_02", StoredMech(Stored(), "1")["t"]);
 		}
 
-		// A level 2 rig researches its weapon slot's next level, then buys the certificate that its
-		// store's certified laser needs, which it then buys and equips; the server keeps all of it.
+		// A level 2 rig starts its weapon slot's research and finishes it at once, for the time
+		// left's influence on both sides, then buys the certificate that its store's certified laser
+		// needs; the server keeps all of it.
 		[Fact]
 		public void ASlotIsResearchedAndACertificateBoughtForTheStoresCertifiedPart()
 		{
@@ -134,10 +135,17 @@ namespace Game.Tests
 			Stored(player => StoredMech(player, "1")["t"] = "mech01_02");
 			Boot(log => Application.loadedLevelName == "WorldScene" && !TitleInstance.isActive() && Label("Label PlayerCredits") != null);
 			foreach (string line in new[] { "click Hangar01(Clone)", "wait 1", "click Main/Button Research", "wait 1", "click Button 2-2", "wait 1",
-				"click InfoVertical(Clone)/Button Research", "wait 1", "click Button 4-2", "wait 1", "click AlertItem(Clone)/2Buttons/Button02", "wait 1" })
+				"click InfoVertical(Clone)/Button Research", "wait 1" })
 			{
 				Run(line);
 			}
+			Assert.Equal(1, Home.MechData.getComponentSlotLevel("1", Player.getComponentTypeIndex("Weapon")));
+			foreach (string line in new[] { "click Button 2-2", "wait 1", "click AlertItem(Clone)/2Buttons/Button02", "wait 1",
+				"click Button 4-2", "wait 1", "click AlertItem(Clone)/2Buttons/Button02", "wait 1" })
+			{
+				Run(line);
+			}
+			Assert.Equal(100 - settings.Settings.mechUpgradeBribeCosts(598), Home.getResource(Player.RESOURCE_INFLUENCE));
 			Assert.Equal(2, Home.MechData.getComponentSlotLevel("1", Player.getComponentTypeIndex("Weapon")));
 			Assert.True(Home.MechData.hasCertificate("1", "Weapon"));
 			Assert.Equal(700, Home.Tier.Points);
@@ -146,6 +154,36 @@ namespace Game.Tests
 			Assert.Equal(new List<object> { "Weapon" }, StoredMech(player, "1")["c"]);
 			Assert.Equal("700", ((Dictionary<string, object>)player["tr"])["p"].ToString());
 			Assert.Equal(ClientResources(), StoredResources(player));
+		}
+
+		// A slot's research runs on the server as on the client, and when its time has passed by the
+		// next start the home bay completes it: the slot's level rises on both sides for nothing more.
+		[Fact]
+		public void ASlotResearchEndsOnItsTimerAfterARestart()
+		{
+			RigInTheBay(1000, new long[] { 500, 2000, 100 });
+			Stored(player => StoredMech(player, "1")["t"] = "mech01_02");
+			Boot(log => Application.loadedLevelName == "WorldScene" && !TitleInstance.isActive() && Label("Label PlayerCredits") != null);
+			foreach (string line in new[] { "click Hangar01(Clone)", "wait 1", "click Main/Button Research", "wait 1", "click Button 2-2", "wait 1",
+				"click InfoVertical(Clone)/Button Research", "wait 2" })
+			{
+				Run(line);
+			}
+			Stored(player =>
+			{
+				Dictionary<string, object> research = (Dictionary<string, object>)player["rs"];
+				Assert.False(StoredMech(player, "1").ContainsKey("s"));
+				research["1:Weapon:0"] = Convert.ToInt64(research["1:Weapon:0"]) - 600;
+			});
+			Boot(log => Application.loadedLevelName == "WorldScene" && !TitleInstance.isActive() && Label("Label PlayerCredits") != null);
+			Run("click Hangar01(Clone)");
+			Run("wait 2");
+			Assert.Equal(2, Home.MechData.getComponentSlotLevel("1", Player.getComponentTypeIndex("Weapon")));
+			Dictionary<string, object> stored = Stored();
+			Assert.Equal("2", ((Dictionary<string, object>)StoredMech(stored, "1")["s"])["1"].ToString());
+			Assert.Empty((Dictionary<string, object>)stored["rs"]);
+			Assert.Equal(new long[] { 500, 1500, 100 }, StoredResources(stored));
+			Assert.Equal(ClientResources(), StoredResources(stored));
 		}
 
 		// The store lists the parts for the rig's slot levels; one is bought and equipped, another

@@ -90,7 +90,7 @@ namespace world.ui
 		}
 
 		/// <summary>
-		/// Pays with resources (upgrades) and battle points (their XP), then raises the slot.
+		/// Pays with resources (upgrades) and battle points (their XP), then starts the slot's research.
 		/// </summary>
 		private void onResearch()
 		{
@@ -122,7 +122,7 @@ namespace world.ui
 				UI.UIDispatcher.Instance.OnUpdatePlayerUI();
 			}
 
-			player.Research.completeUpgrade(Slot, Mech.Id, LevelIndex, false);
+			player.Research.startUpgrade(Slot, Mech.Id, LevelIndex);
 			rpc.Mechs.upgradeSlot(Mech.Id, Player.getComponentTypeIndex(Slot.Name), LevelIndex + 2, player.resources(), player.Tier.Points);
 			player.Research.informAboutComponentSlotUpgrade(Slot, LevelIndex);
 			Engine.audio.AudioManager.Instance.queue("researchPurchase", 0);
