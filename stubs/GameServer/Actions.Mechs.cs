@@ -249,7 +249,8 @@ namespace GameServer
 
 		// The mech's repair time as Mech.repairTime has it: the tutorial's RepairTimeOverrideSeconds
 		// until the player has done its RepairTimeOverrideStage (config "tutorial"; the player's
-		// tutorial "t"."d"), else the template's RepairTime.
+		// tutorial "t"."d"), else the template's RepairTime, times the RepairBonus of the repair drone
+		// (config "boosts", one the player holds in "b") that works on the mech ("rb"), rounded up.
 		double RepairSeconds(Dictionary<string, object> player, Dictionary<string, object> mech)
 		{
 			Dictionary<string, object> tutorial = (Dictionary<string, object>)m_config["tutorial"];
@@ -259,7 +260,12 @@ namespace GameServer
 			{
 				return Convert.ToDouble(tutorial["RepairTimeOverrideSeconds"]);
 			}
-			return Convert.ToDouble(Field(mech["t"].ToString(), "RepairTime") ?? 0L);
+			double bonus = 1;
+			foreach (string boost in mech.ContainsKey("rb") ? Part(Blob(player, "player"), "b").Keys : new Dictionary<string, object>().Keys)
+			{
+				bonus = Convert.ToDouble(Field(boost, "RepairBonus") ?? 0L) != 0 ? Convert.ToDouble(Field(boost, "RepairBonus")) : bonus;
+			}
+			return Math.Ceiling(Convert.ToDouble(Field(mech["t"].ToString(), "RepairTime") ?? 0L) * bonus);
 		}
 
 		// The mech of that id; an unknown one is refused.

@@ -251,16 +251,32 @@ namespace Game.Tests
 				Assert.Equal(1f, Home.MechHealthPercentage(Home.MechData.getMech("1")));
 				Assert.Equal("0", StoredMech(Stored(), "1")["d"].ToString());
 
-				Home.MechData.setDamage("1", 500);
-				Stored(player => StoredMech(player, "1")["d"] = 500.0);
-				world.ui.mechbay.MechBayController.Instance.MechGrid.updateSlot(Home.MechData.getMech("1"));
-				foreach (string line in new[] { "wait 1", "click Hangar Slot0/Button Repair", "wait 1", "click Slot Drone 1/Button Purchase", "wait 1", "click AlertItem(Clone)/2Buttons/Button02", "wait 2" })
+				// Past the tutorial's short repairs, for the drone's bonus to count.
+				Stored(player =>
+				{
+					StoredMech(player, "1")["d"] = 500.0;
+					player["t"] = new Dictionary<string, object> { { "d", new List<object> { 2L } } };
+				});
+				Boot(log => Application.loadedLevelName == "WorldScene" && !TitleInstance.isActive() && Label("Label PlayerCredits") != null);
+				foreach (string line in new[] { "click Hangar01(Clone)", "wait 1", "click Hangar Slot0/Button Repair", "wait 1", "click Slot Drone 1/Button Purchase", "wait 1", "click AlertItem(Clone)/2Buttons/Button02", "wait 2" })
 				{
 					Run(line);
 				}
 				Assert.True(Home.isBeingRepaired("1"));
 				Assert.Equal(ClientResources(), StoredResources(Stored()));
 				Assert.Equal(true, StoredMech(Stored(), "1")["ra"]);
+
+				// The drone's repair skipped costs the influence of its shorter time on both sides.
+				int skip = utils.CostUtils.getRepairCost(Home.MechData.getMech("1"), utils.Bits.createBits((int)settings.ApplicationSettings.EBribeGroupMemberships.Partial));
+				Assert.Equal(settings.Settings.mechRepairBribeCosts((int)Math.Ceiling(Home.MechData.getMech("1").Template.RepairTime * 0.5f * 0.5f)), skip);
+				long influence = Home.getResource(Player.RESOURCE_INFLUENCE);
+				Run("click Hangar Slot0/Button Repair");
+				Run("wait 1");
+				Run("click AlertItem(Clone)/2Buttons/Button02");
+				Run("wait 2");
+				Assert.Equal(influence - skip, Home.getResource(Player.RESOURCE_INFLUENCE));
+				Assert.Equal(ClientResources(), StoredResources(Stored()));
+				Assert.False(StoredMech(Stored(), "1").ContainsKey("re"));
 			}
 			finally
 			{
