@@ -125,11 +125,8 @@ namespace Game.Tests
 			Assert.Equal("mech01_02", StoredMech(Stored(), "1")["t"]);
 		}
 
-		// A level 2 rig starts its weapon slot's research and finishes it at once, for the time
-		// left's influence on both sides, then buys the certificate that its store's certified laser
-		// needs; the server keeps all of it.
-		[Fact]
-		public void ASlotIsResearchedAndACertificateBoughtForTheStoresCertifiedPart()
+		// A level 2 rig's weapon slot research started from the research page.
+		void WeaponSlotResearchStarted()
 		{
 			RigInTheBay(1000, new long[] { 500, 2000, 100 });
 			Stored(player => StoredMech(player, "1")["t"] = "mech01_02");
@@ -139,6 +136,15 @@ namespace Game.Tests
 			{
 				Run(line);
 			}
+		}
+
+		// A level 2 rig starts its weapon slot's research and finishes it at once, for the time
+		// left's influence on both sides, then buys the certificate that its store's certified laser
+		// needs; the server keeps all of it.
+		[Fact]
+		public void ASlotIsResearchedAndACertificateBoughtForTheStoresCertifiedPart()
+		{
+			WeaponSlotResearchStarted();
 			Assert.Equal(1, Home.MechData.getComponentSlotLevel("1", Player.getComponentTypeIndex("Weapon")));
 			foreach (string line in new[] { "click Button 2-2", "wait 1", "click AlertItem(Clone)/2Buttons/Button02", "wait 1",
 				"click Button 4-2", "wait 1", "click AlertItem(Clone)/2Buttons/Button02", "wait 1" })
@@ -161,14 +167,7 @@ namespace Game.Tests
 		[Fact]
 		public void ASlotResearchEndsOnItsTimerAfterARestart()
 		{
-			RigInTheBay(1000, new long[] { 500, 2000, 100 });
-			Stored(player => StoredMech(player, "1")["t"] = "mech01_02");
-			Boot(log => Application.loadedLevelName == "WorldScene" && !TitleInstance.isActive() && Label("Label PlayerCredits") != null);
-			foreach (string line in new[] { "click Hangar01(Clone)", "wait 1", "click Main/Button Research", "wait 1", "click Button 2-2", "wait 1",
-				"click InfoVertical(Clone)/Button Research", "wait 2" })
-			{
-				Run(line);
-			}
+			WeaponSlotResearchStarted();
 			Stored(player =>
 			{
 				Dictionary<string, object> research = (Dictionary<string, object>)player["rs"];
