@@ -25,7 +25,9 @@ namespace GameServer
 
 		// The mech's loadout slot ("s": type index -> level) rises to the level researched, for that
 		// level's Cost and RequiredXP tier points (config "tree"."LoadoutSlots", the first level
-		// researched being 2).
+		// researched being 2). A level with an UpgradeTime is researched first: it runs from now (the
+		// player's "rs", keyed as ResearchData keys it), and the slot rises when it is sent again,
+		// the time still left (a skip) costing influence on settings.RigUpgradeConversion.
 		object UpgradeSlot(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
 			Dictionary<string, object> mech = Mech(player, args["mech_id"].ToString());
@@ -39,13 +41,36 @@ namespace GameServer
 			}
 			Dictionary<string, object> next = (Dictionary<string, object>)levels[level - 2];
 			Dictionary<string, object> blob = Blob(player, "player");
+			Dictionary<string, object> research = Part(blob, "rs");
+			string key = args["mech_id"] + ":" + type + ":" + (level - 2);
+			long time = Convert.ToInt64(next.ContainsKey("UpgradeTime") ? next["UpgradeTime"] : 0L);
+			if (research.ContainsKey(key))
+			{
+				long[] owned = Resources(player);
+				long[] price = new long[owned.Length];
+				price[RESOURCE_INFLUENCE] = Bribe((int)(Convert.ToInt64(research[key]) + time - Players.Now()), Floats(m_settings["RigUpgradeConversion"]));
+				if (!Spend(owned, price))
+				{
+					return false;
+				}
+				research.Remove(key);
+				Part(mech, "s")[args["slot"].ToString()] = level;
+				return Keep(player, blob, owned, Points(blob));
+			}
 			long points = Points(blob) - Convert.ToInt64(next.ContainsKey("RequiredXP") ? next["RequiredXP"] : 0L);
 			long[] resources = Resources(player);
 			if (points < 0 || !Spend(resources, next.ContainsKey("Cost") ? Numbers(next["Cost"]) : new long[0]))
 			{
 				return false;
 			}
-			Part(mech, "s")[args["slot"].ToString()] = level;
+			if (time > 0)
+			{
+				research[key] = Players.Now();
+			}
+			else
+			{
+				Part(mech, "s")[args["slot"].ToString()] = level;
+			}
 			return Keep(player, blob, resources, points);
 		}
 
@@ -224,7 +249,8 @@ namespace GameServer
 
 		// The mech's repair time as Mech.repairTime has it: the tutorial's RepairTimeOverrideSeconds
 		// until the player has done its RepairTimeOverrideStage (config "tutorial"; the player's
-		// tutorial "t"."d"), else the template's RepairTime.
+		// tutorial "t"."d"), else the template's RepairTime, times the RepairBonus of the repair drone
+		// (config "boosts", one the player holds in "b") that works on the mech ("rb"), rounded up.
 		double RepairSeconds(Dictionary<string, object> player, Dictionary<string, object> mech)
 		{
 			Dictionary<string, object> tutorial = (Dictionary<string, object>)m_config["tutorial"];
@@ -234,7 +260,12 @@ namespace GameServer
 			{
 				return Convert.ToDouble(tutorial["RepairTimeOverrideSeconds"]);
 			}
-			return Convert.ToDouble(Field(mech["t"].ToString(), "RepairTime") ?? 0L);
+			double bonus = 1;
+			foreach (string boost in mech.ContainsKey("rb") ? Part(Blob(player, "player"), "b").Keys : new Dictionary<string, object>().Keys)
+			{
+				bonus = Convert.ToDouble(Field(boost, "RepairBonus") ?? 0L) != 0 ? Convert.ToDouble(Field(boost, "RepairBonus")) : bonus;
+			}
+			return Math.Ceiling(Convert.ToDouble(Field(mech["t"].ToString(), "RepairTime") ?? 0L) * bonus);
 		}
 
 		// The mech of that id; an unknown one is refused.
