@@ -108,12 +108,13 @@ public class Mechs {
 		return call("complete_upgrade", clientResources, -1, args);
 	}
 
-	public static net.ResponsePromise upgradeSlot(string mechId, int slot, int level, int[] clientResources, int clientPoints)
+	public static net.ResponsePromise upgradeSlot(string mechId, int slot, int level, int[] clientResources, int clientPoints, long time)
 	{
 		Dictionary<string, object> args = new Dictionary<string, object> {
 			{ "mech_id", mechId },
 			{ "slot", slot },
-			{ "level", level }
+			{ "level", level },
+			{ "time", time }
 		};
 		return call("upgrade_slot", clientResources, clientPoints, args);
 	}

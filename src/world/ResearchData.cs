@@ -97,7 +97,7 @@ public class ResearchData
 		int typeIndex = Player.getComponentTypeIndex(slot.Name);
 		if (m_research.Remove(key(slot, mechId, levelIndex)))
 		{
-			rpc.Mechs.upgradeSlot(mechId, typeIndex, levelIndex + 2, m_player.resources(), m_player.Tier.Points);
+			rpc.Mechs.upgradeSlot(mechId, typeIndex, levelIndex + 2, m_player.resources(), m_player.Tier.Points, TimeUtils.getServerTime());
 		}
 
 		if (m_player.MechData.getComponentSlotLevel(mechId, typeIndex) < levelIndex + 2)

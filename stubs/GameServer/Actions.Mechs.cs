@@ -25,9 +25,9 @@ namespace GameServer
 
 		// The mech's loadout slot ("s": type index -> level) rises to the level researched, for that
 		// level's Cost and RequiredXP tier points (config "tree"."LoadoutSlots", the first level
-		// researched being 2). A level with an UpgradeTime is researched first: it runs from now (the
-		// player's "rs", keyed as ResearchData keys it), and the slot rises when it is sent again,
-		// the time still left (a skip) costing influence on settings.RigUpgradeConversion.
+		// researched being 2). A level with an UpgradeTime is researched first: it runs from the
+		// client's time (the player's "rs", keyed as ResearchData keys it), and the slot rises when it
+		// is sent again, the time still left then (a skip) costing influence on settings.RigUpgradeConversion.
 		object UpgradeSlot(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
 			Dictionary<string, object> mech = Mech(player, args["mech_id"].ToString());
@@ -44,11 +44,12 @@ namespace GameServer
 			Dictionary<string, object> research = Part(blob, "rs");
 			string key = args["mech_id"] + ":" + type + ":" + (level - 2);
 			long time = Convert.ToInt64(next.ContainsKey("UpgradeTime") ? next["UpgradeTime"] : 0L);
+			long now = Convert.ToInt64(args["time"]);
 			if (research.ContainsKey(key))
 			{
 				long[] owned = Resources(player);
 				long[] price = new long[owned.Length];
-				price[RESOURCE_INFLUENCE] = Bribe((int)(Convert.ToInt64(research[key]) + time - Players.Now()), Floats(m_settings["RigUpgradeConversion"]));
+				price[RESOURCE_INFLUENCE] = Bribe((int)(Convert.ToInt64(research[key]) + time - now), Floats(m_settings["RigUpgradeConversion"]));
 				if (!Spend(owned, price))
 				{
 					return false;
@@ -65,7 +66,7 @@ namespace GameServer
 			}
 			if (time > 0)
 			{
-				research[key] = Players.Now();
+				research[key] = now;
 			}
 			else
 			{

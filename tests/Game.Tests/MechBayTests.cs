@@ -164,6 +164,19 @@ namespace Game.Tests
 
 		// A slot's research runs on the server as on the client, and when its time has passed by the
 		// next start the home bay completes it: the slot's level rises on both sides for nothing more.
+		// A research waited out in the home bay ends on the client's clock, which the server is told:
+		// nothing is left to pay on either side.
+		[Fact]
+		public void ASlotResearchWaitedOutEndsForFreeOnBothSides()
+		{
+			WeaponSlotResearchStarted();
+			Run("wait 610");
+			Assert.Equal(2, Home.MechData.getComponentSlotLevel("1", Player.getComponentTypeIndex("Weapon")));
+			Dictionary<string, object> stored = Stored();
+			Assert.Empty((Dictionary<string, object>)stored["rs"]);
+			Assert.Equal(ClientResources(), StoredResources(stored));
+		}
+
 		[Fact]
 		public void ASlotResearchEndsOnItsTimerAfterARestart()
 		{
@@ -172,7 +185,7 @@ namespace Game.Tests
 			{
 				Dictionary<string, object> research = (Dictionary<string, object>)player["rs"];
 				Assert.False(StoredMech(player, "1").ContainsKey("s"));
-				research["1:Weapon:0"] = Convert.ToInt64(research["1:Weapon:0"]) - 600;
+				research["1:Weapon:0"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 600;
 			});
 			Boot(log => Application.loadedLevelName == "WorldScene" && !TitleInstance.isActive() && Label("Label PlayerCredits") != null);
 			Run("click Hangar01(Clone)");

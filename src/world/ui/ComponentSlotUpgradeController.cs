@@ -123,7 +123,7 @@ namespace world.ui
 			}
 
 			player.Research.startUpgrade(Slot, Mech.Id, LevelIndex);
-			rpc.Mechs.upgradeSlot(Mech.Id, Player.getComponentTypeIndex(Slot.Name), LevelIndex + 2, player.resources(), player.Tier.Points);
+			rpc.Mechs.upgradeSlot(Mech.Id, Player.getComponentTypeIndex(Slot.Name), LevelIndex + 2, player.resources(), player.Tier.Points, TimeUtils.getServerTime());
 			player.Research.informAboutComponentSlotUpgrade(Slot, LevelIndex);
 			Engine.audio.AudioManager.Instance.queue("researchPurchase", 0);
 
