@@ -240,6 +240,7 @@ namespace world.ui
 			if (!m_closed)
 			{
 				s_opened = false;
+				disposePages();
 			}
 		}
 	}
