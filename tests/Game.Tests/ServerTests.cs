@@ -13,26 +13,9 @@ namespace Game.Tests
 {
 	// The server stand-in's RPC part, through the game's own client (net.CYTATEC and the rpc classes)
 	// on the stand-in loop.
-	public class ServerTests : ConfigTest, IDisposable
+	public class ServerTests : SocialTest
 	{
-		GameServer.Server m_server;
 		Dictionary<string, object> m_session;
-
-		public ServerTests()
-		{
-			m_server = GameServer.Server.Start(UnityEngine.Resources.Folder, Path.Combine(m_dataDir, "players"), 0);
-			Environment.SetEnvironmentVariable("GAME_URL_MAP", HostProgram.UrlMap(m_server.Url));
-			bool ready = false;
-			Engine.ProcessManager.Init(pm => ready = true);
-			Assert.True(RunUntil(() => ready, 10));
-		}
-
-		public new void Dispose()
-		{
-			m_server.Dispose();
-			CYTATEC.reset();
-			base.Dispose();
-		}
 
 		// A fresh client logs in as CYTATEC.init does at the start (with the uid and password it keeps
 		// in PlayerPrefs, creating the player the first time).
@@ -46,7 +29,7 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => m_session != null, 200));
 		}
 
-		static object Reply(ResponsePromise promise)
+		new static object Reply(ResponsePromise promise)
 		{
 			object reply = null;
 			promise.onSuccess = data => reply = data;

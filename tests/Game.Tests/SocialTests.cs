@@ -15,7 +15,7 @@ namespace Game.Tests
 	// players logged in through the game's own client.
 	public abstract class SocialTest : ConfigTest, IDisposable
 	{
-		GameServer.Server m_server;
+		protected GameServer.Server m_server;
 
 		protected SocialTest()
 		{
