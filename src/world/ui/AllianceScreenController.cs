@@ -12,7 +12,8 @@ namespace world.ui
 	/// asked to be displayed), or the player's own when none is named: its name, tag, rating,
 	/// members and description, read from the server. A player without an alliance sees the
 	/// invitation to join one. Under it, the pages of that alliance (see showPages), each chosen by
-	/// its tab. restart reads the alliance again after a change. Closing the screen
+	/// its tab. restart reads the alliance again after a change; the header follows the changes of
+	/// the player's own alliance (a member kicked, promoted), as its page does. Closing the screen
 	/// tells the dispatcher the alliance screens are hidden and calls the handler given to Create.
 	/// </summary>
 	public class AllianceScreenController : MonoBehaviour
@@ -29,6 +30,7 @@ namespace world.ui
 		private OnEvent m_onClosed;
 		private GameObject m_blurredBackground;
 		private bool m_closed = false;
+		private string m_shownId;
 		private List<string> m_pageNames = new List<string>();
 		private List<BaseScreen> m_pages = new List<BaseScreen>();
 
@@ -61,6 +63,7 @@ namespace world.ui
 
 			NGUIUtils.setClick(gameObject, "Button Close", close);
 			UIDispatcher.Instance.OnLoading += onLoading;
+			Alliance.onAllianceChanged += onAllianceChanged;
 			onLoading(false);
 			restart();
 		}
@@ -107,14 +110,19 @@ namespace world.ui
 			info.gameObject.SetActive(alliance != null);
 			none.gameObject.SetActive(alliance == null);
 			showPages(alliance);
+			m_shownId = alliance == null ? null : alliance.Info.Id;
 			if (alliance == null)
 			{
 				NGUIUtils.setLabel(gameObject, "Label Title", Localizer.lookup("ui", "alliance_header"));
 				NGUIUtils.setLabel(none.gameObject, "Label Desc", Localizer.lookup("ui", "alliance_join_desc"));
 				return;
 			}
+			showInfo(alliance.Info);
+		}
 
-			AllianceInfo data = alliance.Info;
+		private void showInfo(AllianceInfo data)
+		{
+			Transform info = UnityUtils.getTransform(gameObject, "Alliance Info");
 			NGUIUtils.setLabel(gameObject, "Label Title", data.Name);
 			NGUIUtils.setLabel(info.gameObject, "Label Tag", data.Tag);
 			NGUIUtils.setLabel(info.gameObject, "Label Rating", Alliance.RatingAsString(data.Rating));
@@ -127,11 +135,20 @@ namespace world.ui
 			}
 		}
 
+		private void onAllianceChanged()
+		{
+			if (Alliance.PlayerAlliance != null && Alliance.PlayerAlliance.Info.Id == m_shownId)
+			{
+				showInfo(Alliance.PlayerAlliance.Info);
+			}
+		}
+
 		/// <summary>
 		/// The pages under "Pages" for the alliance shown, the first one shown: for a player
 		/// without an alliance, joining one, founding one and searching them; for the player's
 		/// own, its members (and leaving it), its settings and inviting where the player's rank
-		/// has the right, and searching; for another alliance, its members.
+		/// has the right, and searching; for another alliance, its members (with Join where the player
+		/// may join it, as one invited to it).
 		/// </summary>
 		private void showPages(Alliance alliance)
 		{
@@ -146,7 +163,7 @@ namespace world.ui
 			}
 			else if (alliance.Info.Id != Player.getPlayer(UserSerialization.ELocation.Home).Alliance)
 			{
-				addPage("Profile", new View(parent, alliance, this));
+				addPage("Profile", alliance.canPlayerJoin().isOK() ? new JoinProfile(parent, alliance, this) : new View(parent, alliance, this));
 			}
 			else
 			{
@@ -237,11 +254,45 @@ namespace world.ui
 		private void OnDestroy()
 		{
 			UIDispatcher.Instance.OnLoading -= onLoading;
+			Alliance.onAllianceChanged -= onAllianceChanged;
 			if (!m_closed)
 			{
 				s_opened = false;
 				disposePages();
 			}
+		}
+
+		/// <summary>
+		/// Another alliance that the player may join (Alliance.canPlayerJoin): its profile, whose
+		/// Join button joins it.
+		/// </summary>
+		private class JoinProfile : Profile
+		{
+			public JoinProfile(Transform parent, Alliance alliance, AllianceScreenController controller) : base(parent, alliance, controller)
+			{
+			}
+
+			protected override void initButtons(GameObject screen)
+			{
+				base.initButtons(screen);
+				NGUIUtils.setClick(screen, "Button Join", onJoin);
+			}
+
+			public override void initScreen()
+			{
+				base.initScreen();
+				m_screen.getTransform("Button Join").gameObject.setLabel("Label", m_alliance.getJoinString());
+			}
+
+			void onJoin()
+			{
+				m_alliance.join(CYTATEC.instance.getUserId(), delegate(AllianceResult result) {
+					JoinFlowHelper.onJoinResult(result, delegate(bool joined) { if (joined) m_controller.restart(); });
+				});
+			}
+
+			protected override bool HasLeaveButton { get { return false; } }
+			protected override bool HasJoinButton { get { return true; } }
 		}
 	}
 }
