@@ -136,6 +136,9 @@ namespace world
 			if (ProcessInbox)
 			{
 				updateFromInbox(UserSerialization.ELocation.Home);
+				// Upgrades whose time ran out while the game was closed end now, so the start's
+				// level-up screen shows them.
+				m_mechData.updateUpgradeTimers();
 			}
 		}
 
