@@ -126,13 +126,18 @@ public class ResearchData
 	}
 
 	/// <summary>
-	/// Tells the screens that a mech's loadout slot has risen a level.
+	/// Tells the screens that a mech's loadout slot has risen a level: the loadout, and the research
+	/// page that holds the slot's level (its unlock, levelIndex -1, the slot itself).
 	/// </summary>
 	public void informAboutComponentSlotUpgrade(BalanceSettings.LoadoutSlot slot, int levelIndex)
 	{
 		if (UIDispatcher.Instance != null && UIDispatcher.Instance.OnMechLoadoutChanged != null)
 		{
 			UIDispatcher.Instance.OnMechLoadoutChanged();
+		}
+		if (UIDispatcher.Instance != null && UIDispatcher.Instance.OnRefreshTierPage != null)
+		{
+			UIDispatcher.Instance.OnRefreshTierPage(levelIndex < 0 ? (object)slot : slot.Levels[levelIndex]);
 		}
 	}
 
