@@ -108,14 +108,14 @@ namespace GameServer
 			{
 				return false;
 			}
-			long start = Convert.ToInt64(args["time"]);
-			mech["rs"] = start;
-			mech["re"] = start + (long)Math.Ceiling(RepairSeconds(player, mech));
-			mech["ra"] = auto;
 			if (Convert.ToInt32(args["id"]) != 0)
 			{
 				mech["rb"] = args["id"];
 			}
+			long start = Convert.ToInt64(args["time"]);
+			mech["rs"] = start;
+			mech["re"] = start + (long)Math.Ceiling(RepairSeconds(player, mech));
+			mech["ra"] = auto;
 			return Keep(player, resources);
 		}
 
@@ -251,7 +251,7 @@ namespace GameServer
 		// The mech's repair time as Mech.repairTime has it: the tutorial's RepairTimeOverrideSeconds
 		// until the player has done its RepairTimeOverrideStage (config "tutorial"; the player's
 		// tutorial "t"."d"), else the template's RepairTime, times the RepairBonus of the repair drone
-		// (config "boosts", one the player holds in "b") that works on the mech ("rb"), rounded up.
+		// (config "boosts", the one the player holds in "b" as "id:rb", rb the mech's repair id), rounded up.
 		double RepairSeconds(Dictionary<string, object> player, Dictionary<string, object> mech)
 		{
 			Dictionary<string, object> tutorial = (Dictionary<string, object>)m_config["tutorial"];
@@ -264,7 +264,8 @@ namespace GameServer
 			double bonus = 1;
 			foreach (string boost in mech.ContainsKey("rb") ? Part(Blob(player, "player"), "b").Keys : new Dictionary<string, object>().Keys)
 			{
-				bonus = Convert.ToDouble(Field(boost, "RepairBonus") ?? 0L) != 0 ? Convert.ToDouble(Field(boost, "RepairBonus")) : bonus;
+				string[] held = boost.Split(':');
+				bonus = held.Length > 1 && held[1] == mech["rb"].ToString() ? Convert.ToDouble(Field(held[0], "RepairBonus") ?? 1.0) : bonus;
 			}
 			return Math.Ceiling(Convert.ToDouble(Field(mech["t"].ToString(), "RepairTime") ?? 0L) * bonus);
 		}

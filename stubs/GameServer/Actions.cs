@@ -209,7 +209,7 @@ namespace GameServer
 		// An item of the config bought: a component with RequiredXP costs tier points, a store
 		// product (ProductId) needs the store's receipt and gives its Amounts, any other costs its
 		// Cost in resources (and gives its Amounts, when it has them). A boost runs for its Duration (on from the end of
-		// the same boost, while that runs); a wall goes to the inventory by its BundleSize; a structure
+		// the same boost, while that runs; a repair drone under a repair id of its own); a wall goes to the inventory by its BundleSize; a structure
 		// placed from the build menu goes into the home base. The
 		// answer holds the resources and tier points left; false when the player cannot pay.
 		object Buy(Dictionary<string, object> player, Dictionary<string, object> args)
@@ -249,7 +249,18 @@ namespace GameServer
 				Dictionary<string, object> boosts = Part(blob, "b");
 				long now = Players.Now();
 				long end = boosts.ContainsKey(id) ? Math.Max(now, Convert.ToInt64(boosts[id])) : now;
-				boosts[id] = end + Convert.ToInt64(Field(id, "Duration"));
+				// A repair drone is kept as BoostData keys it, "id:n", n the next repair id from 1.
+				string key = id;
+				if (Convert.ToDouble(Field(id, "RepairBonus") ?? 0L) != 0)
+				{
+					long repairId = 1;
+					foreach (string held in boosts.Keys)
+					{
+						repairId = held.Contains(':') ? Math.Max(repairId, long.Parse(held.Split(':')[1]) + 1) : repairId;
+					}
+					key = id + ":" + repairId;
+				}
+				boosts[key] = end + Convert.ToInt64(Field(id, "Duration"));
 			}
 			// A support power joins the end of the build queue ("pw", as PowersData keeps it).
 			if (((Dictionary<string, object>)m_config["powers"]).ContainsKey(id))
