@@ -172,6 +172,9 @@ namespace Game.Tests
 			WeaponSlotResearchStarted();
 			Run("wait 610");
 			Assert.Equal(2, Home.MechData.getComponentSlotLevel("1", Player.getComponentTypeIndex("Weapon")));
+			// The research screen's button shows the level owned, not the research's last second.
+			Assert.NotNull(HostProgram.FindByPath("Button 2-2/Owned"));
+			Assert.Null(HostProgram.FindByPath("Button 2-2/Upgrading"));
 			Dictionary<string, object> stored = Stored();
 			Assert.Empty((Dictionary<string, object>)stored["rs"]);
 			Assert.Equal(ClientResources(), StoredResources(stored));
