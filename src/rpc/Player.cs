@@ -5,8 +5,8 @@ using net;
 namespace rpc
 {
 	/// <summary>
-	/// The player's purchases on the "player" service: attacks, resources, command ranks and a
-	/// new base map. The resources that the client holds after spending are compared with the
+	/// The player's purchases on the "player" service: attacks, resources, command ranks, a
+	/// new base map and the support powers' skips and cancels. The resources that the client holds after spending are compared with the
 	/// server's in the reply.
 	/// </summary>
 	public class Player
@@ -72,6 +72,31 @@ namespace rpc
 			args.Add("d", data);
 
 			return call("buy_promo", args, clientResources);
+		}
+
+		/// <summary>
+		/// The support power building is finished at once, for influence on the time it had left at
+		/// the client's time.
+		/// </summary>
+		public static ResponsePromise skip_power(int powerId, long time, int[] clientResources)
+		{
+			Dictionary<string, object> args = new Dictionary<string, object>();
+			args.Add("id", powerId);
+			args.Add("t", time);
+
+			return call("skip_power", args, clientResources);
+		}
+
+		/// <summary>
+		/// The support power building or waiting leaves the queue for its refund, at the client's time.
+		/// </summary>
+		public static ResponsePromise cancel_power(int powerId, long time, int[] clientResources)
+		{
+			Dictionary<string, object> args = new Dictionary<string, object>();
+			args.Add("id", powerId);
+			args.Add("t", time);
+
+			return call("cancel_power", args, clientResources);
 		}
 
 		#region Helpers

@@ -206,7 +206,7 @@ public class PowersData
 
 	/// <summary>
 	/// The power at this place in the queue is built at once; those behind it move up by the time
-	/// saved.
+	/// saved. The server is told (it charges the skip as the element did).
 	/// </summary>
 	public void skipBuild(int powerId)
 	{
@@ -218,12 +218,45 @@ public class PowersData
 
 		long now = TimeUtils.getServerTime();
 		long saved = matureTime(power) - now;
-		int index = m_powers.IndexOf(power);
+		int index = m_powers.IndexOf(power) + 1;
 
 		power[STATE] = (int)Type.COMPLETE;
 		power[MATURE] = now;
+		moveUp(index, saved);
 
-		for (int i = index + 1; i < m_powers.Count; ++i)
+		updateTimers();
+		Player home = Player.getPlayer(UserSerialization.ELocation.Home);
+		rpc.Player.skip_power(powerId, now, home.resources());
+	}
+
+	/// <summary>
+	/// The power building or waiting is taken out of the queue for its refund (getRefund); those
+	/// behind it move up by the time it still had to build. False when it is built or not queued.
+	/// </summary>
+	public bool cancelBuild(int powerId)
+	{
+		Dictionary<string, object> power = find(powerId);
+		if (power == null || state(power) == Type.COMPLETE)
+		{
+			return false;
+		}
+
+		long now = TimeUtils.getServerTime();
+		int[] refund = getRefund(powerId);
+		int index = m_powers.IndexOf(power);
+		m_powers.RemoveAt(index);
+		moveUp(index, Math.Min(template(power).BuildTime, matureTime(power) - now));
+
+		updateTimers();
+		Player home = Player.getPlayer(UserSerialization.ELocation.Home);
+		home.refund(refund);
+		rpc.Player.cancel_power(powerId, now, home.resources());
+		return true;
+	}
+
+	private void moveUp(int index, long saved)
+	{
+		for (int i = index; i < m_powers.Count; ++i)
 		{
 			Dictionary<string, object> next = (Dictionary<string, object>)m_powers[i];
 			if (state(next) != Type.COMPLETE)
@@ -231,8 +264,6 @@ public class PowersData
 				next[MATURE] = matureTime(next) - saved;
 			}
 		}
-
-		updateTimers();
 	}
 
 	/// <summary>
@@ -281,6 +312,28 @@ public class PowersData
 				status.Time = getRemainingTime(id(power), ref remaining);
 				status.Percent = 1f - remaining;
 			}
+		}
+	}
+
+	/// <summary>
+	/// The support screen's element for the power at this place in the queue.
+	/// </summary>
+	public QueueElement createQueueItem(Transform parent, int index)
+	{
+		if (index >= m_powers.Count)
+		{
+			return new EmptyQueueElement(parent);
+		}
+
+		object power = m_powers[index];
+		switch (state(power))
+		{
+			case Type.COMPLETE:
+				return new ReadyQueueElement(parent, template(power), id(power));
+			case Type.READY:
+				return new BuildingQueueElement(parent, template(power), id(power));
+			default:
+				return new WaitingQueueElement(parent, template(power), id(power));
 		}
 	}
 

@@ -3,6 +3,7 @@ using UnityEngine;
 
 using Engine;
 using settings;
+using UI;
 using utils;
 using world.ui;
 
@@ -10,16 +11,19 @@ namespace world
 {
 	/// <summary>
 	/// The support structure's screen: a card for each support power the player can build, which
-	/// the player buys to start building it. One screen is open at a time; Instance is the open
-	/// one (the target of the popups opened over it), null when none is.
+	/// the player buys to start building it, and the build queue: an element for each slot of the
+	/// support structure's queue, locked beyond them. One screen is open at a time; Instance is the
+	/// open one (the target of the popups opened over it), null when none is.
 	/// </summary>
 	public class SupportScreenController : SupportPowersController
 	{
 		public const string PREFAB = "UI/Game/SupportPowers";
+		public const string LOCATION = "supportPowers";
 
 		public static SupportScreenController Instance = null;
 
 		private List<StorePowerSlot> m_storeSlots = new List<StorePowerSlot>();
+		private List<QueueElement> m_queue = new List<QueueElement>();
 		private ProcessManager.Callback m_onBackFurther;
 
 		public static void Create()
@@ -45,6 +49,10 @@ namespace world
 			ProcessManager.setOnBack(onBack);
 
 			initCards();
+			queueChanged();
+			UIDispatcher.Instance.OnPowerSkipped += onPowerSkipped;
+			UIDispatcher.Instance.OnPowerCancelled += onPowerCancelled;
+			UIDispatcher.Instance.OnPowerComplete += onPowerComplete;
 		}
 
 		void Update()
@@ -53,10 +61,19 @@ namespace world
 			{
 				slot.update(Time.deltaTime);
 			}
+			// Timers advance before the elements read them; a power built rebuilds the queue.
+			Player.getPlayer(UserSerialization.ELocation.Home).PowersData.updateTimers();
+			foreach (QueueElement element in m_queue)
+			{
+				element.update(Time.deltaTime);
+			}
 		}
 
 		void OnDestroy()
 		{
+			UIDispatcher.Instance.OnPowerSkipped -= onPowerSkipped;
+			UIDispatcher.Instance.OnPowerCancelled -= onPowerCancelled;
+			UIDispatcher.Instance.OnPowerComplete -= onPowerComplete;
 			if (Instance == this)
 			{
 				Instance = null;
@@ -93,21 +110,68 @@ namespace world
 		}
 
 		/// <summary>
-		/// Buys the power of the card: it goes into the build queue. Without the resources the
+		/// The queue's elements built anew from the powers data: one for each slot of the support
+		/// structure's queue, the slots beyond them locked.
+		/// </summary>
+		protected override void queueChanged()
+		{
+			Transform grid = UnityUtils.getTransform(gameObject, "Queue");
+			PowersData powers = Player.getPlayer(UserSerialization.ELocation.Home).PowersData;
+			int slots = queueSize();
+			m_queue.Clear();
+			for (int i = 0; i < grid.childCount; ++i)
+			{
+				Transform slot = grid.GetChild(i);
+				m_queue.Add(i < slots ? powers.createQueueItem(slot, i) : new LockedQueueElement(slot));
+			}
+		}
+
+		/// <summary>
+		/// The slots of the support structure's queue (OnGetSupportQueue); 0 when none answers.
+		/// </summary>
+		private int queueSize()
+		{
+			object slots = 0;
+			if (units.states.StateDispatcher.instance.OnGetSupportQueue != null)
+			{
+				units.states.StateDispatcher.instance.OnGetSupportQueue(0, ref slots);
+			}
+			return (int)slots;
+		}
+
+		private void onPowerSkipped(object id)
+		{
+			Player.getPlayer(UserSerialization.ELocation.Home).PowersData.skipBuild((int)id);
+			UserSerialization.savePlayerForCache();
+			queueChanged();
+		}
+
+		private void onPowerCancelled(object id)
+		{
+			if (Player.getPlayer(UserSerialization.ELocation.Home).PowersData.cancelBuild((int)id))
+			{
+				UserSerialization.savePlayerForCache();
+				queueChanged();
+			}
+		}
+
+		private void onPowerComplete(object id)
+		{
+			queueChanged();
+		}
+
+		/// <summary>
+		/// Buys the power of the card at the price the card shows (PowerCost): it goes into the build
+		/// queue, and the server is told where it was bought. Without the resources the
 		/// purchase screen opens for what is missing; with every slot of the support structure's queue
 		/// (OnGetSupportQueue) taken, the queue's locked notice shows.
 		/// </summary>
 		public override void storeSlotSelected(StorePowerSlot slot)
 		{
 			Player player = Player.getPlayer(UserSerialization.ELocation.Home);
-			object slots = 0;
-			if (units.states.StateDispatcher.instance.OnGetSupportQueue != null)
-			{
-				units.states.StateDispatcher.instance.OnGetSupportQueue(0, ref slots);
-			}
 			PowersData.Status queue = new PowersData.Status();
 			player.PowersData.getStatus(queue);
-			if (queue.State.Count >= (int)slots)
+			if (queue.State.Count >= queueSize())
 			{
 				PopupLayer popup = new PopupLayer(Localizer.lookup("notices", "supportPower_lockedQueue"), PopupLayer.EType.Ok);
 				popup.Header = Localizer.lookup("notices", "supportPower_lockedQueueHeader");
@@ -116,15 +180,17 @@ namespace world
 				LayerManager.Current.addLayer(popup);
 				return;
 			}
-			int[] cost = slot.Template.Cost();
+			int[] cost = slot.Template.PowerCost();
 			Player.EBuyResult result = player.canBuy(cost);
 			if (result == Player.EBuyResult.Success)
 			{
-				player.buy(slot.Template, false, onBuyComplete, slot);
+				player.spend(cost, Player.EUpdateResourcesContext.BuyItem, slot.Template.Id);
+				rpc.Inventory.buy(slot.Template.Id, null, player.resources(), player.Tier.Points, null, LOCATION);
+				onBuyComplete(result, slot.Template.Id, slot);
 			}
 			else if (result == Player.EBuyResult.NoCash)
 			{
-				PurchaseResourcesController.Create(cost, Localizer.lookup("notices", "generic_notEnoughResources"), null, slot, "supportPowers", gameObject);
+				PurchaseResourcesController.Create(cost, Localizer.lookup("notices", "generic_notEnoughResources"), null, slot, LOCATION, gameObject);
 			}
 		}
 

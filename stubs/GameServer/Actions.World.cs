@@ -15,6 +15,8 @@ namespace GameServer
 			m_actions["world/move"] = (p, a) => SetStructure(p, a, "p");
 			m_actions["world/collect"] = CollectStructure;
 			m_actions["world/finish"] = FinishStructure;
+			m_actions["player/skip_power"] = SkipPower;
+			m_actions["player/cancel_power"] = CancelPower;
 		}
 
 		// The walls as WallManager serializes them, standing ("w") and destroyed ("dw"): a wall of a
@@ -152,6 +154,70 @@ namespace GameServer
 			}
 			powers.Add(new Dictionary<string, object> { { "i", next }, { "t", id }, { "s", 0L }, { "m", start + Convert.ToInt64(Field(id, "BuildTime") ?? 0L) } });
 			blob["pw"] = powers;
+		}
+
+		// The support power building ("id") finished at the client's time "t", for influence on the
+		// time it had left (Settings.powerBribeCost: the repairs' RepairConversion); those behind it
+		// move up by the time saved. False when it is built, not queued, or the influence is short.
+		object SkipPower(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			Dictionary<string, object> blob = Blob(player, "player");
+			List<object> powers = blob.ContainsKey("pw") && blob["pw"] is List<object> ? (List<object>)blob["pw"] : new List<object>();
+			Dictionary<string, object> power = powers.Cast<Dictionary<string, object>>().FirstOrDefault(p => Convert.ToInt64(p["i"]) == Convert.ToInt64(args["id"]));
+			long time = Convert.ToInt64(args["t"]);
+			long[] resources = Resources(player);
+			long[] price = new long[resources.Length];
+			long saved = power == null ? 0 : Convert.ToInt64(power["m"]) - time;
+			price[RESOURCE_INFLUENCE] = Bribe((int)saved, Floats(m_settings["RepairConversion"]));
+			if (saved <= 0 || !Spend(resources, price))
+			{
+				return false;
+			}
+			power["m"] = time;
+			power["s"] = 2L;
+			MoveUp(powers, powers.IndexOf(power) + 1, time, saved);
+			SetResources(blob, resources);
+			return new Dictionary<string, object> { { "r", resources } };
+		}
+
+		// The support power building or waiting ("id") leaves the queue at the client's time "t" for
+		// settings.SellPercent of its Cost (PowersData.getRefund); those behind it move up by the time
+		// it still had to build. False when it is built or not queued.
+		object CancelPower(Dictionary<string, object> player, Dictionary<string, object> args)
+		{
+			Dictionary<string, object> blob = Blob(player, "player");
+			List<object> powers = blob.ContainsKey("pw") && blob["pw"] is List<object> ? (List<object>)blob["pw"] : new List<object>();
+			Dictionary<string, object> power = powers.Cast<Dictionary<string, object>>().FirstOrDefault(p => Convert.ToInt64(p["i"]) == Convert.ToInt64(args["id"]));
+			long time = Convert.ToInt64(args["t"]);
+			if (power == null || Convert.ToInt64(power["m"]) <= time)
+			{
+				return false;
+			}
+			string id = power["t"].ToString();
+			int index = powers.IndexOf(power);
+			powers.RemoveAt(index);
+			MoveUp(powers, index, time, Math.Min(Convert.ToInt64(Field(id, "BuildTime") ?? 0L), Convert.ToInt64(power["m"]) - time));
+			float share = m_settings.ContainsKey("SellPercent") ? Convert.ToSingle(m_settings["SellPercent"]) : 0f;
+			long[] resources = Resources(player);
+			long[] cost = Numbers(Field(id, "Cost"));
+			for (int i = 0; i < cost.Length; ++i)
+			{
+				resources[i] += (long)Math.Floor(cost[i] * share);
+			}
+			SetResources(blob, resources);
+			return new Dictionary<string, object> { { "r", resources } };
+		}
+
+		// The powers from that place on that are not built by the time given are built that much sooner.
+		static void MoveUp(List<object> powers, int index, long time, long saved)
+		{
+			foreach (Dictionary<string, object> power in powers.Skip(index))
+			{
+				if (Convert.ToInt64(power["m"]) > time)
+				{
+					power["m"] = Convert.ToInt64(power["m"]) - saved;
+				}
+			}
 		}
 
 		// The structure of that game id in the home base; null when there is none.

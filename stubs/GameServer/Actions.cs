@@ -231,7 +231,8 @@ namespace GameServer
 				}
 				points -= requiredXP;
 			}
-			else if (Field(id, "ProductId") != null ? !args.ContainsKey("receipt") : !Spend(resources, Numbers(Field(id, "Cost"))))
+			// A support power bought on the support screen costs the PowerCost its card shows.
+			else if (Field(id, "ProductId") != null ? !args.ContainsKey("receipt") : !Spend(resources, Numbers(Field(id, "supportPowers".Equals(args.ContainsKey("l") ? args["l"] : null) ? "PowerCost" : "Cost"))))
 			{
 				return false;
 			}
