@@ -75,13 +75,13 @@ namespace rpc
 		}
 
 		/// <summary>
-		/// The support power building is finished at once, for influence on the time it had left at
-		/// the client's time.
+		/// The support power building is finished at the client's time for the cost it paid.
 		/// </summary>
-		public static ResponsePromise skip_power(int powerId, long time, int[] clientResources)
+		public static ResponsePromise skip_power(int powerId, int[] cost, long time, int[] clientResources)
 		{
 			Dictionary<string, object> args = new Dictionary<string, object>();
 			args.Add("id", powerId);
+			args.Add("c", cost);
 			args.Add("t", time);
 
 			return call("skip_power", args, clientResources);

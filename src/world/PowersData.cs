@@ -206,7 +206,7 @@ public class PowersData
 
 	/// <summary>
 	/// The power at this place in the queue is built at once; those behind it move up by the time
-	/// saved. The server is told (it charges the skip as the element did).
+	/// saved. The server is told, with the influence that the element charged for the time left.
 	/// </summary>
 	public void skipBuild(int powerId)
 	{
@@ -218,6 +218,7 @@ public class PowersData
 
 		long now = TimeUtils.getServerTime();
 		long saved = matureTime(power) - now;
+		int[] cost = CostUtils.createCosts(Settings.powerBribeCost((int)saved));
 		int index = m_powers.IndexOf(power) + 1;
 
 		power[STATE] = (int)Type.COMPLETE;
@@ -226,7 +227,7 @@ public class PowersData
 
 		updateTimers();
 		Player home = Player.getPlayer(UserSerialization.ELocation.Home);
-		rpc.Player.skip_power(powerId, now, home.resources());
+		rpc.Player.skip_power(powerId, cost, now, home.resources());
 	}
 
 	/// <summary>

@@ -156,9 +156,9 @@ namespace GameServer
 			blob["pw"] = powers;
 		}
 
-		// The support power building ("id") finished at the client's time "t", for influence on the
-		// time it had left (Settings.powerBribeCost: the repairs' RepairConversion); those behind it
-		// move up by the time saved. False when it is built, not queued, or the influence is short.
+		// The support power building ("id") finished at the client's time "t" for its cost ("c", the
+		// influence its time left cost the client, as a finished build's); those behind it move up by
+		// the time saved. False when it is built, not queued, or the cost is not covered.
 		object SkipPower(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
 			Dictionary<string, object> blob = Blob(player, "player");
@@ -166,10 +166,8 @@ namespace GameServer
 			Dictionary<string, object> power = powers.Cast<Dictionary<string, object>>().FirstOrDefault(p => Convert.ToInt64(p["i"]) == Convert.ToInt64(args["id"]));
 			long time = Convert.ToInt64(args["t"]);
 			long[] resources = Resources(player);
-			long[] price = new long[resources.Length];
 			long saved = power == null ? 0 : Convert.ToInt64(power["m"]) - time;
-			price[RESOURCE_INFLUENCE] = Bribe((int)saved, Floats(m_settings["RepairConversion"]));
-			if (saved <= 0 || !Spend(resources, price))
+			if (saved <= 0 || !Spend(resources, Numbers(args["c"])))
 			{
 				return false;
 			}
