@@ -64,10 +64,15 @@ namespace world
                 return;
             }
 
+            // The structure stands on whole cells, as the grid counts them ((int)x, (int)z).
+            Vector3 point = ray.GetPoint(distance);
+            moveTo(new Vector3(Mathf.Floor(point.x - m_offset.x), 0f, Mathf.Floor(point.z - m_offset.y)));
+        }
+
+        private void moveTo(Vector3 to)
+        {
             Vector3 from = m_position;
-            m_position = ray.GetPoint(distance);
-            m_position.x -= m_offset.x;
-            m_position.z -= m_offset.y;
+            m_position = to;
             m_object.transform.position = m_position;
 
             if (WorldDispatcher.instance.OnObjectPositionUpdated != null)
@@ -77,10 +82,23 @@ namespace world
         }
 
         /// <summary>
-        /// Letting go places the structure where it is, and the world goes back to idle.
+        /// Letting go places the structure where it is, if the grid takes its footprint there (a
+        /// wall's one cell), and the world goes back to idle. Elsewhere nothing is saved: a new
+        /// structure stays held, a moved one goes back to where it stood.
         /// </summary>
         private void onWorldInputEnd(Vector3 pos)
         {
+            StoredDataModule stored = m_object.GetComponent<StoredDataModule>();
+            settings.ObjectTemplate template = stored != null ? stored.getTemplate() : null;
+            bool free = WorldGrid.instance.validForBuild(m_id, template, (int)m_position.x, (int)m_position.z, m_object.transform.rotation, template != null ? template.Size : 1);
+            if (!free)
+            {
+                if (!m_bought)
+                {
+                    return;
+                }
+                moveTo(m_start);
+            }
             if (WorldDispatcher.instance.OnObjectMoved != null)
             {
                 WorldDispatcher.instance.OnObjectMoved(m_id, m_start, m_position, true);
@@ -93,11 +111,11 @@ namespace world
             {
                 buy();
             }
-            else if (WallManager.Instance.getWall(m_id) != null)
+            else if (free && WallManager.Instance.getWall(m_id) != null)
             {
                 rpc.World.walls(WallManager.Instance.serializeWalls(), WallManager.Instance.serializeDestroyedWalls());
             }
-            else
+            else if (free)
             {
                 rpc.World.move(Engine.Patterns.Subscription.StateUtils.entry(m_object));
             }

@@ -127,7 +127,7 @@ namespace Game.Tests
 			Assert.Null(Structure(Stored("world"), 4));
 			Assert.Equal(new long[] { 800, 1300, 50 }, StoredResources(Stored("player")));
 
-			Play("click Turret02_01(Clone)", "frames 5", "click ContextMenu(Clone)/Grid/ui:move", "frames 2", "drag 640,480 600,440", "wait 1");
+			Play("click Turret02_01(Clone)", "frames 5", "click ContextMenu(Clone)/Grid/ui:move", "frames 2", "drag 600,440 640,480", "wait 1");
 			string moved = Structure(Stored("world"), 5)["p"].ToString();
 			Assert.NotEqual("20,0,26,0", moved);
 

@@ -266,6 +266,11 @@ namespace combat.replay
 
 		private static void onUnavailable()
 		{
+			// The world left for the replay (WorldDispatcher.leavingWorld) is the player's again.
+			if (WorldGrid.instance != null)
+			{
+				WorldGrid.instance.Disposing = false;
+			}
 			if (Engine.LayerManager.Current == null)
 			{
 				return;
