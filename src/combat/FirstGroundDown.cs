@@ -8,7 +8,7 @@ namespace combat
 	/// A press on the ground in combat, before it is known to be a tap or a drag. Released where
 	/// it was pressed, it is a tap (click); moved away, it goes on as the drag that
 	/// GroundStartLayer makes. By default a tap on one of the player's mechs selects it, and a tap
-	/// elsewhere sends the selected mechs there (CombatDispatcher.OnMove, for each one), which the
+	/// elsewhere on the map sends the selected mechs there (CombatDispatcher.OnMove, for each one), which the
 	/// fight's record keeps (a replay's Move).
 	/// </summary>
 	public class FirstGroundDown : Layer
@@ -54,6 +54,12 @@ namespace combat
 			else if (CombatDispatcher.instance.OnMove != null)
 			{
 				Vector3 ground = utils.GroundUtils.getGroundPosition(pos);
+				// A tap off the map gives no order: the rigs keep the last one.
+				Vector2 size = WorldGrid.instance.Size;
+				if (ground.x < 0f || ground.x >= size.x || ground.z < 0f || ground.z >= size.y)
+				{
+					return;
+				}
 				foreach (int id in GroupControl.instance.SelectedUnits.ToArray())
 				{
 					CombatDispatcher.instance.OnMove(id, ground);
