@@ -7,9 +7,9 @@ namespace combat
 {
 	/// <summary>
 	/// Works out a fight's outcome: as the target's structures fall, the XP they give, the loot
-	/// they held and the share of the base destroyed; at the end, the merits, the rating and the
-	/// tutorial's or the sector's progress, applied to the player and sent to the server in one
-	/// call, whose answer fills CombatComplete.
+	/// they held and the share of the base destroyed; at the end, the merits, the rating, the
+	/// support powers used and the tutorial's or the sector's progress, applied to the player and
+	/// sent to the server in one call, whose answer fills CombatComplete.
 	/// </summary>
 	public static class CombatResult
 	{
@@ -113,6 +113,10 @@ namespace combat
 				player.updateResources(i, looted[i], Player.EUpdateResourcesContext.Victory);
 			}
 			player.Tier.Points += xp;
+			foreach (string power in CombatState.instance.PowersUsed)
+			{
+				player.PowersData.usePower(power);
+			}
 			int ratingDelta = rating - player.Rating;
 			player.Rating = rating;
 
@@ -141,6 +145,7 @@ namespace combat
 				{ "m", awards },
 				{ "mt", (int)merit },
 				{ "lr", lost },
+				{ "pw", CombatState.instance.PowersUsed },
 				{ "inv", invasion },
 			};
 			// Sent once the fight's end has run its course, when the record holds its last event.

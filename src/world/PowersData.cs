@@ -264,6 +264,21 @@ public class PowersData
 		return result;
 	}
 
+	/// <summary>
+	/// A power used in a fight leaves the player: the first built one of that template.
+	/// </summary>
+	public void usePower(string templateId)
+	{
+		foreach (object power in m_powers)
+		{
+			if (state(power) == Type.COMPLETE && ((Dictionary<string, object>)power)[TEMPLATE].ToString() == templateId)
+			{
+				m_powers.Remove(power);
+				return;
+			}
+		}
+	}
+
 	public void getStatus(Status status)
 	{
 		status.State.Clear();

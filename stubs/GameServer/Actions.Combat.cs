@@ -14,11 +14,11 @@ namespace GameServer
 		}
 
 		// The loot ("lr") goes to the attacker's resources and the merits ("mt") to its influence, the
-		// XP to its tier points; its rating moves by "rt", and a tutorial target beaten is a battle less
-		// in "it". A player attacked gets the invasion ("inv", with the attacker's id and name, and
-		// the code of the fight's record, kept with the replays, as its metadata) and its rating moves
-		// by the invasion's "drt". The answer is the outcome kept (w, xp, rt, m), with the
-		// attacker's resources and points.
+		// XP to its tier points; its rating moves by "rt", the support powers used ("pw") leave its own,
+		// and a tutorial target beaten is a battle less in "it". A player attacked gets the invasion
+		// ("inv", with the attacker's id and name, and the code of the fight's record, kept with the
+		// replays, as its metadata) and its rating moves by the invasion's "drt". The answer is the
+		// outcome kept (w, xp, rt, m), with the attacker's resources and points.
 		object CompleteCombat(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
 			Dictionary<string, object> blob = Blob(player, "player");
@@ -33,6 +33,17 @@ namespace GameServer
 			long points = Points(blob) + Convert.ToInt64(args["xp"]);
 			SetPoints(blob, points);
 			blob["rt"] = Rating(player) + Convert.ToInt64(args["rt"]);
+			// each support power used ("pw", by template) takes the first of that template built (state 2, or its time come)
+			List<object> powers = blob.ContainsKey("pw") ? (List<object>)blob["pw"] : new List<object>();
+			foreach (object used in (List<object>)args["pw"])
+			{
+				int built = powers.FindIndex(p => ((Dictionary<string, object>)p)["t"].ToString() == used.ToString()
+					&& (Convert.ToInt64(((Dictionary<string, object>)p)["s"]) == 2 || Convert.ToInt64(((Dictionary<string, object>)p)["m"]) <= Players.Now()));
+				if (built >= 0)
+				{
+					powers.RemoveAt(built);
+				}
+			}
 
 			int uid = Convert.ToInt32(args["uid"]);
 			// a tutorial battle won: its bit of "it" is cleared
