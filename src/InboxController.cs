@@ -103,7 +103,8 @@ public class InboxController : MonoBehaviour
 	/// <summary>
 	/// The row's handler by the message's type: an invasion (its replay and the attacker's card),
 	/// a player's message (delete), a challenge (the challenger's card), a replay shared by a member
-	/// of the alliance (watch it); other types keep the plain row.
+	/// of the alliance (watch it), the player's own attack (the target and the result); other types
+	/// keep the plain row.
 	/// </summary>
 	private world.ui.InboxItemHandler createHandler(string type, Dictionary<string, object> message, GameObject row)
 	{
@@ -120,6 +121,8 @@ public class InboxController : MonoBehaviour
 			return new ChallengeItemHandler(message);
 		case UserSerialization.TRANSACTION_REPLAY:
 			return new SharedReplayItemHandler(message);
+		case UserSerialization.TRANSACTION_ATTACK:
+			return new AttackItemHandler(message);
 		}
 		return null;
 	}
@@ -176,6 +179,40 @@ public class InboxController : MonoBehaviour
 			// The world is left before the replay starts, as an invasion's replay leaves it.
 			WorldDispatcher.leavingWorld();
 			combat.replay.Replay.play(m_metadata, -1, "ally");
+		}
+	}
+
+	/// <summary>
+	/// The player's own attack, on the log's rung as a challenge's row shows its challenger: the
+	/// target ("i", "n", "cr" of its data) and the fight's result, won or lost ("w"), with the loot
+	/// taken ("lr").
+	/// </summary>
+	private class AttackItemHandler : ChallengeItemHandler
+	{
+		private bool m_win;
+		private List<object> m_loot;
+
+		public AttackItemHandler(object messageData) : base(messageData)
+		{
+			Dictionary<string, object> data = (Dictionary<string, object>)((Dictionary<string, object>)messageData)["data"];
+			m_win = settings.SettingsReader.getPossibleBool(data, "w");
+			m_loot = (List<object>)data["lr"];
+		}
+
+		public override void updateData(Transform container)
+		{
+			base.updateData(container);
+			setWinLoss(m_win);
+			NGUIUtils.setLabel(m_activeTransform.gameObject, "Label Phazon", "+" + TextUtils.getResourceString(Player.RESOURCE_PHAZON, Convert.ToInt32(m_loot[Player.RESOURCE_PHAZON])));
+			NGUIUtils.setLabel(m_activeTransform.gameObject, "Label Credits", "+" + TextUtils.getResourceString(Player.RESOURCE_CREDITS, Convert.ToInt32(m_loot[Player.RESOURCE_CREDITS])));
+		}
+
+		// The attacker's side of the fight: a victory or a defeat.
+		protected override void setWinLoss(bool win)
+		{
+			base.setWinLoss(win);
+			NGUIUtils.setLabel(UnityUtils.getTransform(m_activeTransform.gameObject, "You Won").gameObject, "Label", Localizer.lookup("ui", "combatCompleteVictory"));
+			NGUIUtils.setLabel(UnityUtils.getTransform(m_activeTransform.gameObject, "You Lost").gameObject, "Label", Localizer.lookup("ui", "combatCompleteDefeat"));
 		}
 	}
 
