@@ -263,8 +263,9 @@ public class CombatInstance : MonoBehaviour
 		if (combat.CombatState.Mode == combat.CombatState.EMode.Replay)
 		{
 			UserSerialization.setUser(combat.CombatState.Replay.Blob, UserSerialization.ELocation.Away);
-			// The attacker as the record kept it, whose rigs the replay makes.
+			// The attacker as the record kept it, whose rigs the replay makes, and the target's name.
 			Player.load(combat.CombatState.Replay.PlayerBlob, UserSerialization.ELocation.Home);
+			combat.CombatState.TargetUserName = settings.SettingsReader.getPossibleString(combat.CombatState.Replay.Stats, "target");
 			createTargetWorld();
 		}
 		else
@@ -288,7 +289,8 @@ public class CombatInstance : MonoBehaviour
 		combat.CombatState.TargetRating = target.Rating;
 		if (!combat.CombatState.Bot)
 		{
-			combat.CombatState.TargetCommandRank = target.CommandRank;
+			// The away player keeps no command rank: a player target's is read from its blob.
+			combat.CombatState.TargetCommandRank = Mathf.Max(1, settings.SettingsReader.getPossibleInt((System.Collections.Generic.Dictionary<string, object>)UserSerialization.GetPlayerBlob(location), Player.PLAYER_COMMAND_RANK));
 		}
 
 		Creator.create(combat.CombatState.TargetUserId, location, new Creator.OnEvent(onTargetWorldCreated), UserSerialization.GetWorldBlob(location), this);

@@ -46,7 +46,8 @@ namespace combat.replay
 		}
 
 		/// <summary>
-		/// Records the attacker's command rank, rating and alliance as they stand at the start.
+		/// Records the attacker's command rank, rating and alliance as they stand at the start, and the
+		/// target's name, which the target's blob does not hold.
 		/// </summary>
 		public void setStats()
 		{
@@ -54,6 +55,7 @@ namespace combat.replay
 			Stats["rank"] = player.CommandRank;
 			Stats["rating"] = player.Rating;
 			Stats["alliance"] = player.Alliance;
+			Stats["target"] = CombatState.TargetUserName;
 		}
 
 		public void updateTime(float time)

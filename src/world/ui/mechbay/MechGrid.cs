@@ -204,7 +204,7 @@ namespace world.ui.mechbay
 		/// <summary>
 		/// immediate snaps the row there; otherwise it slides over time seconds.
 		/// </summary>
-		public void centerOn(int index, bool immediate, float time)
+		public virtual void centerOn(int index, bool immediate, float time)
 		{
 			if (m_slots.Count == 0)
 			{

@@ -54,6 +54,19 @@ namespace world.ui.mechbay
 			return base.slotIndex(id);
 		}
 
+		/// <summary>
+		/// The loadout centres on the first card to show its rig (LoadoutBay's centerOnRig); with that
+		/// card emptied in the line-up, the first rig of the fight stands in for it.
+		/// </summary>
+		public override void centerOn(int index, bool immediate, float time)
+		{
+			if (index == 0 && getAt(0) == null)
+			{
+				index = slotIndex(combat.CombatState.Mechs[0].Id);
+			}
+			base.centerOn(index, immediate, time);
+		}
+
 		protected virtual Mech getMech(string id)
 		{
 			Player player = Player.getPlayer(UserSerialization.ELocation.Home);
