@@ -263,9 +263,10 @@ public class CombatInstance : MonoBehaviour
 		if (combat.CombatState.Mode == combat.CombatState.EMode.Replay)
 		{
 			UserSerialization.setUser(combat.CombatState.Replay.Blob, UserSerialization.ELocation.Away);
-			// The attacker as the record kept it, whose rigs the replay makes, and the target's name.
+			// The attacker as the record kept it, whose rigs the replay makes, and the target's name and rank.
 			Player.load(combat.CombatState.Replay.PlayerBlob, UserSerialization.ELocation.Home);
-			combat.CombatState.TargetUserName = settings.SettingsReader.getPossibleString(combat.CombatState.Replay.Stats, "target");
+			combat.CombatState.TargetUserName = settings.SettingsReader.getPossibleString(combat.CombatState.Replay.Stats, "targetName");
+			combat.CombatState.TargetCommandRank = settings.SettingsReader.getPossibleInt(combat.CombatState.Replay.Stats, "targetRank");
 			createTargetWorld();
 		}
 		else
@@ -287,11 +288,6 @@ public class CombatInstance : MonoBehaviour
 		Player.load(UserSerialization.GetPlayerBlob(location), location);
 		Player target = Player.getPlayer(location);
 		combat.CombatState.TargetRating = target.Rating;
-		if (!combat.CombatState.Bot)
-		{
-			// The away player keeps no command rank: a player target's is read from its blob.
-			combat.CombatState.TargetCommandRank = Mathf.Max(1, settings.SettingsReader.getPossibleInt((System.Collections.Generic.Dictionary<string, object>)UserSerialization.GetPlayerBlob(location), Player.PLAYER_COMMAND_RANK));
-		}
 
 		Creator.create(combat.CombatState.TargetUserId, location, new Creator.OnEvent(onTargetWorldCreated), UserSerialization.GetWorldBlob(location), this);
 	}

@@ -39,13 +39,18 @@ namespace combat
 		}
 
 		/// <summary>
-		/// The target's base is built: what can be looted from it: a tutorial's or a bot's loot as the
-		/// balance gives it, else the target's resources above the share that its invasion protection
-		/// keeps (by the command rank read with the base).
+		/// The target's base is built: a player's command rank, and what can be looted from it: a
+		/// tutorial's or a bot's loot as the balance gives it, else the target's resources above the
+		/// share that its invasion protection keeps.
 		/// </summary>
 		public static void targetLoaded()
 		{
 			Player target = Player.getPlayer(UserSerialization.ELocation.Away);
+			if (!CombatState.Bot)
+			{
+				// The away player keeps no command rank: a player target's is read from its blob.
+				CombatState.TargetCommandRank = Mathf.Max(1, SettingsReader.getPossibleInt((Dictionary<string, object>)UserSerialization.GetPlayerBlob(UserSerialization.ELocation.Away), Player.PLAYER_COMMAND_RANK));
+			}
 			int[] available = CombatState.instance.CombatResources.AttackerLootAvailable;
 			if (CombatState.Bot)
 			{

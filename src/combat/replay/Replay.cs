@@ -47,7 +47,7 @@ namespace combat.replay
 
 		/// <summary>
 		/// Records the attacker's command rank, rating and alliance as they stand at the start, and the
-		/// target's name, which the target's blob does not hold.
+		/// target's name and command rank as its panel shows them.
 		/// </summary>
 		public void setStats()
 		{
@@ -55,7 +55,8 @@ namespace combat.replay
 			Stats["rank"] = player.CommandRank;
 			Stats["rating"] = player.Rating;
 			Stats["alliance"] = player.Alliance;
-			Stats["target"] = CombatState.TargetUserName;
+			Stats["targetName"] = CombatState.TargetUserName;
+			Stats["targetRank"] = CombatState.TargetCommandRank;
 		}
 
 		public void updateTime(float time)
