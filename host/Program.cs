@@ -12,12 +12,13 @@ public static class HostProgram
 {
 	public const string FirstScene = "LoadingScene";
 
-	// What each scene file holds for the UI: the UI root with its camera, the HUD and the windows' parent
+	// What each scene file holds for the UI: the UI root with its cameras, the HUD and the windows' parent
 	// (an object's path -> the components on it).
 	static readonly Dictionary<string, string[]> Ui = new Dictionary<string, string[]>
 	{
 		{ "UI Root", new[] { "UIRoot" } },
 		{ "UI Root/UICamera", new[] { "UnityEngine.Camera", "UICamera" } },
+		{ "UI Root/UICamera Foreground", new[] { "UnityEngine.Camera" } },
 		{ "UI Root/HUD", new[] { "UIPanel" } },
 		{ "UI Root/Windows", new string[0] },
 	};

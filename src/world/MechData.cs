@@ -806,7 +806,8 @@ namespace world
 
 		/// <summary>
 		/// The mech becomes its next template, with the level-up screen pending; skip tells the
-		/// server that the upgrade was finished early, for the influence already taken on this side.
+		/// server that the upgrade was finished early, for the influence already taken on this side,
+		/// and drops the upgrade's reminder, which was scheduled for the end of its time.
 		/// </summary>
 		public void completeUpgrade(string mechId, long now, bool skip)
 		{
@@ -820,6 +821,10 @@ namespace world
 			data[UPGRADE_PENDING] = true;
 
 			rpc.Mechs.completeUpgrade(mechId, m_player.resources(), now, skip);
+			if (skip)
+			{
+				Platform.NotificationsManager.RemoveLocalNotification(Platform.NotificationsManager.getKey((int)Platform.NotificationsManager.NotificationType.MechUpgraded, mechId, 0));
+			}
 
 			if (UIDispatcher.Instance != null && UIDispatcher.Instance.OnMechUpgradeComplete != null)
 			{
