@@ -10,16 +10,20 @@ namespace Game.Tests
 	public partial class StartTests
 	{
 		// The support centre built and finished, its screen open with two decoys bought at the
-		// card's price (5 influence each).
-		void SupportQueueOfTwo()
+		// card's price (500 credits each, its PowerCost); the price of one.
+		long[] SupportQueueOfTwo()
 		{
 			RichPlayer(5000, 5000, 500);
 			Play("click HUD/Button Shop", "frames 5", "click TabBar/Table/Tab(Clone)#2", "frames 5", "click ContentView Phone/Table/Item(Clone)/Image Button", "frames 5",
 				"click Main Camera", "wait 2", "click Support01(Clone)", "frames 5", "click ContextMenu(Clone)/Grid/ui:bypass", "wait 1",
 				"click AlertItem(Clone)/2Buttons/Button02", "wait 2", "click Support01(Clone)", "frames 5", "click ContextMenu(Clone)/Grid/ui:enterSupport", "wait 1");
-			long influence = ClientResources()[2];
+			long[] held = ClientResources();
 			Play("click SupportPowers(Clone)/Table/Card", "wait 1", "click SupportPowers(Clone)/Table/Card", "wait 1");
-			Assert.Equal(influence - 10, ClientResources()[2]);
+			long[] left = ClientResources();
+			long[] paid = Array.ConvertAll(new[] { 0, 1, 2 }, i => (held[i] - left[i]) / 2);
+			Assert.Equal(new long[] { 0, 500, 0 }, paid);
+			Assert.Equal("500", Text("SupportPowers(Clone)/Table/Card/Buttons/1 Resource/Label"));
+			return paid;
 		}
 
 		static bool Shows(string slot, string state)
