@@ -11,6 +11,7 @@ namespace GameServer
 	public sealed partial class Actions
 	{
 		const string STATE_ENEMY = "e";
+		const string STATE_OPERATION_UPGRADE = "ou";
 
 		void AddMeta()
 		{
@@ -162,16 +163,21 @@ namespace GameServer
 		}
 
 		// The upgrade of the sector's operation to its next level starts for the current level's
-		// UpgradeCost (levels count from 1); false at the last level.
+		// UpgradeCost (levels count from 1); false at the last level. The sector runs it from the
+		// start sent for the operation's UpgradeDuration, stored as the client stores it: "ou,ts,duration,-1".
 		object StartOperationUpgrade(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
-			List<object> levels = OperationLevels(args["id"].ToString());
-			int level = OperationLevel(player, args["id"].ToString());
+			string id = args["id"].ToString();
+			List<object> levels = OperationLevels(id);
+			int level = OperationLevel(player, id);
 			long[] resources = Resources(player);
 			if (level >= levels.Count || !Spend(resources, Numbers(((Dictionary<string, object>)levels[level - 1])["UpgradeCost"])))
 			{
 				return false;
 			}
+			Dictionary<string, object> operations = (Dictionary<string, object>)((Dictionary<string, object>)m_config["metaMap"])["Operations"];
+			object duration = ((Dictionary<string, object>)operations[Sector(id)["Operation"].ToString()]).GetValueOrDefault("UpgradeDuration", 0L);
+			Part(Blob(player, "meta"), "s")[id] = STATE_OPERATION_UPGRADE + "," + args["ts"] + "," + duration + ",-1";
 			return Keep(player, resources);
 		}
 

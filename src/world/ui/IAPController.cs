@@ -21,8 +21,8 @@ namespace world.ui
 	/// <summary>
 	/// The in-app purchase store: one item for each premium currency offer (the influence templates
 	/// of the config), with its amount and its price from the purchase manager. Tapping an item
-	/// buys it through the player; a purchase that goes through closes the store with success,
-	/// the close button closes it without. The objects hidden for the store are shown again when
+	/// buys it through the player; a purchase that goes through closes the store with success, a
+	/// failed one shows the purchase manager's message, the close button closes it without. The objects hidden for the store are shown again when
 	/// it closes.
 	/// </summary>
 	public class IAPController : MonoBehaviour
@@ -127,6 +127,10 @@ namespace world.ui
 			if (result == Player.EBuyResult.Success)
 			{
 				close(true);
+			}
+			else if (result == Player.EBuyResult.PurchaseFailed)
+			{
+				Engine.LayerManager.Current.addLayer(new Engine.PopupLayer(Platform.PurchaseManager.lastTransactionFailureMessage, Engine.PopupLayer.EType.Ok));
 			}
 		}
 
