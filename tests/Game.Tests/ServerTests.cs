@@ -140,7 +140,7 @@ namespace Game.Tests
 			Dictionary<string, object> sectors = (Dictionary<string, object>)Saved("meta")["s"];
 			Assert.Equal("etc," + now + ",300,-1", sectors["65538"]);
 			Assert.Equal("bmp", sectors["65541"]);
-			Assert.False(sectors.ContainsKey("65540"));
+			Assert.Equal("ou," + now + ",600,-1", sectors["65540"]);
 			Dictionary<string, object> player = Saved("player");
 			Assert.Equal("500,0,50", string.Join(",", (List<object>)player["r"]));
 			Assert.Equal("1", ((Dictionary<string, object>)player["i"])["shield01"].ToString());
