@@ -145,7 +145,7 @@ namespace rpc
 		/// Tells the server the state reached after the inbox's rewards were applied on the
 		/// client: resources, tier points, tutorial progress and rating at the given time. A null
 		/// inbox sends the player's transactions as the client keeps them (the ids dealt with, the
-		/// rewards owed), with their rewards and losses.
+		/// rewards owed), with their rewards and losses, and the rating prompt's answer.
 		/// </summary>
 		public static ResponsePromise update_from_inbox(List<object> inbox, long time, int[] resources, int points, object tutorial, int rating)
 		{
@@ -161,6 +161,7 @@ namespace rpc
 				args.Add(world.Player.PLAYER_INBOX, player.Transactions.save());
 				args.Add(world.Player.PLAYER_REWARDS, player.Rewards.save());
 				args.Add(world.Player.PLAYER_INVASION_DATA, player.InvasionData.save());
+				args.Add(world.Player.PLAYER_RATE_GAME, player.RateGame.save());
 			}
 			args.Add("ts", time);
 			args.Add(world.Player.PLAYER_RESOURCES, resources);

@@ -60,7 +60,8 @@ public class RateGameData
 	}
 
 	/// <summary>
-	/// Shows the prompt; any answer but "later" ends the asking. onDone runs when it closes.
+	/// Shows the prompt; any answer but "later" ends the asking. The answer and the rank asked at
+	/// go to the server. onDone runs when it closes.
 	/// </summary>
 	public void rateGame(Action onDone)
 	{
@@ -74,5 +75,7 @@ public class RateGameData
 		{
 			m_done = true;
 		}
+		world.Player player = world.Player.getPlayer(world.UserSerialization.ELocation.Home);
+		rpc.User.update_from_inbox(null, utils.TimeUtils.getServerTime(), player.resources(), player.Tier.Points, player.TutorialData.save(), player.Rating);
 	}
 }

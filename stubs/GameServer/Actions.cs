@@ -169,12 +169,12 @@ namespace GameServer
 		}
 
 		// The state the client reached after applying its inbox: resources, tier points, tutorial
-		// and rating, and the transactions dealt with, their rewards and losses ("in", "rw", "kid"),
-		// kept as they are sent.
+		// and rating, the transactions dealt with, their rewards and losses ("in", "rw", "kid") and
+		// the rating prompt's answer ("rg"), kept as they are sent.
 		object UpdateFromInbox(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
 			Dictionary<string, object> blob = Blob(player, "player");
-			foreach (string key in new[] { "r", "t", "rt", "in", "rw", "kid" })
+			foreach (string key in new[] { "r", "t", "rt", "in", "rw", "kid", "rg" })
 			{
 				if (args.ContainsKey(key))
 				{
