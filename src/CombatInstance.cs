@@ -123,7 +123,8 @@ public class CombatInstance : MonoBehaviour
 		}
 	}
 
-	// A live fight that ends is a battle whose outcome Complete shows and stores.
+	// A live fight that ends is a battle whose outcome Complete shows and stores; a test of defences
+	// stores none, and the home base keeps what its player spent on it (the attack's price).
 	private void complete(bool win)
 	{
 		combat.CombatState.PhaseState = combat.CombatState.EPhaseState.NotActive;
@@ -137,6 +138,10 @@ public class CombatInstance : MonoBehaviour
 			if (combat.CombatState.shouldStoreState())
 			{
 				combat.CombatResult.complete(win);
+			}
+			else
+			{
+				Player.getPlayer(UserSerialization.ELocation.Home).combatEnded();
 			}
 		}
 		setPhase(new combat.phase.Complete(win, win));

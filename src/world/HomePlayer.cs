@@ -539,12 +539,12 @@ namespace world
 		/***			COMBAT																***/
 		/********************************************************************************/
 		/// <summary>
-		/// Each mech sent to fight spends a power cell: its own if it has one charged, else one of
-		/// the player's.
+		/// Each mech sent to a fight that uses power cells (not a test of defences, a tutorial or a
+		/// replay) spends one: its own if it has one charged, else one of the player's.
 		/// </summary>
 		public override void combatStarted()
 		{
-			if (!ClientSettings.POWER_CELLS || CombatState.Mechs == null)
+			if (!CombatState.shouldUsePowerCells() || CombatState.Mechs == null)
 			{
 				return;
 			}
