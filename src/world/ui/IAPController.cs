@@ -22,8 +22,8 @@ namespace world.ui
 	/// The in-app purchase store: one item for each premium currency offer (the influence templates
 	/// of the config), with its amount and its price from the purchase manager. Tapping an item
 	/// buys it through the player; a purchase that goes through closes the store with success, a
-	/// failed one shows the purchase manager's message, the close button closes it without. The objects hidden for the store are shown again when
-	/// it closes.
+	/// failed one shows the purchase manager's message, the close button closes it without. The
+	/// objects hidden for the store are shown again when it closes.
 	/// </summary>
 	public class IAPController : MonoBehaviour
 	{
