@@ -102,7 +102,7 @@ public class InboxController : MonoBehaviour
 
 	/// <summary>
 	/// The row's handler by the message's type: an invasion (its replay and the attacker's card),
-	/// a player's message (delete), a challenge (the challenger's card), a replay shared by a member
+	/// a player's message or an alliance's (delete), a challenge (the challenger's card), a replay shared by a member
 	/// of the alliance (watch it), the player's own attack (the target and the result); other types
 	/// keep the plain row.
 	/// </summary>
@@ -114,8 +114,14 @@ public class InboxController : MonoBehaviour
 			return new world.ui.InvasionInboxItemHandler(message);
 		case UserSerialization.TRANSACTION_MESSAGE:
 		case UserSerialization.TRANSACTION_CLIENT_MESSAGE:
+		case UserSerialization.TRANSACTION_ALLIANCE_INVITE:
+		case UserSerialization.TRANSACTION_ALLIANCE_APPLY:
+		case UserSerialization.TRANSACTION_ALLIANCE_KICK:
+		case UserSerialization.TRANSACTION_ALLIANCE_MESSAGE:
 			world.ui.MessageInboxItemHandler handler = new world.ui.MessageInboxItemHandler(message, m_notifs);
 			handler.OnMessageDeleted = delegate { Destroy(row); };
+			// Shown is read: SocialNotifs counts it no more.
+			Player.getPlayer(UserSerialization.ELocation.Home).Transactions.done(handler.TransactionId);
 			return handler;
 		case UserSerialization.TRANSACTION_CHALLENGE:
 			return new ChallengeItemHandler(message);
@@ -229,6 +235,12 @@ public class InboxController : MonoBehaviour
 		}
 		m_closed = true;
 		m_notifs.toggle();
+		// The messages read are kept with the player's transactions on the server, as the home base's load sends them.
+		Player player = Player.getPlayer(UserSerialization.ELocation.Home);
+		if (player.Transactions.dirty())
+		{
+			rpc.User.update_from_inbox(null, TimeUtils.getServerTime(), player.resources(), player.Tier.Points, player.TutorialData.save(), player.Rating);
+		}
 		BlurredBackBufferDeferred.Dispose(m_blurredBackground);
 		m_blurredBackground = null;
 		Destroy(gameObject);
