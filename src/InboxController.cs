@@ -102,9 +102,9 @@ public class InboxController : MonoBehaviour
 
 	/// <summary>
 	/// The row's handler by the message's type: an invasion (its replay and the attacker's card),
-	/// a player's message or an alliance's (delete), a challenge (the challenger's card), a replay shared by a member
-	/// of the alliance (watch it), the player's own attack (the target and the result); other types
-	/// keep the plain row.
+	/// a player's message or an alliance's (delete), a challenge (the challenger's card), a replay
+	/// shared by a member of the alliance (watch it), the player's own attack (the target and the
+	/// result); other types keep the plain row.
 	/// </summary>
 	private world.ui.InboxItemHandler createHandler(string type, Dictionary<string, object> message, GameObject row)
 	{

@@ -217,8 +217,9 @@ namespace GameServer
 
 		// A player invited, by id or (id 0) by name, by a member with the right to invite. A name
 		// no player has is refused with the code the client reads as an unknown player. The invited
-		// player finds it in its inbox ("alinv": the alliance and, as a message's, the text in its data, the
-		// inviter as its sender), with the action and message that Alliance.getMessageHeader/Body read.
+		// player finds it in its inbox ("alinv": the alliance and, as a message's, the text in its
+		// data, the inviter as its sender), with the action and message that
+		// Alliance.getMessageHeader/Body read.
 		object Invite(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
 			Dictionary<string, object> alliance = Alliance(args["id"].ToString());
