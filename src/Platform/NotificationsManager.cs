@@ -86,11 +86,10 @@ namespace Platform
 
 		public static void RemoveLocalNotification(Dictionary<string, string> key)
 		{
+			// The device keeps what an earlier run scheduled, which this run's list does not hold.
 			string id = keyString(key);
-			if (s_pending.Remove(id))
-			{
-				callPlugin("cancel", id);
-			}
+			s_pending.Remove(id);
+			callPlugin("cancel", id);
 		}
 
 		private static void removeDelivered()
