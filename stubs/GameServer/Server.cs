@@ -13,14 +13,14 @@ namespace GameServer
 {
 	public sealed class Server : IDisposable
 	{
-		readonly HttpListener m_listener = new HttpListener();
+		HttpListener m_listener;
 		readonly string m_resources;
 		readonly Rpc m_rpc;
 		readonly Chat m_chat;
 
-		public string Url { get; }
+		public string Url { get; private set; }
 
-		Server(string resourcesFolder, string playersFolder, int port)
+		Server(string resourcesFolder, string playersFolder)
 		{
 			m_resources = resourcesFolder;
 			Directory.CreateDirectory(playersFolder);
@@ -29,25 +29,39 @@ namespace GameServer
 			m_rpc = new Rpc(players, new Actions(players, (System.Collections.Generic.Dictionary<string, object>)config));
 			m_chat = new Chat(players, m_rpc);
 			m_rpc.ChatPort = m_chat.Port;
-			Url = "http://127.0.0.1:" + port + "/";
-			m_listener.Prefixes.Add(Url);
 		}
 
 		// Starts listening on 127.0.0.1 at the port (0: a free one). The players folder keeps each
-		// player's state.
+		// player's state. A free port found by a probe can be taken before it is bound: then another is
+		// probed.
 		public static Server Start(string resourcesFolder, string playersFolder, int port)
 		{
-			if (port == 0)
+			Server server = new Server(resourcesFolder, playersFolder);
+			for (int tries = 1; ; tries++)
 			{
-				TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-				probe.Start();
-				port = ((IPEndPoint)probe.LocalEndpoint).Port;
-				probe.Stop();
+				server.m_listener = new HttpListener();
+				server.Url = "http://127.0.0.1:" + (port == 0 ? FreePort() : port) + "/";
+				server.m_listener.Prefixes.Add(server.Url);
+				try
+				{
+					server.m_listener.Start();
+					break;
+				}
+				catch (HttpListenerException) when (port == 0 && tries < 20)
+				{
+				}
 			}
-			Server server = new Server(resourcesFolder, playersFolder, port);
-			server.m_listener.Start();
 			Task.Run(server.Listen);
 			return server;
+		}
+
+		public static int FreePort()
+		{
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			return port;
 		}
 
 		async Task Listen()

@@ -4,7 +4,6 @@ using System.Collections.Specialized;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
-using System.Net.Sockets;
 
 namespace Game.Tests
 {
@@ -19,18 +18,26 @@ namespace Game.Tests
 			public NameValueCollection Headers;
 		}
 
-		readonly HttpListener m_listener = new HttpListener();
+		HttpListener m_listener;
 		readonly List<Request> m_requests = new List<Request>();
 		public readonly string Url;
 
 		public LocalServer(Action<HttpListenerContext> handler)
 		{
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-			probe.Stop();
-			m_listener.Prefixes.Add(Url);
-			m_listener.Start();
+			for (int tries = 1; ; tries++)
+			{
+				m_listener = new HttpListener();
+				Url = "http://127.0.0.1:" + GameServer.Server.FreePort() + "/";
+				m_listener.Prefixes.Add(Url);
+				try
+				{
+					m_listener.Start();
+					break;
+				}
+				catch (HttpListenerException) when (tries < 20)
+				{
+				}
+			}
 			System.Threading.Tasks.Task.Run(() =>
 			{
 				while (m_listener.IsListening)
