@@ -268,7 +268,9 @@ public class CombatInstance : MonoBehaviour
 		if (combat.CombatState.Mode == combat.CombatState.EMode.Replay)
 		{
 			UserSerialization.setUser(combat.CombatState.Replay.Blob, UserSerialization.ELocation.Away);
-			// The attacker as the record kept it, whose rigs the replay makes, and the target's name and rank.
+			// The home player kept in its blob for the way back (as the world left it), then the attacker
+			// as the record kept it, whose rigs the replay makes, and the target's name and rank.
+			UserSerialization.savePlayerForCache();
 			Player.load(combat.CombatState.Replay.PlayerBlob, UserSerialization.ELocation.Home);
 			combat.CombatState.TargetUserName = settings.SettingsReader.getPossibleString(combat.CombatState.Replay.Stats, "targetName");
 			combat.CombatState.TargetCommandRank = settings.SettingsReader.getPossibleInt(combat.CombatState.Replay.Stats, "targetRank");
