@@ -174,7 +174,9 @@ namespace GameServer
 
 		// A member leaves (answered true: no alliance) or is kicked by one of a higher rank with
 		// the right to (answered the alliance). The leader who leaves hands the lead to the member
-		// who joined first; the last one to leave ends the alliance.
+		// who joined first; the last one to leave ends the alliance. The kicked member finds it in its
+		// inbox ("alkick": the alliance in its data, its name as the message's text; the action and the
+		// alliance's name that Alliance.getMessageHeader/Body read), which drops the alliance at its start.
 		object RemoveMember(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
 			Dictionary<string, object> alliance = Alliance(args["id"].ToString());
@@ -190,6 +192,9 @@ namespace GameServer
 			members.Remove(uid);
 			if (!leaving)
 			{
+				Dictionary<string, object> notice = AddToInbox(member, player, "alkick", new Dictionary<string, object> { { "allianceid", alliance["_id"] }, { "name", alliance["name"] }, { "message", alliance["name"] } });
+				notice["action"] = 500;
+				notice["name"] = alliance["name"];
 				m_players.Save(member);
 				return SaveAlliance(alliance);
 			}

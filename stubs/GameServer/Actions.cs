@@ -445,11 +445,14 @@ namespace GameServer
 			return true;
 		}
 
-		// A transaction from the sender left in the target's inbox, numbered after the last one.
+		// A transaction from the sender left in the target's inbox, numbered after the highest id ever
+		// given to the target ("inboxid" beside its inbox), so an id the player deleted is not given again.
 		static Dictionary<string, object> AddToInbox(Dictionary<string, object> target, Dictionary<string, object> sender, object type, object data)
 		{
 			List<object> inbox = target.ContainsKey("inbox") ? (List<object>)target["inbox"] : new List<object>();
-			long id = inbox.Count == 0 ? 1 : Convert.ToInt64(((Dictionary<string, object>)inbox[inbox.Count - 1])["id"]) + 1;
+			long id = Math.Max(target.ContainsKey("inboxid") ? Convert.ToInt64(target["inboxid"]) : 0,
+				inbox.Count == 0 ? 0 : Convert.ToInt64(((Dictionary<string, object>)inbox[inbox.Count - 1])["id"])) + 1;
+			target["inboxid"] = id;
 			Dictionary<string, object> transaction = new Dictionary<string, object>
 			{
 				{ "id", id }, { "type", type }, { "data", data },
