@@ -53,6 +53,11 @@ namespace world.ui.mechbay
 					NGUIUtils.setClick(repair.gameObject, onRepairClicked, false);
 					repair.gameObject.SetActive(false);
 				}
+				// A card handed on (the mech repaired) shows the mech's state now.
+				if (newSlot != null)
+				{
+					updateState();
+				}
 			}
 			base.dispose(newSlot);
 		}
