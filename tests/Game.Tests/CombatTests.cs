@@ -66,7 +66,8 @@ namespace Game.Tests
 		// and starts the phases with Init once they stand.
 		void StartCombat(CombatState.EMode mode)
 		{
-			// The player at home, with its map, as every fight has them.
+			// The player at home, with its map and the blob the start keeps them in, as every fight has them.
+			UserSerialization.setUser(new Dictionary<string, object>(), UserSerialization.ELocation.Home);
 			metaMap.MetaData.load(null, UserSerialization.ELocation.Home);
 			Player.load(null, UserSerialization.ELocation.Home).TutorialData.complete(1, false);
 			CombatState.Mode = mode;
