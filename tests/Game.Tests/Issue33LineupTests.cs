@@ -11,10 +11,9 @@ namespace Game.Tests
 	// Issue 33's line-up before a fight from the map.
 	public partial class StartTests
 	{
-		// Two rigs in the line-up, the first taken off its card: Continue opens the loadout on the rig
-		// left on the second card, and Launch starts the fight with it.
-		[Fact]
-		public void TheLineUpWithAnEmptyFirstCardOpensTheLoadout()
+		// A player past the tutorial's fights with two hangar slots and the rigs given (the player's "md"),
+		// an enemy's sector on its map, and the line-up of the attack on it open.
+		void OpenTheLineUp(string mechs)
 		{
 			Boot(HomeBaseShown);
 			int uid = CYTATEC.instance.getUserId();
@@ -26,23 +25,31 @@ namespace Game.Tests
 				Dictionary<string, object> player = Part(r, "player");
 				player[Player.PLAYER_INITIAL_TARGETS] = 0;
 				player[Player.PLAYER_INVENTORY] = new Dictionary<string, object> { { "hangar01", 1 }, { "hangar02", 1 } };
-				player[Player.PLAYER_MECH_DATA] = MiniJSON.Json.Deserialize("{\"m\":{\"1\":{\"t\":\"mech01_01\",\"d\":0,\"l\":{\"1\":\"laser01\"}},"
-					+ "\"2\":{\"t\":\"mech01_01\",\"d\":0,\"l\":{\"1\":\"laser01\"}}},\"o\":[\"1\",\"2\"]}");
-				player[Player.PLAYER_TUTORIAL] = new Dictionary<string, object> { { "d", new List<object> { 40, 41, 42, 43, 44 } }, { "p", new List<object>() } };
+				player[Player.PLAYER_MECH_DATA] = MiniJSON.Json.Deserialize(mechs);
+				player[Player.PLAYER_TUTORIAL] = new Dictionary<string, object> { { "d", new List<object> { 2, 8, 17, 40, 41, 42, 43, 44 } }, { "p", new List<object>() } };
 				((Dictionary<string, object>)r["data"])["meta"] = new Dictionary<string, object>
 				{
 					{ "s", new Dictionary<string, object> { { "65539", SectorAI.STATE_ENEMY + "," + GameServer.Players.Now() + ",0," + (uid + 1) } } },
 				};
 			});
 			Boot(HomeBaseShown);
+			Run("click Button Attack");
+			Assert.True(RunUntil(() => HostProgram.FindByPath("Sectors/Sector X:11 Y:7") != null, 600));
+			Run("click Sectors/Sector X:11 Y:7", "frames 3", "click SectorContextMenu(Clone)/Table/Button 1");
+			Assert.True(RunUntil(() => Sleep() && Label("Label", "Button Attack") == "Attack", 1000));
+			Run("click HUD/Button Attack");
+			Assert.True(RunUntil(() => HostProgram.FindByPath("PVP/Button Loadout") != null, 400));
+		}
+
+		// Two rigs in the line-up, the first taken off its card: Continue opens the loadout on the rig
+		// left on the second card, and Launch starts the fight with it.
+		[Fact]
+		public void TheLineUpWithAnEmptyFirstCardOpensTheLoadout()
+		{
+			OpenTheLineUp("{\"m\":{\"1\":{\"t\":\"mech01_01\",\"d\":0,\"l\":{\"1\":\"laser01\"}},"
+				+ "\"2\":{\"t\":\"mech01_01\",\"d\":0,\"l\":{\"1\":\"laser01\"}}},\"o\":[\"1\",\"2\"]}");
 			string log = CaptureOutput(() =>
 			{
-				Run("click Button Attack");
-				Assert.True(RunUntil(() => HostProgram.FindByPath("Sectors/Sector X:11 Y:7") != null, 600));
-				Run("click Sectors/Sector X:11 Y:7", "frames 3", "click SectorContextMenu(Clone)/Table/Button 1");
-				Assert.True(RunUntil(() => Sleep() && Label("Label", "Button Attack") == "Attack", 1000));
-				Run("click HUD/Button Attack");
-				Assert.True(RunUntil(() => HostProgram.FindByPath("PVP/Button Loadout") != null, 400));
 				Run("frames 5", "click Grid/Hangar Slot0", "frames 5", "click RigSlot0", "frames 5", "click PVP/Button Loadout", "frames 5");
 				Assert.Equal("2", world.ui.mechbay.MechBayController.Instance.MechGrid.currentMechGridSlot().Mech.Id);
 				Run("click Loadout/Button Launch");
