@@ -91,6 +91,15 @@ public class InboxController : MonoBehaviour
 			{
 				handler.updateData(row.transform);
 			}
+			else
+			{
+				// The plain row: its header, the sender and the time, no rung.
+				NGUIUtils.setLabel(row, "Label Desc", body ?? settings.SettingsReader.getPossibleString(message, "from_user_name") ?? string.Empty);
+				foreach (string rung in new string[] { "RungLog", "RungMessage", "RungReward", "RungAlliance" })
+				{
+					UnityUtils.getTransform(row, rung).gameObject.SetActive(false);
+				}
+			}
 			++index;
 		}
 		UIGrid uiGrid = grid.GetComponent<UIGrid>();
