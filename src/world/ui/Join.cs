@@ -52,9 +52,17 @@ namespace world.ui
 			list.init(onStart, onComplete);
 		}
 
+		/// <summary>
+		/// No row until onComplete shows the list's: a list with no one to show keeps none.
+		/// </summary>
 		void onStart(bool valid)
 		{
-			m_screen.getTransform(m_current.Name).gameObject.setLabel("Label Invalid", string.Empty);
+			GameObject page = m_screen.getTransform(m_current.Name).gameObject;
+			page.setLabel("Label Invalid", string.Empty);
+			foreach (Transform row in page.getTransform(m_current.ScrollName).gameObject.getTransform("Table"))
+			{
+				row.gameObject.SetActive(false);
+			}
 		}
 
 		/// <summary>
