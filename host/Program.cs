@@ -410,11 +410,14 @@ public static class HostProgram
 				}
 				break;
 			case "tree":
-				foreach (GameObject go in Under(arg))
+				List<GameObject> tree = Under(arg);
+				foreach (GameObject go in tree)
 				{
 					int depth = PathOf(go.transform).Count(c => c == '/');
 					string components = string.Join(", ", go.GetComponents<Component>().Where(c => !(c is Transform)).Select(c => c.GetType().Name));
-					output.WriteLine(new string(' ', depth * 2) + go.name + (components.Length > 0 ? " [" + components + "]" : ""));
+					// The object named by PATH also tells where it stands.
+					output.WriteLine(new string(' ', depth * 2) + go.name + (components.Length > 0 ? " [" + components + "]" : "")
+						+ (arg.Length > 0 && go == tree[0] ? " at " + go.transform.position : ""));
 				}
 				break;
 			case "scene":

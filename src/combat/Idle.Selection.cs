@@ -85,7 +85,7 @@ namespace combat
 
 		private void onCharacterReinforcement(object data)
 		{
-			if (m_active && (int)data >= 0)
+			if (m_active && (int)data != -1)
 			{
 				LayerManager.Current.addLayer(new ReinforcementActive((int)data));
 			}

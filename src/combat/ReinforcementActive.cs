@@ -40,7 +40,7 @@ namespace combat
 		public override void update(float time)
 		{
 			base.update(time);
-			if (m_id < 0)
+			if (m_id == -1)
 			{
 				LayerManager.Current.removeLayer(this);
 			}
@@ -48,7 +48,7 @@ namespace combat
 
 		private void onWorldInputStart(Vector3 pos)
 		{
-			ObjectManager.Entry entry = m_id < 0 ? null : ObjectManager.instance.getEntry(m_id);
+			ObjectManager.Entry entry = m_id == -1 ? null : ObjectManager.instance.getEntry(m_id);
 			PlayerAI ai = entry == null ? null : entry.unitAi as PlayerAI;
 			if (ai == null)
 			{
@@ -64,7 +64,7 @@ namespace combat
 		private void onCharacterReinforcement(object data)
 		{
 			LayerManager.Current.removeLayer(this);
-			if ((int)data >= 0)
+			if ((int)data != -1)
 			{
 				LayerManager.Current.addLayer(new ReinforcementActive((int)data));
 			}

@@ -5,11 +5,20 @@ using world;
 namespace Engine.Utility
 {
 	/// <summary>
-	/// A structure's footprint on the world grid: its template's Size cells, of its PathType, are
-	/// taken where it stands when it starts and given back when it goes.
+	/// A structure's footprint on the world grid, at home and on the target's base in a fight: its
+	/// template's Size cells, of its PathType, are taken where it stands when it starts and given back
+	/// when it goes.
 	/// </summary>
 	public class StructureModule : MonoBehaviour
 	{
+		// The template the factory names: an away structure has no stored data to read it from.
+		string m_templateName;
+
+		void SetTemplateName(string templateName)
+		{
+			m_templateName = templateName;
+		}
+
 		protected virtual void Start()
 		{
 			addToWorld(true, transform.position);
@@ -27,7 +36,7 @@ namespace Engine.Utility
 			{
 				return;
 			}
-			ObjectTemplate template = GetComponent<StoredDataModule>().getTemplate();
+			ObjectTemplate template = m_templateName != null ? ObjectTemplate.Templates[m_templateName] : GetComponent<StoredDataModule>().getTemplate();
 			if (add)
 			{
 				WorldGrid.instance.Register(gameObject.GetInstanceID(), (int)pos.x, (int)pos.z, template.Size, template.PathType);

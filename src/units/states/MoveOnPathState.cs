@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Engine;
 using UnityEngine;
 using PathManager = pathing.PathManager;
+using WorldGrid = world.WorldGrid;
 
 namespace units.states {
   /// <summary>
@@ -47,10 +48,12 @@ namespace units.states {
     }
 
     /// <summary>
-    /// Where the unit goes: the Destination its AI was given.
+    /// Where the unit goes: the Destination its AI was given, on the grid, or the nearest free cell
+    /// to it that the unit can reach when a structure or a wall stands there.
     /// </summary>
     protected virtual Vector3 getDestination( ObjectManager.Store store ) {
-      return store.unitAi.Destination;
+      return WorldGrid.instance.getClearPos( store.position, PathManager.Instance.validate( store.unitAi.Destination ), m_id, 0,
+        store.locomotor.Hover, store.unitAi.attacker(), store.unitAi.Large );
     }
 
     private void onPath( bool success, List<Vector2> path, object data ) {

@@ -134,7 +134,8 @@ namespace UnityEngine
 					return c;
 				}
 			}
-			if (m_placeholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+			// No bare Collider, which Unity cannot add: a prefab without one in its shape has none.
+			if (m_placeholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Collider))
 			{
 				return AddComponent(type);
 			}

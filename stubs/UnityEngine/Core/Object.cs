@@ -8,8 +8,9 @@ namespace UnityEngine
 {
 	public class Object
 	{
-		static int s_nextId;
-		int m_id = ++s_nextId;
+		// Objects made at runtime have negative ids, as Unity gives them (from -2: -1 and 0 mean none).
+		static int s_nextId = -1;
+		int m_id = --s_nextId;
 		string m_name = "";
 		internal bool m_destroyed;
 

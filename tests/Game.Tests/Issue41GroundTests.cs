@@ -1,0 +1,71 @@
+using System.Collections.Generic;
+using net;
+using UnityEngine;
+using world;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Issue 41's ground: the target's structures and walls stand on the fight's grid.
+	public partial class StartTests
+	{
+		// In a fight from the map, a wall line of the defender's (x 14 to 29 at z 12) stands across the
+		// dropped rig's way to the command ship (20, 20; its cells 18 to 21): the rig sent onto the ship
+		// goes around the wall and stops on a free cell beside the ship, never on a wall's or a structure's cell.
+		[Fact]
+		public void ARigSentOntoTheCommandShipGoesAroundAWallToAFreeCellBesideIt()
+		{
+			string log = CaptureOutput(() =>
+			{
+				Boot(HomeBaseShown);
+				int defender = CYTATEC.instance.getUserId();
+				PlayerPrefs.DeleteKey(CYTATEC.PREF_USER_ID);
+				Boot(HomeBaseShown);
+				int attacker = CYTATEC.instance.getUserId();
+				BuyFirstRig();
+				List<string> xs = new List<string>(), zs = new List<string>();
+				for (int x = 14; x < 30; x++)
+				{
+					xs.Add(x.ToString());
+					zs.Add("12");
+				}
+				Edit(defender, r =>
+				{
+					Part(r, "world")["w"] = new Dictionary<string, object> { { "v", 1 }, { "w", new Dictionary<string, object>
+						{ { "wall01", new Dictionary<string, object> { { "x", string.Join(",", xs) }, { "y", string.Join(",", zs) } } } } } };
+					Part(r, "player")["i"] = new Dictionary<string, object> { { "wall01", 0 } };
+				});
+				Edit(attacker, r =>
+				{
+					Part(r, "player")[Player.PLAYER_INITIAL_TARGETS] = 0;
+					((Dictionary<string, object>)r["data"])["meta"] = new Dictionary<string, object>
+					{
+						{ "s", new Dictionary<string, object> { { "65539", "e," + GameServer.Players.Now() + ",0," + defender } } },
+					};
+				});
+				Boot(HomeBaseLoaded);
+				Run("click Button Attack");
+				Assert.True(RunUntil(() => Application.loadedLevelName == "MetaScene2" && HostProgram.FindByPath("Sectors/Sector X:11 Y:7") != null, 600));
+				Run("click Sectors/Sector X:11 Y:7", "frames 3", "click SectorContextMenu(Clone)/Table/Button 1");
+				Assert.True(RunUntil(() => Sleep() && Label("Label", "Button Attack") == "Attack", 1000));
+				Run("click HUD/Button Attack", "wait 5", "click PVP/Button Loadout");
+				Assert.True(RunUntil(() => HostProgram.FindByPath("DeployZone(Clone)") != null, 600));
+				Run("press DeployZone(Clone)", "wait 10", "press CommandShip01(Clone)");
+				Transform rig = Engine.ObjectManager.instance.PlayerMechs[0].transform;
+				Vector3 ship = HostProgram.FindByPath("CommandShip01(Clone)").transform.position;
+				Assert.True(WorldGrid.instance.isObstruction(20, 12) && WorldGrid.instance.isObstruction(21, 21));
+				bool around = false;
+				for (int frame = 0; frame < 600; frame++)
+				{
+					EngineHost.RunFrames(1);
+					int x = Mathf.RoundToInt(rig.position.x), z = Mathf.RoundToInt(rig.position.z);
+					Assert.False(WorldGrid.instance.isObstruction(x, z), "the rig on the cell " + x + "," + z);
+					around |= x < 14 && z == 12;
+				}
+				Assert.True(around);
+				Assert.InRange(Vector3.Distance(rig.position, ship), 1.5f, 3.5f);
+			});
+			Assert.DoesNotContain("Exception", log);
+		}
+	}
+}
