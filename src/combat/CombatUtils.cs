@@ -30,8 +30,9 @@ namespace combat
 		}
 
 		/// <summary>
-		/// The nearest of the units that the owner can engage, preferring a clear shot to an
-		/// acceptable one; int.MinValue when there is none (or the owner is gone).
+		/// The nearest of the units that the owner can engage (from its weapon's MinRange to its acquire
+		/// range, as UnitAI.GetRange measures them), preferring a clear shot to an acceptable one;
+		/// int.MinValue when there is none (or the owner is gone).
 		/// </summary>
 		public static int getTarget(int ownerId, List<GameObject> units)
 		{
@@ -68,7 +69,7 @@ namespace combat
 				Vector3 diff = targetStore.position - p0;
 				diff.y = 0f;
 				float dist = Mathf.Max(0f, diff.magnitude - ownerStore.radius - targetStore.radius);
-				if (dist > range)
+				if (dist > range || dist < ownerStore.unitAi.Weapon.Template.MinRange)
 				{
 					continue;
 				}
