@@ -274,6 +274,8 @@ public class CombatInstance : MonoBehaviour
 			Player.load(combat.CombatState.Replay.PlayerBlob, UserSerialization.ELocation.Home);
 			combat.CombatState.TargetUserName = settings.SettingsReader.getPossibleString(combat.CombatState.Replay.Stats, "targetName");
 			combat.CombatState.TargetCommandRank = settings.SettingsReader.getPossibleInt(combat.CombatState.Replay.Stats, "targetRank");
+			// A record is of a player's base (the server keeps none of a bot's), whatever fight came before.
+			combat.CombatState.Bot = false;
 			createTargetWorld();
 		}
 		else
@@ -302,10 +304,8 @@ public class CombatInstance : MonoBehaviour
 	private void onTargetWorldCreated(object worldBlob)
 	{
 		WorldSerializer.load(worldBlob, UserSerialization.ELocation.Away, false);
-		if (combat.CombatState.Mode != combat.CombatState.EMode.Replay)
-		{
-			combat.CombatResult.targetLoaded();
-		}
+		// A replay's target is the record's, as the fight started: the same loot available.
+		combat.CombatResult.targetLoaded();
 		WorldCamera.Init();
 
 		loading.AsyncSceneLoader.OnLoadComplete += onLoadComplete;

@@ -173,6 +173,8 @@ namespace Game.Tests
 			// The record: the mech deployed at once, two camera moves a second apart, the player quitting
 			// two seconds later.
 			Replay replay = new Replay(0);
+			// The target's blob, which every record keeps and the replay's loot is read from.
+			replay.Blob = new Dictionary<string, object> { { UserSerialization.PLAYER, new Dictionary<string, object>() } };
 			replay.addEvent(new combat.replay.Start(new Vector3(10f, 0f, 10f)));
 			replay.updateTime(1f);
 			replay.addEvent(new CameraMove(new Vector3(20f, 0f, 20f)));
