@@ -42,6 +42,15 @@ public class EnemyWallAI : UnitAI {
     set { m_template = value; }
   }
 
+  /// <summary>
+  /// The wall is shot down: the cell that WallManager took for it is free to walk through.
+  /// </summary>
+  public override void Killed() {
+    UnityEngine.Vector3 pos = transform.position;
+    world.WorldGrid.instance.Unregister(gameObject.GetInstanceID(), (int)pos.x, (int)pos.z, 1, ObjectTemplate.Templates[m_template.Id].PathType);
+    base.Killed();
+  }
+
   public override bool preventsDefeat() {
     return false;
   }

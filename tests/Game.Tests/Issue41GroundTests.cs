@@ -50,7 +50,7 @@ namespace Game.Tests
 				Assert.True(RunUntil(() => Sleep() && Label("Label", "Button Attack") == "Attack", 1000));
 				Run("click HUD/Button Attack", "wait 5", "click PVP/Button Loadout");
 				Assert.True(RunUntil(() => HostProgram.FindByPath("DeployZone(Clone)") != null, 600));
-				Run("press DeployZone(Clone)", "wait 10", "press CommandShip01(Clone)");
+				Run("press DeployZone(Clone)", "wait 3", "press CommandShip01(Clone)");
 				Transform rig = Engine.ObjectManager.instance.PlayerMechs[0].transform;
 				Vector3 ship = HostProgram.FindByPath("CommandShip01(Clone)").transform.position;
 				Assert.True(WorldGrid.instance.isObstruction(20, 12) && WorldGrid.instance.isObstruction(21, 21));

@@ -26,6 +26,8 @@ namespace units.states {
       m_timeout = m_seconds;
       m_moveOrdered = false;
       m_ai.Deploying = true;
+      // Where it lands is where it stands until it is given an order.
+      m_ai.Destination = m_ai.transform.position;
       StateDispatcher.instance.OnSetDestination += onSetDestination;
       return EResult.EContinue;
     }

@@ -1,12 +1,14 @@
 using Engine;
 using UnityEngine;
 using world;
+using PathManager = pathing.PathManager;
 
 namespace units.states {
   /// <summary>
   /// A mech standing still. Every CHECK_TIMEOUT seconds it checks that it is not standing on
   /// another unit or a blocked cell; if it is, it takes the nearest clear position as its
-  /// destination and moves there (success).
+  /// destination and moves there (success). Once the grid has changed (a wall shot down), a move
+  /// order cut short by a structure or a wall goes on to the nearest cell to it that is now reached.
   /// </summary>
   public class MechIdleState : State {
     private const float CHECK_TIMEOUT = 0.5f;
@@ -18,6 +20,7 @@ namespace units.states {
     private PlayerAI m_ai;
     private float m_timeout;
     private int m_id;
+    private bool m_gridUpdated;
 
     public MechIdleState( string success, PlayerAI ai )
       : base( success, null ) {
@@ -29,6 +32,8 @@ namespace units.states {
       m_id = m_ai.gameObject.GetInstanceID();
       m_timeout = CHECK_TIMEOUT;
       StateDispatcher.setAnimation( m_id, MechAnimController.EMode.Idle, true );
+      m_gridUpdated = false;
+      WorldGrid.instance.OnUpdated += onGridUpdated;
       return EResult.EContinue;
     }
 
@@ -42,6 +47,14 @@ namespace units.states {
       if ( store == null ) {
         return EResult.EContinue;
       }
+      if ( m_gridUpdated ) {
+        m_gridUpdated = false;
+        Vector3 order = PathManager.Instance.validate( m_ai.Destination );
+        Vector3 reach = WorldGrid.instance.getClearPos( store.position, order, m_id, 0, false, m_ai.attacker(), m_ai.Large );
+        if ( reach != order && Vector2.Distance( new Vector2( reach.x, reach.z ), new Vector2( store.position.x, store.position.z ) ) > AVOID_DISTANCE ) {
+          return EResult.ESuccess;
+        }
+      }
       Vector3 clear = WorldGrid.instance.getClearPos( store.position, m_id, 0, false, m_ai.attacker(), m_ai.Large, null );
       Vector3 delta = clear - store.position;
       delta.y = 0f;
@@ -54,7 +67,12 @@ namespace units.states {
 
     public override void exit( Statemachine.EExitState exitState ) {
       StateDispatcher.setAnimation( m_id, MechAnimController.EMode.Idle, false );
+      WorldGrid.instance.OnUpdated -= onGridUpdated;
       base.exit( exitState );
+    }
+
+    private void onGridUpdated() {
+      m_gridUpdated = true;
     }
   }
 }
