@@ -374,6 +374,8 @@ public class CombatInstance : MonoBehaviour
 		{
 			m_targetPanel.dispose();
 		}
+		// The fight's mode ends with it: the home base that follows loads a HomePlayer, not a ReplayPlayer.
+		combat.CombatState.Mode = combat.CombatState.EMode.Live;
 		if (m_tip != null)
 		{
 			m_tip.dispose();

@@ -41,6 +41,8 @@ namespace Game.Tests
 				Assert.True(RunUntil(() => Sleep() && HomeBaseLoaded(null), 1000));
 			});
 			Assert.Equal(new[] { 2500, 2500, 50 }, Player.getPlayer(UserSerialization.ELocation.Home).resources());
+			// The home player after the replay is the home's own, which spends the next fight's power cells.
+			Assert.IsType<HomePlayer>(Player.getPlayer(UserSerialization.ELocation.Home));
 			Assert.Equal("2,500", Label("Label PlayerCredits"));
 			Assert.DoesNotContain("Exception", log);
 		}
