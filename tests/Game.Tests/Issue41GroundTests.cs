@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using net;
 using UnityEngine;
@@ -17,40 +18,8 @@ namespace Game.Tests
 		{
 			string log = CaptureOutput(() =>
 			{
-				Boot(HomeBaseShown);
-				int defender = CYTATEC.instance.getUserId();
-				PlayerPrefs.DeleteKey(CYTATEC.PREF_USER_ID);
-				Boot(HomeBaseShown);
-				int attacker = CYTATEC.instance.getUserId();
-				BuyFirstRig();
-				List<string> xs = new List<string>(), zs = new List<string>();
-				for (int x = 14; x < 30; x++)
-				{
-					xs.Add(x.ToString());
-					zs.Add("12");
-				}
-				Edit(defender, r =>
-				{
-					Part(r, "world")["w"] = new Dictionary<string, object> { { "v", 1 }, { "w", new Dictionary<string, object>
-						{ { "wall01", new Dictionary<string, object> { { "x", string.Join(",", xs) }, { "y", string.Join(",", zs) } } } } } };
-					Part(r, "player")["i"] = new Dictionary<string, object> { { "wall01", 0 } };
-				});
-				Edit(attacker, r =>
-				{
-					Part(r, "player")[Player.PLAYER_INITIAL_TARGETS] = 0;
-					((Dictionary<string, object>)r["data"])["meta"] = new Dictionary<string, object>
-					{
-						{ "s", new Dictionary<string, object> { { "65539", "e," + GameServer.Players.Now() + ",0," + defender } } },
-					};
-				});
-				Boot(HomeBaseLoaded);
-				Run("click Button Attack");
-				Assert.True(RunUntil(() => Application.loadedLevelName == "MetaScene2" && HostProgram.FindByPath("Sectors/Sector X:11 Y:7") != null, 600));
-				Run("click Sectors/Sector X:11 Y:7", "frames 3", "click SectorContextMenu(Clone)/Table/Button 1");
-				Assert.True(RunUntil(() => Sleep() && Label("Label", "Button Attack") == "Attack", 1000));
-				Run("click HUD/Button Attack", "wait 5", "click PVP/Button Loadout");
-				Assert.True(RunUntil(() => HostProgram.FindByPath("DeployZone(Clone)") != null, 600));
-				Run("press DeployZone(Clone)", "wait 3", "press CommandShip01(Clone)");
+				DropInAFightFromTheMap(WallLine(14, 30, 12, 13), r => { });
+				Run("wait 3", "press CommandShip01(Clone)");
 				Transform rig = Engine.ObjectManager.instance.PlayerMechs[0].transform;
 				Vector3 ship = HostProgram.FindByPath("CommandShip01(Clone)").transform.position;
 				Assert.True(WorldGrid.instance.isObstruction(20, 12) && WorldGrid.instance.isObstruction(21, 21));
@@ -66,6 +35,57 @@ namespace Game.Tests
 				Assert.InRange(Vector3.Distance(rig.position, ship), 1.5f, 3.5f);
 			});
 			Assert.DoesNotContain("Exception", log);
+		}
+		// Two new players; the second, with its first rig and past the tutorial's battles, fights the first
+		// (edited by defender, the second by attacker) from the map, up to its drop.
+		void DropInAFightFromTheMap(Action<Dictionary<string, object>> defender, Action<Dictionary<string, object>> attacker)
+		{
+			Boot(HomeBaseShown);
+			int defenderId = CYTATEC.instance.getUserId();
+			PlayerPrefs.DeleteKey(CYTATEC.PREF_USER_ID);
+			Boot(HomeBaseShown);
+			BuyFirstRig();
+			Edit(defenderId, defender);
+			Edit(CYTATEC.instance.getUserId(), r =>
+			{
+				Part(r, "player")[Player.PLAYER_INITIAL_TARGETS] = 0;
+				((Dictionary<string, object>)r["data"])["meta"] = new Dictionary<string, object>
+				{
+					{ "s", new Dictionary<string, object> { { "65539", "e," + GameServer.Players.Now() + ",0," + defenderId } } },
+				};
+				attacker(r);
+			});
+			Boot(HomeBaseLoaded);
+			Run("click Button Attack");
+			Assert.True(RunUntil(() => Application.loadedLevelName == "MetaScene2" && HostProgram.FindByPath("Sectors/Sector X:11 Y:7") != null, 600));
+			Run("click Sectors/Sector X:11 Y:7", "frames 3", "click SectorContextMenu(Clone)/Table/Button 1");
+			Assert.True(RunUntil(() => Sleep() && Label("Label", "Button Attack") == "Attack", 1000));
+			Run("click HUD/Button Attack", "wait 5", "click PVP/Button Loadout");
+			Assert.True(RunUntil(() => HostProgram.FindByPath("DeployZone(Clone)") != null, 600));
+			Run("press DeployZone(Clone)");
+		}
+
+		// The defender's walls on the cells from x0 to x1 and z0 to z1 (not included) that are on the edge of that box.
+		static Action<Dictionary<string, object>> WallLine(int x0, int x1, int z0, int z1)
+		{
+			List<string> xs = new List<string>(), zs = new List<string>();
+			for (int x = x0; x < x1; x++)
+			{
+				for (int z = z0; z < z1; z++)
+				{
+					if (x == x0 || x == x1 - 1 || z == z0 || z == z1 - 1)
+					{
+						xs.Add(x.ToString());
+						zs.Add(z.ToString());
+					}
+				}
+			}
+			return r =>
+			{
+				Part(r, "world")["w"] = new Dictionary<string, object> { { "v", 1 }, { "w", new Dictionary<string, object>
+					{ { "wall01", new Dictionary<string, object> { { "x", string.Join(",", xs) }, { "y", string.Join(",", zs) } } } } } };
+				Part(r, "player")["i"] = new Dictionary<string, object> { { "wall01", 0 } };
+			};
 		}
 	}
 }

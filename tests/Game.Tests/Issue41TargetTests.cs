@@ -18,31 +18,13 @@ namespace Game.Tests
 		{
 			string log = CaptureOutput(() =>
 			{
-				Boot(HomeBaseShown);
-				int defender = CYTATEC.instance.getUserId();
-				PlayerPrefs.DeleteKey(CYTATEC.PREF_USER_ID);
-				Boot(HomeBaseShown);
-				Edit(CYTATEC.instance.getUserId(), r =>
+				DropInAFightFromTheMap(r => { }, r =>
 				{
 					Dictionary<string, object> player = Part(r, "player");
-					player[Player.PLAYER_POINTS] = 0;
-					player[Player.PLAYER_INITIAL_TARGETS] = 0;
 					player[Player.PLAYER_TUTORIAL] = new Dictionary<string, object> { { "d", new List<object> { 1 } } };
-					player["i"] = new Dictionary<string, object> { { "hangar01", 1 } };
 					player["md"] = MiniJSON.Json.Deserialize("{\"m\":{\"1\":{\"t\":\"mech02_01\",\"d\":0,\"l\":{\"1\":\"missile01\"}}},\"o\":[\"1\"]}");
-					((Dictionary<string, object>)r["data"])["meta"] = new Dictionary<string, object>
-					{
-						{ "s", new Dictionary<string, object> { { "65539", "e," + GameServer.Players.Now() + ",0," + defender } } },
-					};
 				});
-				Boot(HomeBaseLoaded);
-				Run("click Button Attack");
-				Assert.True(RunUntil(() => Application.loadedLevelName == "MetaScene2" && HostProgram.FindByPath("Sectors/Sector X:11 Y:7") != null, 600));
-				Run("click Sectors/Sector X:11 Y:7", "frames 3", "click SectorContextMenu(Clone)/Table/Button 1");
-				Assert.True(RunUntil(() => Sleep() && Label("Label", "Button Attack") == "Attack", 1000));
-				Run("click HUD/Button Attack", "wait 5", "click PVP/Button Loadout");
-				Assert.True(RunUntil(() => HostProgram.FindByPath("DeployZone(Clone)") != null, 600));
-				Run("press DeployZone(Clone)", "wait 2", "press Turret02_01(Clone)", "wait 20");
+				Run("wait 2", "press Turret02_01(Clone)", "wait 20");
 
 				PlayerAI ai = ObjectManager.instance.PlayerMechs[0].GetComponent<PlayerAI>();
 				ObjectManager.Store store = ObjectManager.instance.getStore(ai.gameObject.GetInstanceID());
