@@ -35,8 +35,6 @@ namespace world
 			}
 
 			player.defensiveRewards(invasionData, transactionId);
-
-			player.Transactions.done(transactionId);
 		}
 
 		/// <summary>

@@ -625,6 +625,8 @@ namespace world
                     m_mechMarkers.AddRange(mechMarkers);
                 }
 
+                // Done once the world has its kills and walls too: the player's handler ran first.
+                Player.getPlayer(UserSerialization.ELocation.Home).Transactions.done(int.Parse(sd["id"].ToString()));
             }
         }
 
