@@ -43,12 +43,19 @@ public class EnemyWallAI : UnitAI {
   }
 
   /// <summary>
-  /// The wall is shot down: the cell that WallManager took for it is free to walk through.
+  /// The wall is shot down: the cell that WallManager took for it is free to walk through, and
+  /// WallManager marks it destroyed (the invasion's walls destroyed), its sensor left out of the
+  /// fight with the destroyed wall's mesh.
   /// </summary>
   public override void Killed() {
     UnityEngine.Vector3 pos = transform.position;
     world.WorldGrid.instance.Unregister(gameObject.GetInstanceID(), (int)pos.x, (int)pos.z, 1, ObjectTemplate.Templates[m_template.Id].PathType);
-    base.Killed();
+    string wallId = null;
+    world.WallManager.Instance.wallExists((int)pos.x, (int)pos.z, ref wallId);
+    world.WallManager.Instance.destroyWall((int)pos.x, (int)pos.z, wallId, true, true);
+    Engine.ObjectManager.instance.addToDestroy(gameObject);
+    Destroy(GetComponent<BodyModule>());
+    Destroy(this);
   }
 
   public override bool preventsDefeat() {

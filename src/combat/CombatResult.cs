@@ -128,6 +128,7 @@ namespace combat
 				{ "rs", win },
 				{ "lr", lost },
 				{ "k", string.Join(",", s_killed.ToArray()) },
+				{ "w", WallManager.Instance.serializeDestroyedWalls() },
 				{ "m", MeritTemplate.serializeDefense() },
 				{ "cr", player.CommandRank },
 				{ "rt", rating },
