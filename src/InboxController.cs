@@ -62,11 +62,10 @@ public class InboxController : MonoBehaviour
 		GameObject rowTemplate = UnityUtils.getTransform(grid.gameObject, "Row").gameObject;
 		rowTemplate.SetActive(false);
 
-		Transform empty = UnityUtils.getTransform(gameObject, "Label Empty");
-		empty.gameObject.SetActive(messages.Count == 0);
+		UnityUtils.getTransform(gameObject, "Label Empty").gameObject.SetActive(false);
 		if (messages.Count == 0)
 		{
-			NGUIUtils.setLabel(gameObject, "Label Empty", Localizer.lookup("ui", "inbox_empty"));
+			showEmpty();
 			return;
 		}
 		long now = TimeUtils.getServerTime();
@@ -109,6 +108,28 @@ public class InboxController : MonoBehaviour
 		}
 	}
 
+	private void showEmpty()
+	{
+		UnityUtils.getTransform(gameObject, "Label Empty").gameObject.SetActive(true);
+		NGUIUtils.setLabel(gameObject, "Label Empty", Localizer.lookup("ui", "inbox_empty"));
+	}
+
+	/// <summary>
+	/// A deleted message's row goes; once no row is left, the log says it is empty.
+	/// </summary>
+	private void onRowDeleted(GameObject row)
+	{
+		Destroy(row);
+		foreach (Transform child in row.transform.parent)
+		{
+			if (child.gameObject != row && child.gameObject.activeSelf)
+			{
+				return;
+			}
+		}
+		showEmpty();
+	}
+
 	/// <summary>
 	/// The row's handler by the message's type: an invasion (its replay and the attacker's card),
 	/// a player's message or an alliance's (delete), a challenge (the challenger's card), a replay
@@ -128,7 +149,7 @@ public class InboxController : MonoBehaviour
 		case UserSerialization.TRANSACTION_ALLIANCE_KICK:
 		case UserSerialization.TRANSACTION_ALLIANCE_MESSAGE:
 			world.ui.MessageInboxItemHandler handler = new world.ui.MessageInboxItemHandler(message, m_notifs);
-			handler.OnMessageDeleted = delegate { Destroy(row); };
+			handler.OnMessageDeleted = delegate { onRowDeleted(row); };
 			// Shown is read: SocialNotifs counts it no more.
 			Player.getPlayer(UserSerialization.ELocation.Home).Transactions.done(handler.TransactionId);
 			return handler;

@@ -68,6 +68,7 @@ public class MechProgressController : MonoBehaviour
 		blur.Parent = transform;
 		blur.Depth = 0;
 
+		UnityUtils.convertStrings(gameObject);
 		NGUIUtils.setLabel(gameObject, "Label Header", Localizer.lookup("ui", "mechProgress_header"));
 		NGUIUtils.setLabel(gameObject, "Label Name", m_template.Name);
 		NGUIUtils.setLabel(gameObject, "Label Desc", m_template.Desc);

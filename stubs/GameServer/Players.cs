@@ -80,7 +80,10 @@ namespace GameServer
 		public void Save(Dictionary<string, object> player)
 		{
 			player["date_modified"] = Now();
-			File.WriteAllText(Path.Combine(m_folder, player["id"] + ".json"), Json.Write(player));
+			// Written beside it, then moved over it: a host that quits mid-write leaves the last whole file.
+			string file = Path.Combine(m_folder, player["id"] + ".json");
+			File.WriteAllText(file + ".tmp", Json.Write(player));
+			File.Move(file + ".tmp", file, true);
 		}
 
 		// The shared record of that kind and id; null when there is none.

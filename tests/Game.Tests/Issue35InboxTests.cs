@@ -19,7 +19,7 @@ namespace Game.Tests
 		}
 
 		// The invitation's row shows its sender and text on the message's rung, and its Delete deletes it
-		// on the server.
+		// on the server; the log, left without a row, says so.
 		[Fact]
 		public void AnAllianceInvitationsRowGetsTheMessagesHandler()
 		{
@@ -32,6 +32,7 @@ namespace Game.Tests
 			HostProgram.Execute("click 000/RungMessage/Button04", TextWriter.Null);
 			HostProgram.Execute("wait 2", TextWriter.Null);
 			Assert.Empty((List<object>)StoredPlayer()["inbox"]);
+			Assert.Equal("No messages yet.", Label("Label Empty"));
 		}
 
 		// A message is counted on the log's badge until the log shows it; the server keeps it read, so
