@@ -222,7 +222,6 @@ public class CombatInstance : MonoBehaviour
 				m_deployed.Enqueue(id);
 			}
 		}
-		m_targetPanel.initForCombat();
 		m_mechSelection.active(true);
 	}
 
@@ -318,6 +317,7 @@ public class CombatInstance : MonoBehaviour
 		loading.AsyncSceneLoader.loadComplete(net.CYTATEC.instance.getUserId());
 		m_targetPanel = new combat.TargetPlayerPanel();
 		m_targetPanel.init();
+		m_targetPanel.initForCombat();
 
 		setPhase(new combat.phase.Init());
 	}

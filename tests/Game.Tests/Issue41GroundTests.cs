@@ -38,7 +38,7 @@ namespace Game.Tests
 		}
 		// Two new players; the second, with its first rig and past the tutorial's battles, fights the first
 		// (edited by defender, the second by attacker) from the map, up to its drop.
-		void DropInAFightFromTheMap(Action<Dictionary<string, object>> defender, Action<Dictionary<string, object>> attacker)
+		void DropInAFightFromTheMap(Action<Dictionary<string, object>> defender, Action<Dictionary<string, object>> attacker, bool drop = true)
 		{
 			Boot(HomeBaseShown);
 			int defenderId = CYTATEC.instance.getUserId();
@@ -60,6 +60,10 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => Application.loadedLevelName == "MetaScene2" && HostProgram.FindByPath("Sectors/Sector X:11 Y:7") != null, 600));
 			Run("click Sectors/Sector X:11 Y:7", "frames 3", "click SectorContextMenu(Clone)/Table/Button 1");
 			Assert.True(RunUntil(() => Sleep() && Label("Label", "Button Attack") == "Attack", 1000));
+			if (!drop)
+			{
+				return;
+			}
 			Run("click HUD/Button Attack", "wait 5", "click PVP/Button Loadout");
 			Assert.True(RunUntil(() => HostProgram.FindByPath("DeployZone(Clone)") != null, 600));
 			Run("press DeployZone(Clone)");
