@@ -5,8 +5,8 @@ using UnityEngine;
 using utils;
 
 /// <summary>
-/// Starts the friends: the chat's roster, which comes with its connection, and the game ids of
-/// the Game Center friends.
+/// Starts the friends: the chat's roster, which comes with its connection, the game ids of
+/// the Game Center friends and, linked, the Play Games friends.
 /// </summary>
 public class InitFriends : BatchJob {
 
@@ -19,6 +19,7 @@ public class InitFriends : BatchJob {
 		BuddyList friends = ChatController.Instance.GetBuddyManager().GetBuddyList();
 		Debug.Log("[InitFriends] " + friends.Count() + " friends in the chat's roster, chat " + ChatController.Instance.ServiceState);
 		GameCenterManager.lookupGameUserIdsForFriendIds();
+		if (PlayGameServicesManager.linked) PlayGameServicesManager.loadFriends(null);
 		OnComplete();
 	}
 }

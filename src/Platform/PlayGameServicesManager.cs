@@ -158,8 +158,9 @@ namespace Platform
 
 		/// <summary>
 		/// Asks whether to load the other game account on this Play Games account. No keeps this
-		/// one and ignores that account from now on; Yes signs out of this one, the next session
-		/// loads the other. onPopupClosed runs either way.
+		/// one and ignores that account from now on; Yes signs out of Play Games and forgets the
+		/// ignored id: the game account stays this one, and the next session asks again.
+		/// onPopupClosed runs either way.
 		/// </summary>
 		public static void showOverwritePrompt(Callback onPopupClosed)
 		{
