@@ -3,6 +3,7 @@
 // the invasion in its inbox, and the attacker an attack entry in its own.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace GameServer
 {
@@ -17,8 +18,9 @@ namespace GameServer
 		// XP to its tier points; its rating moves by "rt", the support powers used ("pw") leave its own,
 		// and a tutorial target beaten is a battle less in "it". A player attacked gets the invasion
 		// ("inv", with the attacker's id and name, and the code of the fight's record, kept with the
-		// replays, as its metadata) and its rating moves by the invasion's "drt". The answer is the
-		// outcome kept (w, xp, rt, m), with the attacker's resources and points.
+		// replays, as its metadata) and its rating moves by the invasion's "drt"; the walls it shot down
+		// (the invasion's "w") join its destroyed walls ("dw"), which its repair saves empty. The answer
+		// is the outcome kept (w, xp, rt, m), with the attacker's resources and points.
 		object CompleteCombat(Dictionary<string, object> player, Dictionary<string, object> args)
 		{
 			Dictionary<string, object> blob = Blob(player, "player");
@@ -64,6 +66,17 @@ namespace GameServer
 				AddToInbox(target, player, "inv", invasion)["metadata"] = code;
 				Dictionary<string, object> targetBlob = Blob(target, "player");
 				targetBlob["rt"] = Rating(target) + Convert.ToInt64(invasion["drt"]);
+				Dictionary<string, object> destroyed = Part(Blob(target, "world"), "dw");
+				destroyed["v"] = 1L;
+				destroyed = Part(destroyed, "w");
+				foreach (KeyValuePair<string, object> type in (Dictionary<string, object>)((Dictionary<string, object>)invasion["w"])["w"])
+				{
+					Dictionary<string, object> cells = Part(destroyed, type.Key), shot = (Dictionary<string, object>)type.Value;
+					foreach (string axis in new[] { "x", "y" })
+					{
+						cells[axis] = string.Join(",", new[] { cells.ContainsKey(axis) ? cells[axis] : "", shot[axis] }.Where(c => c.ToString().Length > 0));
+					}
+				}
 				m_players.Save(target);
 				AddToInbox(player, player, "atk", new Dictionary<string, object>
 				{
