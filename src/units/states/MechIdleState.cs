@@ -51,7 +51,8 @@ namespace units.states {
         m_gridUpdated = false;
         Vector3 order = PathManager.Instance.validate( m_ai.Destination );
         Vector3 reach = WorldGrid.instance.getClearPos( store.position, order, m_id, 0, false, m_ai.attacker(), m_ai.Large );
-        if ( reach != order && Vector2.Distance( new Vector2( reach.x, reach.z ), new Vector2( store.position.x, store.position.z ) ) > AVOID_DISTANCE ) {
+        Vector2 to = new Vector2( order.x, order.z );
+        if ( Vector2.Distance( new Vector2( reach.x, reach.z ), to ) + AVOID_DISTANCE < Vector2.Distance( new Vector2( store.position.x, store.position.z ), to ) ) {
           return EResult.ESuccess;
         }
       }
