@@ -10,7 +10,8 @@ namespace Game.Tests
 		// In a fight from the map, the defender's base is walled all round (x and z 11 to 28): the rig sent
 		// at the turret (20, 26) walks round to the cell nearest it, shoots a wall down and goes through the gap
 		// to the turret, never on a standing wall's cell; the walls left stand. The fight quit, the wall shot
-		// down is the invasion's: the defender's next start shows it destroyed, the others standing.
+		// down is the invasion's: the defender's next start, and the one after it, show it destroyed, the others
+		// standing.
 		[Fact]
 		public void ARigShootsAWallDownAndGoesThroughTheGap()
 		{
@@ -39,6 +40,8 @@ namespace Game.Tests
 				PlayerPrefs.SetInt(net.CYTATEC.PREF_USER_ID, defender);
 				Boot(HomeBaseLoaded);
 				Assert.True(WallManager.Instance.isDestroyed(gap / 100, gap % 100) && !WallManager.Instance.isDestroyed(11, 20));
+				Boot(HomeBaseLoaded);
+				Assert.True(WallManager.Instance.isDestroyed(gap / 100, gap % 100));
 			});
 			Assert.DoesNotContain("Exception", log);
 		}
