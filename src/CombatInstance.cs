@@ -331,10 +331,10 @@ public class CombatInstance : MonoBehaviour
 		// The units' places as the AI thread reads them this frame.
 		ObjectManager.instance.store();
 		// A replayed battle's events that are due reach the units before their pass, as the live
-		// fight's orders and crits did.
+		// fight's crits did; its orders wait for the phase's update (ReplayBattle), where the live input gave them.
 		if (combat.CombatState.Mode == combat.CombatState.EMode.Replay && combat.CombatState.PhaseState == combat.CombatState.EPhaseState.Active)
 		{
-			combat.CombatState.Replay.execute();
+			combat.CombatState.Replay.execute(false);
 		}
 		s_aiProcess.update(Time.deltaTime);
 		// The AI thread's pass of this frame is done before its events run.

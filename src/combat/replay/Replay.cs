@@ -19,6 +19,8 @@ namespace combat.replay
 	{
 		public const int VERSION = 2;
 		private const float FADE_TIME = 0.4f;
+		// The kinds of the orders given by the player's input (WorldInput.update, in the phase's update).
+		private static readonly List<string> ORDERS = new List<string> { "move", "abilityStart", "ability" };
 
 		public int Version = VERSION;
 		public List<Mech> Mechs;
@@ -71,11 +73,12 @@ namespace combat.replay
 		}
 
 		/// <summary>
-		/// Plays the recorded events that are due, in the order they were recorded.
+		/// Plays the recorded events that are due, in the order they were recorded; with orders false, only
+		/// those before the first order of the player (ORDERS), which the live fight gave after its units' pass.
 		/// </summary>
-		public void execute()
+		public void execute(bool orders = true)
 		{
-			while (m_nextEvent < m_events.Count && m_eventTimes[m_nextEvent] <= Time)
+			while (m_nextEvent < m_events.Count && m_eventTimes[m_nextEvent] <= Time && (orders || !ORDERS.Contains(m_events[m_nextEvent].save()[0].ToString())))
 			{
 				combat.Event e = m_events[m_nextEvent];
 				++m_nextEvent;
