@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Issue 41's walls in a fight: they are shot down, and the way opens where they stood.
+	// Walls in a fight: they are shot down, and the way opens where they stood.
 	public partial class StartTests
 	{
 		// In a fight from the map, the defender's base is walled all round (x and z 11 to 28): the rig sent
@@ -42,6 +42,24 @@ namespace Game.Tests
 				Assert.True(WallManager.Instance.isDestroyed(gap / 100, gap % 100) && !WallManager.Instance.isDestroyed(11, 20));
 				Boot(HomeBaseLoaded);
 				Assert.True(WallManager.Instance.isDestroyed(gap / 100, gap % 100));
+			});
+			Assert.DoesNotContain("Exception", log);
+		}
+
+		// In a fight from the map, a ring of 16 walls (x 24 to 28, z 10 to 14) stands round the point (26, 12):
+		// the rig sent there stops at the cell nearest it outside, (26, 15), shoots the wall in front of it down
+		// and goes through the gap to its point.
+		[Fact]
+		public void ARigSentInsideARingOfWallsGoesThroughTheGapToItsPoint()
+		{
+			string log = CaptureOutput(() =>
+			{
+				DropInAFightFromTheMap(WallLine(24, 29, 10, 15), r => { });
+				Run("wait 3");
+				Input.Tap(Camera.main.WorldToScreenPoint(new Vector3(26f, 0f, 12f)));
+				Transform rig = Engine.ObjectManager.instance.PlayerMechs[0].transform;
+				Assert.True(RunUntil(() => Sleep() && Vector2.Distance(new Vector2(rig.position.x, rig.position.z), new Vector2(26f, 12f)) < 0.5f, 1500), rig.position.ToString());
+				Assert.True(WallManager.Instance.isDestroyed(26, 14));
 			});
 			Assert.DoesNotContain("Exception", log);
 		}
