@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Issue 41's ground: the target's structures and walls stand on the fight's grid.
+	// The fight's ground: the target's structures and walls stand on the fight's grid, its loot on show from the scout.
 	public partial class StartTests
 	{
 		// In a fight from the map, a wall line of the defender's (x 14 to 29 at z 12) stands across the
@@ -37,7 +37,7 @@ namespace Game.Tests
 			Assert.DoesNotContain("Exception", log);
 		}
 		// Two new players; the second, with its first rig and past the tutorial's battles, fights the first
-		// (edited by defender, the second by attacker) from the map, up to its drop.
+		// (edited by defender, the second by attacker) from the map, up to its drop (or, drop false, its scout).
 		void DropInAFightFromTheMap(Action<Dictionary<string, object>> defender, Action<Dictionary<string, object>> attacker, bool drop = true)
 		{
 			Boot(HomeBaseShown);
@@ -90,6 +90,24 @@ namespace Game.Tests
 					{ { "wall01", new Dictionary<string, object> { { "x", string.Join(",", xs) }, { "y", string.Join(",", zs) } } } } } };
 				Part(r, "player")["i"] = new Dictionary<string, object> { { "wall01", 0 } };
 			};
+		}
+
+		// A scout from the map shows the loot the target holds above its protection (1,500 of 4,000)
+		// before any drop.
+		[Fact]
+		public void AScoutFromTheMapShowsTheTargetsAvailableLootBeforeAnyDrop()
+		{
+			string log = CaptureOutput(() =>
+			{
+				DropInAFightFromTheMap(r =>
+				{
+					Part(r, "player")["r"] = new List<object> { 4000, 4000, 50 };
+					Part(r, "player")[Player.PLAYER_POINTS] = 0;
+				}, r => { }, false);
+				Assert.Equal("0/1,500", Label("Label_Resource"));
+				Assert.Equal("0/1,500", Label("Label_Credits"));
+			});
+			Assert.DoesNotContain("Exception", log);
 		}
 	}
 }
