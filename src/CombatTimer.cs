@@ -41,11 +41,10 @@ public class CombatTimer : MonoBehaviour
 		CombatDispatcher.instance.OnEnd -= onEnd;
 	}
 
-	// A replay ends where its record does, so its timer does not run.
 	private void onCombatStart()
 	{
 		m_remaining = settings.Settings.CombatTimerSeconds;
-		m_running = CombatState.Mode != CombatState.EMode.Replay;
+		m_running = true;
 		bool hidden = CombatState.TutorialTarget != null && CombatState.TutorialTarget.HideCombatTimer;
 		m_label.gameObject.SetActive(!hidden);
 		show();
@@ -69,7 +68,8 @@ public class CombatTimer : MonoBehaviour
 		}
 		m_remaining = Mathf.Max(0f, m_remaining - Time.deltaTime);
 		show();
-		if (m_remaining <= 0f)
+		// A replay's timer counts down as the fight's did, but the replay ends where its record does.
+		if (m_remaining <= 0f && CombatState.Mode != CombatState.EMode.Replay)
 		{
 			CombatDispatcher.instance.OnEnd(false, true);
 		}

@@ -226,6 +226,30 @@ namespace Game.Tests
 			Assert.Equal(0.3f, global.Options.MusicVolume);
 		}
 
+		// A transfer code obtained in the settings is refused on its own account's device; redeemed on a
+		// second device, that device's next start is the account's.
+		[Fact]
+		public void ARedeemedTransferCodeMakesTheNextStartThatAccount()
+		{
+			Boot(HomeBaseShown);
+			int owner = CYTATEC.instance.getUserId();
+			Run("click HUD/Button Settings", "frames 5", "click Obtain/Button Obtain", "wait 1");
+			string code = Label("Label Code", "Obtain");
+			string[] redeem = { "type Redeem/Label Code " + code, "click Redeem/Button", "wait 1", "click AlertItem(Clone)/2Buttons/Button02", "wait 1" };
+			Run(redeem);
+			Assert.Equal(utils.Localizer.lookup("ui", "transfer_collision_self", utils.Localizer.sub("transfer_player_name", StoredPlayer()["name"].ToString())),
+				Label("Message", "Alert(Clone)"));
+
+			PlayerPrefs.DeleteKey(CYTATEC.PREF_USER_ID);
+			Boot(HomeBaseShown);
+			Assert.NotEqual(owner, CYTATEC.instance.getUserId());
+			Run("click HUD/Button Settings", "frames 5");
+			Run(redeem);
+			Assert.True(RunUntil(() => Sleep() && HomeBaseShown(null), 2000));
+			Assert.Equal(owner, CYTATEC.instance.getUserId());
+			Assert.Equal(owner, PlayerPrefs.GetInt(CYTATEC.PREF_USER_ID));
+		}
+
 		// The animation viewer's scene, started by name once the boot has loaded the game's data, shows
 		// its mech and turns it.
 		[Fact]

@@ -36,6 +36,24 @@ namespace Game.Tests
 			});
 			Assert.DoesNotContain("Exception", log);
 		}
+		// In a fight from the map, a rig dropped and given no order shoots what is in range and stays where
+		// it landed when a structure falls (the grid changes); it does not walk to the map's corner.
+		[Fact]
+		public void ARigGivenNoOrderStaysWhereItLandedAfterAStructureFalls()
+		{
+			string log = CaptureOutput(() =>
+			{
+				DropInAFightFromTheMap(r => { }, r => { });
+				Run("wait 3");
+				Transform rig = Engine.ObjectManager.instance.PlayerMechs[0].transform;
+				Vector3 landed = rig.position;
+				int structures = Engine.ObjectManager.instance.EnemyUnits.Count;
+				Assert.True(RunUntil(() => Engine.ObjectManager.instance.EnemyUnits.Count < structures, 1200));
+				Run("wait 5");
+				Assert.InRange(Vector3.Distance(rig.position, landed), 0f, 0.5f);
+			});
+			Assert.DoesNotContain("Exception", log);
+		}
 		// Two new players; the second, with its first rig and past the tutorial's battles, fights the first
 		// (edited by defender, the second by attacker) from the map, up to its drop (or, drop false, its scout).
 		void DropInAFightFromTheMap(Action<Dictionary<string, object>> defender, Action<Dictionary<string, object>> attacker, bool drop = true)

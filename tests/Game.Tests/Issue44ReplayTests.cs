@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using combat;
 using UnityEngine;
@@ -10,14 +11,20 @@ namespace Game.Tests
 	{
 		// A fight from the map with two move orders, watched again from the defender's log: the replay gives the
 		// orders after the units' pass of their frame, as the fight did, and destroys what the fight destroyed, in
-		// the same order and at the same times of the fight's clock.
+		// the same order and at the same times of the fight's clock; its timer counts down as the fight's did.
 		[Fact]
 		public void AReplayDestroysTheStructuresThatTheFightDestroyedAtTheirTimes()
 		{
 			List<string> live = new List<string>(), replayed = new List<string>(), falls = live;
 			CombatDispatcher.onDataEvent killed = data => falls.Add(Engine.ObjectManager.instance.getEntry(((CombatDispatcher.UnitKilledData)data).id).obj.name
 				+ " at " + CombatState.Replay.Time.ToString("F2"));
-			CombatDispatcher.onEvent end = () => falls.Add("end");
+			List<int> timers = new List<int>();
+			CombatDispatcher.onEvent end = () =>
+			{
+				falls.Add("end");
+				string[] time = Label("Label", "Timer").Split(':');
+				timers.Add(int.Parse(time[0]) * 60 + int.Parse(time[1]));
+			};
 			CombatDispatcher.instance.OnUnitKilled += killed;
 			CombatDispatcher.instance.OnCombatComplete += end;
 			string log;
@@ -43,6 +50,7 @@ namespace Game.Tests
 				CombatDispatcher.instance.OnCombatComplete -= end;
 			}
 			Assert.Equal(live, replayed);
+			Assert.InRange(timers[1], timers[0] - 1, Math.Min(timers[0] + 1, 179));
 			Assert.DoesNotContain("Exception", log);
 		}
 	}

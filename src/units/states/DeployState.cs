@@ -26,8 +26,6 @@ namespace units.states {
       m_timeout = m_seconds;
       m_moveOrdered = false;
       m_ai.Deploying = true;
-      // Where it lands is where it stands until it is given an order.
-      m_ai.Destination = m_ai.transform.position;
       StateDispatcher.instance.OnSetDestination += onSetDestination;
       return EResult.EContinue;
     }
@@ -35,7 +33,13 @@ namespace units.states {
     public override State.EResult update( float time ) {
       m_timeout -= time;
       if ( m_timeout <= 0f ) {
-        return m_moveOrdered ? EResult.EFailure : EResult.ESuccess;
+        if ( m_moveOrdered ) {
+          return EResult.EFailure;
+        }
+        // Where it landed is where it stands until it is given an order; it is placed after it
+        // enters this state.
+        m_ai.Destination = m_ai.transform.position;
+        return EResult.ESuccess;
       }
       return EResult.EContinue;
     }
