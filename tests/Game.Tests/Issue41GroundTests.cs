@@ -36,15 +36,17 @@ namespace Game.Tests
 			});
 			Assert.DoesNotContain("Exception", log);
 		}
-		// In a fight from the map, a rig dropped and given no order shoots what is in range and stays where
-		// it landed when a structure falls (the grid changes); it does not walk to the map's corner.
+		// In a fight from the map, a rig dropped some seconds in and given no order shoots what is in range
+		// and stays where it landed when a structure falls (the grid changes); it does not walk to the map's corner.
 		[Fact]
 		public void ARigGivenNoOrderStaysWhereItLandedAfterAStructureFalls()
 		{
 			string log = CaptureOutput(() =>
 			{
-				DropInAFightFromTheMap(r => { }, r => { });
-				Run("wait 3");
+				DropInAFightFromTheMap(r => { }, r => { }, false);
+				Run("click HUD/Button Attack", "wait 5", "click PVP/Button Loadout");
+				Assert.True(RunUntil(() => HostProgram.FindByPath("DeployZone(Clone)") != null, 600));
+				Run("wait 5", "press DeployZone(Clone)", "wait 3");
 				Transform rig = Engine.ObjectManager.instance.PlayerMechs[0].transform;
 				Vector3 landed = rig.position;
 				int structures = Engine.ObjectManager.instance.EnemyUnits.Count;
