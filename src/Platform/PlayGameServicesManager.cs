@@ -139,12 +139,14 @@ namespace Platform
 		}
 
 		/// <summary>
-		/// Offered when the session named another game account on this Play Games account: not
-		/// this player, not an id the player chose to ignore, and only after the tutorial's
-		/// prompt step.
+		/// Offered to a device signed in to Play Games when the session named another game account
+		/// on that Play Games account: not this player, not an id the player chose to ignore, and
+		/// only after the tutorial's prompt step.
 		/// </summary>
 		public static bool shouldShowOverwritePrompt(Player player)
 		{
+			if (!loggedIn) return false;
+
 			if (string.IsNullOrEmpty(s_promptUserId) && string.IsNullOrEmpty(s_promptUserName)) return false;
 
 			if (s_promptUserId == CYTATEC.instance.getUserId().ToString()) return false;
@@ -159,7 +161,8 @@ namespace Platform
 		/// <summary>
 		/// Asks whether to load the other game account on this Play Games account. No keeps this
 		/// one and ignores that account from now on; Yes signs out of Play Games and forgets the
-		/// ignored id: the game account stays this one, and the next session asks again.
+		/// ignored id: the game account stays this one, and it is asked again only once the device
+		/// signs in to Play Games again.
 		/// onPopupClosed runs either way.
 		/// </summary>
 		public static void showOverwritePrompt(Callback onPopupClosed)

@@ -184,6 +184,28 @@ namespace Game.Tests
 			Assert.False(Platform.PlayGameServicesManager.loggedIn);
 		}
 
+		// A second player linking a Play Games account that another player holds is refused; its next
+		// start, signed in, offers to sign out, and after that Yes the next start offers nothing.
+		[Fact]
+		public void ThePlayGamesOverwritePromptShowsOnASignedInDeviceAndNotAfterItsYes()
+		{
+			BootPastTheBuildMenu("[500,1000,50]", 1);
+			Run("click HUD/Button Settings", "frames 5", "click Google/Button", "wait 2", "click AlertItem(Clone)/1Button/Button01", "wait 1");
+			string owner = StoredPlayer()["name"].ToString();
+			PlayerPrefs.DeleteKey(CYTATEC.PREF_USER_ID);
+			BootPastTheBuildMenu("[500,1000,50]", 1);
+			Run("click Alert(Clone)/2Buttons/Button02", "wait 2");
+			Assert.True(StoredPlayer().ContainsKey("gpgs_prompt"));
+
+			Boot(log => HomeBaseShown(log) && !string.IsNullOrEmpty(Label("Message", "Alert(Clone)")));
+			Assert.Equal(utils.Localizer.lookup("notices", "gPlayOverwritePrompt", utils.Localizer.sub("name", owner)), Label("Message", "Alert(Clone)"));
+			Run("wait 1", "click Alert(Clone)/2Buttons/Button02", "wait 1");
+			Assert.False(Platform.PlayGameServicesManager.loggedIn);
+			Boot(HomeBaseShown);
+			EngineHost.RunFrames(30);
+			Assert.Null(Label("Message", "Alert(Clone)"));
+		}
+
 		// The objective's "show me" points at its structure: the turret's menu opens as a tap opens it.
 		[Fact]
 		public void TheObjectivesShowMeOpensTheMenuOfItsStructure()
