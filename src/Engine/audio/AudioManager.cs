@@ -122,6 +122,7 @@ namespace Engine.audio
 		public void playMusic( string templateName )
 		{
 			if ( MUSIC_ENABLED && !AudioManager.isNativeMusicPlaying ) {
+				halt(MUSIC_ID);
 				queue(templateName, MUSIC_ID);
 				m_musicTemplate = templateName;
 			}
@@ -157,7 +158,10 @@ namespace Engine.audio
 		public void checkMusic(string templateName)
 		{
 			if (isGameMusicPlaying && AudioManager.isNativeMusicPlaying)
-				halt(0);
+			{
+				halt(MUSIC_ID);
+				m_musicTemplate = null;
+			}
 			else if (!isGameMusicPlaying && !AudioManager.isNativeMusicPlaying)
 				playMusic(templateName);
 		}
