@@ -26,6 +26,8 @@ public class InitTemplates: utils.BatchJob {
 
 		Dictionary<string,object> config = ConfigManager.config;
 
+		bool parsed = false;
+
 		// Order matters: PreInit runs before the templates and Init after ComponentTemplate and
 		// BoostTemplate.
 		try {
@@ -81,9 +83,13 @@ public class InitTemplates: utils.BatchJob {
 
 			// The raw config is released only after every reader has used it.
 			ConfigManager.destroy();
+			parsed = true;
 			OnComplete();
 		} catch (Exception e) {
 			Logger.Exception( e);
+			// A throw from a job that OnComplete starts must not complete this job twice.
+			if (!parsed)
+				OnComplete();
 		}
 	}
 
