@@ -265,7 +265,7 @@ public static class MeshUtils
 		vertices[0] = Vector3.zero;
 		for (int i = 1; i < numPoints; i++)
 		{
-			vertices[i] = new Vector3(radius * Mathf.Sin(i * angleSlice + radStart), 0, radius * Mathf.Cos(i * angleSlice + radStart));
+			vertices[i] = new Vector3(radius * Mathf.Sin((i - 1) * angleSlice + radStart), 0, radius * Mathf.Cos((i - 1) * angleSlice + radStart));
 			normals[i]  = Vector3.up;
 		}
 		
@@ -444,7 +444,7 @@ public static class MeshUtils
 		//create a hex prism with the specified radius and heightRadius
 		//create the hex
 		
-		int numVertices = numStacks > 0 ? 6*5+1 : 6+1;
+		int numVertices = 6*5+1;
 		Vector3[] verts = new Vector3[numVertices];
 		Vector3[] normals = new Vector3[numVertices];
 		Vector2[] uvs = new Vector2[numVertices];
@@ -494,7 +494,7 @@ public static class MeshUtils
 		int i_ = 0;
 		for (; i_ < 7; i_++)
 		{
-			normals[i_] = trans.MultiplyPoint(Vector3.Normalize(new Vector4(0, 1, 0, 0)));
+			normals[i_] = Vector3.Normalize(trans.MultiplyVector(new Vector4(0, 1, 0, 0)));
 		}
 		for (int i = 0; i < 6; i++)
 		{
