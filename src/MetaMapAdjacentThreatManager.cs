@@ -125,6 +125,8 @@ public class MetaMapAdjacentThreatManager : MonoBehaviour
 		// A repeated start for a pair already shown is ignored.
 		if(!m_activeThreats.ContainsKey(key))
 			m_activeThreats.Add(key, new ThreatInfo(targetID, threatID));
+		else
+			m_expiredThreats.RemoveAll(t => t.TargetID == targetID && t.ThreatID == threatID);
 	}
 
 	void onThreatEnd(int targetID, int threatID)
