@@ -518,6 +518,7 @@ public class MetaMapManager : MonoBehaviour
 	public void SetNavMarker(int sectorID, Color color, bool visible)
 	{
 		var data = getSectorData(sectorID);
+		if (data == null || data.Marker == null) return;
 		data.Marker.SetActive(visible);
 		data.Marker.renderer.material.color = color;
 	}
