@@ -29,6 +29,11 @@ public class MetaMapZoneFXBehaviour
 				
 			m_currentValue						+= speed * Time.deltaTime;
 			
+			if ( m_targetValue > 0.0f && m_targetValue < 1.0f && ( speed > 0.0f ? m_currentValue > m_targetValue : m_currentValue < m_targetValue ) )
+			{
+				m_currentValue					= m_targetValue;
+			}
+			
 			// Dropping below 0 hides the effect, and SetValue with a value above 0 shows it again.
 			if ( m_currentValue < 0.0f )
 			{
