@@ -32,6 +32,8 @@ public class MoveHintBehaviour : MonoBehaviour
 
     void OnDestroy()
     {
+        foreach (var mat in m_materials)
+            Destroy(mat);
         m_materials.Clear();
         m_materials = null;
     }
