@@ -135,7 +135,13 @@ namespace Platform
             if (enabled)
             {
                 string data = Json.Serialize(m_batch);
-                call(m_url + "event/1/mlog", data, mlog_success, mlog_failure);
+                List<Dictionary<string, object>> sent = new List<Dictionary<string, object>>(m_batch);
+                // A failed batch goes back to the front of the queue and is sent with the next
+                // event; resending at once would repeat without pause while offline.
+                call(m_url + "event/1/mlog", data, mlog_success, delegate(string failData)
+                {
+                    m_batch.InsertRange(0, sent);
+                });
                 m_batch.Clear();
             }
 
@@ -150,12 +156,6 @@ namespace Platform
             {
                 mlog();
             }
-        }
-
-        private void mlog_failure (string data)
-        {
-            // just do the mlog_success logic, which will just retry again
-            mlog_success(data);
         }
 
         /// <summary>
