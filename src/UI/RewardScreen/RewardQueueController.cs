@@ -254,7 +254,7 @@ namespace UI.RewardScreen
             GameObject resource = null;
             if (info.Item != null)
             {
-                rewardView.AmountLabel = "+1";
+                rewardView.AmountLabel = "+" + info.TotalNumRewards;
                 ObjectTemplate item;
                 Quaternion qo = Quaternion.identity;
                 // Component templates take precedence over object templates with the same key and
