@@ -108,9 +108,8 @@ namespace UI
         public void toggle()
         {
             m_menuVisible = !m_menuVisible;
-            // An open menu hides the main badge; closing it shows m_displayTotal, which global
-            // updates never change, so this can differ from what updateNotifs shows.
-            setNotif("0 Main", m_menuVisible ? 0 : m_displayTotal);
+            // An open menu hides the main badge; closing it shows the same count updateNotifs shows.
+            setNotif("0 Main", m_menuVisible ? 0 : m_defenses+m_message);
         }
 
         /// <summary>
