@@ -514,10 +514,16 @@ public class WorldInstance : MonoBehaviour
 		m_upgradeManager.dispose();
 		m_upgradeManager = null;
 
-		m_structureModifierManager.dispose();
+		if (m_structureModifierManager != null)
+		{
+			m_structureModifierManager.dispose();
+		}
 		m_structureModifierManager = null;
 
-		m_commandRankButton.dispose();
+		if (m_commandRankButton != null)
+		{
+			m_commandRankButton.dispose();
+		}
 		m_commandRankButton = null;
 
 		TimeUtils.Reset();
