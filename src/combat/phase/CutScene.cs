@@ -113,6 +113,7 @@ namespace combat.phase {
 				Vector3 p = new Vector3(rect.center.x,0.0f,rect.center.y);
 				pos += p;
 				
+				if (m_deployVisuals != null) m_deployDecals.Add(m_deployVisuals);
 				m_deployVisuals = (GameObject) GameObject.Instantiate(utils.TemplateCache.getTemplate("UI/Combat/DeployZone"),
 										p + Vector3.up*0.01f, quat);
 				m_deployVisuals.transform.localScale = scale;
