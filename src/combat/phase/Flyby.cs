@@ -87,9 +87,9 @@ namespace combat.phase
 
       // The settings factors scale this. For example, a factor of 0.5 gives 47.5 world units.
       float extents = 95f;
-      // The shape of the first deploy rect picks the sweep axis. When x > y, width goes on X and
+      // The shape of the first deploy rect picks the sweep axis. When width > height, width goes on X and
       // length on Z; otherwise the two are swapped. This needs at least one rect.
-      if ( rects[ 0 ].x > rects[ 0 ].y )
+      if ( rects[ 0 ].width > rects[ 0 ].height )
       {
         m_startPos = new Vector3( extents * Settings.Flyby_CameraWidthStart,
                                   0,
