@@ -795,7 +795,7 @@ namespace metaMap
                     }
                 }
                 int c1 = 1;
-                for (int i = 0; i < ButtonCosts.Count; ++i)
+                for (int i = 0; i < ButtonCosts[index].Length; ++i)
                 {
                     if (0 != ButtonCosts[index][i])
                     {
