@@ -128,10 +128,12 @@ namespace metaMap.zone
 				MetaMapDispatcher.Instance.OnSectorToZone -= OnSectorToZone;
 			}
 			
+			Transform zoneRoot				= m_zoneClaimedHexMesh != null ? m_zoneClaimedHexMesh.transform.parent : null;
+			
 			foreach ( KeyValuePair<ESubZoneType, MeshFilter> mesh in m_meshesHex )
 			{
 				if ( mesh.Value != null ) 
-					GameObject.Destroy(mesh.Value);
+					DestroyRenderObject(mesh.Value);
 			}
 			m_meshesHex.Clear();
 			m_meshesHex						= null;
@@ -139,14 +141,17 @@ namespace metaMap.zone
 			foreach ( KeyValuePair<EBorderType, MeshFilter> mesh in m_meshesBorder )
 			{
 				if ( mesh.Value != null )
-					GameObject.Destroy(mesh.Value);
+					DestroyRenderObject(mesh.Value);
 			}
 			m_meshesBorder.Clear();
 			m_meshesBorder					= null;
 			
 			if ( m_zoneClaimedHexMesh != null )
-				GameObject.Destroy(m_zoneClaimedHexMesh);
+				DestroyRenderObject(m_zoneClaimedHexMesh);
 			m_zoneClaimedHexMesh			= null;
+			
+			if ( zoneRoot != null )
+				GameObject.Destroy(zoneRoot.gameObject);
 			
 			m_sectors						= null;
 			m_colorsBorder					= null;
@@ -157,6 +162,13 @@ namespace metaMap.zone
 		
 		private void CreateClaimZoneMesh( GameObject zoneGameObject )
 		{}
+
+		private static void DestroyRenderObject( MeshFilter meshFilter )
+		{
+			if ( meshFilter.sharedMesh != null )
+				GameObject.Destroy( meshFilter.sharedMesh );
+			GameObject.Destroy( meshFilter.gameObject );
+		}
 
 		public void OnSectorToZone()
 		{
