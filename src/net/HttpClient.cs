@@ -73,6 +73,7 @@ namespace net
 			{
 				Debug.Log(ERROR_NO_INTERNET_ACCESS);
 				OnFailure(ERROR_NO_INTERNET_ACCESS, null);
+				Destroy(gameObject);
 				return;
 			}
 
@@ -87,7 +88,14 @@ namespace net
 				}
 				else
 				{
-					m_client = (m_form != null) ? new WWW(m_url, m_form) : new WWW(m_url);
+					if (m_form != null)
+					{
+						foreach (KeyValuePair<string, string> h in m_form.headers)
+						{
+							m_headers[h.Key] = h.Value;
+						}
+					}
+					m_client = (m_form != null) ? new WWW(m_url, m_form.data, m_headers) : new WWW(m_url, null, m_headers);
 				}
 				StartCoroutine(WaitForRequest());
 			}

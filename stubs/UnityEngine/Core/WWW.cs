@@ -25,6 +25,16 @@ namespace UnityEngine
 		{
 			return new FormUrlEncodedContent(m_fields);
 		}
+
+		public Dictionary<string, string> headers
+		{
+			get { return new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }; }
+		}
+
+		public byte[] data
+		{
+			get { return Content().ReadAsByteArrayAsync().Result; }
+		}
 	}
 
 	public sealed class WWW : IDisposable
@@ -53,7 +63,7 @@ namespace UnityEngine
 		{
 		}
 
-		public WWW(string url, byte[] postData, Dictionary<string, string> headers) : this(url, HttpMethod.Post, new ByteArrayContent(postData ?? new byte[0]), headers)
+		public WWW(string url, byte[] postData, Dictionary<string, string> headers) : this(url, postData == null ? HttpMethod.Get : HttpMethod.Post, postData == null ? null : new ByteArrayContent(postData), headers)
 		{
 		}
 
