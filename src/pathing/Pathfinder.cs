@@ -316,7 +316,7 @@ namespace pathing
 		{
 			//Get the segment, taking into account that the previous corner is an optimised way point so we should
 			//not include it in the optimising.
-			List<U.Vector2> segmentToOptimize = path.GetRange(fromIndex, U.Mathf.Min(toIndex - fromIndex + 1, path.Count - 1));
+			List<U.Vector2> segmentToOptimize = path.GetRange(fromIndex, U.Mathf.Min(toIndex - fromIndex + 1, path.Count - fromIndex));
 
 			//The corner position relative to the current segment
 			int relativeCornerIndex = getRelativeCornerIndex(fromIndex, toIndex, cornerIndex);

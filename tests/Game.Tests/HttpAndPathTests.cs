@@ -165,6 +165,35 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void APathAroundOneCornerEndsAtItsGoal()
+		{
+			// Free cells are int.MaxValue; a block at x 1..4, z 0..3 sends the path up and then across.
+			int[,] map = new int[95, 95];
+			for (int x = 0; x < 95; x++)
+			{
+				for (int z = 0; z < 95; z++)
+				{
+					map[x, z] = (x >= 1 && x <= 4 && z <= 3) ? int.MinValue : int.MaxValue;
+				}
+			}
+			Locomotor locomotor = new GameObject("mover").AddComponent<Locomotor>();
+			locomotor.Offensive = true;
+			pathing.Pathfinder pather = new pathing.Pathfinder { Start = new Vector2(0, 0), End = new Vector2(4, 4) };
+			world.WorldGrid.Init();
+			try
+			{
+				pather.findPath(map, locomotor);
+				Assert.Equal(pathing.Pathfinder.EResult.Success, pather.update());
+			}
+			finally
+			{
+				world.WorldGrid.Dispose();
+				UnityEngine.Object.DestroyImmediate(locomotor.gameObject);
+			}
+			Assert.Equal(new Vector2(4, 4), pather.OPath[pather.OPath.Count - 1]);
+		}
+
+		[Fact]
 		public void APathOfOnePointGivesAnEmptyPath()
 		{
 			pathing.PathOptimizer optimizer = new pathing.PathOptimizer((a, b) => true);
