@@ -568,8 +568,8 @@ namespace settings
                     {
                         int availableHere = maxOfThis - countOfThis;
                         // Never assigns more objects than remain free under the shared cap.
-                        if (availableHere > available)
-                            availableHere = available;
+                        if (availableHere > maxCount - count)
+                            availableHere = maxCount - count;
                         int maxLevel = upgrade.MaxLevels;
                         maxLevel -= 1;
                         maxLevel *= availableHere;
