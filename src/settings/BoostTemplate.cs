@@ -99,6 +99,11 @@ namespace settings
                 {
                     boost.setRepairDesc(boost.Desc);
                 }
+                foreach (KeyValuePair<string, BoostTemplate> pair in BoostTemplates)
+                {
+                    if (pair.Value.RepairBonus != 0.0f && !bases.ContainsKey(pair.Key) && !removeMe.Contains(pair.Value))
+                        pair.Value.setRepairDesc(pair.Value.Desc);
+                }
                 removeMe.Clear();
                 bases.Clear();
                 bases = null;

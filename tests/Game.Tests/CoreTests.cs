@@ -47,6 +47,13 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ARepairBoostOfNoBaseShowsItsDescriptionWithItsCutAndDuration()
+		{
+			CaptureOutput(InitTemplatesFromTheServer);
+			Assert.Equal("Repairs your rig 50% faster for " + TimeUtils.format(3600) + ".", BoostTemplate.BoostTemplates["repairBoost01"].Desc);
+		}
+
+		[Fact]
 		public void UserSerializationSavesThePlayerAndLoadsItBackWithItsStructuresMechsAndResources()
 		{
 			CaptureOutput(InitTemplatesFromTheServer);
