@@ -170,10 +170,11 @@ namespace settings{
         if (Array.IndexOf<string>(capTemplate.Objects, idRoot) >= 0){
           var level = getLevel(player, capTemplate);
           int existing = getExisting(capTemplate);
-          invalid = existing >= level.Max;
+          int max = level != null ? level.Max : 0;
+          invalid = existing >= max;
           var dictionary = new Dictionary<string, string>(){
             {"existing", existing.ToString()},
-            {"max", level.Max.ToString()}
+            {"max", max.ToString()}
           };
           return Localizer.lookup("ui:buildMenu_cap", dictionary);
         }
@@ -205,7 +206,7 @@ namespace settings{
         if (Array.IndexOf<string>(capTemplate.Objects, idRoot) >= 0){
           var level = getLevel(player, capTemplate);
           int existing = getExisting(capTemplate);
-          return existing >= level.Max;
+          return existing >= (level != null ? level.Max : 0);
         }
       }
       return false;
@@ -248,7 +249,7 @@ namespace settings{
         
         var level = getLevel(player, capTemplate);
         int existing = getExisting(capTemplate);
-        return existing < level.Max;
+        return existing < (level != null ? level.Max : 0);
       }
       return true;
     }
