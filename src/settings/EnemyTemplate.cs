@@ -128,15 +128,15 @@ namespace settings
                     total += d.Weight;
                 }
 
-                // The int overload excludes its upper bound, so which is 0..total. With weights 1
-                // and 3, which 0 or 1 picks the first entry and 2..4 the second.
-                int which = UnityEngine.Random.Range(0, total + 1);
+                // The int overload excludes its upper bound, so which is 0..total-1. With weights 1
+                // and 3, which 0 picks the first entry and 1..3 the second.
+                int which = UnityEngine.Random.Range(0, total);
                 int cur = 0;
                 foreach (Death d in Deaths)
                 {
                     cur += d.Weight;
-                    // With all weights zero, which is 0 and the first entry always matches.
-                    if (cur >= which)
+                    // With all weights zero, which is 0 and no entry matches.
+                    if (cur > which)
                     {
                         if(d.Template != null)
                         {
