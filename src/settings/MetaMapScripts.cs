@@ -40,7 +40,7 @@ namespace settings {
         /// </summary>
         public static MetaMapScript createScript(Dictionary<string, object> data) {
             var sc = getPossibleString(data, "sc");
-            if (Templates.ContainsKey(sc)) {
+            if (sc != null && Templates.ContainsKey(sc)) {
                 var scInfo = Templates[sc];
                 var scriptName = getPossibleString(scInfo.Data, "Class");
                 // Type.GetType with a namespace-qualified name only searches the calling assembly
