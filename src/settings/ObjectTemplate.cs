@@ -621,10 +621,11 @@ namespace settings
 						} else {
 								Dictionary<string, string> values = new Dictionary<string, string> ();
 								int lastIndex = 1;
-								foreach (int i in refund) {
+								for (int r = 0; r < refund.Length; r++) {
+										int i = refund [r];
 										if (i != 0) {
-												values ["value" + lastIndex] = TextUtils.getResourceString (lastIndex - 1, i);
-												values ["resource" + lastIndex] = TextUtils.getResourceName (lastIndex - 1);
+												values ["value" + lastIndex] = TextUtils.getResourceString (r, i);
+												values ["resource" + lastIndex] = TextUtils.getResourceName (r);
 												lastIndex++;
 										}
 								}
