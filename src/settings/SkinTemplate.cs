@@ -94,7 +94,7 @@ namespace settings
                         // Each entry reads "skinPart,modelPart" and is keyed by the skin part url.
                         // A second entry with the same url overwrites the first, so MeshCount is
                         // compared with the dictionary count and not with Replace.Length.
-                        skinData.ReplacementData[temp[1]] = temp[0];
+                        skinData.ReplacementData[temp[0]] = temp[1];
                     }
                     foreach (var pair in skinData.ReplacementData)
                     {
@@ -266,6 +266,7 @@ namespace settings
             var replacedParts = parent.GetComponentsInChildren<ReplacedPart>();
             foreach (var part in replacedParts)
             {
+                if (part.Part == null) continue;
                 part.Part.SetActive(true);
                 Object.DestroyImmediate(part.gameObject);
             }
