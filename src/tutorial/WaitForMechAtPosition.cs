@@ -27,8 +27,11 @@ namespace tutorial
         {
             base.update(time);
 
-            // Only the first player mech is checked, so the list must hold at least one mech while
-            // this step runs.
+            // Only the first player mech is checked; the step waits while the list is empty.
+            if (ObjectManager.instance.PlayerMechs.Count == 0)
+            {
+                return false;
+            }
             GameObject mech = ObjectManager.instance.PlayerMechs[0];
             Vector3 mechPos = mech.transform.position;
             Vector3 diff = m_destination;
