@@ -31,7 +31,7 @@ namespace units
 			// The old fraction is reapplied only when it was strictly between 0 and 1, so the new
 			// health is scaled by it.
 			if (p > 0.0f && p < 1.0f)
-				SyncDamage = p * h;
+				SyncDamage = (1.0f - p) * h;
 		}
 
 	}

@@ -104,6 +104,31 @@ namespace Game.Tests
 			Assert.DoesNotContain("Exception", log);
 		}
 
+		// In the tutorial's first battle a structure a quarter down when the last turret falls keeps
+		// that share of the new health (DefensesDestroyedHealth 200): 50 damage, not 150.
+		[Fact]
+		public void ATutorialStructureKeepsItsShareOfDamageWhenTheDefensesFall()
+		{
+			string log = CaptureOutput(() =>
+			{
+				Boot(HomeBaseShown);
+				BuyFirstRig();
+				Assert.True(RunUntil(() => HomeBaseLoaded(null), 400));
+				Run("click Button Attack");
+				Assert.True(RunUntil(() => HostProgram.FindByPath("DeployZone(Clone)") != null, 600));
+				Run("press DeployZone(Clone)", "wait 2");
+				units.AwayTutorialBodyModule body = UnityEngine.Object.FindObjectOfType<units.AwayTutorialBodyModule>();
+				body.gameObject.SendMessage(BodyModule.DAMAGE, new BodyModule.DamageInfo(body.BaseHealth / 4, 0, 0f));
+				foreach (units.DefenseBodyModule defense in UnityEngine.Object.FindObjectsOfType(typeof(units.DefenseBodyModule)))
+				{
+					defense.gameObject.SendMessage(BodyModule.DAMAGE, new BodyModule.DamageInfo(100000f, 0, 0f));
+				}
+				Assert.True(RunUntil(() => body.BaseHealth == 200f, 600));
+				Assert.Equal(50f, body.Damage, 2);
+			});
+			Assert.DoesNotContain("Exception", log);
+		}
+
 		void Edit(int uid, Action<Dictionary<string, object>> edit)
 		{
 			Dictionary<string, object> record = Saved(uid);
