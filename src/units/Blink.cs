@@ -152,15 +152,12 @@ namespace units
 							// list is ignored. Both runs must take the same branch for the replay
 							// to match the original battle.
 							returnBlink = (m_replayReturnState == REPLAY_RETURN_STATE_BOUNCE);
-							if(returnBlink)
+							ObjectManager.Store store = ObjectManager.instance.getStore(this.Owner);
+							if(store != null)
 							{
-								ObjectManager.Store store = ObjectManager.instance.getStore(this.Owner);
-								if(store != null)
-								{
-									// Rebuilds the damage target list at the unit's current
-									// position, since the replay has no selector to fill it.
-									objectsAtLocation(store.position);
-								}
+								// Rebuilds the damage target list at the unit's current
+								// position, since the replay has no selector to fill it.
+								objectsAtLocation(store.position);
 							}
 						}
 						else
