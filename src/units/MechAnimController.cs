@@ -324,8 +324,8 @@ namespace units {
             foreach (string clip in m_useSpeed) {
                 float speed = m_speed;
                 if (m_speeds.ContainsKey(clip)) {
-                    // A timed clip keeps its factor from setTime on top of the unit speed.
-                    speed *= m_speeds[clip];
+                    // A timed clip keeps its speed from setTime, which already includes the unit speed.
+                    speed = m_speeds[clip];
                 }
                 AnimationState state = m_anim[clip];
                 if (state.speed != speed) { //set the speed if it's changed
