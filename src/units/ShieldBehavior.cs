@@ -284,7 +284,7 @@ namespace units
                         ObjectManager.Store srcStore = ObjectManager.instance.getStore(damageInfo.SourceId);
                         if (srcStore != null)
                         {
-                            m_shieldInfo.ArmorTemplate.getDamageMultiplier(srcStore.unitAi.Template.Id);
+                            damage *= m_shieldInfo.ArmorTemplate.getDamageMultiplier(srcStore.unitAi.Template.Id);
                         }
                     }
 
