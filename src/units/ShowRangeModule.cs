@@ -134,7 +134,8 @@ namespace units
 
             var anomalyRangeAddition = StructureModifiers.rangeAddition(objTemplate, gameObject.transform.position);
 
-            return weaponTemplate.MaxRange + anomalyRangeAddition + targetRadius;
+            var maxRange = weaponTemplate != null ? weaponTemplate.MaxRange : 0f;
+            return maxRange + anomalyRangeAddition + targetRadius;
         }
 
         protected virtual void createChildDecals(WeaponTemplate weaponTemplate, float range)
