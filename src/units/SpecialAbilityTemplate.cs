@@ -22,10 +22,10 @@ namespace units
 		private float Damage;
 		public float Cooldown;
         // lock target X seconds before casting time
-        public float TargetingTimeout;
-		public float PauseTimeout;
+        public float TargetingTimeout = 1.5f;
+		public float PauseTimeout = 0.5f;
         // after the ability is done sending flies, wait for this long and then destruct unit
-        public float FinalPauseTimeout;
+        public float FinalPauseTimeout = 0.5f;
         // kill depth multipliers
         public float OverkillDamageMultiplier;
         public float OverkillCooldownMultiplier;
@@ -163,7 +163,7 @@ namespace units
             }
 
 			// Timeouts are set only when their keys are present, so a missing key leaves the field
-			// at zero and the inline defaults are never used.
+			// at its declared default.
 			if (specialAbility.ContainsKey("TargetingTimeout"))
 				TargetingTimeout = getPossibleFloat(specialAbility, "TargetingTimeout", 1.5f); // default value from here
 			if (specialAbility.ContainsKey("PauseTimeout"))
