@@ -182,9 +182,10 @@ namespace utils
 			List<GameObject> list = new List<GameObject>();
 			if (UIRoot.list.Count > 0 && UIRoot.list[0] != null)
 			{
-				GameObject dynamicLayer = UIRoot.list[0].transform.FindChild("DynamicLayer").gameObject;
-				if (dynamicLayer != null)
+				Transform dynamicLayerTransform = UIRoot.list[0].transform.FindChild("DynamicLayer");
+				if (dynamicLayerTransform != null)
 				{
+					GameObject dynamicLayer = dynamicLayerTransform.gameObject;
 					List<Transform> resources = new List<Transform>();
 					UnityUtils.getTransforms(dynamicLayer, "ResourceBar", resources);
 					foreach (Transform resource in resources)
@@ -883,15 +884,20 @@ namespace utils
 			IS_BADPOS = false;
 		}
 
+		private static Dictionary<UISprite, float> m_creditsIconBaseX = new Dictionary<UISprite, float>();
+
 		public static void convertResourceIcon(UISprite uiSprite)
 		{
 			switch (uiSprite.spriteName)
 			{
 				case "ic_Credits":
 					UnityUtils.setButtonResourceIcon(uiSprite.gameObject, 1);
-					// The credits icon is nudged 6 units right each time this runs on the same
-					// sprite.
-					uiSprite.transform.localPosition = new Vector3(uiSprite.transform.localPosition.x + 6, uiSprite.transform.localPosition.y, uiSprite.transform.localPosition.z);
+					// The credits icon is nudged 6 units right of its first seen position.
+					if (!m_creditsIconBaseX.ContainsKey(uiSprite))
+					{
+						m_creditsIconBaseX[uiSprite] = uiSprite.transform.localPosition.x;
+					}
+					uiSprite.transform.localPosition = new Vector3(m_creditsIconBaseX[uiSprite] + 6, uiSprite.transform.localPosition.y, uiSprite.transform.localPosition.z);
 					break;
 				case "ic_Phazon":
 					UnityUtils.setButtonResourceIcon(uiSprite.gameObject, 0);
