@@ -1043,6 +1043,7 @@ namespace utils
                 {
                     // CrossFade with no fade length uses Unity's default fade; nextAnim is queued
                     // to play after it.
+                    obj.animation[anim].speed = speed;
                     obj.animation.CrossFade(anim);
                     if (nextAnim != null)
                         obj.animation.PlayQueued(nextAnim);
@@ -1970,9 +1971,9 @@ namespace utils
         {
             // Determine the objects arc length from minAlpha to maxAlpha
             float arcLength = 2 * Mathf.PI * radius;
-            // The dot product in -1..1 is mapped to 0..1. With radius 1, a dot of 1 gives 0, a dot
-            // of 0 gives pi, a dot of -1 gives 2 pi.
-            float deltaRotation = Quaternion.Dot(quatA, quatB);
+            // The absolute dot product in 0..1 is mapped to 0.5..1. With radius 1, a dot of 1 or
+            // -1 gives 0, a dot of 0 gives pi.
+            float deltaRotation = Mathf.Abs(Quaternion.Dot(quatA, quatB));
             deltaRotation = (deltaRotation * 0.5f) + 0.5f;
 
             return (1.0f - deltaRotation) * arcLength;
