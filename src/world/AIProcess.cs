@@ -106,6 +106,7 @@ namespace world
                             // catch below only logs it.
                             if (!(this.removeFromToAddList(this.m_stateMachinesToRemove[j]) || this.m_stateMachines.Remove(this.m_stateMachinesToRemove[j])))
                             {
+                                this.m_stateMachinesToRemove[j] = null;
                                 throw new Exception("can't find statemachine to remove.");
                             }
                             this.m_stateMachinesToRemove[j] = null;
@@ -115,9 +116,10 @@ namespace world
                     {
                         if (this.m_stateMachinesToAdd[i] != null)
                         {
-                            this.m_stateMachines.Add(this.m_stateMachinesToAdd[i].statemachine);
-                            this.m_stateMachinesToAdd[i].statemachine.init(this.m_stateMachinesToAdd[i].init);
+                            StatemachineInit pending = this.m_stateMachinesToAdd[i];
                             this.m_stateMachinesToAdd[i] = null;
+                            this.m_stateMachines.Add(pending.statemachine);
+                            pending.statemachine.init(pending.init);
                         }                        
                     }
                     // One update per main-thread tick; without a signal, the thread sleeps 1 ms
