@@ -269,7 +269,7 @@ namespace world
 			foreach (KeyValuePair<string, object> kvp in m_data)
 			{
 				int id = getId(kvp.Key);
-				if (!usedRepairs.Contains(id))
+				if (id >= 0 && !usedRepairs.Contains(id))
 				{
 					return id;
 				}
