@@ -223,14 +223,17 @@ public class ComponentUtils
     }
     public static float abilityRadiusDamageMultiplier(Mech mech, MechData mechData)
     {
-        float result = 0;
+        float result = 1;
         Dictionary<string, object> loadout = mechData.getLoadout(mech.Id);
         if (loadout != null)
         {
             foreach (KeyValuePair<string, object> kgp in loadout)
             {
                 ComponentTemplate template = ComponentTemplate.getComponentTemplate(kgp.Value.ToString());
-                result *= template.AbilityRadiusDamageMultiplier;
+                if (template.AbilityRadiusDamageMultiplier != 0)
+                {
+                    result *= template.AbilityRadiusDamageMultiplier;
+                }
             }
         }
         return result;
@@ -825,11 +828,11 @@ public class ComponentUtils
         }
         if (template.AbilityRadiusAddition != 0)
         {
-            result.Add(new Stat(Localizer.lookup("ui:loadout_abilityRadiusBonus"), template.AbilityRadiusAddition, ComponentUtils.AbilityWeaponRadius, Stat.EType.Addition));
+            result.Add(new Stat(Localizer.lookup("ui:loadout_abilityRadiusBonus"), template.AbilityRadiusAddition, ComponentUtils.AbilityAoEAddition, Stat.EType.Addition));
         }
         if (interestingBonus(template.AbilityRadiusBonus))
         {
-            result.Add(new Stat(Localizer.lookup("ui:loadout_abilityRadiusBonus"), template.AbilityRadiusBonus, ComponentUtils.AbilityWeaponRadius, Stat.EType.HighPercent));
+            result.Add(new Stat(Localizer.lookup("ui:loadout_abilityRadiusBonus"), template.AbilityRadiusBonus, ComponentUtils.AbilityAoEBonus, Stat.EType.HighPercent));
         }
         if (template.AbilityRangeAddition != 0)
         {
@@ -1300,18 +1303,18 @@ public class ComponentUtils
         }
         if (template is DronesComponentTemplate)
         {
-            template = (template as DronesComponentTemplate).DronesTemplate;
-            if (template.HealthAddition != 0)
+            ComponentTemplate dronesTemplate = (template as DronesComponentTemplate).DronesTemplate;
+            if (dronesTemplate.HealthAddition != 0)
             {
-                values[DroneHealthAddition] += template.HealthAddition;
+                values[DroneHealthAddition] += dronesTemplate.HealthAddition;
             }
-            if (template.WeaponRangeAddition != 0)
+            if (dronesTemplate.WeaponRangeAddition != 0)
             {
-                values[DroneWeaponRangeAddition] += template.WeaponRangeAddition;
+                values[DroneWeaponRangeAddition] += dronesTemplate.WeaponRangeAddition;
             }
-            if (template.WeaponDamageAddition != 0)
+            if (dronesTemplate.WeaponDamageAddition != 0)
             {
-                values[DroneWeaponDamageAddition] += template.WeaponDamageAddition;
+                values[DroneWeaponDamageAddition] += dronesTemplate.WeaponDamageAddition;
             }
         }
         if (template.WeaponDamageAddition != 0f)
