@@ -922,9 +922,9 @@ namespace world
                         error = spend(cost, EUpdateResourcesContext.BuyItem, template.Id);
                     }
 
-                    // The server is told about the buy even when the tier-point check failed. The
+                    // The server is told about the buy only when the local charge succeeded. The
                     // current resources and tier points are sent as they stand.
-                    if (!clientOnly)
+                    if (!clientOnly && error == EBuyResult.Success)
                     {
                         rpc.Inventory.buy(template.Id, null, resources(), Tier.Points, serverData, location);
                     }
