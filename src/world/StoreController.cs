@@ -817,6 +817,7 @@ namespace world
 						// The arrow sits 85 units left of the structure. For example, a wide
 						// layout with offset 0 puts it at x -85.
 						boostArrow.localPosition = new Vector3(displayOffset - 85, 50, wideScreenLayout ? 80 : -110);
+						m_nonSpinningDisplayObjects.Add(display);
 					}
 				}
 			}
@@ -1217,13 +1218,13 @@ namespace world
 			
 			List<Camera> list = null;
 			// The item camera is returned only while its object is active; otherwise the result is
-			// null.
+			// an empty list.
 			if(itemView.activeSelf != false)
 			{
 				list = new List<Camera>();
 				list.Add(itemView.camera);
 			}
-			return list;
+			return list ?? new List<Camera>();
 		}
 
 		void capLockedErrorPopup(settings.ObjectTemplate template)
