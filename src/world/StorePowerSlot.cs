@@ -124,12 +124,20 @@ namespace world
                 UIButton upgradeButton = xfrm.GetComponent<UIButton>();
                 upgradeButton.isEnabled = false;
             }
+            else
+            {
+                UnityUtils.getTransform( slot, "Upgrade Button" ).GetComponent<UIButton>().isEnabled = true;
+            }
 
             if( locked )
             {
                 Transform infoButton = UnityUtils.getTransform( slot, "Info Button" );
                 UIButton info = infoButton.GetComponent<UIButton>();
                 info.isEnabled = false;
+            }
+            else
+            {
+                UnityUtils.getTransform( slot, "Info Button" ).GetComponent<UIButton>().isEnabled = true;
             }
 
             createDisplayObject( locked );
