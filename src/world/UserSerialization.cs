@@ -182,7 +182,7 @@ namespace world
 
         public static int numObjects(ELocation location)
         {
-            System.Collections.Generic.Dictionary<string, object> w1 = GetWorldBlob(ELocation.Away) as System.Collections.Generic.Dictionary<string, object>;
+            System.Collections.Generic.Dictionary<string, object> w1 = GetWorldBlob(location) as System.Collections.Generic.Dictionary<string, object>;
             System.Collections.Generic.List<object> objects = (System.Collections.Generic.List<object>)w1["o"];
             return objects.Count;
         }
