@@ -539,11 +539,11 @@ namespace world
             int z = Mathf.RoundToInt(pos2.y);
             int id = m_grid[x, z];
             if (isObstruction(id)) {
-                // Starts false so validNeighbour keeps looking until one cell succeeds.
+                // data[1] starts at -1 so validNeighbour keeps looking until one cell succeeds.
                 m_success = false;
-                Vector2[] data = new Vector2[2]{ pos1, Vector2.zero };
+                Vector2[] data = new Vector2[2]{ pos1, new Vector2(-1f, -1f) };
                 iterate(id, x, z, size + 1, attacker, large, validNeighbour, data);
-                if (m_success) {
+                if (data[1].x >= 0) {
                     result.Set(data[1].x, data[1].y);
                     return true;
                 }
@@ -552,7 +552,7 @@ namespace world
         }
         
         void validNeighbour(int id, int x, int z, bool attacker, bool large, object data) {
-            if (!m_success) {
+            if (((Vector2[])data)[1].x < 0) {
                 int currVal = m_grid[x, z];
                 if (currVal == CLEAR && pathing.PathManager.Instance.linkExists(((Vector2[])data)[0], new Vector2(x, z), false, attacker, large)) {
                     m_success = true;
