@@ -235,7 +235,7 @@ namespace world
                     }
 
                     float deltaDist = m_twinDistance - dist;
-                    float deltaAngle = Mathf.DeltaAngle(m_twinAngle, angle);
+                    float deltaAngle = Mathf.DeltaAngle(m_twinAngle * Mathf.Rad2Deg, angle * Mathf.Rad2Deg) * Mathf.Deg2Rad;
                     if(!m_rotateStarted)
                     {
                         // Dead zone: until the angle moves more than 0.5 from where the pinch
@@ -250,7 +250,7 @@ namespace world
                     }
                     else
                     {
-                        deltaAngle = m_twinAngle - angle;
+                        deltaAngle = Mathf.DeltaAngle(angle * Mathf.Rad2Deg, m_twinAngle * Mathf.Rad2Deg) * Mathf.Deg2Rad;
                     }
 
                     if (deltaDist != 0 || deltaAngle != 0)
