@@ -52,8 +52,9 @@ namespace world.ui
 
 			//SC-381 reverting to bundle IDs, so that names can be changed at any time, without breaking the build.
 			BundleTemplate bundle = GetBundle(promotion.getCustomParam("bundleid"));
-			m_items = new List<string>(bundle.Items);
-			SetupShopButton(bundle);
+			m_items = bundle != null ? new List<string>(bundle.Items) : new List<string>();
+			if (bundle != null)
+				SetupShopButton(bundle);
 
 			promoTransform.gameObject.setClick("Button Purchase",onPopupButton);
 
@@ -63,13 +64,12 @@ namespace world.ui
 
 			int index = 0;
 
-			List<ComponentTemplate> components = null;
+			List<ComponentTemplate> components = new List<ComponentTemplate>();
 			if (bundle !=null)
 			{
 				components = GetComponents(bundle.Items);
 			}
-			// components stays null when no bundle matched, and the loop needs a list; the bundle
-			// is also read before this check.
+			// components stays empty when no bundle matched, so no slot is filled.
 			foreach (ComponentTemplate weaponTemplate in components)
 			{
 				if (index >= weaponSlots.Count)
@@ -255,7 +255,8 @@ namespace world.ui
 
 			BundleTemplate bundle = GetBundle(m_promotion.getCustomParam("bundleid"));
 
-			PurchaseManager.buy(bundle.ProductId, onPurchaseFinished);
+			if (bundle != null)
+				PurchaseManager.buy(bundle.ProductId, onPurchaseFinished);
 		}
 
 
