@@ -245,6 +245,37 @@ namespace Game.Tests
 			Play("click RankUp(Clone)/Button01", "wait 1");
 		}
 
+		// Leaving the home base right after a rank-up's screen closes (before its charge-up effect
+		// starts, a second later) goes on without fault.
+		[Fact]
+		public void TheHomeBaseIsLeftRightAfterARankUpsScreenCloses()
+		{
+			Boot(HomeBaseShown);
+			EditStored(data =>
+			{
+				Dictionary<string, object> player = (Dictionary<string, object>)data["player"];
+				player["r"] = new List<object> { 9000L, 9000L, 900L };
+				player["it"] = 0L;
+				player["t"] = MiniJSON.Json.Deserialize("{\"d\":[2,8,17],\"p\":[]}");
+			});
+			Boot(log => HomeBaseShownWith("9,000"));
+			Play("wait 20", "click HUD/CommandRank Button", "wait 1", "click CommandRanks(Clone)/Button", "wait 3", "click RankUp(Clone)/Button01", "wait 3",
+				"click LevelUp(Clone)/Button01", "frames 2", "click ReviewPrompt(Clone)/ModalWindow_03/Button 1", "frames 2");
+			StringWriter log = new StringWriter();
+			TextWriter previous = Console.Out;
+			Console.SetOut(log);
+			try
+			{
+				Play("click Button Attack", "wait 5");
+			}
+			finally
+			{
+				Console.SetOut(previous);
+			}
+			Assert.Equal("MetaScene2", Application.loadedLevelName);
+			Assert.DoesNotContain("Exception", log.ToString());
+		}
+
 		// The power-cell store opens from the mech bay's power cells (it reads the mech bay): a pack bought
 		// there is kept by the server and counted on the mech bay's and the home base's HUD.
 		[Fact]

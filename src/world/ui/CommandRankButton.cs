@@ -69,7 +69,9 @@ namespace world.ui {
 			}
 			
 			// The label is refreshed even when the charge-up object is gone.
-			setLevel();
+			if (m_level != null) {
+				setLevel();
+			}
 		}
 		
 		private void disableChargeUpEffect() {
