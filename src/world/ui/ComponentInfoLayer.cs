@@ -225,8 +225,9 @@ namespace world.ui
       List<Bar> result = new List<Bar>();
       Player player = Player.getPlayer(UserSerialization.ELocation.Home);
       var currentLoadout = player.getMechLoadout(mech, false, false);
-      ComponentTemplate toSwitch;
-      currentLoadout.TryGetValue(template.Type, out toSwitch);
+      ComponentTemplate toSwitch = null;
+      if (currentLoadout != null)
+        currentLoadout.TryGetValue(template.Type, out toSwitch);
       // isSame is true when the template already sits in its slot. toSwitch stays null when the
       // slot is empty.
       bool isSame = toSwitch == template;
