@@ -408,12 +408,12 @@ namespace world.ui
 						foreach(CapTemplate.CapInfo ci in cap_infos)
 						{
 							NGUIUtils.setLabel(bars[bar_idx],"Label Header", ci.Template.Name); 
-							// Every cap bar shows the first entry's amounts and only the header
-							// and icon come from ci; the loop stops at bar 2 so that bar 3 stays
+							// Each cap bar shows its own entry's amounts, header and icon; the
+							// loop stops at bar 2 so that bar 3 stays
 							// free for the modifier stat.
-							NGUIUtils.showInfoBars(bars[bar_idx],cap_infos[0].Amount, 
-							                       next ? cap_infos[0].NextAmount : cap_infos[0].Amount, 
-							                       cap_infos[0].MaxAmount, ci.Template.Icon, next);
+							NGUIUtils.showInfoBars(bars[bar_idx],ci.Amount, 
+							                       next ? ci.NextAmount : ci.Amount, 
+							                       ci.MaxAmount, ci.Template.Icon, next);
 							++idx;
 							++bar_idx;
 							if(bar_idx >= 3) break;
