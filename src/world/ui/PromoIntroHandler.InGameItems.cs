@@ -177,7 +177,7 @@ namespace world.ui
 					int numSlots = player.ownedHangarSlots();
 					++numSlots;
 					// No price is added once every hangar slot in Settings.Hangars is owned.
-					if (numSlots < Settings.Hangars.Length)
+					if (numSlots <= Settings.Hangars.Length)
 						addSlotCost(numSlots);
 				}
 			}
@@ -216,7 +216,7 @@ namespace world.ui
 					itemStats.Add(itemStat);
 
 					int componentUpgradeCost = getOriginalComponentSlotCost(m_startingTemplate);
-					if (componentUpgradeCost > 0)
+					if (bundleTemplate.AddComponentUpgrades && componentUpgradeCost > 0)
 					{
 						itemStat = new ItemStats();
 						itemStat.Name = Localizer.lookup("ui", "promo_componentUpgrades");
@@ -427,7 +427,10 @@ namespace world.ui
 								Player player = Player.getPlayer(UserSerialization.ELocation.Home);
 
 						        int mechCount = player.MechData.totalMechs();
-								if (mechCount >= Settings.Hangars.Length)
+								int slotCount = player.ownedHangarSlots();
+								if (System.Linq.Enumerable.Contains(bundleTemplate.Items, "NextHangarSlot") && slotCount < Settings.Hangars.Length)
+									++slotCount;
+								if (mechCount >= slotCount)
 									return false;
 							}
 						}
@@ -710,8 +713,7 @@ namespace world.ui
 
 		/// <summary>
 		/// Returns -1 when the slot is locked. Otherwise it returns 1 plus the number of levels
-		/// reached, but only if some level is out of reach. When every level is reached, it falls
-		/// through to -1 and the slot is not set.
+		/// reached.
 		/// </summary>
 		private int getMaxSlotLevel(BalanceSettings.LoadoutSlot slot, int mechLevel)
 		{
@@ -726,6 +728,7 @@ namespace world.ui
 					}
 					++maxLevel;
 				}
+				return maxLevel;
 			}
 			return -1;
 		}
