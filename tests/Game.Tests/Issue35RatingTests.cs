@@ -28,5 +28,19 @@ namespace Game.Tests
 			Player.getPlayer(UserSerialization.ELocation.Home).RateGame.setPlayerRank(4);
 			Assert.False(RateGameData.ShowScreen);
 		}
+
+		// A second tap on the prompt while it closes is ignored: the back key keeps a handler and
+		// only the first answer counts.
+		[Fact]
+		public void ASecondTapOnTheClosingRatingPromptIsIgnored()
+		{
+			BootPastTheBuildMenu("[5000,5000,500]", 2);
+			foreach (string line in new[] { "click HUD/CommandRank Button", "frames 10", "click CommandRanks(Clone)/Button", "wait 2", "click RankUp(Clone)/Button01", "wait 3", "click ModalWindow_03/Button Close", "click ModalWindow_03/Button 1", "wait 2" })
+			{
+				HostProgram.Execute(line, TextWriter.Null);
+			}
+			Assert.NotNull(Engine.ProcessManager.onBack);
+			Assert.Equal(false, ((Dictionary<string, object>)StoredState()["rg"])["d"]);
+		}
 	}
 }

@@ -12,6 +12,7 @@ namespace world.ui
 		protected Transform m_dontEnjoyPrompt;
 		protected Transform m_ratePromt;
 		private Engine.ProcessManager.Callback m_onBackFurther;
+		private bool m_answered;
 
 		public RateGameHandler()
 		{
@@ -64,7 +65,12 @@ namespace world.ui
 		protected void onButton(RateGameController.RatingResult result)
 		{
 			// The previous back handler is restored before onResult runs, so the result callback
-			// already sees it. Clearing the field prevents restoring it twice.
+			// already sees it. Only the first answer counts: a tap while the popup closes is ignored.
+			if (m_answered)
+			{
+				return;
+			}
+			m_answered = true;
 			Engine.ProcessManager.onBack = m_onBackFurther;
 			m_onBackFurther = null;
 			if (this.onResult != null)
