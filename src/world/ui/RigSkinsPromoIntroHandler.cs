@@ -109,7 +109,7 @@ namespace world.ui
             // rigIndex counts placed mechs only, so the per rig arrays stay aligned when a mech is
             // skipped; promotedMechIds uses the pair index instead.
             int rigIndex = 0;
-            for (int rigAndComp = 0; rigAndComp < template.Items.Length; rigAndComp += 2)
+            for (int rigAndComp = 0; rigAndComp + 1 < template.Items.Length; rigAndComp += 2)
             {
                 MechTemplate mechT = MechTemplate.getTemplate(template.Items[rigAndComp]);
                 if (mechT == null)
