@@ -70,7 +70,7 @@ namespace world.ui
 
 		private bool multipleResources()
 		{
-			int numCosts = utils.CostUtils.numCosts(Template.Cost());
+			int numCosts = utils.CostUtils.numCosts(Template.UpgradeCost());
 			return numCosts > 1;
 		}
 
