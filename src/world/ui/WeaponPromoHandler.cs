@@ -160,7 +160,7 @@ namespace world.ui
             {
                 // percentoff is a fraction, not a percent. A value of 0.25 is shown as 25 and
                 // takes a quarter off the price.
-                m_percentOff = float.Parse(percentOff);
+                m_percentOff = float.Parse(percentOff, System.Globalization.CultureInfo.InvariantCulture);
                 NGUIUtils.setLabel(t.gameObject, "Label Percent", Localizer.lookup("ui", "promo_discount", Localizer.sub("value", Mathf.RoundToInt(m_percentOff * 100.0f).ToString())));
             }
 
