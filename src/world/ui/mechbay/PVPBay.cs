@@ -756,7 +756,11 @@ namespace world.ui.mechbay
 		{
 			m_mechBay.MechGrid.highlight(-1);
 			Engine.audio.AudioManager.Instance.queue("hangarCloseComponentPopup", 0);
-			disposeBackground();
+			// The collider takes clicks while the selector is closed too; only an open one is closed,
+			// so the saved back handler is restored once.
+			if (m_blurredBackground != null) {
+				activateRigSelection(false);
+			}
 		}
 
 		private void onAvailableMechClicked(object data)
