@@ -508,6 +508,10 @@ namespace world.ui.mechbay
 			}
 
 			//Refresh page that the item is owned by and its neighbors
+			if (m_pages.ContainsKey(pageIndex) == false)
+			{
+				return;
+			}
 			page = m_pages[pageIndex];
 			page.updateUI();
 
@@ -538,7 +542,7 @@ namespace world.ui.mechbay
 		}
 
 		/// <summary>
-		/// Returns how many pages were passed before the first one holding any given item, or -1
+		/// Returns the slot key of the first page holding any given item, or -1
 		/// when all arguments are null or nothing matches.
 		/// </summary>
 		private int getPage(ComponentTemplate componentTemplate, PowerTemplate powerTemplate, BalanceSettings.SlotLevel slotLevel, BalanceSettings.MechSlot mechSlot, BalanceSettings.LoadoutSlot loadoutSlot)
@@ -550,7 +554,7 @@ namespace world.ui.mechbay
 				{
 					if (page.Value.has(componentTemplate, powerTemplate, slotLevel, mechSlot, loadoutSlot))
 					{
-						return index;
+						return page.Key;
 					}
 					index++;
 				}
