@@ -129,12 +129,12 @@ namespace world
                 if (jsonData is System.Collections.Generic.Dictionary<string, object>)
                 {
                     System.Collections.Generic.Dictionary<string, object> jsonContents = (System.Collections.Generic.Dictionary<string, object>)jsonData;
-                    int version = int.Parse(jsonContents["v"].ToString());
+                    int version = jsonContents.ContainsKey("v") ? int.Parse(jsonContents["v"].ToString()) : VERSION;
                     if (jsonContents.ContainsKey("i"))
                     {
                         Engine.ObjectManager.instance.Id = int.Parse(jsonContents["i"].ToString());
                     }
-                    System.Collections.Generic.List<object> objects = (System.Collections.Generic.List<object>)jsonContents["o"];
+                    System.Collections.Generic.List<object> objects = jsonContents.ContainsKey("o") ? (System.Collections.Generic.List<object>)jsonContents["o"] : new System.Collections.Generic.List<object>();
                     if (loadInbox)
                     {
                         // The inbox must be parsed first, because its callbacks fill
