@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Issue 34: a support power's refund.
+	// A support power's refund.
 	public partial class StartTests
 	{
 		// A decoy waiting in the queue cancelled: it gives back less than it cost, in the resource it

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Issue 38's line-up after its repairs.
+	// The line-up after its repairs.
 	public partial class StartTests
 	{
 		// With power cells off, the first rig repairing and the second destroyed: Continue asks to

@@ -12,9 +12,9 @@ namespace Game.Tests
 {
 	// The alliance's invitation, from the inviter to the invited player's inbox and its join, and the
 	// alliance window's header after a kick, through the client against the server stand-in.
-	public class Issue30AllianceTests : SocialTest
+	public class AllianceInvitationTests : SocialTest
 	{
-		public Issue30AllianceTests()
+		public AllianceInvitationTests()
 		{
 			EngineHost.RegisterScene("Scene", () => new GameObject("Popup List").transform.parent = CoreRulesScene.BuildUi().transform.Find("HUD"));
 			EngineHost.LoadScene("Scene");

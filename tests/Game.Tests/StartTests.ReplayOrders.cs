@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Issue 44: a replay gives the recorded orders where the live fight gave them.
+	// A replay gives the recorded orders where the live fight gave them.
 	public partial class StartTests
 	{
 		// A fight from the map with two move orders, watched again from the defender's log: the replay gives the

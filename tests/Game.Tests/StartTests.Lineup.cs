@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Issue 33's line-up before a fight from the map.
+	// The line-up before a fight from the map.
 	public partial class StartTests
 	{
 		// A player past the tutorial's fights with two hangar slots and the rigs given (the player's "md"),

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Issue 29's fight: a tap off the map, the support powers used, the attacker's row of its attack.
+	// A fight: a tap off the map, the support powers used, the attacker's row of its attack.
 	public partial class StartTests
 	{
 		// A tap below the map's edge gives the selected rig no order (nor a record's Move); the next tap,

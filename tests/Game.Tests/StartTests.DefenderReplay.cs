@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Issue 38's replay from the defender's log.
+	// A replay from the defender's log.
 	public partial class StartTests
 	{
 		// A defender whose start takes an invasion's loot (4,000 credits down to 2,500) watches the fight

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Issue 41: a rig's target that its weapon can shoot; the replay's loot panel.
+	// A rig's target that its weapon can shoot; the replay's loot panel.
 	public partial class StartTests
 	{
 		// A Bastion (missile01: MinRange 4) sent onto the turret of a base fought from the map stands on it,
