@@ -50,8 +50,7 @@ namespace net
 		{
 			get
 			{
-				bool willRetry = (--m_retries) >= 0;
-				return willRetry;
+				return (--m_retries) >= 0;
 			}
 		}
 

@@ -414,8 +414,7 @@ namespace settings
         {
             if (data.ContainsKey(name))
             {
-                bool value = bool.Parse(data[name].ToString());
-                return value;
+                return bool.Parse(data[name].ToString());
             }
 
             return false;

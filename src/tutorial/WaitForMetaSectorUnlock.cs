@@ -30,8 +30,7 @@ namespace tutorial
         public override bool update(float time)
         {
             MetaData metaData = MetaData.getMetaData(UserSerialization.ELocation.Home);
-            bool unlocked = metaData.ownsSector(m_id);
-            return unlocked;
+            return metaData.ownsSector(m_id);
         }
     }
 }

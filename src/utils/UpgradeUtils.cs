@@ -381,8 +381,7 @@ namespace utils
 			// Non-singular hints use the "value" variable and singular ones use "singularnoun";
 			// the notice key must match the variable name.
 			string locale = upgrade ? (singular ? "notices:coreRating5a" : "notices:coreRating5") : (singular ? "notices:coreRating4a" : "notices:coreRating4");
-			string text = Localizer.lookup(locale, dictionary);
-			return text;
+			return Localizer.lookup(locale, dictionary);
 		}
 	}
 }

@@ -17,8 +17,7 @@ namespace world.ui
 		}
 
 		protected override GameObject CreateScreen() {
-			var screen = NGUIUtils.Create("UI/Game/Alliance Invite");
-			return screen;
+			return NGUIUtils.Create("UI/Game/Alliance Invite");
 		}
 
 		public override void initScreen() {

@@ -464,8 +464,7 @@ namespace world.ui.mechbay {
 
 		private int numSlotsUnlocked() {
 			Player player = Player.getPlayer(UserSerialization.ELocation.Home);
-			int num = player.MechData.getMechSlots();
-			return num;
+			return player.MechData.getMechSlots();
 		}
 
 		public void update(float time) {
