@@ -134,8 +134,8 @@ namespace settings
                 if (mm.ContainsKey("blockers"))
                 {
                     var blockers = mm["blockers"];
-                    var rrr = (List<object>)blockers;
-                    foreach(var bl in rrr)
+                    var blockerList = (List<object>)blockers;
+                    foreach(var bl in blockerList)
                     {
                         var dd = (Dictionary<string, object>)bl;
                         // Each key in a blocker entry adds one rect. The key names themselves are
