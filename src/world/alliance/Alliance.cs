@@ -144,13 +144,13 @@ namespace world.alliance
                     // and demote text receives null.
                     possibleString2 = Localizer.lookup("ui", "alliancemember_rank_" + possibleString2, null);
                 }
-                // Action codes match the MESSAGE_TYPE constants; 0x64 is 100, the reject code.
+                // Action codes are the MESSAGE_TYPE constants.
                 // Zero, negative or unknown actions give null.
-                if (possibleInt == 0x64)
+                if (possibleInt == MESSAGE_TYPE_REJECT)
                 {
                     return Localizer.lookup("alliances", "reject", Localizer.sub("name", possibleString));
                 }
-                if (possibleInt == 200)
+                if (possibleInt == MESSAGE_TYPE_INVITE)
                 {
                     string possibleString3 = settings.SettingsReader.getPossibleString(data, "message");
                     Dictionary<string, string> dictionary;
@@ -160,11 +160,11 @@ namespace world.alliance
                     Dictionary<string, string> lsubs = dictionary;
                     return Localizer.lookup("alliances", "invite", lsubs);
                 }
-                if (possibleInt == 300)
+                if (possibleInt == MESSAGE_TYPE_ACCEPT)
                 {
                     return Localizer.lookup("alliances", "accept", Localizer.sub("name", possibleString));
                 }
-                if (possibleInt == 400)
+                if (possibleInt == MESSAGE_TYPE_APPLY)
                 {
                     string possibleString4 = settings.SettingsReader.getPossibleString(data, "message");
                     Dictionary<string, string> dictionary2;
@@ -176,15 +176,15 @@ namespace world.alliance
                     Dictionary<string, string> lsubs = dictionary2;
                     return Localizer.lookup("alliances", "applyInboxMessage", lsubs);
                 }
-                else if (possibleInt == 500)
+                else if (possibleInt == MESSAGE_TYPE_KICK)
                 {
                     return Localizer.lookup("alliances", "kick", Localizer.sub("name", possibleString));
                 }
-                else if (possibleInt == 600)
+                else if (possibleInt == MESSAGE_TYPE_PROMOTE)
                 {
                     return Localizer.lookup("alliances", "promoteInboxMessage", Localizer.sub("rank", possibleString2));
                 }
-                else if (possibleInt == 700)
+                else if (possibleInt == MESSAGE_TYPE_DEMOTE)
                 {
                     return Localizer.lookup("alliances", "demoteInboxMessage", Localizer.sub("rank", possibleString2));
                 }
@@ -201,23 +201,23 @@ namespace world.alliance
             int possibleInt = settings.SettingsReader.getPossibleInt(data, "action");
             if (possibleInt > 0)
             {
-                if (possibleInt == 0x64)
+                if (possibleInt == MESSAGE_TYPE_REJECT)
                 {
                     return Localizer.lookup("alliances", "rejectHeader", null);
                 }
-                if (possibleInt == 200)
+                if (possibleInt == MESSAGE_TYPE_INVITE)
                 {
                     return Localizer.lookup("alliances", "inviteHeader", null);
                 }
-                if (possibleInt == 300)
+                if (possibleInt == MESSAGE_TYPE_ACCEPT)
                 {
                     return Localizer.lookup("alliances", "acceptHeader", null);
                 }
-                if (possibleInt == 400)
+                if (possibleInt == MESSAGE_TYPE_APPLY)
                 {
                     return Localizer.lookup("alliances", "applyHeader", null);
                 }
-                if (possibleInt == 500)
+                if (possibleInt == MESSAGE_TYPE_KICK)
                 {
                     return Localizer.lookup("alliances", "kickHeader", null);
                 }
