@@ -133,60 +133,56 @@ namespace world.alliance
 
         public static string getMessageBody(Dictionary<string, object> data, string sender)
         {
-            int possibleInt = settings.SettingsReader.getPossibleInt(data, "action");
-            if (possibleInt > 0)
+            int action = settings.SettingsReader.getPossibleInt(data, "action");
+            if (action > 0)
             {
-                string possibleString = settings.SettingsReader.getPossibleString(data, "name");
-                string possibleString2 = settings.SettingsReader.getPossibleString(data, "rank");
-                if (possibleString2 != null)
+                string name = settings.SettingsReader.getPossibleString(data, "name");
+                string rank = settings.SettingsReader.getPossibleString(data, "rank");
+                if (rank != null)
                 {
                     // The rank becomes a localized label; with no rank in the data, the promote
                     // and demote text receives null.
-                    possibleString2 = Localizer.lookup("ui", "alliancemember_rank_" + possibleString2, null);
+                    rank = Localizer.lookup("ui", "alliancemember_rank_" + rank, null);
                 }
                 // Action codes are the MESSAGE_TYPE constants.
                 // Zero, negative or unknown actions give null.
-                if (possibleInt == MESSAGE_TYPE_REJECT)
+                if (action == MESSAGE_TYPE_REJECT)
                 {
-                    return Localizer.lookup("alliances", "reject", Localizer.sub("name", possibleString));
+                    return Localizer.lookup("alliances", "reject", Localizer.sub("name", name));
                 }
-                if (possibleInt == MESSAGE_TYPE_INVITE)
+                if (action == MESSAGE_TYPE_INVITE)
                 {
-                    string possibleString3 = settings.SettingsReader.getPossibleString(data, "message");
-                    Dictionary<string, string> dictionary;
-                    dictionary = new Dictionary<string, string>();
-                    dictionary.Add("name", possibleString);
-                    dictionary.Add("msg", possibleString3);
-                    Dictionary<string, string> lsubs = dictionary;
-                    return Localizer.lookup("alliances", "invite", lsubs);
+                    string message = settings.SettingsReader.getPossibleString(data, "message");
+                    Dictionary<string, string> dictionary = new Dictionary<string, string>();
+                    dictionary.Add("name", name);
+                    dictionary.Add("msg", message);
+                    return Localizer.lookup("alliances", "invite", dictionary);
                 }
-                if (possibleInt == MESSAGE_TYPE_ACCEPT)
+                if (action == MESSAGE_TYPE_ACCEPT)
                 {
-                    return Localizer.lookup("alliances", "accept", Localizer.sub("name", possibleString));
+                    return Localizer.lookup("alliances", "accept", Localizer.sub("name", name));
                 }
-                if (possibleInt == MESSAGE_TYPE_APPLY)
+                if (action == MESSAGE_TYPE_APPLY)
                 {
-                    string possibleString4 = settings.SettingsReader.getPossibleString(data, "message");
-                    Dictionary<string, string> dictionary2;
-                    dictionary2 = new Dictionary<string, string>();
+                    string message = settings.SettingsReader.getPossibleString(data, "message");
+                    Dictionary<string, string> dictionary2 = new Dictionary<string, string>();
                     // An apply notice names the sender argument; the other notices take the name
                     // from the data.
                     dictionary2.Add("name", sender);
-                    dictionary2.Add("msg", possibleString4);
-                    Dictionary<string, string> lsubs = dictionary2;
-                    return Localizer.lookup("alliances", "applyInboxMessage", lsubs);
+                    dictionary2.Add("msg", message);
+                    return Localizer.lookup("alliances", "applyInboxMessage", dictionary2);
                 }
-                else if (possibleInt == MESSAGE_TYPE_KICK)
+                else if (action == MESSAGE_TYPE_KICK)
                 {
-                    return Localizer.lookup("alliances", "kick", Localizer.sub("name", possibleString));
+                    return Localizer.lookup("alliances", "kick", Localizer.sub("name", name));
                 }
-                else if (possibleInt == MESSAGE_TYPE_PROMOTE)
+                else if (action == MESSAGE_TYPE_PROMOTE)
                 {
-                    return Localizer.lookup("alliances", "promoteInboxMessage", Localizer.sub("rank", possibleString2));
+                    return Localizer.lookup("alliances", "promoteInboxMessage", Localizer.sub("rank", rank));
                 }
-                else if (possibleInt == MESSAGE_TYPE_DEMOTE)
+                else if (action == MESSAGE_TYPE_DEMOTE)
                 {
-                    return Localizer.lookup("alliances", "demoteInboxMessage", Localizer.sub("rank", possibleString2));
+                    return Localizer.lookup("alliances", "demoteInboxMessage", Localizer.sub("rank", rank));
                 }
             }
             return null;
@@ -198,26 +194,26 @@ namespace world.alliance
         /// </summary>
         public static string getMessageHeader(Dictionary<string, object> data)
         {
-            int possibleInt = settings.SettingsReader.getPossibleInt(data, "action");
-            if (possibleInt > 0)
+            int action = settings.SettingsReader.getPossibleInt(data, "action");
+            if (action > 0)
             {
-                if (possibleInt == MESSAGE_TYPE_REJECT)
+                if (action == MESSAGE_TYPE_REJECT)
                 {
                     return Localizer.lookup("alliances", "rejectHeader", null);
                 }
-                if (possibleInt == MESSAGE_TYPE_INVITE)
+                if (action == MESSAGE_TYPE_INVITE)
                 {
                     return Localizer.lookup("alliances", "inviteHeader", null);
                 }
-                if (possibleInt == MESSAGE_TYPE_ACCEPT)
+                if (action == MESSAGE_TYPE_ACCEPT)
                 {
                     return Localizer.lookup("alliances", "acceptHeader", null);
                 }
-                if (possibleInt == MESSAGE_TYPE_APPLY)
+                if (action == MESSAGE_TYPE_APPLY)
                 {
                     return Localizer.lookup("alliances", "applyHeader", null);
                 }
-                if (possibleInt == MESSAGE_TYPE_KICK)
+                if (action == MESSAGE_TYPE_KICK)
                 {
                     return Localizer.lookup("alliances", "kickHeader", null);
                 }
