@@ -355,12 +355,11 @@ namespace settings
                 dictionary.Add("s", successfulDefense.SourceId);
                 dictionary.Add("c", serverTime);
                 dictionary.Add("l", player.CommandRank);
-                Dictionary<string, object> dictionary2 = dictionary;
                 if (influenceMultiplier != 0f && influenceMultiplier != 1f)
                 {
-                    dictionary2["b"] = influenceMultiplier;
+                    dictionary["b"] = influenceMultiplier;
                 }
-                list.Add(dictionary2);
+                list.Add(dictionary);
             }
             return list;
         }
@@ -384,13 +383,13 @@ namespace settings
         /// </summary>
         public int calcReward(int attackerCommandRank)
         {
-            float num = Reward;
+            float reward = Reward;
             if (AttackerLevelMultiplier != 0f)
             {
-                float num2 = (float)(attackerCommandRank - 1) * AttackerLevelMultiplier;
-                num += num2 * Reward;
+                float rankMultiplier = (attackerCommandRank - 1) * AttackerLevelMultiplier;
+                reward += rankMultiplier * Reward;
             }
-            return Mathf.RoundToInt(num);
+            return Mathf.RoundToInt(reward);
         }
 
         /// <summary>
@@ -446,7 +445,7 @@ namespace settings
         public static List<MeritTemplate> getDefenseTemplates(Dictionary<string, object> invasionData, ref float multiplier)
         {
             List<MeritTemplate> list = new List<MeritTemplate>();
-            int possibleInt = getPossibleInt(invasionData, "m");
+            int meritBits = getPossibleInt(invasionData, "m");
             multiplier = getPossibleFloat(invasionData, "b");
             multiplier *= getPossibleFloat(invasionData, "pb");
             foreach (MeritTemplate meritTemplate in DefenseTemplates)
@@ -454,7 +453,7 @@ namespace settings
                 // The Id is used as the shift count here with no mask; C# keeps only the low five
                 // bits of an int shift count, so this matches the bit set by serializeDefense for
                 // any Id.
-                if ((possibleInt & 1 << meritTemplate.Id) != 0)
+                if ((meritBits & 1 << meritTemplate.Id) != 0)
                 {
                     list.Add(meritTemplate);
                 }
@@ -465,26 +464,25 @@ namespace settings
         public static float getDefenseMerit(Dictionary<string, object> invasionData, ref float multiplier)
         {
             List<MeritTemplate> defenseTemplates = getDefenseTemplates(invasionData, ref multiplier);
-            int possibleInt = getPossibleInt(invasionData, "cr");
+            int commandRank = getPossibleInt(invasionData, "cr");
             // A missing or zero command rank counts as rank 1, which gives the base Reward with no
             // rank bonus.
-            if (possibleInt == 0)
+            if (commandRank == 0)
             {
-                possibleInt = 1;
+                commandRank = 1;
             }
-            float num = 0f;
+            float merit = 0f;
             foreach (MeritTemplate meritTemplate in defenseTemplates)
             {
-                num += (float)meritTemplate.calcReward(possibleInt);
+                merit += meritTemplate.calcReward(commandRank);
             }
             if (multiplier != 0f)
             {
-                num *= multiplier;
+                merit *= multiplier;
             }
             // The result is rounded up only after the multiplier is applied. For example, rewards
             // 10 and 15 with a multiplier of 1.1 give 27.5, then 28.
-            num = Mathf.Ceil(num);
-            return num;
+            return Mathf.Ceil(merit);
         }
 
         public static void parse(object invasionData, OnNewReward onNewReward)
