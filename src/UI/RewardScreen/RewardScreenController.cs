@@ -64,8 +64,8 @@ namespace UI.RewardScreen
         {
             // The back button counts as held for one frame only, because m_back is cleared below.
             // The next frame reads as released, so it behaves like a tap.
-            bool flag = m_back || Input.touchCount > 0 || Input.GetMouseButton(0);
-            bool flag2 = false;
+            bool pressed = m_back || Input.touchCount > 0 || Input.GetMouseButton(0);
+            bool released = false;
             m_back = false;
             if (!Skip && !m_complete)
             {
@@ -74,14 +74,14 @@ namespace UI.RewardScreen
                 m_battleXPRewardData.UpdateXPProgress();
                 m_influenceRewardData.UpdateInfluenceProgress();
             }
-            // flag2 is true only on the frame input goes from held to released. Holding therefore
+            // released is true only on the frame input goes from held to released. Holding therefore
             // never skips or closes, and one tap acts once.
-            if (flag != m_previousInput)
+            if (pressed != m_previousInput)
             {
-                m_previousInput = flag;
-                flag2 = !flag;
+                m_previousInput = pressed;
+                released = !pressed;
             }
-            if (!Skip && !m_complete && flag2)
+            if (!Skip && !m_complete && released)
             {
                 // Skip and completion are set on the same release, so only a later release reaches
                 // the close branch.
@@ -95,8 +95,8 @@ namespace UI.RewardScreen
                 {
                     // Returns true once the queue is done. The background then fades from 0.5 to
                     // 0, starting after 0.25 s and lasting 0.5 s.
-                    bool flag3 = m_rewardQueueController.Update(Time.deltaTime);
-                    if (flag3)
+                    bool queueDone = m_rewardQueueController.Update(Time.deltaTime);
+                    if (queueDone)
                     {
                         m_continueLabel.GetComponent<UILabel>().text = Localizer.lookup("ui", "bubbleSkip", null);
                         TweenAlpha tweenAlpha = m_fadeObject.gameObject.AddComponent<TweenAlpha>();
@@ -111,14 +111,14 @@ namespace UI.RewardScreen
                 else
                 {
                     // The screen closes only on a release that comes after completion.
-                    if (m_complete && flag2)
+                    if (m_complete && released)
                     {
 
                         Engine.audio.AudioManager.Instance.queue("skipVictoryScreen", 0);
                         UIDispatcher.Instance.OnRewardsScreenClosed.Invoke();
                         return;
                     }
-                    if (!flag2)
+                    if (!released)
                     {
                         m_complete = true;
                     }
