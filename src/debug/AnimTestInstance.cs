@@ -59,33 +59,33 @@ namespace debug
         position.y = 10f;
         // Assumes the loaded model has an Animation somewhere under it; a model without one throws
         // a null reference here.
-        Animation componentInChildren = (Animation) m_target.GetComponentInChildren(typeof (Animation));
-        foreach (AnimationState current in componentInChildren)
+        Animation targetAnimation = (Animation) m_target.GetComponentInChildren(typeof (Animation));
+        foreach (AnimationState state in targetAnimation)
         {
-          string name = current.clip.name;
+          string name = state.clip.name;
           // Clips whose names start with "Upper" go on layer 1 so they play over the layer 0
           // lower-body clips instead of replacing them.
           if (name.StartsWith("Upper"))
-            componentInChildren[name].layer = 1;
+            targetAnimation[name].layer = 1;
           else
-            componentInChildren[name].layer = 0;
-          bool flag = componentInChildren.IsPlaying(name);
-          GUI.color = !flag ? color : Color.green;
+            targetAnimation[name].layer = 0;
+          bool playing = targetAnimation.IsPlaying(name);
+          GUI.color = !playing ? color : Color.green;
           if (GUI.Button(position, name))
           {
-            if (!flag)
+            if (!playing)
             {
-              componentInChildren.CrossFade(name, 0.25f);
+              targetAnimation.CrossFade(name, 0.25f);
               if (m_link)
               {
                 // Only one of these two calls matches a given clip name, so a "Lower_Walk" click
                 // also cross-fades "Upper_Walk", and the reverse.
-                playLink(componentInChildren, name, "Lower_", "Upper");
-                playLink(componentInChildren, name, "Upper_", "Lower");
+                playLink(targetAnimation, name, "Lower_", "Upper");
+                playLink(targetAnimation, name, "Upper_", "Lower");
               }
             }
             else
-              componentInChildren.Stop(name);
+              targetAnimation.Stop(name);
           }
           position.y += (float) (height + 1);
         }
