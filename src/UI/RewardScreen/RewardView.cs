@@ -168,21 +168,21 @@ namespace UI.RewardScreen
             }
             else
             {
-                string text2 = string.Empty;
+                string amountText = string.Empty;
                 if (m_rewardInfo.ResourceType == -1)
                 {
                     // Experience (-1) is shown as a plain formatted number. Other types go through
                     // resource formatting.
-                    text2 += Localizer.formatNumber((int)m_rewardInfo.Amount);
+                    amountText += Localizer.formatNumber((int)m_rewardInfo.Amount);
                 }
                 else
                 {
-                    text2 += utils.TextUtils.getResourceString(m_rewardInfo.ResourceType, m_rewardInfo.Amount);
+                    amountText += utils.TextUtils.getResourceString(m_rewardInfo.ResourceType, m_rewardInfo.Amount);
                 }
                 // [-] ends the colour, so only the amount is coloured. Negative amounts get red
                 // and no plus sign. Example: type 2, Label "Bonus", 3 rewards gives a green
                 // "+amount", then "Bonus x3".
-                component.text = ((!Negative) ? "[00ff00]+" : "[ff0000]") + text2 + "[-]\n" + m_rewardInfo.Label;
+                component.text = ((!Negative) ? "[00ff00]+" : "[ff0000]") + amountText + "[-]\n" + m_rewardInfo.Label;
                 // Credits (1) and plasma (0) never get the " xN" suffix.
                 if (m_rewardInfo.TotalNumRewards > 1 && m_rewardInfo.ResourceType != 1 && m_rewardInfo.ResourceType != 0)
                 {
