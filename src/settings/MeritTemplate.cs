@@ -488,8 +488,8 @@ namespace settings
         public static void parse(object invasionData, OnNewReward onNewReward)
         {
             Dictionary<string, object> dictionary = (Dictionary<string, object>)invasionData;
-            float num = 0f;
-            List<MeritTemplate> defenseTemplates = getDefenseTemplates((Dictionary<string, object>)dictionary["data"], ref num);
+            float multiplier = 0f;
+            List<MeritTemplate> defenseTemplates = getDefenseTemplates((Dictionary<string, object>)dictionary["data"], ref multiplier);
             foreach (MeritTemplate obj in defenseTemplates)
             {
                 onNewReward(obj);
@@ -499,8 +499,8 @@ namespace settings
         public static void awardDefenseMerit(Dictionary<string, object> invasionData, int transactionId, Player player)
         {
             player.Rewards.addFromInvasion(invasionData);
-            float num = 0f;
-            float defenseMerit = getDefenseMerit(invasionData, ref num);
+            float multiplier = 0f;
+            float defenseMerit = getDefenseMerit(invasionData, ref multiplier);
             if (defenseMerit > 0f)
             {
                 // A result of zero adds no pending transaction, but the invasion rewards are still
@@ -517,19 +517,19 @@ namespace settings
         /// </summary>
         public static float awardAttackMerit(Player player, int defenderCommandRank, bool win, Dictionary<string, float> awards)
         {
-            float num = 0f;
+            float merit = 0f;
             foreach (RuntimeTemplate item in RuntimeAttackTemplates)
             {
                 if (item.Success)
                 {
-                    float num2 = item.Template.calcReward(defenderCommandRank);
-                    num += num2;
+                    float goalReward = item.Template.calcReward(defenderCommandRank);
+                    merit += goalReward;
                     if (awards != null)
                     {
                         // Entries are keyed by localized text, so two templates with the same
                         // Locale text overwrite each other in the awards display. The total still
                         // counts both.
-                        awards[item.Template.Locale] = num2;
+                        awards[item.Template.Locale] = goalReward;
                     }
                 }
             }
@@ -538,7 +538,7 @@ namespace settings
                 if (meritTemplate.Percent != 0f && meritTemplate.Success == win && combat.CombatState.instance.DamagePercent >= meritTemplate.Percent)
                 {
                     float reward = meritTemplate.Reward;
-                    num += reward;
+                    merit += reward;
                     if (awards != null)
                     {
                         awards[meritTemplate.Locale] = reward;
@@ -552,38 +552,38 @@ namespace settings
             {
                 if (combat.CombatState.instance.CreditsDockAttackRewards != 0)
                 {
-                    float num3 = (float)combat.CombatState.instance.CreditsDockAttackRewards;
-                    num += num3;
+                    float dockReward = (float)combat.CombatState.instance.CreditsDockAttackRewards;
+                    merit += dockReward;
                     if (awards != null)
                     {
                         if (combat.CombatState.instance.CreditsDockAttackCount == 1)
                         {
-                            awards[Localizer.lookup("merit:creditsDockRewardSingle", (Dictionary<string, string>)null)] = num3;
+                            awards[Localizer.lookup("merit:creditsDockRewardSingle", (Dictionary<string, string>)null)] = dockReward;
                         }
                         else
                         {
-                            awards[Localizer.lookup("merit:creditsDockRewardMultiple", Localizer.sub("value", combat.CombatState.instance.CreditsDockAttackCount.ToString()))] = num3;
+                            awards[Localizer.lookup("merit:creditsDockRewardMultiple", Localizer.sub("value", combat.CombatState.instance.CreditsDockAttackCount.ToString()))] = dockReward;
                         }
                     }
                 }
                 if (combat.CombatState.MetaSectorId >= 0 && combat.CombatState.Type == combat.CombatState.EType.Threat)
                 {
-                    float num4 = Rewards.Templates[Rewards.ThreatWin].Reply[2];
-                    num += num4;
+                    float threatReward = Rewards.Templates[Rewards.ThreatWin].Reply[2];
+                    merit += threatReward;
                     if (awards != null)
                     {
                         if (MetaMap.getOperationNeighbor(combat.CombatState.MetaSectorId) >= 0)
                         {
-                            awards[Localizer.lookup("merit", "successfulOperationThreat", (Dictionary<string, string>)null)] = num4;
+                            awards[Localizer.lookup("merit", "successfulOperationThreat", (Dictionary<string, string>)null)] = threatReward;
                         }
                         else
                         {
-                            awards[Localizer.lookup("merit", "successfulThreat", (Dictionary<string, string>)null)] = num4;
+                            awards[Localizer.lookup("merit", "successfulThreat", (Dictionary<string, string>)null)] = threatReward;
                         }
                     }
                 }
             }
-            if (num > 0f)
+            if (merit > 0f)
             {
                 metaMap.MetaData metaData = metaMap.MetaData.getMetaData(UserSerialization.ELocation.Home);
                 float influenceMultiplier = metaData.getInfluenceMultiplier(MetaMap.OperationInfluence.Attack);
@@ -593,19 +593,19 @@ namespace settings
                     {
                         // The boost line shows the multiplier as a percent change, for example
                         // 1.25 becomes 25. Its amount is the rounded-up difference, computed
-                        // before num is scaled below.
-                        int num5 = Mathf.RoundToInt((influenceMultiplier - 1f) * 100f);
-                        string key = Localizer.lookup("merit", "boostAmount", Localizer.sub("value", num5.ToString()));
-                        awards[key] = (float)Mathf.CeilToInt(num * influenceMultiplier - num);
+                        // before merit is scaled below.
+                        int boostPercent = Mathf.RoundToInt((influenceMultiplier - 1f) * 100f);
+                        string key = Localizer.lookup("merit", "boostAmount", Localizer.sub("value", boostPercent.ToString()));
+                        awards[key] = (float)Mathf.CeilToInt(merit * influenceMultiplier - merit);
                     }
-                    num *= influenceMultiplier;
+                    merit *= influenceMultiplier;
                 }
                 // The total is rounded up before the int cast, so any fraction of a point counts
                 // as a full point.
-                num = (float)Mathf.CeilToInt(num);
-                player.updateResources(ResourceType.Merit, (int)num, Player.EUpdateResourcesContext.Victory, null);
+                merit = (float)Mathf.CeilToInt(merit);
+                player.updateResources(ResourceType.Merit, (int)merit, Player.EUpdateResourcesContext.Victory, null);
             }
-            return num;
+            return merit;
         }
 
         private class SuccessfulDefense
