@@ -219,16 +219,7 @@ namespace Game.Tests
 		[Fact]
 		public void ARankUpShowsItsUnlocksAndAFreeItemIsShownOnceAndHeld()
 		{
-			Boot(HomeBaseShown);
-			EditStored(data =>
-			{
-				Dictionary<string, object> player = (Dictionary<string, object>)data["player"];
-				player["r"] = new List<object> { 9000L, 9000L, 900L };
-				player["it"] = 0L;
-				player["t"] = MiniJSON.Json.Deserialize("{\"d\":[2,8,17],\"p\":[]}");
-			});
-			Boot(log => HomeBaseShownWith("9,000"));
-			Play("wait 20", "click HUD/CommandRank Button", "wait 1", "click CommandRanks(Clone)/Button", "wait 3", "click RankUp(Clone)/Button01", "wait 3");
+			RankUpToTheLevelUpScreen();
 			Assert.Equal("Support center", Text("LevelUp(Clone)/Grid/Item 1/Label Name"));
 			// The texts that the screen holds as keys and turns into strings.
 			Assert.Equal(utils.Localizer.lookup("ui", "levelup_continue"), Text("LevelUp(Clone)/Button01/Label"));
@@ -250,6 +241,17 @@ namespace Game.Tests
 		[Fact]
 		public void TheHomeBaseIsLeftRightAfterARankUpsScreenCloses()
 		{
+			RankUpToTheLevelUpScreen();
+			Play("click LevelUp(Clone)/Button01", "frames 2", "click ReviewPrompt(Clone)/ModalWindow_03/Button 1", "frames 2");
+			string log = CaptureOutput(() => Play("click Button Attack", "wait 5"));
+			Assert.Equal("MetaScene2", Application.loadedLevelName);
+			Assert.DoesNotContain("Exception", log);
+		}
+
+		// A player with the resources for rank 2 ranks up from the command rank screen, up to the
+		// level-up screen of what the rank unlocks.
+		void RankUpToTheLevelUpScreen()
+		{
 			Boot(HomeBaseShown);
 			EditStored(data =>
 			{
@@ -259,21 +261,7 @@ namespace Game.Tests
 				player["t"] = MiniJSON.Json.Deserialize("{\"d\":[2,8,17],\"p\":[]}");
 			});
 			Boot(log => HomeBaseShownWith("9,000"));
-			Play("wait 20", "click HUD/CommandRank Button", "wait 1", "click CommandRanks(Clone)/Button", "wait 3", "click RankUp(Clone)/Button01", "wait 3",
-				"click LevelUp(Clone)/Button01", "frames 2", "click ReviewPrompt(Clone)/ModalWindow_03/Button 1", "frames 2");
-			StringWriter log = new StringWriter();
-			TextWriter previous = Console.Out;
-			Console.SetOut(log);
-			try
-			{
-				Play("click Button Attack", "wait 5");
-			}
-			finally
-			{
-				Console.SetOut(previous);
-			}
-			Assert.Equal("MetaScene2", Application.loadedLevelName);
-			Assert.DoesNotContain("Exception", log.ToString());
+			Play("wait 20", "click HUD/CommandRank Button", "wait 1", "click CommandRanks(Clone)/Button", "wait 3", "click RankUp(Clone)/Button01", "wait 3");
 		}
 
 		// The power-cell store opens from the mech bay's power cells (it reads the mech bay): a pack bought
