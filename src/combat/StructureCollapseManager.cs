@@ -99,8 +99,8 @@ namespace combat
                     Vector3 pos = Destroyed.position;
                     pos.y = Height;
                     Destroyed.position = pos;
-                    m_originalPosition = Pristine.position;
                 }
+                m_originalPosition = Pristine.position;
             }
             
             public bool update(float time)
