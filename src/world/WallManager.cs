@@ -140,8 +140,8 @@ namespace world {
 					WorldDispatcher.instance.OnObjectPositionUpdated -= onObjectPositionUpdated;
 					WorldDispatcher.instance.OnObjectRepair -= onObjectRepair;
 				}
-				removePhysics();
 			}
+			removePhysics();
 			m_data = null;
 			m_wallTemplates = null;
 		}
